@@ -1,0 +1,954 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity.Validation;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using System.Web.Http;
+using Common.ReferenceData;
+using Common.Utils;
+using Common.Utils.Http;
+using SolneLia.Models;
+using SolneLia.Utils;
+
+namespace SolneLia.Controllers
+{
+    public class InventoryArrivalController : StockItemBaseODataController
+    {
+        /// <summary>
+        /// Filled by ModelIsValidAsync and read by TransferItems; empty when the arrival has only
+        /// other items.
+        /// </summary>
+        private List<StockItem> Items { get; set; }
+        /// <summary>
+        /// Holds one change-history entry per stock item that has a branch record, sent in one call
+        /// after all items are processed.
+        /// </summary>
+        private List<StockItemTransaction> Transactions { get; set; } = new List<StockItemTransaction>();
+
+        // POST Odata/InventoryArrival
+        public async Task<IHttpActionResult> Post(InventoryArrivalModel model)
+        {
+            // Checked before validation, so a caller without this permission never reaches the
+            // database lookups below.
+            AuthenticateUser("021", HttpMethodType.POST);
+
+            // ModelIsValidAsync returns false at the first failing check, which ends the request
+            // here.
+            if (!await ModelIsValidAsync(model).ConfigureAwait(false))
+                throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
+
+            STOCK_ARRIVAL inventoryArrival = new STOCK_ARRIVAL();
+
+            // Both saves and the stock transaction call run inside one database transaction. A
+            // failure while adding items therefore rolls back the already saved header, along with
+            // any branch, QOH and audit changes.
+            using (var dbTransaction = db.Database.BeginTransaction())
+            {
+                try
+                {
+                    await Transfer(model, inventoryArrival).ConfigureAwait(false);
+                    db.STOCK_ARRIVAL.Add(inventoryArrival);
+                    // The header is saved on its own first so that the database assigns
+                    // inventoryArrival.ID. TransferItems copies that ID into each change-history
+                    // entry as LocationId, so moving this save after TransferItems would record 0
+                    // there.
+                    await db.SaveChangesAsync().ConfigureAwait(false);
+                    await TransferItems(model, inventoryArrival).ConfigureAwait(false);
+                    AddStockTransactionsAsync(Transactions);
+                    await db.SaveChangesAsync().ConfigureAwait(false);
+                    dbTransaction.Commit();
+                }
+                catch (DbEntityValidationException e)
+                {
+                    // Exceptions are not rethrown. The failure is kept in error, and the method
+                    // still goes on to GetActionResult with whatever ID the arrival holds.
+                    error = ErrorGeneratorLocal.AppendDbValidationException(e);
+                    dbTransaction.Rollback();
+                }
+                catch (Exception e)
+                {
+                    error = ErrorGeneratorLocal.AppendDbSaveException(e);
+                    dbTransaction.Rollback();
+                }
+            }
+
+            return GetActionResult(inventoryArrival.ID, HttpMethodType.POST);
+        }
+
+        /// <summary>
+        /// Checks the request in order and returns false at the first problem. As a side effect it
+        /// loads each requested stock item for the branch, applies the request's quantity, price,
+        /// discount and comment to it, and stores the result in Items.
+        /// </summary>
+        private async Task<bool> ModelIsValidAsync(InventoryArrivalModel model)
+        {
+            if (RequestIsInvalid(model))
+                return false;
+
+            if (ValueIsMissing("INVOICE_NUMBER", model.INVOICE_NUMBER))
+                return false;
+
+            if (ValueIsMissing("BRANCH_IDENTIFIER", model.BRANCH_IDENTIFIER))
+                return false;
+
+            if (ValueIsNotFound("BRANCH_IDENTIFIER", db.BRANCHes.Any(p => p.IDENTIFIER.Equals(model.BRANCH_IDENTIFIER))))
+                return false;
+
+            if (ValueIsMissing("SUPPLIER_IDENTIFIER", model.SUPPLIER_IDENTIFIER))
+                return false;
+
+            if (ValueIsNotFound("SUPPLIER_IDENTIFIER", db.SUPPLIERs.Any(s => s.IDENTIFIER.Equals(model.SUPPLIER_IDENTIFIER))))
+                return false;
+
+            // The purchase order is only looked up when an ID is sent; without one the arrival is
+            // not linked.
+            if (model.PURCH_ORDER_ID.HasValue && ValueIsNotFound("PURCH_ORDER_NUM", await db.PURCHASE_ORDER.FindAsync(model.PURCH_ORDER_ID.Value).ConfigureAwait(false) != null))
+                return false;
+
+            if (ValueIsMissing("ARRIVAL_TYPE", model.ARRIVAL_TYPE.ToString()))
+                return false;
+
+            using (var src = new StaticReferenceIdController())
+            {
+                // ARRIVAL_TYPE must match a known arrival type; the history text in TransferItems
+                // relies on this.
+                if (ValueIsNotFound("ARRIVAL_TYPE", src.GetArrivalTypes(model.ARRIVAL_TYPE).Any()))
+                    return false;
+
+                // A request with no ITEMS is still accepted when OTHERITEM_DETAILS has text. The
+                // header totals then come only from freight and the other-item amounts.
+                if ((model.ITEMS == null || !model.ITEMS.Any()) && string.IsNullOrEmpty(model.OTHERITEM_DETAILS))
+                {
+                    error = new ErrorMessageLocal { Code = "815", Message = "At least one ITEM needs to be included in the Inventory Arrival!" };
+                    return false;
+                }
+
+                // Items is rebuilt on every validation and is what TransferItems later iterates,
+                // so ModelIsValidAsync must run before TransferItems. An arrival carrying only
+                // OTHERITEM_DETAILS leaves it empty.
+                Items = new List<StockItem>();
+
+                if (model.ITEMS != null && model.ITEMS.Any())
+                {
+                    foreach (var iai in model.ITEMS)
+                    {
+                        if (ValueIsMissing("ITEMS.STOCK_TYPE_ID", iai.STOCK_TYPE_ID) ||
+                            ValueIsNotFound("ITEMS.STOCK_TYPE_ID", iai.STOCK_TYPE_ID, src.GetStockTypes(iai.STOCK_TYPE_ID).Any()))
+                            return false;
+
+                        if (ValueIsMissing("ITEMS.ID", iai.ID))
+                            return false;
+
+                        // Looked up by ID and stock type within the requested branch; a null
+                        // result rejects the request.
+                        StockItem StockItem = GetStockItem(iai.ID, iai.STOCK_TYPE_ID, null, model.BRANCH_IDENTIFIER);
+
+                        if (ValueIsNotFound("ITEMS.ID", iai.ID, StockItem != null))
+                            return false;
+
+                        if (ValueIsMissing("ITEMS.QTY", iai.QTY))
+                            return false;
+
+                        // Quantity must be strictly positive. List price and discount are only
+                        // checked when supplied, and then only against a lower bound of zero.
+                        if (ValueIsNotAllowed("ITEMS.QTY", iai.QTY, iai.QTY > 0))
+                            return false;
+
+                        if (iai.LIST_PRICEEX != null && ValueIsNotAllowed("ITEMS.LIST_PRICEEX", iai.LIST_PRICEEX, iai.LIST_PRICEEX >= 0))
+                            return false;
+
+                        if (iai.DISCOUNT_PERCENT.HasValue && ValueIsNotAllowed("ITEMS.DISCOUNT_PERCENT", iai.DISCOUNT_PERCENT, iai.DISCOUNT_PERCENT >= 0))
+                            return false;
+
+                        // The stock item loaded for the branch is overwritten with the request's
+                        // values. These, not the stored ones, drive the line amounts and branch
+                        // costs later.
+                        StockItem.ItemComment = iai.ITEM_COMMENT;
+                        StockItem.Qty = iai.QTY.Value;
+                        // When no list price is sent, the stock item's own ListPriceEx is kept,
+                        // and costs are re-derived from that existing price.
+                        StockItem.ListPriceEx = iai.LIST_PRICEEX ?? StockItem.ListPriceEx;
+                        // A missing discount becomes 0, and the percentage is kept to two decimal
+                        // places; for example 10.126 becomes 10.13.
+                        StockItem.DiscountPercent = Math.Round(iai.DISCOUNT_PERCENT.GetValueOrDefault(), 2);
+
+                        Items.Add(StockItem);
+                    }
+                }
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Copies header fields from the request and fills defaults. Totals are only zeroed here;
+        /// TransferItems fills them.
+        /// </summary>
+        private async Task Transfer(InventoryArrivalModel inventoryArrivalModel, STOCK_ARRIVAL inventoryArrival)
+        {
+            // This timestamp is reused for every line and as DATE_EDITED on every changed branch
+            // record, so they all share one value. The QOH audit rows fetch their own.
+            inventoryArrival.DATE_ADDED = GetLanlazoAddEditDate();
+            inventoryArrival.USER_ADDED = Username;
+            inventoryArrival.USER_EDITED = null;
+            inventoryArrival.DATE_EDITED = null;
+            // Missing dates default to today, and .Date drops any time of day sent by the caller.
+            inventoryArrival.ARRIVAL_DATE = (inventoryArrivalModel.ARRIVAL_DATE ?? DateTime.Today).Date;
+            inventoryArrival.ARRIVAL_TYPE = inventoryArrivalModel.ARRIVAL_TYPE;
+            inventoryArrival.BRANCH_IDENTIFIER = inventoryArrivalModel.BRANCH_IDENTIFIER;
+            inventoryArrival.COMMENTS = inventoryArrivalModel.COMMENTS;
+            // Freight is taxed unless the caller says otherwise. Other-item amounts default to
+            // untaxed, because GetValueOrDefault on a bool gives false.
+            inventoryArrival.FREIGHT_IS_GST = inventoryArrivalModel.FREIGHT_IS_GST.GetValueOrDefault(true);
+            inventoryArrival.FREIGHT_EXGST = inventoryArrivalModel.FREIGHT_EXGST.GetValueOrDefault().FormatDecimal(2);
+            // Inclusive freight is the rounded exclusive amount plus the tax on it. With freight
+            // of 10.00 and a tax amount of 1.00 from CalculateTaxAmountWithRate, FREIGHT_INCGST is
+            // 11.00.
+            inventoryArrival.FREIGHT_INCGST = (inventoryArrival.FREIGHT_EXGST.Value + (inventoryArrival.FREIGHT_IS_GST.Value ? await CalculateTaxAmountWithRate(inventoryArrival.FREIGHT_EXGST.Value).ConfigureAwait(false) : 0)).FormatDecimal(2);
+            inventoryArrival.FROM_PURCH_ORDER = inventoryArrivalModel.FROM_PURCH_ORDER.GetValueOrDefault();
+            inventoryArrival.INVOICE_DATE = (inventoryArrivalModel.INVOICE_DATE ?? DateTime.Today).Date;
+            inventoryArrival.INVOICE_NUMBER = inventoryArrivalModel.INVOICE_NUMBER;
+            inventoryArrival.OTHERITEM_AMOUNTEX = inventoryArrivalModel.OTHERITEM_AMOUNTEX.GetValueOrDefault().FormatDecimal(2);
+            inventoryArrival.OTHERITEM_IS_GST = inventoryArrivalModel.OTHERITEM_IS_GST.GetValueOrDefault();
+            inventoryArrival.OTHERITEM_AMOUNTINC = (inventoryArrival.OTHERITEM_AMOUNTEX.Value + (inventoryArrival.OTHERITEM_IS_GST.Value ? await CalculateTaxAmountWithRate(inventoryArrival.OTHERITEM_AMOUNTEX.Value).ConfigureAwait(false) : 0)).FormatDecimal(2);
+            inventoryArrival.OTHERITEM_DETAILS = inventoryArrivalModel.OTHERITEM_DETAILS;
+            inventoryArrival.PAID = 0m.FormatDecimal(2);
+            // Stores the purchase order's ID, as text, in the PURCH_ORDER_NUM field.
+            inventoryArrival.PURCH_ORDER_NUM = inventoryArrivalModel.PURCH_ORDER_ID?.ToString();
+            inventoryArrival.REFERENCE = inventoryArrivalModel.REFERENCE;
+            inventoryArrival.SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER;
+            inventoryArrival.EXPORTED = false;
+            inventoryArrival.EXPORTED_C = false;
+            inventoryArrival.EXPORTED_D = false;
+            inventoryArrival.FROM_JOB = false;
+            inventoryArrival.EQ_COMPLETED = false;
+            inventoryArrival.EQ_HOLD = false;
+            inventoryArrival.EQ_HOLD_OVRR = false;
+            inventoryArrival.EQ_STAFF_JOB = false;
+            // Totals start at zero because TransferItems adds to them with +=. On a null nullable
+            // value, += would leave null, and the final total reads .Value.
+            inventoryArrival.DISCOUNT = 0;
+            inventoryArrival.TOTAL_GST = 0;
+            inventoryArrival.SUB_TOTAL = 0;
+            inventoryArrival.TOTAL = 0;
+        }
+
+        /// <summary>
+        /// Adds one arrival line per stock item and accumulates the header totals. It also updates
+        /// each item's branch record, queuing a change-history entry and, where stock on hand
+        /// rises, a QOH audit row.
+        /// </summary>
+        private async Task TransferItems(InventoryArrivalModel inventoryArrivalModel, STOCK_ARRIVAL inventoryArrival)
+        {
+            foreach (var StockItem in Items)
+            {
+                #region Calculations
+                // Worked line: unit price 20.00, Qty 3 and a 10% discount give listPriceEx 60.00
+                // and a discount of 6.00, and GST is the tax on 54.00. Only the discount is
+                // rounded on the line; GST is stored as returned.
+                var listPriceEx = StockItem.ListPriceEx * StockItem.Qty;
+                var discount = listPriceEx * ((decimal)StockItem.DiscountPercent / 100);
+                var gstExtended = StockItem.IsTaxable ? await CalculateTaxAmountWithRate(listPriceEx - discount).ConfigureAwait(false) : 0;
+                #endregion
+
+                #region Audit Details
+                // For arrival type 3 the line keeps its quantity and list price, but GST and
+                // EXTENDEDEX are stored as 0. DISPLAY_STOCK is forced on for frames and sunglasses
+                // on arrival type 5, and kept on for items already marked display.
+                inventoryArrival.STOCK_ARRIVAL_ITEMS.Add(new STOCK_ARRIVAL_ITEMS
+                {
+                    BARCODE = StockItem.Barcode,
+                    DATE_ADDED = inventoryArrival.DATE_ADDED,
+                    USER_ADDED = inventoryArrival.USER_ADDED,
+                    DESCRIPTION = StockItem.Description,
+                    DISCOUNT_PERCENT = StockItem.DiscountPercent,
+                    DISCOUNT_DOLLAR_EX = discount.FormatDecimal(2),
+                    DISCOUNT_DOLLAR_INC = 0,
+                    GST = inventoryArrival.ARRIVAL_TYPE == 3 ? 0 : gstExtended,
+                    IS_GST = StockItem.IsTaxable,
+                    DISPLAY_STOCK = (inventoryArrival.ARRIVAL_TYPE == 5 && (StockItem.StockType == StockType.FRAME || StockItem.StockType == StockType.SUN)) || StockItem.IsDisplay,
+                    ITEM_COMMENT = StockItem.ItemComment,
+                    LIST_PRICEEX = FormatItemValue(StockItem.ListPriceEx),
+                    EXTENDEDEX = inventoryArrival.ARRIVAL_TYPE == 3 ? 0 : (listPriceEx - discount).FormatDecimal(2),
+                    QTY = StockItem.Qty,
+                    SELL_PRICEINC = StockItem.SellPriceInc,
+                    STOCK_TYPE = (int)StockItem.StockType,
+                    STOCK_ID = StockItem.StockId,
+                    SUPPLIER_STOCK_CODE = StockItem.SupplierStockCode,
+                    COSTEX = 0,
+                    COSTINC = 0,
+                    BARCODE_QUEUE = false,
+                    EXPORTED = false
+                });
+
+                // DISCOUNT grows for every arrival type, including 3, while GST and the
+                // pre-discount subtotal are only added for other types. SUB_TOTAL therefore holds
+                // list value before discount.
+                inventoryArrival.DISCOUNT += discount;
+                if (inventoryArrival.ARRIVAL_TYPE != 3)
+                {
+                    inventoryArrival.TOTAL_GST += gstExtended;
+                    inventoryArrival.SUB_TOTAL += listPriceEx;
+                }
+                #endregion
+
+                // Lines whose stock item has no branch record are still saved as arrival lines.
+                // They get no cost, QOH or flag changes and no change-history entry.
+                if (StockItem.ItemBranch != null)
+                {
+                    #region Calculations
+                    // Branch costs are per unit, not per line. With a unit price of 20.00 and a
+                    // 10% discount, costWithDiscount is 18.00. costexGst holds the tax on that
+                    // amount rather than a cost, so at a 10% tax result costincGst is 19.80. None
+                    // of these are rounded before being compared and stored.
+                    var cost = FormatItemValue(StockItem.ListPriceEx);
+                    var costWithDiscount = cost - (cost * ((decimal)StockItem.DiscountPercent / 100));
+                    var costexGst = StockItem.IsTaxable ? await CalculateTaxAmountWithRate(costWithDiscount).ConfigureAwait(false) : 0;
+                    var costincGst = costWithDiscount + costexGst;
+                    #endregion
+
+                    // postQoh stays null unless the branch stock count is raised, and that null is
+                    // what the arrival entry in the history reports as QOH.
+                    long? postQoh = null;
+                    // Set by any change below. Only then are USER_EDITED and DATE_EDITED stamped,
+                    // so an arrival that changes nothing leaves the branch record's edit stamp
+                    // alone.
+                    var branchHasUpdate = false;
+                    var transaction = new StockItemTransaction
+                    {
+                        UserAdded = inventoryArrival.USER_ADDED,
+                        StockId = StockItem.StockId,
+                        StockType = StockItem.StockType,
+                        TransactionType = "Modified",
+                        Barcode = StockItem.Barcode,
+                        Changes = new List<TransactionDescription>(),
+                        Location = "Inventory Arrival",
+                        LocationId = inventoryArrival.ID
+                    };
+
+                    // There is no default case, so a stock type not listed here gets only the
+                    // "units arrived" history entry.
+                    var StockType = StockItem.StockType;
+                    switch (StockType)
+                    {
+                        case StockType.CONTACT:
+                            var CONTACTLENSES_BRANCH = (CONTACTLENSES_BRANCH)StockItem.ItemBranch;
+                            // Arrival type 3 leaves branch costs and list price untouched. Each
+                            // field is compared first so the history lists only values that
+                            // actually change.
+                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            {
+                                if (CONTACTLENSES_BRANCH.COSTEX != costWithDiscount)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", CONTACTLENSES_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    CONTACTLENSES_BRANCH.COSTEX = costWithDiscount;
+                                    branchHasUpdate = true;
+                                }
+
+                                if (CONTACTLENSES_BRANCH.COSTINC != costincGst)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", CONTACTLENSES_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    CONTACTLENSES_BRANCH.COSTINC = costincGst;
+                                    branchHasUpdate = true;
+                                }
+
+                                if (CONTACTLENSES_BRANCH.LISTPRICEEX != cost)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", CONTACTLENSES_BRANCH.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    CONTACTLENSES_BRANCH.LISTPRICEEX = cost;
+                                    branchHasUpdate = true;
+                                }
+                            }
+                            
+                            // Stock on hand rises only when the branch record tracks inventory and
+                            // the arrival type is neither 2 nor 5. A null QOH counts as 0, so 4 on
+                            // hand plus Qty 3 gives 7.
+                            if (inventoryArrival.ARRIVAL_TYPE != 2 && inventoryArrival.ARRIVAL_TYPE != 5 && CONTACTLENSES_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            {
+                                // Captured before the increment so the audit row can show both the
+                                // before and after counts.
+                                var preQoh = CONTACTLENSES_BRANCH.QOH.GetValueOrDefault();
+
+                                #region Update Branch QOH
+                                CONTACTLENSES_BRANCH.QOH = CONTACTLENSES_BRANCH.QOH.GetValueOrDefault() + StockItem.Qty;
+                                postQoh = CONTACTLENSES_BRANCH.QOH;
+                                branchHasUpdate = true;
+                                #endregion
+
+                                #region Create QOH Audit
+                                // TYPE stays the same for every kind of stock, while
+                                // INVENTORY_TYPE differs by branch table. Contact lenses always
+                                // write DISPLAY and CONSIGNMENT as false.
+                                db.QOH_AUDIT.Add(new QOH_AUDIT
+                                {
+                                    DATE_ADDED = GetLanlazoAddEditDate(),
+                                    USER_ADDED = Username,
+                                    BRANCH_IDENTIFIER = CONTACTLENSES_BRANCH.BRANCH_IDENTIFIER,
+                                    TYPE = 16,
+                                    QTY = StockItem.Qty,
+                                    PRE_QOH = preQoh,
+                                    POST_QOH = CONTACTLENSES_BRANCH.QOH,
+                                    BARCODE = StockItem.Barcode,
+                                    SUPPLIER_STOCK_CODE = StockItem.SupplierStockCode,
+                                    INVENTORY_DESCRIPTION = StockItem.Description,
+                                    INVENTORY_TYPE = 5,
+                                    DISPLAY = false,
+                                    CONSIGNMENT = false,
+                                    SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER
+                                });
+                                #endregion
+                            }
+
+                            if (branchHasUpdate)
+                            {
+                                CONTACTLENSES_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
+                                CONTACTLENSES_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                            }
+                            break;
+                        // Lens tints, add-ons and spectacle tints only have their costs updated:
+                        // no list price, no stock count and no audit row.
+                        case StockType.LENTINT:
+                            var CONTACTLENS_TINT_BRANCH = (CONTACTLENS_TINT_BRANCH)StockItem.ItemBranch;
+                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            {
+                                if (CONTACTLENS_TINT_BRANCH.COSTEX != costWithDiscount)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", CONTACTLENS_TINT_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    CONTACTLENS_TINT_BRANCH.COSTEX = costWithDiscount;
+                                    branchHasUpdate = true;
+                                }
+
+                                if (CONTACTLENS_TINT_BRANCH.COSTINC != costincGst)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", CONTACTLENS_TINT_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    CONTACTLENS_TINT_BRANCH.COSTINC = costincGst;
+                                    branchHasUpdate = true;
+                                }
+                            }
+                            if (branchHasUpdate)
+                            {
+                                CONTACTLENS_TINT_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
+                                CONTACTLENS_TINT_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                            }
+                            break;
+                        case StockType.OTHER:
+                            var ITEMS_BRANCH = (ITEMS_BRANCH)StockItem.ItemBranch;
+                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            {
+                                if (ITEMS_BRANCH.COSTEX != costWithDiscount)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", ITEMS_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    ITEMS_BRANCH.COSTEX = costWithDiscount;
+                                    branchHasUpdate = true;
+                                }
+
+                                if (ITEMS_BRANCH.COSTINC != costincGst)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", ITEMS_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    ITEMS_BRANCH.COSTINC = costincGst;
+                                    branchHasUpdate = true;
+                                }
+
+                                if (ITEMS_BRANCH.LISTPRICEEX != cost)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", ITEMS_BRANCH.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    ITEMS_BRANCH.LISTPRICEEX = cost;
+                                    branchHasUpdate = true;
+                                }
+                            }
+
+                            if (inventoryArrival.ARRIVAL_TYPE != 2 && inventoryArrival.ARRIVAL_TYPE != 5 && ITEMS_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            {
+                                var preQoh = ITEMS_BRANCH.QOH.GetValueOrDefault();
+
+                                #region Update Branch QOH
+                                ITEMS_BRANCH.QOH = ITEMS_BRANCH.QOH.GetValueOrDefault() + StockItem.Qty;
+                                postQoh = ITEMS_BRANCH.QOH;
+                                branchHasUpdate = true;
+                                #endregion
+
+                                #region Create QOH Audit
+
+                                // The audit's CONSIGNMENT is read before the flag may be switched
+                                // on further down, so it shows the value the record had when the
+                                // stock arrived.
+                                db.QOH_AUDIT.Add(new QOH_AUDIT
+                                {
+                                    DATE_ADDED = GetLanlazoAddEditDate(),
+                                    USER_ADDED = Username,
+                                    BRANCH_IDENTIFIER = ITEMS_BRANCH.BRANCH_IDENTIFIER,
+                                    TYPE = 16,
+                                    QTY = StockItem.Qty,
+                                    PRE_QOH = preQoh,
+                                    POST_QOH = ITEMS_BRANCH.QOH,
+                                    BARCODE = StockItem.Barcode,
+                                    SUPPLIER_STOCK_CODE = StockItem.SupplierStockCode,
+                                    INVENTORY_DESCRIPTION = StockItem.Description,
+                                    INVENTORY_TYPE = 7,
+                                    DISPLAY = false,
+                                    CONSIGNMENT = ITEMS_BRANCH.CONSIGNMENT.GetValueOrDefault(),
+                                    SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER
+                                });
+                                #endregion
+                            }
+
+                            // For other items, any arrival type except 1 marks the branch record
+                            // as consignment. Nothing here clears the flag, so a later type 1
+                            // arrival leaves it set.
+                            if (inventoryArrival.ARRIVAL_TYPE != 1 && !ITEMS_BRANCH.CONSIGNMENT.GetValueOrDefault())
+                            {
+                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("CONSIGNMENT", ITEMS_BRANCH.CONSIGNMENT?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                ITEMS_BRANCH.CONSIGNMENT = true;
+                                branchHasUpdate = true;
+                            }
+
+                            if (branchHasUpdate)
+                            {
+                                ITEMS_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
+                                ITEMS_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                            }
+                            break;
+                        case StockType.SEED:
+                            var SOLUTIONS_BRANCH = (SOLUTIONS_BRANCH)StockItem.ItemBranch;
+                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            {
+                                if (SOLUTIONS_BRANCH.COSTEX != costWithDiscount)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", SOLUTIONS_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    SOLUTIONS_BRANCH.COSTEX = costWithDiscount;
+                                    branchHasUpdate = true;
+                                }
+
+                                if (SOLUTIONS_BRANCH.COSTINC != costincGst)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", SOLUTIONS_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    SOLUTIONS_BRANCH.COSTINC = costincGst;
+                                    branchHasUpdate = true;
+                                }
+
+                                if (SOLUTIONS_BRANCH.LISTPRICEEX != cost)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", SOLUTIONS_BRANCH.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    SOLUTIONS_BRANCH.LISTPRICEEX = cost;
+                                    branchHasUpdate = true;
+                                }
+                            }
+
+                            if (inventoryArrival.ARRIVAL_TYPE != 2 && inventoryArrival.ARRIVAL_TYPE != 5 && SOLUTIONS_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            {
+                                var preQoh = SOLUTIONS_BRANCH.QOH.GetValueOrDefault();
+
+                                #region Update Branch QOH
+                                SOLUTIONS_BRANCH.QOH = SOLUTIONS_BRANCH.QOH.GetValueOrDefault() + StockItem.Qty;
+                                postQoh = SOLUTIONS_BRANCH.QOH;
+                                branchHasUpdate = true;
+                                #endregion
+
+                                #region Create QOH Audit
+                                db.QOH_AUDIT.Add(new QOH_AUDIT
+                                {
+                                    DATE_ADDED = GetLanlazoAddEditDate(),
+                                    USER_ADDED = Username,
+                                    BRANCH_IDENTIFIER = SOLUTIONS_BRANCH.BRANCH_IDENTIFIER,
+                                    TYPE = 16,
+                                    QTY = StockItem.Qty,
+                                    PRE_QOH = preQoh,
+                                    POST_QOH = SOLUTIONS_BRANCH.QOH,
+                                    BARCODE = StockItem.Barcode,
+                                    SUPPLIER_STOCK_CODE = StockItem.SupplierStockCode,
+                                    INVENTORY_DESCRIPTION = StockItem.Description,
+                                    INVENTORY_TYPE = 6,
+                                    DISPLAY = false,
+                                    CONSIGNMENT = SOLUTIONS_BRANCH.CONSIGNMENT.GetValueOrDefault(),
+                                    SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER
+                                });
+                                #endregion
+                            }
+
+                            // Same consignment rule as for other items: any arrival type except 1
+                            // sets the flag, and nothing here clears it.
+                            if (inventoryArrival.ARRIVAL_TYPE != 1 && !SOLUTIONS_BRANCH.CONSIGNMENT.GetValueOrDefault())
+                            {
+                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("CONSIGNMENT", SOLUTIONS_BRANCH.CONSIGNMENT?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                SOLUTIONS_BRANCH.CONSIGNMENT = true;
+                                branchHasUpdate = true;
+                            }
+
+                            if (branchHasUpdate)
+                            {
+                                SOLUTIONS_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
+                                SOLUTIONS_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                            }
+                            break;
+                        case StockType.FRAME:
+                            var SPECFRAME_BRANCH = (SPECFRAME_BRANCH)StockItem.ItemBranch;
+                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            {
+                                if (SPECFRAME_BRANCH.COSTEX != costWithDiscount)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", SPECFRAME_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    SPECFRAME_BRANCH.COSTEX = costWithDiscount;
+                                    branchHasUpdate = true;
+                                }
+
+                                if (SPECFRAME_BRANCH.COSTINC != costincGst)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", SPECFRAME_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    SPECFRAME_BRANCH.COSTINC = costincGst;
+                                    branchHasUpdate = true;
+                                }
+
+                                if (SPECFRAME_BRANCH.LISTPRICEEX != cost)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", SPECFRAME_BRANCH.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    SPECFRAME_BRANCH.LISTPRICEEX = cost;
+                                    branchHasUpdate = true;
+                                }
+                            }
+                            
+                            if (inventoryArrival.ARRIVAL_TYPE != 2 && inventoryArrival.ARRIVAL_TYPE != 5 && SPECFRAME_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            {
+                                var preQoh = SPECFRAME_BRANCH.QOH.GetValueOrDefault();
+
+                                #region Update Branch QOH
+                                SPECFRAME_BRANCH.QOH = SPECFRAME_BRANCH.QOH.GetValueOrDefault() + StockItem.Qty;
+                                postQoh = SPECFRAME_BRANCH.QOH;
+                                branchHasUpdate = true;
+                                #endregion
+
+                                #region Create QOH Audit
+                                // Audit DISPLAY and CONSIGNMENT are taken before the flags below
+                                // may change, so they show the values from before this arrival.
+                                db.QOH_AUDIT.Add(new QOH_AUDIT
+                                {
+                                    DATE_ADDED = GetLanlazoAddEditDate(),
+                                    USER_ADDED = Username,
+                                    BRANCH_IDENTIFIER = SPECFRAME_BRANCH.BRANCH_IDENTIFIER,
+                                    TYPE = 16,
+                                    QTY = StockItem.Qty,
+                                    PRE_QOH = preQoh,
+                                    POST_QOH = SPECFRAME_BRANCH.QOH,
+                                    BARCODE = StockItem.Barcode,
+                                    SUPPLIER_STOCK_CODE = StockItem.SupplierStockCode,
+                                    INVENTORY_DESCRIPTION = StockItem.Description,
+                                    INVENTORY_TYPE = 2,
+                                    DISPLAY = SPECFRAME_BRANCH.DISPLAY.GetValueOrDefault(),
+                                    CONSIGNMENT = SPECFRAME_BRANCH.CONSIGNMENT.GetValueOrDefault(),
+                                    SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER
+                                });
+                                #endregion
+                            }
+
+                            // Frames become consignment on arrival type 3, or on type 2 when the
+                            // branch record is not a display item. An item already on consignment
+                            // is left alone and gets no history line.
+                            if ((inventoryArrival.ARRIVAL_TYPE == 3 ||
+                                (inventoryArrival.ARRIVAL_TYPE == 2 &&
+                                SPECFRAME_BRANCH.DISPLAY.GetValueOrDefault() == false)) &&
+                                SPECFRAME_BRANCH.CONSIGNMENT.GetValueOrDefault() == false)
+                            {
+                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("CONSIGNMENT", SPECFRAME_BRANCH.CONSIGNMENT?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                SPECFRAME_BRANCH.CONSIGNMENT = true;
+                                branchHasUpdate = true;
+                            }
+
+                            // Arrival type 5 marks the frame as display stock, matching the
+                            // DISPLAY_STOCK flag set on the arrival line. Under the QOH rule
+                            // above, such an arrival does not change stock on hand.
+                            if (inventoryArrival.ARRIVAL_TYPE == 5 && SPECFRAME_BRANCH.DISPLAY.GetValueOrDefault() == false)
+                            {
+                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("DISPLAY", SPECFRAME_BRANCH.DISPLAY?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                SPECFRAME_BRANCH.DISPLAY = true;
+                                branchHasUpdate = true;
+                            }
+
+                            if (branchHasUpdate)
+                            {
+                                SPECFRAME_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
+                                SPECFRAME_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                            }
+                            break;
+                        case StockType.LENS:
+                            var SPECLENSES_BRANCH = (SPECLENSES_BRANCH)StockItem.ItemBranch;
+                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            {
+                                if (SPECLENSES_BRANCH.COSTEX != costWithDiscount)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", SPECLENSES_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    SPECLENSES_BRANCH.COSTEX = costWithDiscount;
+                                    branchHasUpdate = true;
+                                }
+
+                                if (SPECLENSES_BRANCH.COSTINC != costincGst)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", SPECLENSES_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    SPECLENSES_BRANCH.COSTINC = costincGst;
+                                    branchHasUpdate = true;
+                                }
+
+                                if (SPECLENSES_BRANCH.LISTPRICEEX != cost)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", SPECLENSES_BRANCH.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    SPECLENSES_BRANCH.LISTPRICEEX = cost;
+                                    branchHasUpdate = true;
+                                }
+                            }
+                            
+                            if (inventoryArrival.ARRIVAL_TYPE != 2 && inventoryArrival.ARRIVAL_TYPE != 5 && SPECLENSES_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            {
+                                var preQoh = SPECLENSES_BRANCH.QOH.GetValueOrDefault();
+
+                                #region Update Branch QOH
+                                SPECLENSES_BRANCH.QOH = SPECLENSES_BRANCH.QOH.GetValueOrDefault() + StockItem.Qty;
+                                postQoh = SPECLENSES_BRANCH.QOH;
+                                branchHasUpdate = true;
+                                #endregion
+
+                                #region Create QOH Audit
+                                // Spectacle lenses, like contact lenses, always record DISPLAY and
+                                // CONSIGNMENT as false in the audit.
+                                db.QOH_AUDIT.Add(new QOH_AUDIT
+                                {
+                                    DATE_ADDED = GetLanlazoAddEditDate(),
+                                    USER_ADDED = Username,
+                                    BRANCH_IDENTIFIER = SPECLENSES_BRANCH.BRANCH_IDENTIFIER,
+                                    TYPE = 16,
+                                    QTY = StockItem.Qty,
+                                    PRE_QOH = preQoh,
+                                    POST_QOH = SPECLENSES_BRANCH.QOH,
+                                    BARCODE = StockItem.Barcode,
+                                    SUPPLIER_STOCK_CODE = StockItem.SupplierStockCode,
+                                    INVENTORY_DESCRIPTION = StockItem.Description,
+                                    INVENTORY_TYPE = 4,
+                                    DISPLAY = false,
+                                    CONSIGNMENT = false,
+                                    SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER
+                                });
+                                #endregion
+                            }
+
+                            if (branchHasUpdate)
+                            {
+                                SPECLENSES_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
+                                SPECLENSES_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                            }
+                            break;
+                        case StockType.ADDON:
+                            var SPECTACLELENS_ADDON_BRANCH = (SPECTACLELENS_ADDON_BRANCH)StockItem.ItemBranch;
+                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            {
+                                if (SPECTACLELENS_ADDON_BRANCH.COSTEX != costWithDiscount)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", SPECTACLELENS_ADDON_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    SPECTACLELENS_ADDON_BRANCH.COSTEX = costWithDiscount;
+                                    branchHasUpdate = true;
+                                }
+
+                                if (SPECTACLELENS_ADDON_BRANCH.COSTINC != costincGst)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", SPECTACLELENS_ADDON_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    SPECTACLELENS_ADDON_BRANCH.COSTINC = costincGst;
+                                    branchHasUpdate = true;
+                                }
+                            }
+
+                            if (branchHasUpdate)
+                            {
+                                SPECTACLELENS_ADDON_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
+                                SPECTACLELENS_ADDON_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                            }
+                            break;
+                        case StockType.TINT:
+                            var SPECTACLELENS_TINT_BRANCH = (SPECTACLELENS_TINT_BRANCH)StockItem.ItemBranch;
+                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            {
+                                if (SPECTACLELENS_TINT_BRANCH.COSTEX != costWithDiscount)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", SPECTACLELENS_TINT_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    SPECTACLELENS_TINT_BRANCH.COSTEX = costWithDiscount;
+                                    branchHasUpdate = true;
+                                }
+
+                                if (SPECTACLELENS_TINT_BRANCH.COSTINC != costincGst)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", SPECTACLELENS_TINT_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    SPECTACLELENS_TINT_BRANCH.COSTINC = costincGst;
+                                    branchHasUpdate = true;
+                                }
+                            }
+
+                            if (branchHasUpdate)
+                            {
+                                SPECTACLELENS_TINT_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
+                                SPECTACLELENS_TINT_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                            }
+                            break;
+                        case StockType.SUN:
+                            var SUNGLASS_BRANCH = (SUNGLASS_BRANCH)StockItem.ItemBranch;
+                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            {
+                                if (SUNGLASS_BRANCH.COSTEX != costWithDiscount)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", SUNGLASS_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    SUNGLASS_BRANCH.COSTEX = costWithDiscount;
+                                    branchHasUpdate = true;
+                                }
+
+                                if (SUNGLASS_BRANCH.COSTINC != costincGst)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", SUNGLASS_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    SUNGLASS_BRANCH.COSTINC = costincGst;
+                                    branchHasUpdate = true;
+                                }
+
+                                if (SUNGLASS_BRANCH.LISTPRICEEX != cost)
+                                {
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", SUNGLASS_BRANCH.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    SUNGLASS_BRANCH.LISTPRICEEX = cost;
+                                    branchHasUpdate = true;
+                                }
+                            }
+                            
+                            if (inventoryArrival.ARRIVAL_TYPE != 2 && inventoryArrival.ARRIVAL_TYPE != 5 && SUNGLASS_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            {
+                                var preQoh = SUNGLASS_BRANCH.QOH.GetValueOrDefault();
+
+                                #region Update Branch QOH
+                                SUNGLASS_BRANCH.QOH = SUNGLASS_BRANCH.QOH.GetValueOrDefault() + StockItem.Qty;
+                                postQoh = SUNGLASS_BRANCH.QOH;
+                                branchHasUpdate = true;
+                                #endregion
+
+                                #region Create QOH Audit
+                                db.QOH_AUDIT.Add(new QOH_AUDIT
+                                {
+                                    DATE_ADDED = GetLanlazoAddEditDate(),
+                                    USER_ADDED = Username,
+                                    BRANCH_IDENTIFIER = SUNGLASS_BRANCH.BRANCH_IDENTIFIER,
+                                    TYPE = 16,
+                                    QTY = StockItem.Qty,
+                                    PRE_QOH = preQoh,
+                                    POST_QOH = SUNGLASS_BRANCH.QOH,
+                                    BARCODE = StockItem.Barcode,
+                                    SUPPLIER_STOCK_CODE = StockItem.SupplierStockCode,
+                                    INVENTORY_DESCRIPTION = StockItem.Description,
+                                    INVENTORY_TYPE = 3,
+                                    DISPLAY = SUNGLASS_BRANCH.DISPLAY.GetValueOrDefault(),
+                                    CONSIGNMENT = SUNGLASS_BRANCH.CONSIGNMENT.GetValueOrDefault(),
+                                    SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER
+                                });
+                                #endregion
+                            }
+
+                            // Same consignment rule as for frames; the block after it applies the
+                            // type 5 display rule.
+                            if ((inventoryArrival.ARRIVAL_TYPE == 3 ||
+                                (inventoryArrival.ARRIVAL_TYPE == 2 &&
+                                SUNGLASS_BRANCH.DISPLAY.GetValueOrDefault() == false)) &&
+                                SUNGLASS_BRANCH.CONSIGNMENT.GetValueOrDefault() == false)
+                            {
+                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("CONSIGNMENT", SUNGLASS_BRANCH.CONSIGNMENT?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                SUNGLASS_BRANCH.CONSIGNMENT = true;
+                                branchHasUpdate = true;
+                            }
+
+                            if (inventoryArrival.ARRIVAL_TYPE == 5 && SUNGLASS_BRANCH.DISPLAY.GetValueOrDefault() == false)
+                            {
+                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("DISPLAY", SUNGLASS_BRANCH.DISPLAY?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                SUNGLASS_BRANCH.DISPLAY = true;
+                                branchHasUpdate = true;
+                            }
+
+                            if (branchHasUpdate)
+                            {
+                                SUNGLASS_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
+                                SUNGLASS_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                            }
+                            break;
+                    }
+
+                    // Validation already required this arrival type to exist, so First() finds a
+                    // match, and its NAME is used in the text.
+                    using (var src = new StaticReferenceIdController())
+                    {
+                        // Reads "1 unit arrived on …" or "3 units arrived on …" followed by the
+                        // invoice number. This entry is added even when no branch field changed.
+                        transaction.Changes.Add(new TransactionDescription 
+                        { 
+                            Description = $"{StockItem.Qty} unit{(StockItem.Qty.Equals(1) ? "" : "s")} arrived on {src.GetArrivalTypes((int)inventoryArrival.ARRIVAL_TYPE).First().NAME} {inventoryArrivalModel.INVOICE_NUMBER}",
+                            BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER,
+                            QOH = postQoh
+                        });
+                    }
+
+                    // Entries are handed to AddStockTransactionsAsync only after all lines are
+                    // processed, still inside the same database transaction.
+                    Transactions.Add(transaction);
+                }
+            }
+
+            // For arrival type 3 this block is skipped, so TOTAL stays at the 0 set in Transfer.
+            if (inventoryArrival.ARRIVAL_TYPE != 3)
+            {
+                // Freight and other-item GST is taken as the difference of the already rounded inc
+                // and ex amounts, so it agrees with the header figures.
+                inventoryArrival.TOTAL_GST += ((inventoryArrival.FREIGHT_INCGST.Value - inventoryArrival.FREIGHT_EXGST.Value) + (inventoryArrival.OTHERITEM_AMOUNTINC.Value - inventoryArrival.OTHERITEM_AMOUNTEX.Value));
+                inventoryArrival.SUB_TOTAL += inventoryArrival.OTHERITEM_AMOUNTEX.Value;
+                // Example: one line of 60.00 list value with a 6.00 discount, freight of 10.00
+                // taxed, a tax helper returning 10%, and no other items. SUB_TOTAL is 60.00 and
+                // TOTAL_GST is 5.40 + 1.00 = 6.40, so TOTAL = 60.00 − 6.00 + 10.00 + 6.40 = 70.40.
+                var total = inventoryArrival.SUB_TOTAL.Value - inventoryArrival.DISCOUNT.Value + inventoryArrival.FREIGHT_EXGST.Value + inventoryArrival.TOTAL_GST.Value;
+                inventoryArrival.TOTAL = total.FormatDecimal(2);
+            }
+        }
+
+        /// <summary>
+        /// Casts without a check, so any record that is not a STOCK_ARRIVAL throws
+        /// InvalidCastException.
+        /// </summary>
+        internal override long GetRecordId(object record)
+        {
+            return ((STOCK_ARRIVAL)record).ID;
+        }
+
+        /// <summary>
+        /// Turns a database column name and its old and new values into the label and text shown in
+        /// the change history. Money columns get a "$" prefix and two-decimal formatting when the
+        /// value is not blank. CONSIGNMENT only gets a label, and any other name, such as DISPLAY,
+        /// passes through unchanged.
+        /// </summary>
+        private Tuple<string, string, string> GetPropertyApplicationNames(string dbName, string orgValue, string curValue)
+        {
+            string lanlazoName = dbName;
+            string lanlazoOrgValue = orgValue;
+            string lanlazoCurValue = curValue;
+
+            switch (dbName)
+            {
+                case "COSTINC":
+                    lanlazoName = "Cost (Inc-Tax)";
+                    if (!string.IsNullOrWhiteSpace(orgValue)) lanlazoOrgValue = $"${orgValue.FormatDecimalString(2)}";
+                    if (!string.IsNullOrWhiteSpace(curValue)) lanlazoCurValue = $"${curValue.FormatDecimalString(2)}";
+                    break;
+                case "COSTEX":
+                    lanlazoName = "Cost (Ex-Tax)";
+                    if (!string.IsNullOrWhiteSpace(orgValue)) lanlazoOrgValue = $"${orgValue.FormatDecimalString(2)}";
+                    if (!string.IsNullOrWhiteSpace(curValue)) lanlazoCurValue = $"${curValue.FormatDecimalString(2)}";
+                    break;
+                case "LISTPRICEEX":
+                    lanlazoName = "List Price (Ex-Tax)";
+                    if (!string.IsNullOrWhiteSpace(orgValue)) lanlazoOrgValue = $"${orgValue.FormatDecimalString(2)}";
+                    if (!string.IsNullOrWhiteSpace(curValue)) lanlazoCurValue = $"${curValue.FormatDecimalString(2)}";
+                    break;
+                // The values here are the bool text passed by the caller, such as "True", and are
+                // not reformatted.
+                case "CONSIGNMENT":
+                    lanlazoName = "Consignment";
+                    break;
+            }
+
+            return new Tuple<string, string, string>(lanlazoName, lanlazoOrgValue, lanlazoCurValue);
+        }
+    }
+}
