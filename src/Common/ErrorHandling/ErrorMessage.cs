@@ -1,0 +1,8 @@
+namespace Common.ErrorHandling
+{
+    public class ErrorMessage
+    {
+        public string Code { get; set; }
+        public string Message { get; set; }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace SolneLia.Models
+{
+    public class BRANCH
+    {
+        public long ID { get; set; }
+        public string IDENTIFIER { get; set; }
+        public string NAME { get; set; }
+        public string ABN { get; set; }
+        public string ADDRESS { get; set; }
+        public string SUBURB { get; set; }
+        public string STATE { get; set; }
+        public string POSTCODE { get; set; }
+        public string PHONE { get; set; }
+        public string FAX { get; set; }
+        public string EMAIL { get; set; }
+        public string WEBSITE { get; set; }
+        public string BUSINESS_PROVIDER_NUMBER { get; set; }
+        public DateTime? DATE_ADDED { get; set; }
+        public DateTime? DATE_EDITED { get; set; }
+        public string USER_ADDED { get; set; }
+        public string USER_EDITED { get; set; }
+    }
+}

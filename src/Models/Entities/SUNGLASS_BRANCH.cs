@@ -1,0 +1,8 @@
+namespace SolneLia.Models
+{
+    public class SUNGLASS_BRANCH
+    {
+        public long ID { get; set; }
+        public string BRANCH_IDENTIFIER { get; set; }
+    }
+}

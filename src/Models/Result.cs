@@ -1,0 +1,7 @@
+namespace SolneLia.Models
+{
+    public class Result
+    {
+        public long ID { get; set; }
+    }
+}
