@@ -23,6 +23,9 @@ namespace SolneLia.Models
         public virtual DbSet<DBSETTING> DBSETTINGS { get; set; }
         public virtual DbSet<SYSTEMSETTING> SYSTEMSETTINGS { get; set; }
         public virtual DbSet<BRANCH> BRANCHes { get; set; }
+        public virtual DbSet<PATIENT> PATIENTs { get; set; }
+        public virtual DbSet<USER> USERS { get; set; }
+        public virtual DbSet<SUPPLIER> SUPPLIERs { get; set; }
 
         // Reference lists, business details and users (issue 3)
 
