@@ -26,6 +26,8 @@ namespace SolneLia.Models
         public virtual DbSet<PATIENT> PATIENTs { get; set; }
         public virtual DbSet<USER> USERS { get; set; }
         public virtual DbSet<SUPPLIER> SUPPLIERs { get; set; }
+        public virtual DbSet<CONTACTLENS> CONTACTLENSES { get; set; }
+        public virtual DbSet<CONTACTLENSES_BRANCH> CONTACTLENSES_BRANCH { get; set; }
 
         // Reference lists, business details and users (issue 3)
 
