@@ -1,8 +1,24 @@
+using System;
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace SolneLia.Models
 {
     public class SOLUTIONS_BRANCH
     {
         public long ID { get; set; }
         public string BRANCH_IDENTIFIER { get; set; }
+        public bool? CONSIGNMENT { get; set; }
+        public decimal? COSTEX { get; set; }
+        public decimal? COSTINC { get; set; }
+        public DateTime? DATE_EDITED { get; set; }
+        public bool? INVENTORY { get; set; }
+        public decimal? LISTPRICEEX { get; set; }
+        public long? QOH { get; set; }
+        public decimal? SELLINC { get; set; }
+        public string USER_EDITED { get; set; }
+        public long SOLUTIONSID { get; set; }
+
+        [ForeignKey(nameof(SOLUTIONSID))]
+        public virtual SOLUTION SOLUTION { get; set; }
     }
 }

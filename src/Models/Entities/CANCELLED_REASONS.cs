@@ -1,0 +1,9 @@
+using System;
+
+namespace SolneLia.Models
+{
+    public class CANCELLED_REASONS
+    {
+        public long ID { get; set; }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+
+namespace SolneLia.Models
+{
+    public class CONTACTLENS_TINT
+    {
+        public CONTACTLENS_TINT()
+        {
+            CONTACTLENS_TINT_BRANCH = new HashSet<CONTACTLENS_TINT_BRANCH>();
+        }
+
+        public long ID { get; set; }
+        public string ACCOUNT_DESCRIPTION { get; set; }
+        public string BARCODE { get; set; }
+        public string CATEGORY_IDENTIFIER { get; set; }
+        public string CIBA_CODE { get; set; }
+        public DateTime? DATE_ADDED { get; set; }
+        public DateTime? DATE_EDITED { get; set; }
+        public string DESCRIPTION { get; set; }
+        public bool? IS_GST { get; set; }
+        public string MULTI_HEALTH_FUND { get; set; }
+        public string NOTES { get; set; }
+        public bool? NPO_MEMBER_DISCOUNT { get; set; }
+        public string SINGLE_HEALTH_FUND { get; set; }
+        public int? STOCK_TYPE { get; set; }
+        public string SUPPLIER_IDENTIFIER { get; set; }
+        public string SUPPLIER_STOCK_CODE { get; set; }
+        public string USER_ADDED { get; set; }
+        public string USER_EDITED { get; set; }
+
+        public virtual ICollection<CONTACTLENS_TINT_BRANCH> CONTACTLENS_TINT_BRANCH { get; set; }
+    }
+}

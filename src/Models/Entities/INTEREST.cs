@@ -1,0 +1,10 @@
+using System;
+
+namespace SolneLia.Models
+{
+    public class INTEREST
+    {
+        public long ID { get; set; }
+        public string NAME { get; set; }
+    }
+}

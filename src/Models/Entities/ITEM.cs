@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace SolneLia.Models
+{
+    [Table("ITEMS")]
+    public class ITEM
+    {
+        public ITEM()
+        {
+            ITEMS_BRANCH = new HashSet<ITEMS_BRANCH>();
+        }
+
+        public long ID { get; set; }
+        public string BARCODE { get; set; }
+        public string CATALOG { get; set; }
+        public string CATEGORY_IDENTIFIER { get; set; }
+        public DateTime? DATE_ADDED { get; set; }
+        public DateTime? DATE_EDITED { get; set; }
+        public string DESCRIPTION { get; set; }
+        public string EYETALK_BOOKCODE { get; set; }
+        public string EYETALK_PERMID { get; set; }
+        public bool? HEALTH_FUND { get; set; }
+        public string INSTITUTION_IDENTIFIER { get; set; }
+        public bool? IS_GIFT_VOUCHER { get; set; }
+        public bool? IS_GST { get; set; }
+        public bool? IS_VTE { get; set; }
+        public string NOTES { get; set; }
+        public bool? NPO_MEMBER_DISCOUNT { get; set; }
+        public int? STOCK_TYPE { get; set; }
+        public string SUPPLIER_IDENTIFIER { get; set; }
+        public string SUPPLIER_STOCK_CODE { get; set; }
+        public string USER_ADDED { get; set; }
+        public string USER_EDITED { get; set; }
+        public string WEB_ADDRESS { get; set; }
+
+        public virtual ICollection<ITEMS_BRANCH> ITEMS_BRANCH { get; set; }
+    }
+}

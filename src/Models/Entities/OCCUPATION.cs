@@ -1,0 +1,10 @@
+using System;
+
+namespace SolneLia.Models
+{
+    public class OCCUPATION
+    {
+        public long ID { get; set; }
+        public string NAME { get; set; }
+    }
+}

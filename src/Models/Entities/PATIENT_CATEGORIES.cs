@@ -1,0 +1,11 @@
+using System;
+
+namespace SolneLia.Models
+{
+    public class PATIENT_CATEGORIES
+    {
+        public long ID { get; set; }
+        public string IDENTIFIER { get; set; }
+        public string NAME { get; set; }
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+
+namespace SolneLia.Models
+{
+    public class SPECTACLE_RX
+    {
+        public long ID { get; set; }
+        public string BRANCH_IDENTIFIER { get; set; }
+        public string COMMENT { get; set; }
+        public DateTime? DATE_ADDED { get; set; }
+        public DateTime? DATE_EDITED { get; set; }
+        public DateTime? EXPIRY_DATE { get; set; }
+        public string LEFT_ADD { get; set; }
+        public string LEFT_AXIS { get; set; }
+        public string LEFT_CYLINDER { get; set; }
+        public string LEFT_EYE { get; set; }
+        public bool? LEFT_EYE_ONLY { get; set; }
+        public string LEFT_HPRISM { get; set; }
+        public string LEFT_HPRISM_TYPE { get; set; }
+        public string LEFT_INTADD { get; set; }
+        public string LEFT_LENSCODE { get; set; }
+        public string LEFT_LENS_DESCRIPTION { get; set; }
+        public string LEFT_NEARPD { get; set; }
+        public string LEFT_PD { get; set; }
+        public string LEFT_SPHERE { get; set; }
+        public string LEFT_VPRISM { get; set; }
+        public string LEFT_VPRISM_TYPE { get; set; }
+        public long? PATIENTID { get; set; }
+        public string PRACTICE_COMMENT { get; set; }
+        public string RIGHT_ADD { get; set; }
+        public string RIGHT_AXIS { get; set; }
+        public string RIGHT_CYLINDER { get; set; }
+        public string RIGHT_EYE { get; set; }
+        public bool? RIGHT_EYE_ONLY { get; set; }
+        public string RIGHT_HPRISM { get; set; }
+        public string RIGHT_HPRISM_TYPE { get; set; }
+        public string RIGHT_INTADD { get; set; }
+        public string RIGHT_LENSCODE { get; set; }
+        public string RIGHT_LENS_DESCRIPTION { get; set; }
+        public string RIGHT_NEARPD { get; set; }
+        public string RIGHT_PD { get; set; }
+        public string RIGHT_SPHERE { get; set; }
+        public string RIGHT_VPRISM { get; set; }
+        public string RIGHT_VPRISM_TYPE { get; set; }
+        public DateTime? RXDATE { get; set; }
+        public string USER_ADDED { get; set; }
+        public string USER_EDITED { get; set; }
+        public string USER_IDENTIFIER { get; set; }
+    }
+}

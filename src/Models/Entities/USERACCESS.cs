@@ -1,0 +1,9 @@
+using System;
+
+namespace SolneLia.Models
+{
+    public class USERACCESS
+    {
+        public long ID { get; set; }
+    }
+}
