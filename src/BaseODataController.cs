@@ -89,8 +89,9 @@ namespace SolneLia.Controllers
         }
 
 
-        internal API_ACCESS_LIST AuthenticateUser(string resource, HttpMethodType httpMethod)
+        internal API_ACCESS_LIST AuthenticateUser(string resource, HttpMethodType? httpMethod = null)
         {
+            httpMethod = httpMethod ?? (HttpMethodType) Enum.Parse(typeof(HttpMethodType), Request.Method.Method, true);
             if (User == null)
                 throw ODataErrorException(HttpStatusCode.Unauthorized, ErrorGenerator.MissingCredentials().Code,
                     ErrorGenerator.MissingCredentials().Message);
@@ -206,8 +207,9 @@ namespace SolneLia.Controllers
             return value - value / (Decimal.One + TaxRate.Value);
         }
 
-        internal IHttpActionResult GetActionResult(long id, HttpMethodType method)
+        internal IHttpActionResult GetActionResult(long id, HttpMethodType? method = null)
         {
+            method = method ?? (HttpMethodType) Enum.Parse(typeof(HttpMethodType), Request.Method.Method, true);
             if (error != null)
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
@@ -240,9 +242,9 @@ namespace SolneLia.Controllers
             return GetActionResult(GetRecordId(record), method);
         }
 
-        internal async Task CheckRecordIsLockedAsync(string entity, long key)
+        internal async Task CheckRecordIsLockedAsync(string recordType, long recordIdentifier)
         {
-            await CheckRecordIsLockedAsync(entity, key, null).ConfigureAwait(false);
+            await CheckRecordIsLockedAsync(recordType, recordIdentifier, null).ConfigureAwait(false);
         }
         internal async Task CheckRecordIsLockedAsync(string entity, long key, string resourceName)
         {
@@ -275,12 +277,12 @@ namespace SolneLia.Controllers
             return false;
         }
 
-        internal bool ValueIsMissing(string field, string value, IEnumerable<string> changedPropertyNames)
+        internal bool ValueIsMissing(string field, string value, IEnumerable<string> changedPropertyNames = null)
         {
             return ValueIsMissing(field, value, null, changedPropertyNames);
         }
 
-        internal bool ValueIsMissing(string field, long? value, string item, IEnumerable<string> changedPropertyNames)
+        internal bool ValueIsMissing(string field, long? value, string item, IEnumerable<string> changedPropertyNames = null)
         {
             return ValueIsMissing(field, value == null ? null : value.ToString(), item, changedPropertyNames);
         }
@@ -295,7 +297,7 @@ namespace SolneLia.Controllers
             return ValueIsMissing(field, value, null, null);
         }
 
-        internal bool ValueIsNotFound(string field, object value, bool exists, string expand, IEnumerable<string> changedPropertyNames)
+        internal bool ValueIsNotFound(string field, object value, bool exists, string expand, IEnumerable<string> changedPropertyNames = null)
         {
             if (ErrorGenerator.ValueIsNotFound(field, value, exists, expand, changedPropertyNames, out ErrorMessage e))
             {
@@ -312,12 +314,12 @@ namespace SolneLia.Controllers
         {
             return ValueIsNotFound(field, null, exists, changedPropertyNames);
         }
-        internal bool ValueIsNotFound(string field, object value, bool exists, IEnumerable<string> changedPropertyNames)
+        internal bool ValueIsNotFound(string field, object value, bool exists, IEnumerable<string> changedPropertyNames = null)
         {
             return ValueIsNotFound(field, value, exists, null, changedPropertyNames);
         }
 
-        internal bool ValueIsNotAllowed(string field, object value, bool condition, IEnumerable<string> changedPropertyNames)
+        internal bool ValueIsNotAllowed(string field, object value, bool condition, IEnumerable<string> changedPropertyNames = null)
         {
             if ((changedPropertyNames == null || changedPropertyNames.Contains(field)) && !condition)
             {
@@ -335,17 +337,17 @@ namespace SolneLia.Controllers
             return ValueIsNotAllowed(field, null, condition, null);
         }
 
-        internal bool ValueIsTooLong(string field, string value, int length, IEnumerable<string> changedPropertyNames)
+        internal bool ValueIsTooLong(string field, string value, int maximumLength, IEnumerable<string> changedPropertyNames)
         {
-            if ((changedPropertyNames == null || changedPropertyNames.Contains(field)) && value != null && value.Length > length)
+            if ((changedPropertyNames == null || changedPropertyNames.Contains(field)) && value != null && value.Length > maximumLength)
             {
-                error = ErrorGeneratorLocal.GetErrorFromBase(ErrorGenerator.ValueIsTooLong(field, length));
+                error = ErrorGeneratorLocal.GetErrorFromBase(ErrorGenerator.ValueIsTooLong(field, maximumLength));
                 return true;
             }
             return false;
         }
 
-        internal bool ValueExists(string field, bool exists, IEnumerable<string> changedPropertyNames)
+        internal bool ValueExists(string field, bool exists, IEnumerable<string> changedPropertyNames = null)
         {
             return ValueExists(field, null, exists, changedPropertyNames);
         }
