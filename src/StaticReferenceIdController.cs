@@ -12,6 +12,18 @@ namespace SolneLia.Controllers
     public class StaticReferenceIdController : ODataController
     {
         // Reference lists, business details and users (issue 3)
+        public IQueryable<StaticReferenceUserType> GetUserTypes(int? id = null)
+        {
+            if (id == null)
+                return Enumerable.Empty<StaticReferenceUserType>().AsQueryable();
+            return new List<StaticReferenceUserType>
+            {
+                new StaticReferenceUserType { ID = 1, NAME = "Optometrist" },
+                new StaticReferenceUserType { ID = 2, NAME = "Dispenser" },
+                new StaticReferenceUserType { ID = 3, NAME = "Manager" },
+                new StaticReferenceUserType { ID = 4, NAME = "Stock" }
+            }.Where(t => t.ID == id).AsQueryable();
+        }
 
         // Patients (issue 5)
 

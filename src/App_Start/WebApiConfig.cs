@@ -33,6 +33,19 @@ namespace SolneLia
             builder.ComplexType<Result>();
 
             // Reference lists, business details and users (issue 3)
+            builder.EntitySet<BusinessDetailsModel>("BusinessDetails");
+            builder.EntitySet<DispensersModel>("Dispensers");
+            builder.EntitySet<FrameConstructionsModel>("FrameConstructions");
+            builder.EntitySet<FrameMaterialsModel>("FrameMaterials");
+            builder.EntitySet<HealthFundsModel>("HealthFunds");
+            builder.EntitySet<OrderCancelledReasonsModel>("OrderCancelledReasons");
+            builder.EntitySet<RecallTypesModel>("RecallTypes");
+            builder.EntitySet<SourcesModel>("Sources");
+            builder.EntitySet<SpectacleLensAddonsDescriptionsModel>("SpectacleLensAddonsDescriptions");
+            builder.EntitySet<VoucherTypesModel>("VoucherTypes");
+            builder.EntitySet<PatientCategoriesModel>("PatientCategories");
+            builder.EntitySet<UsersModel>("Users");
+            builder.EntitySet<UserModel>("User");
 
             // Suppliers, supplier reps, frame brands and contact lens brands (issue 4)
 

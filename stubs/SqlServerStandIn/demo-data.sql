@@ -71,6 +71,26 @@ VALUES (1, 'MAIN', 'Main Street Optometry', '1 Main Street', 'Springfield', 'NSW
        (2, 'EAST', 'Eastside Optometry', '22 East Road', 'Eastwood', 'NSW', '2122', '02 9000 0002', 'east@example.com', '2024-01-01 09:00:00', 'ADMIN');
 
 -- Reference lists, business details and users (issue 3)
+UPDATE SYSTEMSETTING SET BUSINESS_NAME = 'Springfield Eyecare', ADDRESS = '1 Main Street', SUBURB = 'Springfield',
+    STATE = 'NSW', POSTCODE = '2000', PHONE = '02 9000 0001', EMAIL = 'info@example.com', SOFTWARETYPE = 1 WHERE ID = 1;
+INSERT INTO FRAMECONSTRUCTION (ID, IDENTIFIER, NAME) VALUES (300, 'FULL', 'Full rim'), (301, 'RIMLESS', 'Rimless');
+INSERT INTO FRAMEMATERIAL (ID, IDENTIFIER, NAME) VALUES (300, 'METAL', 'Metal'), (301, 'ACETATE', 'Acetate');
+INSERT INTO HEALTH_FUNDS (ID, IDENTIFIER, NAME, PHONE1, STATE, REBATE)
+VALUES (300, 'HCF', 'Hospitals Contribution Fund', '13 13 34', 'NSW', 1), (301, 'NIB', 'nib Health Funds', '13 14 63', 'NSW', 1);
+INSERT INTO CANCELLED_REASONS (ID, REASON) VALUES (300, 'Patient changed mind'), (301, 'Wrong prescription');
+INSERT INTO RECALL (ID, IDENTIFIER, DESCRIPTION, NO_MONTHS) VALUES (300, 'ROUTINE', 'Routine eye test', 24), (301, 'CL', 'Contact lens check', 12);
+INSERT INTO SOURCE (ID, NAME) VALUES (300, 'Walk in'), (301, 'Referral');
+INSERT INTO SPECLENS_ADDON_LOOKUP (ID, SINGLE, MULTI, DESCRIPTION) VALUES (300, '520', '540', 'Tint'), (301, '522', '542', 'Anti-reflection coating');
+INSERT INTO VOUCHER_TYPES (ID, VOUCHER_TYPE, AMOUNT, EXPIRY_DATE) VALUES (300, 'Gift voucher $50', 50, '2030-12-31 00:00:00');
+INSERT INTO PATIENT_CATEGORIES (ID, IDENTIFIER, NAME) VALUES (300, 'VIP', 'Valued patient'), (301, 'STAFF', 'Staff member');
+INSERT INTO USER_ACCESS_TEMPLATES (ID, USER_TYPE, SCREENCODE, ACCESS)
+VALUES (300, 1, 'PATIENTS', 2), (301, 1, 'EXAMS', 2), (302, 1, 'STOCK', 1),
+       (303, 2, 'PATIENTS', 2), (304, 2, 'EXAMS', 0), (305, 2, 'STOCK', 2),
+       (306, 3, 'PATIENTS', 2), (307, 3, 'EXAMS', 1), (308, 3, 'STOCK', 2),
+       (309, 4, 'PATIENTS', 0), (310, 4, 'EXAMS', 0), (311, 4, 'STOCK', 2);
+INSERT INTO USERS (ID, IDENTIFIER, USERNAME, GIVEN_NAME, SURNAME, FULL_NAME, USER_TYPE, BRANCH_IDENTIFIER, INACTIVE, IS_ADMINISTRATOR, DATE_ADDED, USER_ADDED)
+VALUES (300, 'OPT1', 'OPTOM', 'Olivia', 'Optom', 'Olivia Optom', 1, 'MAIN', 0, 0, '2024-01-01 09:00:00', 'ADMIN'),
+       (301, 'DSP1', 'DISPENSER', 'Dan', 'Dispenser', 'Dan Dispenser', 2, 'MAIN', 0, 0, '2024-01-01 09:00:00', 'ADMIN');
 
 -- Suppliers, supplier reps, frame brands and contact lens brands (issue 4)
 

@@ -5,5 +5,7 @@ namespace SolneLia.Models
     public class FRAMECONSTRUCTION
     {
         public long ID { get; set; }
+        public string IDENTIFIER { get; set; }
+        public string NAME { get; set; }
     }
 }

@@ -5,5 +5,7 @@ namespace SolneLia.Models
     public class FRAMEMATERIAL
     {
         public long ID { get; set; }
+        public string IDENTIFIER { get; set; }
+        public string NAME { get; set; }
     }
 }

@@ -7,5 +7,6 @@ namespace SolneLia.Models
         public long ID { get; set; }
         public string IDENTIFIER { get; set; }
         public string DESCRIPTION { get; set; }
+        public int? NO_MONTHS { get; set; }
     }
 }

@@ -7,5 +7,6 @@ namespace SolneLia.Models
         public long ID { get; set; }
         public string MULTI { get; set; }
         public string SINGLE { get; set; }
+        public string DESCRIPTION { get; set; }
     }
 }

@@ -57,5 +57,6 @@ namespace SolneLia.Models
         public bool? USER_INCLUDE_ZERO_LEVEL_ITEMS { get; set; }
         public bool? USER_SUPPRESS_INACTIVE_STOCK { get; set; }
         public long USER_TYPE { get; set; }
+        public string BRANCH_IDENTIFIER { get; set; }
     }
 }

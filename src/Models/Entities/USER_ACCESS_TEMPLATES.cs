@@ -5,5 +5,8 @@ namespace SolneLia.Models
     public class USER_ACCESS_TEMPLATES
     {
         public long ID { get; set; }
+        public long USER_TYPE { get; set; }
+        public string SCREENCODE { get; set; }
+        public int? ACCESS { get; set; }
     }
 }

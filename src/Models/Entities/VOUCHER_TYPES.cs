@@ -5,5 +5,8 @@ namespace SolneLia.Models
     public class VOUCHER_TYPES
     {
         public long ID { get; set; }
+        public string VOUCHER_TYPE { get; set; }
+        public decimal? AMOUNT { get; set; }
+        public DateTime? EXPIRY_DATE { get; set; }
     }
 }

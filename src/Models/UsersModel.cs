@@ -1,0 +1,24 @@
+using System;
+
+namespace SolneLia.Models
+{
+    public class UsersModel
+    {
+        public long ID { get; set; }
+        public string IDENTIFIER { get; set; }
+        public DateTime? DATE_ADDED { get; set; }
+        public DateTime? DATE_EDITED { get; set; }
+        public string EMAIL_ADDRESS { get; set; }
+        public string EXTERNAL_USER_ID { get; set; }
+        public string GIVEN_NAME { get; set; }
+        public bool INACTIVE { get; set; }
+        public bool? IS_ADMINISTRATOR { get; set; }
+        public bool IS_ROAMING_USER { get; set; }
+        public string SURNAME { get; set; }
+        public bool USE_APPBOOK { get; set; }
+        public string USERNAME { get; set; }
+        public string USER_ADDED { get; set; }
+        public string USER_EDITED { get; set; }
+        public int USER_TYPE { get; set; }
+    }
+}
