@@ -35,6 +35,18 @@ namespace SolneLia
             // Reference lists, business details and users (issue 3)
 
             // Suppliers, supplier reps, frame brands and contact lens brands (issue 4)
+            var suppliers = builder.EntitySet<SuppliersModel>("Suppliers");
+            builder.EntitySet<SupplierModel>("Supplier");
+            var supplierReps = builder.EntitySet<SupplierRepsModel>("SupplierReps");
+            builder.EntitySet<SupplierRepModel>("SupplierRep");
+            var frameBrands = builder.EntitySet<FrameBrandsModel>("FrameBrands");
+            builder.EntitySet<FrameBrandModel>("FrameBrand");
+            var contactLensBrands = builder.EntitySet<ContactLensBrandsModel>("ContactLensBrands");
+            suppliers.HasManyBinding(s => s.SupplierReps, supplierReps);
+            suppliers.HasManyBinding(s => s.FrameBrands, frameBrands);
+            suppliers.HasManyBinding(s => s.ContactLensBrands, contactLensBrands);
+            supplierReps.HasOptionalBinding(r => r.Supplier, suppliers);
+            frameBrands.HasOptionalBinding(b => b.Supplier, suppliers);
 
             // Patients (issue 5)
 

@@ -73,6 +73,19 @@ VALUES (1, 'MAIN', 'Main Street Optometry', '1 Main Street', 'Springfield', 'NSW
 -- Reference lists, business details and users (issue 3)
 
 -- Suppliers, supplier reps, frame brands and contact lens brands (issue 4)
+INSERT INTO SUPPLIER (ID, IDENTIFIER, NAME, ADDRESS, SUBURB, STATE, POSTCODE, TELEPHONE1, ORDER_EMAIL, DATE_ADDED, USER_ADDED)
+VALUES (400, 'OPTIX', 'Optix Lens Supplies', '5 Lens Lane', 'ALEXANDRIA', 'NSW', '2015', '02 9100 0400', 'orders@optix.example.com', '2024-01-01 09:00:00', 'ADMIN'),
+       (401, 'FRAMECO', 'Frame Company', '9 Rim Road', 'RICHMOND', 'VIC', '3121', '03 9100 0401', 'orders@frameco.example.com', '2024-01-01 09:00:00', 'ADMIN'),
+       (402, '', 'Unnamed supplier (hidden)', NULL, NULL, NULL, NULL, NULL, NULL, '2024-01-01 09:00:00', 'ADMIN');
+INSERT INTO SUPPLIER_REP (ID, SUPPLIER_ID, FIRST_NAME, SURNAME, PHONE, EMAIL, RATING, DATE_ADDED, USER_ADDED)
+VALUES (400, 400, 'Olivia', 'Lens', '0400 000 400', 'olivia@optix.example.com', 8, '2024-01-01 09:00:00', 'ADMIN'),
+       (401, 401, 'Frank', 'Rim', '0400 000 401', 'frank@frameco.example.com', 6, '2024-01-01 09:00:00', 'ADMIN');
+INSERT INTO FRAMEBRANDS (ID, IDENTIFIER, SUPPLIER_IDENTIFIER, DOWNLOAD, CATALOGUE, DATE_ADDED, USER_ADDED)
+VALUES (400, 'RIMLINE', 'FRAMECO', 1, 0, '2024-01-01 09:00:00', 'ADMIN'),
+       (401, 'CLASSIC', 'FRAMECO', 0, 0, '2024-01-01 09:00:00', 'ADMIN');
+INSERT INTO CONTACTLENSES (ID, BARCODE, DESCRIPTION, IS_GST, SUPPLIER_IDENTIFIER, SUPPLIER_STOCK_CODE)
+VALUES (400, 'CL400', 'Optix Daily 30 pack', 1, 'OPTIX', 'OX-D30'),
+       (401, 'CL401', 'Optix Monthly 6 pack', 1, 'OPTIX', 'OX-M6');
 
 -- Patients (issue 5)
 

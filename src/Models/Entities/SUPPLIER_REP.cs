@@ -10,7 +10,7 @@ namespace SolneLia.Models
         public string EMAIL { get; set; }
         public string FIRST_NAME { get; set; }
         public string PHONE { get; set; }
-        public double? RATING { get; set; }
+        public long? RATING { get; set; }
         public long? SUPPLIER_ID { get; set; }
         public string SURNAME { get; set; }
         public string USER_ADDED { get; set; }
