@@ -186,12 +186,10 @@ namespace SolneLia.Controllers
                         rebatePayment.RECEIPT_ID = receipt.ID;
                         rebatePayment.INSPAYCODE = institutionPayment.ID;
                         rebatePayment.PAYMENT_DATE = model.DATE_OF_PAYMENT ?? DateTime.Today;
-                        // Subtraction binds tighter than ??, so this reads (REBATE - REBATE_PAID)
-                        // ?? 0. If either value is null the difference is null and the recorded
-                        // amount is 0. This must run before REBATE_PAID is overwritten below,
-                        // because it records the outstanding part of the rebate, not the whole
-                        // rebate.
-                        rebatePayment.PAID_AMOUNT = item.REBATE - item.REBATE_PAID ?? 0;
+                        // A null rebate or null paid amount counts as 0, as in the totals above.
+                        // This must run before REBATE_PAID is overwritten below, because it
+                        // records the outstanding part of the rebate, not the whole rebate.
+                        rebatePayment.PAID_AMOUNT = (item.REBATE ?? 0) - (item.REBATE_PAID ?? 0);
 
                         item.DATE_EDITED = GetLanlazoAddEditDate();
                         item.USER_EDITED = Username;

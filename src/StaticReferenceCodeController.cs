@@ -18,6 +18,23 @@ namespace SolneLia.Controllers
         // Appointments, examinations, optometrists and recalls (issue 6)
 
         // Patient invoices and receipts (issue 7)
+        private static readonly StaticReferencePaymentType[] PaymentTypes =
+        {
+            new StaticReferencePaymentType { CODE = "CASH", NAME = "Cash", IS_INSTITUTION_PAYMENT = false },
+            new StaticReferencePaymentType { CODE = "CHEQUE", NAME = "Cheque", IS_INSTITUTION_PAYMENT = false },
+            new StaticReferencePaymentType { CODE = "EFTPOS", NAME = "EFTPOS", IS_INSTITUTION_PAYMENT = false },
+            new StaticReferencePaymentType { CODE = "CREDIT", NAME = "Credit Card", IS_INSTITUTION_PAYMENT = false },
+            new StaticReferencePaymentType { CODE = "DEPOSIT", NAME = "Direct Deposit", IS_INSTITUTION_PAYMENT = true },
+            new StaticReferencePaymentType { CODE = "HEALTHFUND", NAME = "Health Fund", IS_INSTITUTION_PAYMENT = true },
+            new StaticReferencePaymentType { CODE = "MEDICARE", NAME = "Medicare", IS_INSTITUTION_PAYMENT = true },
+            new StaticReferencePaymentType { CODE = "DVA", NAME = "DVA", IS_INSTITUTION_PAYMENT = true }
+        };
+
+        /// <summary>The payment type with the given code (none for a null code).</summary>
+        public IEnumerable<StaticReferencePaymentType> GetPaymentTypes(string code)
+        {
+            return PaymentTypes.Where(p => code != null && p.CODE == code);
+        }
 
         // Stock items and the barcode queue (issue 8)
 

@@ -41,6 +41,12 @@ namespace SolneLia
             // Appointments, examinations, optometrists and recalls (issue 6)
 
             // Patient invoices and receipts (issue 7)
+            builder.EntitySet<PatientInvoiceModel>("PatientInvoice");
+            builder.EntitySet<PatientInvoicesModel>("PatientInvoices");
+            builder.EntitySet<PatientReceiptsModel>("PatientReceipts");
+            builder.EntitySet<InstitutionReceiptModel>("InstitutionReceipt");
+            builder.ComplexType<InvoiceRebatePaymentsModel>();
+            builder.EntitySet<InstitutionReceiptsModel>("InstitutionReceipts");
 
             // Stock items and the barcode queue (issue 8)
 

@@ -13,6 +13,12 @@ namespace Common.Utils
             return DateTime.ParseExact(date.ToString(format, CultureInfo.InvariantCulture), format, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>The value rounded to the given number of decimals.</summary>
+        public static decimal FormatDecimal(this decimal value, int decimals = 2)
+        {
+            return Math.Round(value, decimals);
+        }
+
         public static string RemoveSpaces(this string value)
         {
             return value?.Replace(" ", "");

@@ -22,7 +22,7 @@ namespace SolneLia.Models
         public decimal? PAID { get; set; }
         public long? PATIENT_ID { get; set; }
         public decimal? PAYABLE { get; set; }
-        public decimal? PREPAYMENT { get; set; }
+        public bool? PREPAYMENT { get; set; }
         public decimal? PREPAYMENT_USED { get; set; }
         public DateTime? RECEIPT_DATE { get; set; }
         public decimal? ROUNDING { get; set; }
@@ -56,9 +56,11 @@ namespace SolneLia.Models
         public decimal? TOT_SUN { get; set; }
         public decimal? TOT_SUN_EXGST { get; set; }
         public decimal? TOT_SUN_INCGST { get; set; }
-        public string TYPE { get; set; }
+        public int? TYPE { get; set; }
         public string USER_ADDED { get; set; }
         public string USER_IDENTIFIER { get; set; }
         public bool? WAS_CASHSALE { get; set; }
+        public DateTime? DATE_EDITED { get; set; }
+        public string USER_EDITED { get; set; }
     }
 }

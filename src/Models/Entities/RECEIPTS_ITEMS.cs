@@ -24,7 +24,7 @@ namespace SolneLia.Models
         public decimal? GST_CONS { get; set; }
         public decimal? GST_DISP { get; set; }
         public string PAYMENT_DESCRIPTION { get; set; }
-        public int? PAYMENT_TYPE { get; set; }
+        public string PAYMENT_TYPE { get; set; }
         public long? RECEIPT_ID { get; set; }
         public decimal? ROUNDING { get; set; }
         public bool? TYRO_PROCESSED { get; set; }
