@@ -12,7 +12,7 @@ using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
-    public class PatientsController : BaseODataController
+    public partial class PatientsController : BaseODataController
     {
         private bool ShowAllProperties { get; set; }
 

@@ -14,6 +14,49 @@ namespace SolneLia.Controllers
         // Reference lists, business details and users (issue 3)
 
         // Patients (issue 5)
+        private static readonly StaticReferenceGender[] PersonGenders =
+        {
+            new StaticReferenceGender { CODE = "M", NAME = "Male" },
+            new StaticReferenceGender { CODE = "F", NAME = "Female" },
+            new StaticReferenceGender { CODE = "O", NAME = "Other" }
+        };
+
+        // The contact methods and what each may be chosen for (PATIENT's PREF_* columns).
+        private static readonly StaticReferenceContactMethod[] ContactMethods =
+        {
+            ContactMethod("SMS", true, true, true, true, true, false),
+            ContactMethod("Email", true, true, true, true, true, false),
+            ContactMethod("Letter", true, true, true, true, true, false),
+            ContactMethod("Home Phone", true, true, true, true, true, true),
+            ContactMethod("Office Phone", true, true, true, true, true, true),
+            ContactMethod("Mobile Phone", true, true, true, true, true, true),
+            ContactMethod("Exclude", true, true, true, true, true, false)
+        };
+
+        private static StaticReferenceContactMethod ContactMethod(string code, bool appointments, bool marketing, bool orderCollection, bool initialRecall, bool subsequentRecall, bool telephone)
+        {
+            return new StaticReferenceContactMethod
+            {
+                CODE = code,
+                NAME = code,
+                IS_APPOINTMENTS = appointments,
+                IS_MARKETING = marketing,
+                IS_ORDERCOLL = orderCollection,
+                IS_RECALLINT = initialRecall,
+                IS_RECALLSUB = subsequentRecall,
+                IS_TELEPHONE = telephone
+            };
+        }
+
+        public IEnumerable<StaticReferenceGender> GetPersonGender(string code)
+        {
+            return PersonGenders.Where(g => g.CODE == code);
+        }
+
+        public IEnumerable<StaticReferenceContactMethod> GetContactMethods(string code)
+        {
+            return ContactMethods.Where(m => m.CODE == code);
+        }
 
         // Appointments, examinations, optometrists and recalls (issue 6)
 

@@ -37,6 +37,17 @@ namespace SolneLia
             // Suppliers, supplier reps, frame brands and contact lens brands (issue 4)
 
             // Patients (issue 5)
+            builder.EntitySet<PatientModel>("Patient");
+            builder.EntitySet<PatientsModel>("Patients");
+            var sensitiveSearch = builder.EntityType<PatientsModel>().Collection.Action("SensitiveSearch");
+            sensitiveSearch.Parameter<SensitiveSearchModel>("Search");
+            sensitiveSearch.ReturnsCollectionFromEntitySet<PatientsModel>("Patients");
+            builder.EntitySet<PatientCategoryLinkModel>("PatientCategoryLink");
+            builder.EntitySet<PatientCategoryLinksModel>("PatientCategoryLinks");
+            builder.EntitySet<PatientInterestModel>("PatientInterest");
+            builder.EntitySet<PatientInterestsModel>("PatientInterests");
+            builder.EntitySet<PatientNoteModel>("PatientNote");
+            builder.EntitySet<PatientNotesModel>("PatientNotes");
 
             // Appointments, examinations, optometrists and recalls (issue 6)
 

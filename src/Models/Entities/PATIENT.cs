@@ -29,14 +29,14 @@ namespace SolneLia.Models
         public string GENERAL_NOTES { get; set; }
         public string GIVEN { get; set; }
         public string HEALTHFUND_IDENTIFIER { get; set; }
-        public string HEALTHFUND_REFNO { get; set; }
+        public double? HEALTHFUND_REFNO { get; set; }
         public string HEARAID_GUID { get; set; }
         public string HOME_PHONE { get; set; }
         public bool? INACTIVE { get; set; }
-        public string MAIN_CONTACT { get; set; }
-        public DateTime? MEDICARE_EXPIRY { get; set; }
+        public bool? MAIN_CONTACT { get; set; }
+        public string MEDICARE_EXPIRY { get; set; }
         public string MEDICARE_NUMBER { get; set; }
-        public string MEDICARE_REFNO { get; set; }
+        public double? MEDICARE_REFNO { get; set; }
         public string MEMBER_NUMBER { get; set; }
         public string MIDDLE { get; set; }
         public string MOBILE_PHONE { get; set; }

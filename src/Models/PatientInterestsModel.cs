@@ -1,0 +1,15 @@
+using System;
+
+namespace SolneLia.Models
+{
+    public class PatientInterestsModel
+    {
+        public long ID { get; set; }
+        public long? PATIENT_ID { get; set; }
+        public string INTEREST_NAME { get; set; }
+        public DateTime? DATE_ADDED { get; set; }
+        public DateTime? DATE_EDITED { get; set; }
+        public string USER_ADDED { get; set; }
+        public string USER_EDITED { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace SolneLia.Models
+{
+    public class SensitiveSearchModel
+    {
+        public List<AndPredicate> And { get; set; }
+        public List<OrPredicate> Or { get; set; }
+    }
+}
