@@ -62,6 +62,17 @@ namespace SolneLia
             frameBrands.HasOptionalBinding(b => b.Supplier, suppliers);
 
             // Patients (issue 5)
+            builder.EntitySet<PatientModel>("Patient");
+            builder.EntitySet<PatientsModel>("Patients");
+            var sensitiveSearch = builder.EntityType<PatientsModel>().Collection.Action("SensitiveSearch");
+            sensitiveSearch.Parameter<SensitiveSearchModel>("Search");
+            sensitiveSearch.ReturnsCollectionFromEntitySet<PatientsModel>("Patients");
+            builder.EntitySet<PatientCategoryLinkModel>("PatientCategoryLink");
+            builder.EntitySet<PatientCategoryLinksModel>("PatientCategoryLinks");
+            builder.EntitySet<PatientInterestModel>("PatientInterest");
+            builder.EntitySet<PatientInterestsModel>("PatientInterests");
+            builder.EntitySet<PatientNoteModel>("PatientNote");
+            builder.EntitySet<PatientNotesModel>("PatientNotes");
 
             // Appointments, examinations, optometrists and recalls (issue 6)
 
