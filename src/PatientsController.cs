@@ -425,7 +425,7 @@ namespace SolneLia.Controllers
                     {
                         // Rows with a null column never match, because HasValue is checked before
                         // Value is read.
-                        andFilter = andFilter.And(p => p.MEDICARE_REFNO.HasValue && p.MEDICARE_REFNO.Value.Equals(predicate.EqualsVal));
+                        andFilter = andFilter.And(p => p.MEDICARE_REFNO.HasValue && p.MEDICARE_REFNO.Value.Equals(predicate.EqualsVal.Value));
                     }
                     else if (predicate.InVals != null)
                     {
@@ -435,7 +435,7 @@ namespace SolneLia.Controllers
                 case "HEALTHFUND_REFNO":
                     if (predicate.EqualsVal.HasValue)
                     {
-                        andFilter = andFilter.And(p => p.HEALTHFUND_REFNO.HasValue && p.HEALTHFUND_REFNO.Value.Equals(predicate.EqualsVal));
+                        andFilter = andFilter.And(p => p.HEALTHFUND_REFNO.HasValue && p.HEALTHFUND_REFNO.Value.Equals(predicate.EqualsVal.Value));
                     }
                     else if (predicate.InVals != null)
                     {
@@ -698,7 +698,7 @@ namespace SolneLia.Controllers
                 case "MEDICARE_REFNO":
                     if (predicate.EqualsVal.HasValue)
                     {
-                        orFilter = orFilter.Or(p => p.MEDICARE_REFNO.HasValue && p.MEDICARE_REFNO.Value.Equals(predicate.EqualsVal));
+                        orFilter = orFilter.Or(p => p.MEDICARE_REFNO.HasValue && p.MEDICARE_REFNO.Value.Equals(predicate.EqualsVal.Value));
                     }
                     else if (predicate.InVals != null)
                     {
@@ -708,7 +708,7 @@ namespace SolneLia.Controllers
                 case "HEALTHFUND_REFNO":
                     if (predicate.EqualsVal.HasValue)
                     {
-                        orFilter = orFilter.Or(p => p.HEALTHFUND_REFNO.HasValue && p.HEALTHFUND_REFNO.Value.Equals(predicate.EqualsVal));
+                        orFilter = orFilter.Or(p => p.HEALTHFUND_REFNO.HasValue && p.HEALTHFUND_REFNO.Value.Equals(predicate.EqualsVal.Value));
                     }
                     else if (predicate.InVals != null)
                     {

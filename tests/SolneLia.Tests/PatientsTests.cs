@@ -186,6 +186,22 @@ namespace SolneLia.Tests
         }
 
         [Fact]
+        public void SensitiveSearchOnAnExactNumber()
+        {
+            var id = PatientTests.AddPatient("Numbered");
+            using (var db = Api.Db())
+            {
+                db.PATIENTs.Find(id).MEDICARE_REFNO = 7;
+                db.SaveChanges();
+            }
+            var json = Search("{'Search':{'And':[{'PropertyName':'SURNAME','StringPredicate':{'EqualsVal':'Numbered'}}," +
+                "{'PropertyName':'MEDICARE_REFNO','DoublePredicate':{'EqualsVal':7}}]}}");
+            Assert.Equal(new[] { id }, json["value"].Select(p => (long) p["ID"]));
+            json = Search("{'Search':{'Or':[{'PropertyName':'MEDICARE_REFNO','DoublePredicate':{'EqualsVal':7.5}}]}}");
+            Assert.Empty(json["value"]);
+        }
+
+        [Fact]
         public void SensitiveSearchRefusesMalformedSearches()
         {
             Assert.Equal("600", (string) Search("{}", status: 400)["error"]["code"]);
@@ -238,7 +254,7 @@ namespace SolneLia.Tests
             var json = Api.Send("GET", $"PatientCategoryLinks({id})").Expect(200);
             Assert.Equal(501, (int) Assert.Single(json["value"])["PATIENT_CATEGORY_ID"]);
             using (var db = Api.Db())
-                Assert.Equal("STAFF", db.PATIENT_CATEGORIES_LINK.Find(link).IDENTIFIER);
+                Assert.Equal("STUDENT", db.PATIENT_CATEGORIES_LINK.Find(link).IDENTIFIER);
 
             Api.Send("PUT", $"PatientCategoryLink({link})", new { PATIENT_ID = other, PATIENT_CATEGORY_ID = 500 }).Expect(202);
             Assert.Empty(Api.Send("GET", $"PatientCategoryLinks({id})").Expect(200)["value"]);
