@@ -1,0 +1,19 @@
+namespace Common.Enums
+{
+    /// <summary>USERS.USER_TYPE values (SpectacleLensRxController reads them under Common.Enums).</summary>
+    public enum UserTypeId
+    {
+        Optometrist = 1,
+        Dispenser = 2
+    }
+}
+
+namespace SolneLia.Models
+{
+    /// <summary>USERS.USER_TYPE values (ExaminationController and ContactLensOrderController import SolneLia.Models, not Common.Enums).</summary>
+    public enum UserType
+    {
+        Optometrist = 1,
+        Dispenser = 2
+    }
+}
