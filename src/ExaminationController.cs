@@ -1,6 +1,7 @@
 using System;
 using System.Data.Entity;
 using System.Web.Http;
+using Microsoft.OData.Edm;
 using System.Net;
 using SolneLia.Models;
 using Common.ErrorHandling;

@@ -6,7 +6,7 @@ using SolneLia.Models;
 
 namespace SolneLia.Controllers
 {
-    public class PatientRecallsController : BaseODataController
+    public partial class PatientRecallsController : BaseODataController
     {
         public SingleResult<PatientRecallsModel> Get([FromODataUri]long key)
         {

@@ -11,11 +11,11 @@ namespace SolneLia.Models
         public string BRANCH_IDENTIFIER { get; set; }
         public DateTime? DATE_ADDED { get; set; }
         public string DESCRIPTION { get; set; }
-        public long? DURATION { get; set; }
-        public string FINISH_TIME { get; set; }
+        public int? DURATION { get; set; }
+        public DateTime? FINISH_TIME { get; set; }
         public string OPTOM_IDENTIFIER { get; set; }
         public long? PATIENTID { get; set; }
-        public string START_TIME { get; set; }
+        public DateTime? START_TIME { get; set; }
         public string TRANSACTION { get; set; }
         public string USER_ADDED { get; set; }
     }

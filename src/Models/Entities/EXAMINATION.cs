@@ -19,11 +19,11 @@ namespace SolneLia.Models
         public string EXAM_DESCRIPTION { get; set; }
         public long? EXAM_DESCRIPTION_ID { get; set; }
         public string EXAM_TIME { get; set; }
-        public string ExamWRITER { get; set; }
+        public bool? ExamWRITER { get; set; }
         public string FAMILY_OCULAR_HISTORY_NOTE { get; set; }
         public bool? FINALISED { get; set; }
-        public string FUSIONAL_RESERVES_AIDED { get; set; }
-        public string FUSIONAL_RESERVES_UNAIDED { get; set; }
+        public bool? FUSIONAL_RESERVES_AIDED { get; set; }
+        public bool? FUSIONAL_RESERVES_UNAIDED { get; set; }
         public string GENERAL_HEALTH_NOTE { get; set; }
         public bool? NO_RAPD { get; set; }
         public string PAST_OCULAR_HISTORY_NOTE { get; set; }

@@ -1,0 +1,14 @@
+namespace SolneLia.Models
+{
+    /// <summary>A way of contacting a patient, and the purposes it may be chosen for.</summary>
+    public class StaticReferenceContactMethod
+    {
+        public string NAME { get; set; }
+        public bool IS_APPOINTMENTS { get; set; }
+        public bool IS_MARKETING { get; set; }
+        public bool IS_ORDERCOLL { get; set; }
+        public bool IS_RECALLINT { get; set; }
+        public bool IS_RECALLSUB { get; set; }
+        public bool IS_TELEPHONE { get; set; }
+    }
+}
