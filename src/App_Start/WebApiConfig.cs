@@ -39,6 +39,25 @@ namespace SolneLia
             // Patients (issue 5)
 
             // Appointments, examinations, optometrists and recalls (issue 6)
+            builder.EntitySet<AppointmentModel>("Appointment");
+            builder.ComplexType<AppointmentResult>();
+            builder.EntitySet<ExaminationModel>("Examination");
+            builder.EntitySet<ExaminationsModel>("Examinations").HasOptionalBinding(e => e.Optometrist, "Optometrists");
+            builder.EntitySet<OptometristsModel>("Optometrists");
+            builder.EntitySet<OptometristsModel>("Optometrist");
+            var appSetup = builder.EntityType<OptometristsModel>().Action("AppSetup");
+            appSetup.Parameter<OptometristAppSetupModel>("APP_SETUP");
+            appSetup.Returns<Result>();
+            var appAdjust = builder.EntityType<OptometristsModel>().Action("AppAdjust");
+            appAdjust.Parameter<OptometristAppAdjustModel>("APP_ADJUST");
+            appAdjust.Returns<Result>();
+            builder.EntitySet<PatientRecallModel>("PatientRecall");
+            builder.EntitySet<PatientRecallsModel>("PatientRecalls");
+            builder.ComplexType<SentRecallsModel>();
+            builder.EntityType<PatientRecallsModel>().Collection.Function("Sent").ReturnsCollection<SentRecallsModel>();
+            builder.EntitySet<PatientRecallsBatchModel>("PatientRecallsBatch");
+            builder.ComplexType<PatientRecallInfo>();
+            builder.ComplexType<BatchResult>();
 
             // Patient invoices and receipts (issue 7)
 

@@ -1,5 +1,7 @@
 using System.Data.Entity;
+using System.Data.Entity.Infrastructure.DependencyResolution;
 using System.Data.Entity.ModelConfiguration.Conventions;
+using System.Linq;
 
 namespace SolneLia.Models
 {
@@ -15,6 +17,8 @@ namespace SolneLia.Models
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {
             modelBuilder.Conventions.Remove<PluralizingTableNameConvention>();
+            // Conventions the configured provider supplies (the SQL Server stand-in adds the store functions it emulates).
+            modelBuilder.Conventions.Add(DbConfiguration.DependencyResolver.GetServices<IConvention>().ToArray());
         }
 
         public virtual DbSet<API_ACCESS> API_ACCESS { get; set; }

@@ -28,6 +28,8 @@ namespace SqlServerStandIn
             AddDependencyResolver(new NoDatabaseInitializerResolver());
             AddInterceptor(new TSqlInterceptor());
             StandInFunctions.Register();
+            // SqlServer.DATEDIFF in the store model (LanlazoTouchEntities adds the IConventions it resolves).
+            AddDependencyResolver(new SingletonDependencyResolver<System.Data.Entity.ModelConfiguration.Conventions.IConvention>(new StandInStoreFunctions()));
         }
 
         private class ProviderFactoryResolver : IDbProviderFactoryResolver
