@@ -60,23 +60,6 @@ namespace SolneLia.Controllers
 
         // Appointments, examinations, optometrists and recalls (issue 6)
 
-        private static readonly List<StaticReferenceContactMethod> ContactMethods = new List<StaticReferenceContactMethod>
-        {
-            new StaticReferenceContactMethod { NAME = "SMS", IS_APPOINTMENTS = true, IS_MARKETING = true, IS_ORDERCOLL = true, IS_RECALLINT = true, IS_RECALLSUB = true },
-            new StaticReferenceContactMethod { NAME = "Email", IS_APPOINTMENTS = true, IS_MARKETING = true, IS_ORDERCOLL = true, IS_RECALLINT = true, IS_RECALLSUB = true },
-            new StaticReferenceContactMethod { NAME = "Letter", IS_APPOINTMENTS = true, IS_MARKETING = true, IS_ORDERCOLL = true, IS_RECALLINT = true, IS_RECALLSUB = true },
-            new StaticReferenceContactMethod { NAME = "Home Phone", IS_APPOINTMENTS = true, IS_ORDERCOLL = true, IS_RECALLINT = true, IS_RECALLSUB = true, IS_TELEPHONE = true },
-            new StaticReferenceContactMethod { NAME = "Office Phone", IS_APPOINTMENTS = true, IS_ORDERCOLL = true, IS_RECALLINT = true, IS_RECALLSUB = true, IS_TELEPHONE = true },
-            new StaticReferenceContactMethod { NAME = "Mobile Phone", IS_TELEPHONE = true },
-            new StaticReferenceContactMethod { NAME = "Exclude", IS_APPOINTMENTS = true, IS_MARKETING = true, IS_ORDERCOLL = true, IS_RECALLINT = true, IS_RECALLSUB = true }
-        };
-
-        /// <summary>The contact method named <paramref name="code"/> (none for null or an unknown name).</summary>
-        public IEnumerable<StaticReferenceContactMethod> GetContactMethods(string code)
-        {
-            return ContactMethods.Where(m => m.NAME == code);
-        }
-
         // Patient invoices and receipts (issue 7)
         private static readonly StaticReferencePaymentType[] PaymentTypes =
         {

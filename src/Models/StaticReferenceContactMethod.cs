@@ -3,9 +3,6 @@ namespace SolneLia.Models
     public class StaticReferenceContactMethod
     {
         public string CODE { get; set; }
-    /// <summary>A way of contacting a patient, and the purposes it may be chosen for.</summary>
-    public class StaticReferenceContactMethod
-    {
         public string NAME { get; set; }
         public bool IS_APPOINTMENTS { get; set; }
         public bool IS_MARKETING { get; set; }

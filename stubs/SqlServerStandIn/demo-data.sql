@@ -89,7 +89,7 @@ VALUES (300, 1, 'PATIENTS', 2), (301, 1, 'EXAMS', 2), (302, 1, 'STOCK', 1),
        (306, 3, 'PATIENTS', 2), (307, 3, 'EXAMS', 1), (308, 3, 'STOCK', 2),
        (309, 4, 'PATIENTS', 0), (310, 4, 'EXAMS', 0), (311, 4, 'STOCK', 2);
 INSERT INTO USERS (ID, IDENTIFIER, USERNAME, GIVEN_NAME, SURNAME, FULL_NAME, USER_TYPE, BRANCH_IDENTIFIER, INACTIVE, IS_ADMINISTRATOR, DATE_ADDED, USER_ADDED)
-VALUES (300, 'OPT1', 'OPTOM', 'Olivia', 'Optom', 'Olivia Optom', 1, 'MAIN', 0, 0, '2024-01-01 09:00:00', 'ADMIN'),
+VALUES (300, 'OPT3', 'OPTOM', 'Olivia', 'Optom', 'Olivia Optom', 1, 'MAIN', 0, 0, '2024-01-01 09:00:00', 'ADMIN'),
        (301, 'DSP1', 'DISPENSER', 'Dan', 'Dispenser', 'Dan Dispenser', 2, 'MAIN', 0, 0, '2024-01-01 09:00:00', 'ADMIN');
 
 -- Suppliers, supplier reps, frame brands and contact lens brands (issue 4)

@@ -45,7 +45,7 @@ namespace SolneLia.Tests
             var (initial, subsequent) = AddRecalls(61002);
             Assert.Equal("832", (string) Api.Send("PUT", $"PatientRecall({initial})", Sent("2024-05-01", "SMS")).Expect(400)["error"]["code"]);
             Assert.Equal("831", (string) Api.Send("PUT", $"PatientRecall({subsequent})", Sent("2024-07-01", "SMS")).Expect(400)["error"]["code"]);
-            Assert.Equal("203", (string) Api.Send("PUT", $"PatientRecall({initial})", Sent("2024-07-01", "Mobile Phone")).Expect(400)["error"]["code"]);
+            Assert.Equal("203", (string) Api.Send("PUT", $"PatientRecall({initial})", Sent("2024-07-01", "Carrier Pigeon")).Expect(400)["error"]["code"]);
             var (sent, _) = AddRecalls(61003, new DateTime(2024, 6, 2));
             Assert.Equal("830", (string) Api.Send("PUT", $"PatientRecall({sent})", Sent("2024-07-01", "SMS")).Expect(400)["error"]["code"]);
             Api.Send("PUT", "PatientRecall(999999)", Sent("2024-07-01", "SMS")).Expect(404);

@@ -33,7 +33,7 @@ namespace SolneLia.Tests
             Assert.False((bool) json["INACTIVE"]);
             // User 300 is an optometrist: not a dispenser.
             Api.Send("GET", "Dispensers(300)").Expect(404);
-            Assert.Equal(0, (int) Api.Send("GET", "Dispensers?$filter=IDENTIFIER eq 'OPT1'&$count=true").Expect(200)["@odata.count"]);
+            Assert.Equal(0, (int) Api.Send("GET", "Dispensers?$filter=IDENTIFIER eq 'OPT3'&$count=true").Expect(200)["@odata.count"]);
         }
 
         [Fact]
