@@ -20,6 +20,25 @@ namespace SolneLia.Controllers
         // Patient invoices and receipts (issue 7)
 
         // Stock items and the barcode queue (issue 8)
+        private static readonly List<StaticReferenceStockType> StockTypes = new List<StaticReferenceStockType>
+        {
+            new StaticReferenceStockType { ID = 2, NAME = "Frame", BARCODE_QUEUE = true },
+            new StaticReferenceStockType { ID = 3, NAME = "Sunglasses (without Lenses)", BARCODE_QUEUE = true },
+            new StaticReferenceStockType { ID = 4, NAME = "Spectacle Lens", BARCODE_QUEUE = true },
+            new StaticReferenceStockType { ID = 5, NAME = "Contact Lens", BARCODE_QUEUE = true },
+            new StaticReferenceStockType { ID = 6, NAME = "Contact Lens Solution", BARCODE_QUEUE = true },
+            new StaticReferenceStockType { ID = 7, NAME = "Contact Lens Lens Care", BARCODE_QUEUE = true },
+            new StaticReferenceStockType { ID = 8, NAME = "Spectacle Lens Addon", BARCODE_QUEUE = true },
+            new StaticReferenceStockType { ID = 9, NAME = "Spectacle Lens Tint", BARCODE_QUEUE = true },
+            new StaticReferenceStockType { ID = 10, NAME = "Contact Lens Tint", BARCODE_QUEUE = true }
+        };
+
+        /// <summary>The stock type with this id (the values of Common.ReferenceData.StockType); none for null.</summary>
+        public IEnumerable<StaticReferenceStockType> GetStockTypes(long? id)
+        {
+            return StockTypes.Where(t => t.ID == id);
+        }
+
 
         // Inventory arrivals, returns and purchase orders (issue 9)
 

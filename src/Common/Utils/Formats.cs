@@ -13,6 +13,20 @@ namespace Common.Utils
             return DateTime.ParseExact(date.ToString(format, CultureInfo.InvariantCulture), format, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>The value rounded to the given number of decimals.</summary>
+        public static decimal FormatDecimal(this decimal value, int decimals = 2)
+        {
+            return Math.Round(value, decimals);
+        }
+
+        /// <summary>A number as text with a fixed number of decimals ("12.5" -> "12.50"); text that is no number is returned as it is.</summary>
+        public static string FormatDecimalString(this string value, uint decimals = 2)
+        {
+            if (decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal d))
+                return d.ToString("F" + decimals, CultureInfo.InvariantCulture);
+            return value;
+        }
+
         public static string RemoveSpaces(this string value)
         {
             return value?.Replace(" ", "");
