@@ -78,10 +78,17 @@ namespace SolneLia.Controllers {
                             if (stb == null) resourceIsFound = false;
                             break;
                         case 10: // Contact Lens Tint
-                            // For this type only the branch link is checked and nothing is copied
-                            // into stb. A null tint id is compared as 0.
-                            if (!db.CONTACTLENS_TINT_BRANCH.Any(e => (e.CONTACTLENS_TINTID ?? 0L).Equals(model.STOCK_ID) && e.BRANCH_IDENTIFIER.Equals(model.BRANCH_IDENTIFIER)))
-                                resourceIsFound = false;
+                            // The tint branch rows keep no quantity on hand, so Qty is 0. A null tint
+                            // id is compared as 0.
+                            stb = (from i in db.CONTACTLENS_TINT
+                                   join b in db.CONTACTLENS_TINT_BRANCH on i.ID equals (b.CONTACTLENS_TINTID ?? 0L)
+                                   where i.ID.Equals(model.STOCK_ID) && b.BRANCH_IDENTIFIER.Equals(model.BRANCH_IDENTIFIER)
+                                   select new StockItemBranch {
+                                       Barcode = i.BARCODE,
+                                       Description = i.DESCRIPTION,
+                                       Qty = 0L
+                                   }).FirstOrDefault();
+                            if (stb == null) resourceIsFound = false;
                             break;
                         case 7: // Contact Lens Lens Care
                             stb = (from i in db.ITEMS
@@ -128,14 +135,27 @@ namespace SolneLia.Controllers {
                             if (stb == null) resourceIsFound = false;
                             break;
                         case 8: // Spectacle Lens Addon
-                            // For this type only the branch link is checked and nothing is copied
-                            // into stb.
-                            if (!db.SPECTACLELENS_ADDON_BRANCH.Any(e => (e.SPECTACLELENS_ADDONID ?? 0L).Equals(model.STOCK_ID) && e.BRANCH_IDENTIFIER.Equals(model.BRANCH_IDENTIFIER)))
-                                resourceIsFound = false;
+                            // As for tints, the branch rows keep no quantity on hand.
+                            stb = (from i in db.SPECTACLELENS_ADDON
+                                   join b in db.SPECTACLELENS_ADDON_BRANCH on i.ID equals (b.SPECTACLELENS_ADDONID ?? 0L)
+                                   where i.ID.Equals(model.STOCK_ID) && b.BRANCH_IDENTIFIER.Equals(model.BRANCH_IDENTIFIER)
+                                   select new StockItemBranch {
+                                       Barcode = i.BARCODE,
+                                       Description = i.DESCRIPTION,
+                                       Qty = 0L
+                                   }).FirstOrDefault();
+                            if (stb == null) resourceIsFound = false;
                             break;
                         case 9: // Spectacle Lens Tint
-                            if (!db.SPECTACLELENS_TINT_BRANCH.Any(e => (e.SPECTACLELENS_TINTID ?? 0L).Equals(model.STOCK_ID) && e.BRANCH_IDENTIFIER.Equals(model.BRANCH_IDENTIFIER)))
-                                resourceIsFound = false;
+                            stb = (from i in db.SPECTACLELENS_TINT
+                                   join b in db.SPECTACLELENS_TINT_BRANCH on i.ID equals (b.SPECTACLELENS_TINTID ?? 0L)
+                                   where i.ID.Equals(model.STOCK_ID) && b.BRANCH_IDENTIFIER.Equals(model.BRANCH_IDENTIFIER)
+                                   select new StockItemBranch {
+                                       Barcode = i.BARCODE,
+                                       Description = i.DESCRIPTION,
+                                       Qty = 0L
+                                   }).FirstOrDefault();
+                            if (stb == null) resourceIsFound = false;
                             break;
                         case 3: // Sunglasses (without Lenses)
                             stb = (from i in db.SUNGLASSes

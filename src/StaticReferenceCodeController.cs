@@ -20,6 +20,115 @@ namespace SolneLia.Controllers
         // Patient invoices and receipts (issue 7)
 
         // Stock items and the barcode queue (issue 8)
+        private static readonly List<StaticReferenceStockItemGender> StockItemGender = new List<StaticReferenceStockItemGender>
+        {
+            new StaticReferenceStockItemGender { CODE = "B", NAME = "Both" },
+            new StaticReferenceStockItemGender { CODE = "F", NAME = "Female" },
+            new StaticReferenceStockItemGender { CODE = "M", NAME = "Male" },
+            new StaticReferenceStockItemGender { CODE = "C", NAME = "Child" }
+        };
+
+        /// <summary>The gender codes of frames and sunglasses with this code; none for null.</summary>
+        public IEnumerable<StaticReferenceStockItemGender> GetStockItemGender(string code)
+        {
+            return StockItemGender.Where(r => r.CODE == code);
+        }
+
+        private static readonly List<StaticReferenceStockItemStatus> StockItemStatuses = new List<StaticReferenceStockItemStatus>
+        {
+            new StaticReferenceStockItemStatus { CODE = "N", NAME = "New" },
+            new StaticReferenceStockItemStatus { CODE = "C", NAME = "Current" },
+            new StaticReferenceStockItemStatus { CODE = "D", NAME = "Discontinued" }
+        };
+
+        /// <summary>The status codes of frames and sunglasses with this code; none for null.</summary>
+        public IEnumerable<StaticReferenceStockItemStatus> GetStockItemStatuses(string code)
+        {
+            return StockItemStatuses.Where(r => r.CODE == code);
+        }
+
+        private static readonly List<StaticReferenceSpectacleLensStockGrind> SpectacleLensStockGrind = new List<StaticReferenceSpectacleLensStockGrind>
+        {
+            new StaticReferenceSpectacleLensStockGrind { CODE = "S", NAME = "Stock" },
+            new StaticReferenceSpectacleLensStockGrind { CODE = "G", NAME = "Grind" }
+        };
+
+        /// <summary>Whether a spectacle lens is a stock or a ground lens with this code; none for null.</summary>
+        public IEnumerable<StaticReferenceSpectacleLensStockGrind> GetSpectacleLensStockGrind(string code)
+        {
+            return SpectacleLensStockGrind.Where(r => r.CODE == code);
+        }
+
+        private static readonly List<StaticReferenceSpectacleLensMaterial> SpectacleLensMaterials = new List<StaticReferenceSpectacleLensMaterial>
+        {
+            new StaticReferenceSpectacleLensMaterial { CODE = "G", NAME = "Glass" },
+            new StaticReferenceSpectacleLensMaterial { CODE = "P", NAME = "Plastic" },
+            new StaticReferenceSpectacleLensMaterial { CODE = "C", NAME = "Polycarbonate" },
+            new StaticReferenceSpectacleLensMaterial { CODE = "T", NAME = "Trivex" },
+            new StaticReferenceSpectacleLensMaterial { CODE = "H", NAME = "High Index" }
+        };
+
+        /// <summary>The materials of spectacle lenses with this code; none for null.</summary>
+        public IEnumerable<StaticReferenceSpectacleLensMaterial> GetSpectacleLensMaterials(string code)
+        {
+            return SpectacleLensMaterials.Where(r => r.CODE == code);
+        }
+
+        private static readonly List<StaticReferenceSpectacleLensType> SpectacleLensTypes = new List<StaticReferenceSpectacleLensType>
+        {
+            new StaticReferenceSpectacleLensType { CODE = "S", NAME = "Single Vision" },
+            new StaticReferenceSpectacleLensType { CODE = "B", NAME = "Bifocal" },
+            new StaticReferenceSpectacleLensType { CODE = "T", NAME = "Trifocal" },
+            new StaticReferenceSpectacleLensType { CODE = "M", NAME = "Multifocal" },
+            new StaticReferenceSpectacleLensType { CODE = "O", NAME = "Office" }
+        };
+
+        /// <summary>The types of spectacle lenses with this code; none for null.</summary>
+        public IEnumerable<StaticReferenceSpectacleLensType> GetSpectacleLensTypes(string code)
+        {
+            return SpectacleLensTypes.Where(r => r.CODE == code);
+        }
+
+        private static readonly List<StaticReferenceOptilinkLensGroup> OptilinkLensGroups = new List<StaticReferenceOptilinkLensGroup>
+        {
+            new StaticReferenceOptilinkLensGroup { CODE = "SV", NAME = "Single Vision" },
+            new StaticReferenceOptilinkLensGroup { CODE = "BF", NAME = "Bifocal" },
+            new StaticReferenceOptilinkLensGroup { CODE = "PR", NAME = "Progressive" },
+            new StaticReferenceOptilinkLensGroup { CODE = "OF", NAME = "Office" }
+        };
+
+        /// <summary>The Optilink lens groups with this code; none for null.</summary>
+        public IEnumerable<StaticReferenceOptilinkLensGroup> GetOptilinkLensGroups(string code)
+        {
+            return OptilinkLensGroups.Where(r => r.CODE == code);
+        }
+
+        private static readonly List<StaticReferenceResourceOperation> ResourceOperations = new List<StaticReferenceResourceOperation>
+        {
+            new StaticReferenceResourceOperation { CODE = "C", NAME = "Create" },
+            new StaticReferenceResourceOperation { CODE = "U", NAME = "Update" },
+            new StaticReferenceResourceOperation { CODE = "D", NAME = "Delete" }
+        };
+
+        /// <summary>The operations on a sub-record of a request with this code; none for null.</summary>
+        public IEnumerable<StaticReferenceResourceOperation> GetResourceOperations(string code)
+        {
+            return ResourceOperations.Where(r => r.CODE == code);
+        }
+
+        private static readonly List<StaticReferenceSpectacleLensTintType> SpectacleLensTintTypes = new List<StaticReferenceSpectacleLensTintType>
+        {
+            new StaticReferenceSpectacleLensTintType { CODE = "S", NAME = "Solid" },
+            new StaticReferenceSpectacleLensTintType { CODE = "G", NAME = "Graduated" },
+            new StaticReferenceSpectacleLensTintType { CODE = "Q", NAME = "Quote" }
+        };
+
+        /// <summary>The types of spectacle lens tints with this code; none for null.</summary>
+        public IEnumerable<StaticReferenceSpectacleLensTintType> GetSpectacleLensTintTypes(string code)
+        {
+            return SpectacleLensTintTypes.Where(r => r.CODE == code);
+        }
+
 
         // Inventory arrivals, returns and purchase orders (issue 9)
 

@@ -39,6 +39,21 @@ namespace SolneLia.Controllers
             return StockTypes.Where(t => t.ID == id);
         }
 
+        private static readonly List<StaticReferenceSunglassesUvRating> SunglassesUvRatings = new List<StaticReferenceSunglassesUvRating>
+        {
+            new StaticReferenceSunglassesUvRating { ID = 0, NAME = "Category 0" },
+            new StaticReferenceSunglassesUvRating { ID = 1, NAME = "Category 1" },
+            new StaticReferenceSunglassesUvRating { ID = 2, NAME = "Category 2" },
+            new StaticReferenceSunglassesUvRating { ID = 3, NAME = "Category 3" },
+            new StaticReferenceSunglassesUvRating { ID = 4, NAME = "Category 4" }
+        };
+
+        /// <summary>The UV rating of sunglasses with this id; none for null.</summary>
+        public IEnumerable<StaticReferenceSunglassesUvRating> GetSunglassesUvRating(long? id)
+        {
+            return SunglassesUvRatings.Where(r => r.ID == id);
+        }
+
 
         // Inventory arrivals, returns and purchase orders (issue 9)
 

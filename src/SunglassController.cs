@@ -1,5 +1,4 @@
 using Common.Utils;
-using Common.Utils.Events;
 using Common.Utils.Http;
 using System;
 using System.Collections.Generic;
@@ -534,7 +533,7 @@ namespace SolneLia.Controllers
                         {
                             PropertyChange appChange = GetPropertyApplicationNames(change);
 
-                            transactionDescriptions.Add(new TransactionDescription { Description = Updated(new Tuple<string, string, string>(appChange.ItemName, appChange.OriginalValue, appChange.CurrentValue)), BranchIdentifier = appChange.BranchIdentifier, QOH = appChange.QOH });
+                            transactionDescriptions.Add(new TransactionDescription { Description = TransactionAction.Updated(new Tuple<string, string, string>(appChange.ItemName, appChange.OriginalValue, appChange.CurrentValue)), BranchIdentifier = appChange.BranchIdentifier, QOH = appChange.QOH });
                         }
                     }
 

@@ -43,6 +43,17 @@ namespace SolneLia
             // Patient invoices and receipts (issue 7)
 
             // Stock items and the barcode queue (issue 8)
+            builder.ComplexType<BRANCH_INFO>();
+            builder.ComplexType<ADDONS>();
+            builder.EntitySet<SpectacleFrameModel>("SpectacleFrame");
+            builder.EntitySet<SunglassModel>("Sunglass");
+            builder.EntitySet<SpectacleLensModel>("SpectacleLens");
+            builder.EntitySet<SpectacleLensAddonModel>("SpectacleLensAddon");
+            builder.EntitySet<SpectacleLensTintModel>("SpectacleLensTint");
+            builder.EntitySet<ContactLensTintModel>("ContactLensTint");
+            builder.EntitySet<SolutionModel>("Solution");
+            builder.EntitySet<OtherItemModel>("OtherItem");
+            builder.EntitySet<BarcodeQueueItemModel>("BarcodeQueueItem");
 
             // Inventory arrivals, returns and purchase orders (issue 9)
 

@@ -5,5 +5,6 @@ namespace SolneLia.Models
     public class FRAMEMATERIAL
     {
         public long ID { get; set; }
+        public string IDENTIFIER { get; set; }
     }
 }

@@ -5,5 +5,6 @@ namespace SolneLia.Models
     public class ITEMCATEGORY
     {
         public long ID { get; set; }
+        public string IDENTIFIER { get; set; }
     }
 }

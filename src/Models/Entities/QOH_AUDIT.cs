@@ -11,13 +11,13 @@ namespace SolneLia.Models
         public DateTime? DATE_ADDED { get; set; }
         public bool? DISPLAY { get; set; }
         public string INVENTORY_DESCRIPTION { get; set; }
-        public int? INVENTORY_TYPE { get; set; }
+        public long? INVENTORY_TYPE { get; set; }
         public long? POST_QOH { get; set; }
         public long? PRE_QOH { get; set; }
         public long? QTY { get; set; }
         public string SUPPLIER_IDENTIFIER { get; set; }
         public string SUPPLIER_STOCK_CODE { get; set; }
-        public int? TYPE { get; set; }
+        public long? TYPE { get; set; }
         public string USER_ADDED { get; set; }
     }
 }

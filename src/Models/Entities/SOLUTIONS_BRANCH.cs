@@ -20,5 +20,14 @@ namespace SolneLia.Models
 
         [ForeignKey(nameof(SOLUTIONSID))]
         public virtual SOLUTION SOLUTION { get; set; }
+        public DateTime? DATE_ADDED { get; set; }
+        public string USER_ADDED { get; set; }
+        public long? REORDER_LEVEL { get; set; }
+        public long? REORDER_QUANTITY { get; set; }
+        public bool? COUNTED { get; set; }
+        public decimal? MEMBER_SELLINC { get; set; }
+        public decimal? RRPINC { get; set; }
+        public bool? INACTIVE { get; set; }
+        public bool? FAVOURITE { get; set; }
     }
 }

@@ -10,14 +10,14 @@ namespace SolneLia.Models
         public SPECLENS()
         {
             SPECLENSES_BRANCH = new HashSet<SPECLENSES_BRANCH>();
-            SPECLENSADDON = new HashSet<SPECLENSADDON>();
+            SPECLENSADDONS = new HashSet<SPECLENSADDON>();
         }
 
         public long ID { get; set; }
         public string ACCOUNT_DESCRIPTION1 { get; set; }
         public string BARCODE { get; set; }
-        public string BASE_CURVE { get; set; }
-        public string CATALOG { get; set; }
+        public decimal? BASE_CURVE { get; set; }
+        public bool? CATALOG { get; set; }
         public string CATEGORY_IDENTIFIER { get; set; }
         public string CR_SURFACING_COAT1CODE { get; set; }
         public string CR_SURFACING_COAT2CODE { get; set; }
@@ -26,17 +26,17 @@ namespace SolneLia.Models
         public DateTime? DATE_ADDED { get; set; }
         public DateTime? DATE_EDITED { get; set; }
         public string DESCRIPTION { get; set; }
-        public string DIAMETER { get; set; }
-        public string HIGHEST_SPH { get; set; }
+        public decimal? DIAMETER { get; set; }
+        public decimal? HIGHEST_SPH { get; set; }
         public string HOYACOAT { get; set; }
         public string HOYACODE { get; set; }
         public string HOYATINT { get; set; }
         public string INSTITUTION_IDENTIFIER { get; set; }
         public bool? IS_GST { get; set; }
         public string LENSTYPE { get; set; }
-        public string LOWEST_SPH { get; set; }
+        public decimal? LOWEST_SPH { get; set; }
         public string MATERIAL { get; set; }
-        public string MAX_CYL { get; set; }
+        public decimal? MAX_CYL { get; set; }
         public string MULTI_HEALTH_FUND { get; set; }
         public long? NODAYSATLAB { get; set; }
         public string NOTES { get; set; }
@@ -44,12 +44,11 @@ namespace SolneLia.Models
         public string OPTILINKCODE { get; set; }
         public string OPTILINKGROUP { get; set; }
         public bool? POLARISED { get; set; }
-        public string REFACTIVE_INDEX { get; set; }
+        public decimal? REFACTIVE_INDEX { get; set; }
         public string RXOFFICECODE { get; set; }
-        public string SEG_SIZE { get; set; }
+        public decimal? SEG_SIZE { get; set; }
         public string SHAMIRCODE { get; set; }
         public string SINGLE_HEALTH_FUND { get; set; }
-        public string SPECLENSADDONS { get; set; }
         public string STOCKGRIND { get; set; }
         public int? STOCK_TYPE { get; set; }
         public string SUPPLIER_IDENTIFIER { get; set; }
@@ -68,6 +67,6 @@ namespace SolneLia.Models
         public string WINLINX_CODE { get; set; }
 
         public virtual ICollection<SPECLENSES_BRANCH> SPECLENSES_BRANCH { get; set; }
-        public virtual ICollection<SPECLENSADDON> SPECLENSADDON { get; set; }
+        public virtual ICollection<SPECLENSADDON> SPECLENSADDONS { get; set; }
     }
 }

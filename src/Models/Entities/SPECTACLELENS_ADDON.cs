@@ -14,7 +14,7 @@ namespace SolneLia.Models
         public string ACCOUNT_BENEFITS { get; set; }
         public string ACCOUNT_DESCRIPTION { get; set; }
         public string BARCODE { get; set; }
-        public string CATALOG { get; set; }
+        public bool? CATALOG { get; set; }
         public string CATEGORY_IDENTIFIER { get; set; }
         public string CR_SURFACING_PRODUCTCODE { get; set; }
         public DateTime? DATE_ADDED { get; set; }

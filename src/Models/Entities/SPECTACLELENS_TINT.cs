@@ -13,7 +13,7 @@ namespace SolneLia.Models
         public long ID { get; set; }
         public string ACCOUNT_DESCRIPTION { get; set; }
         public string BARCODE { get; set; }
-        public string CATALOG { get; set; }
+        public bool? CATALOG { get; set; }
         public string CATEGORY_IDENTIFIER { get; set; }
         public string CR_SURFACING_PRODUCTCODE { get; set; }
         public DateTime? DATE_ADDED { get; set; }

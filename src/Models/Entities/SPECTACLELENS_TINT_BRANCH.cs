@@ -16,5 +16,10 @@ namespace SolneLia.Models
 
         [ForeignKey(nameof(SPECTACLELENS_TINTID))]
         public virtual SPECTACLELENS_TINT SPECTACLELENS_TINT { get; set; }
+        public DateTime? DATE_ADDED { get; set; }
+        public string USER_ADDED { get; set; }
+        public decimal? MEMBER_SELLINC { get; set; }
+        public bool? INACTIVE { get; set; }
+        public bool? FAVOURITE { get; set; }
     }
 }

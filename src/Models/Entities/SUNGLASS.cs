@@ -14,17 +14,17 @@ namespace SolneLia.Models
         public string ACCOUNT_DESCRIPTION { get; set; }
         public string BARCODE { get; set; }
         public string BRAND_IDENTIFIER { get; set; }
-        public string BRIDGE { get; set; }
-        public string CATALOG { get; set; }
+        public double? BRIDGE { get; set; }
+        public bool? CATALOG { get; set; }
         public string CATEGORY_IDENTIFIER { get; set; }
         public string COLOUR_CODE { get; set; }
         public string COLOUR_DESCRIPTION { get; set; }
         public string CONSTRUCTION_IDENTIFIER { get; set; }
         public DateTime? DATE_ADDED { get; set; }
         public DateTime? DATE_EDITED { get; set; }
-        public string DEPTH { get; set; }
+        public double? DEPTH { get; set; }
         public string DESCRIPTION { get; set; }
-        public string DIAG { get; set; }
+        public double? DIAG { get; set; }
         public string GENDER_CODE { get; set; }
         public bool? HEALTH_FUND { get; set; }
         public string INSTITUTION_IDENTIFIER { get; set; }
@@ -35,15 +35,15 @@ namespace SolneLia.Models
         public bool? NPO_MEMBER_DISCOUNT { get; set; }
         public bool? RX { get; set; }
         public string SERIALNUMBER { get; set; }
-        public string SIZE { get; set; }
+        public double? SIZE { get; set; }
         public string STATUS { get; set; }
         public int? STOCK_TYPE { get; set; }
         public string SUPPLIER_IDENTIFIER { get; set; }
         public string SUPPLIER_STOCK_CODE { get; set; }
-        public string TEMPLE { get; set; }
+        public double? TEMPLE { get; set; }
         public string USER_ADDED { get; set; }
         public string USER_EDITED { get; set; }
-        public string UVRATING { get; set; }
+        public long? UVRATING { get; set; }
         public string WEB_ADDRESS { get; set; }
 
         public virtual ICollection<SUNGLASS_BRANCH> SUNGLASS_BRANCH { get; set; }

@@ -18,7 +18,7 @@ namespace SolneLia.Models
         public bool? INVENTORY { get; set; }
         public decimal? LISTPRICEEX { get; set; }
         public decimal? MEMBER_SELLINC { get; set; }
-        public bool? ON_LOAN { get; set; }
+        public long? ON_LOAN { get; set; }
         public long? QOH { get; set; }
         public long? REORDER_LEVEL { get; set; }
         public long? REORDER_QUANTITY { get; set; }
