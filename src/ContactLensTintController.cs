@@ -1,5 +1,6 @@
 using Common.ReferenceData;
 using Common.Utils.Http;
+using Common.ValidationResources;
 using Microsoft.AspNet.OData;
 using SolneLia.Models;
 using SolneLia.Utils;

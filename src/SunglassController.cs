@@ -1,4 +1,5 @@
 using Common.Utils;
+using Common.Utils.Events;
 using Common.Utils.Http;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,4 @@
+// ContactLensTintController imports this namespace; nothing it calls lives here.
+namespace Common.ValidationResources
+{
+}
