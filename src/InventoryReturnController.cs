@@ -27,7 +27,7 @@ namespace SolneLia.Controllers
         public async Task<IHttpActionResult> Post(InventoryReturnModel model)
         {
             // Validate access & request
-            AuthenticateUser("021", HttpMethodType.Post);
+            AuthenticateUser(ApiResource.InventoryReturns, HttpMethodType.Post);
             if (!ModelIsValid(model)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
             // Transfer into Models
@@ -122,11 +122,11 @@ namespace SolneLia.Controllers
             }
                 
             // RETURN_TYPE_ID is checked here so that later code can use RETURN_TYPE.Value
-            // directly.
+            // directly, and GetReturnTypes(...).First() finds its name.
             if (ValueIsMissing(nameof(model.RETURN_TYPE_ID), model.RETURN_TYPE_ID.ToString())) return false;
             using (StaticReferenceIdController StaticReferenceId = new StaticReferenceIdController())
             {
-                if (ValueIsNotFound(nameof(model.RETURN_TYPE_ID), StaticReferenceId.GetStockTypes(model.RETURN_TYPE_ID).Any())) return false;
+                if (ValueIsNotFound(nameof(model.RETURN_TYPE_ID), StaticReferenceId.GetReturnTypes(model.RETURN_TYPE_ID).Any())) return false;
 
                 // A null or empty ITEMS list is refused, so every saved return has at least one
                 // line.
@@ -465,8 +465,8 @@ namespace SolneLia.Controllers
                     }
                     // The history text uses the return's ID, which exists only after the first
                     // save. For example, qty 1 reads "1 unit returned on <type name> 42" and qty 3
-                    // reads "3 units". First() throws if the return type has no name entry, and
-                    // that failure rolls back the whole request.
+                    // reads "3 units". ModelIsValid checked the return type against
+                    // GetReturnTypes, so First() finds its name.
                     using (StaticReferenceIdController IdController = new StaticReferenceIdController())
                     {
                         transaction.Changes.Add(new TransactionDescription

@@ -22,6 +22,17 @@ namespace SolneLia.Controllers
         // Stock items and the barcode queue (issue 8)
 
         // Inventory arrivals, returns and purchase orders (issue 9)
+        /// <summary>The purchase order status with the given code (none for a null code).</summary>
+        public IEnumerable<StaticReferencePurchaseOrderStatus> GetPurchaseOrderStatuses(string code)
+        {
+            return new List<StaticReferencePurchaseOrderStatus>
+            {
+                new StaticReferencePurchaseOrderStatus { CODE = "P", NAME = "Pending" },
+                new StaticReferencePurchaseOrderStatus { CODE = "O", NAME = "Ordered" },
+                new StaticReferencePurchaseOrderStatus { CODE = "R", NAME = "Received" },
+                new StaticReferencePurchaseOrderStatus { CODE = "C", NAME = "Cancelled" }
+            }.Where(s => code != null && s.CODE == code);
+        }
 
         // Contact lens and spectacle lens orders and prescriptions (issue 10)
     }

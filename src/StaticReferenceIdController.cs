@@ -22,6 +22,30 @@ namespace SolneLia.Controllers
         // Stock items and the barcode queue (issue 8)
 
         // Inventory arrivals, returns and purchase orders (issue 9)
+        /// <summary>The arrival type with the given id (none for a null id). Type 3 is consignment
+        /// stock (no costs or totals), 2 and 5 leave the stock on hand as it is, 5 is display stock.</summary>
+        public IEnumerable<StaticReferenceArrivalType> GetArrivalTypes(int? id)
+        {
+            return new List<StaticReferenceArrivalType>
+            {
+                new StaticReferenceArrivalType { ID = 1, NAME = "Invoice" },
+                new StaticReferenceArrivalType { ID = 2, NAME = "Approval" },
+                new StaticReferenceArrivalType { ID = 3, NAME = "Consignment" },
+                new StaticReferenceArrivalType { ID = 5, NAME = "Display" }
+            }.Where(t => id != null && t.ID == id);
+        }
+
+        /// <summary>The return type with the given id (none for a null id). Type 2 adds nothing to
+        /// the totals, type 3 leaves the stock on hand as it is.</summary>
+        public IEnumerable<StaticReferenceReturnType> GetReturnTypes(int? id)
+        {
+            return new List<StaticReferenceReturnType>
+            {
+                new StaticReferenceReturnType { ID = 1, NAME = "Credit" },
+                new StaticReferenceReturnType { ID = 2, NAME = "Exchange" },
+                new StaticReferenceReturnType { ID = 3, NAME = "Consignment" }
+            }.Where(t => id != null && t.ID == id);
+        }
 
         // Contact lens and spectacle lens orders and prescriptions (issue 10)
     }

@@ -45,6 +45,12 @@ namespace SolneLia
             // Stock items and the barcode queue (issue 8)
 
             // Inventory arrivals, returns and purchase orders (issue 9)
+            builder.ComplexType<InventoryArrivalItemsModel>();
+            builder.ComplexType<InventoryReturnItemsModel>();
+            builder.ComplexType<PurchaseOrderItemsModel>();
+            builder.EntitySet<InventoryArrivalModel>("InventoryArrival");
+            builder.EntitySet<InventoryReturnModel>("InventoryReturn");
+            builder.EntitySet<PurchaseOrderModel>("PurchaseOrder");
 
             // Contact lens and spectacle lens orders and prescriptions (issue 10)
 

@@ -32,7 +32,7 @@ namespace SolneLia.Models
         public string IDENTIFIER { get; set; }
         public DateTime? ORDERED_DATE { get; set; }
         public long? ORDERID { get; set; }
-        public string ORDER_TYPE { get; set; }
+        public int? ORDER_TYPE { get; set; }
         public DateTime? PURCHASE_DATE { get; set; }
         public string PURCHASE_ORDER_STATUS { get; set; }
         public string REFERENCE { get; set; }

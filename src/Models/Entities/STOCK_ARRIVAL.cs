@@ -42,7 +42,7 @@ namespace SolneLia.Models
         public decimal? SUB_TOTAL { get; set; }
         public string SUPPLIER_IDENTIFIER { get; set; }
         public decimal? TOTAL { get; set; }
-        public string TOTAL_GST { get; set; }
+        public decimal? TOTAL_GST { get; set; }
         public string USER_ADDED { get; set; }
         public string USER_EDITED { get; set; }
 

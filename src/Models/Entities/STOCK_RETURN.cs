@@ -20,7 +20,7 @@ namespace SolneLia.Models
         public bool? EXPORTED { get; set; }
         public bool? EXPORTED_C { get; set; }
         public bool? EXPORTED_D { get; set; }
-        public double? GST_RATE { get; set; }
+        public decimal? GST_RATE { get; set; }
         public decimal? PAID { get; set; }
         public string REFERENCE { get; set; }
         public string RETURN_CREDITNOTE_NO { get; set; }
@@ -38,7 +38,7 @@ namespace SolneLia.Models
         public decimal? SUB_TOTAL { get; set; }
         public string SUPPLIER_IDENTIFIER { get; set; }
         public decimal? TOTAL { get; set; }
-        public string TOTAL_GST { get; set; }
+        public decimal? TOTAL_GST { get; set; }
         public string USER_ADDED { get; set; }
         public string USER_EDITED { get; set; }
 

@@ -21,7 +21,7 @@ namespace SolneLia.Models
         public long? QTY { get; set; }
         public decimal? SELL_PRICEEX { get; set; }
         public long? STOCK_ID { get; set; }
-        public int? STOCK_TYPE { get; set; }
+        public double? STOCK_TYPE { get; set; }
         public string USER_ADDED { get; set; }
         public long? STOCK_RETURNID { get; set; }
 
