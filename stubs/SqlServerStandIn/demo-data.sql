@@ -83,5 +83,12 @@ VALUES (1, 'MAIN', 'Main Street Optometry', '1 Main Street', 'Springfield', 'NSW
 -- Stock items and the barcode queue (issue 8)
 
 -- Inventory arrivals, returns and purchase orders (issue 9)
+-- A supplier and one other item (stock type 7) stocked at MAIN, to arrive, return and order.
+INSERT INTO SUPPLIER (ID, IDENTIFIER, NAME, DATE_ADDED, USER_ADDED)
+VALUES (900, 'OPTISUP', 'Opti Supplies', '2024-01-01 09:00:00', 'ADMIN');
+INSERT INTO ITEMS (ID, BARCODE, DESCRIPTION, IS_GST, STOCK_TYPE, SUPPLIER_IDENTIFIER, SUPPLIER_STOCK_CODE, DATE_ADDED, USER_ADDED)
+VALUES (900, '9000000000900', 'Lens cleaning cloth', 1, 7, 'OPTISUP', 'LCC-1', '2024-01-01 09:00:00', 'ADMIN');
+INSERT INTO ITEMS_BRANCH (ID, ITEMSID, BRANCH_IDENTIFIER, INVENTORY, QOH, COSTEX, COSTINC, LISTPRICEEX, SELLINC, CONSIGNMENT, DATE_ADDED, USER_ADDED)
+VALUES (900, 900, 'MAIN', 1, 10, 2.00, 2.20, 2.00, 9.95, 0, '2024-01-01 09:00:00', 'ADMIN');
 
 -- Contact lens and spectacle lens orders and prescriptions (issue 10)
