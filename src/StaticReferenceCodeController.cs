@@ -191,6 +191,17 @@ namespace SolneLia.Controllers
 
 
         // Inventory arrivals, returns and purchase orders (issue 9)
+        /// <summary>The purchase order status with the given code (none for a null code).</summary>
+        public IEnumerable<StaticReferencePurchaseOrderStatus> GetPurchaseOrderStatuses(string code)
+        {
+            return new List<StaticReferencePurchaseOrderStatus>
+            {
+                new StaticReferencePurchaseOrderStatus { CODE = "P", NAME = "Pending" },
+                new StaticReferencePurchaseOrderStatus { CODE = "O", NAME = "Ordered" },
+                new StaticReferencePurchaseOrderStatus { CODE = "R", NAME = "Received" },
+                new StaticReferencePurchaseOrderStatus { CODE = "C", NAME = "Cancelled" }
+            }.Where(s => code != null && s.CODE == code);
+        }
 
         // Contact lens and spectacle lens orders and prescriptions (issue 10)
     }

@@ -117,6 +117,12 @@ namespace SolneLia
             builder.EntitySet<BarcodeQueueItemModel>("BarcodeQueueItem");
 
             // Inventory arrivals, returns and purchase orders (issue 9)
+            builder.ComplexType<InventoryArrivalItemsModel>();
+            builder.ComplexType<InventoryReturnItemsModel>();
+            builder.ComplexType<PurchaseOrderItemsModel>();
+            builder.EntitySet<InventoryArrivalModel>("InventoryArrival");
+            builder.EntitySet<InventoryReturnModel>("InventoryReturn");
+            builder.EntitySet<PurchaseOrderModel>("PurchaseOrder");
 
             // Contact lens and spectacle lens orders and prescriptions (issue 10)
 
