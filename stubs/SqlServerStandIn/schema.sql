@@ -1562,6 +1562,9 @@ CREATE TABLE VOUCHER_TYPES (
 
 -- Triggers and other statements, by part.
 
+-- Row locks held by other sessions (SQLite has none): WITH(READPAST) skips the rows listed here.
+CREATE TABLE STANDIN_LOCKS (TABLE_NAME TEXT COLLATE NOCASE, RECORD_ID INTEGER);
+
 -- Reference lists, business details and users (issue 3)
 -- As the real database does: each new USERS row gets a USERACCESS row per screen of
 -- USER_ACCESS_TEMPLATES; UserController then sets their ACCESS from the templates of the user's type.

@@ -68,6 +68,25 @@ namespace SolneLia.Tests
         }
 
         [Fact]
+        public void PatchOfALockedRecordAnswers409()
+        {
+            long id = Post("SpectacleFrame", Frame("fr801lock"));
+            using (var db = Api.Db())
+                db.Database.ExecuteSqlCommand("INSERT INTO STANDIN_LOCKS (TABLE_NAME, RECORD_ID) VALUES (@p0, @p1)", "SPECFRAME", id);
+            try
+            {
+                var json = Api.Send("PATCH", $"SpectacleFrame({id})", new { COLOUR_CODE = "RED" }).Expect(409);
+                Assert.Equal("300", (string) json["error"]["code"]);
+            }
+            finally
+            {
+                using (var db = Api.Db())
+                    db.Database.ExecuteSqlCommand("DELETE FROM STANDIN_LOCKS WHERE RECORD_ID = @p0", id);
+            }
+            Api.Send("PATCH", $"SpectacleFrame({id})", new { COLOUR_CODE = "RED" }).Expect(202);
+        }
+
+        [Fact]
         public void SunglassPostAndPatch()
         {
             long id = Post("Sunglass", new
