@@ -43,7 +43,7 @@ namespace SolneLia.Controllers
             // checked.
             await CheckRecordIsLockedAsync(recordType: "CONTACT_LENS_ORDERS", recordIdentifier: key).ConfigureAwait(false);
 
-            // PATCH may only change these five fields, so only they are copied back from the
+            // PATCH may only change these six fields, so only they are copied back from the
             // entity; every other model field stays at its default and Transfer ignores it for
             // PATCH.
             ContactLensOrderModel model = new ContactLensOrderModel
@@ -53,6 +53,7 @@ namespace SolneLia.Controllers
                 CANCELLED = contactOrder.CANCELLED,
                 CANCELLED_REASON_ID = db.CANCELLED_REASONS.FirstOrDefault(cr => cr.REASON == contactOrder.CANCELLED_REASON)?.ID,
                 PRACTICE_COMMENTS = contactOrder.PRACTICE_COMMENTS,
+                RECEIVED_DATE = contactOrder.RECEIVED_DATE,
             };
 
             // Applies only the properties the client sent over the snapshot, so unsent fields keep

@@ -24,5 +24,171 @@ namespace SolneLia.Controllers
         // Inventory arrivals, returns and purchase orders (issue 9)
 
         // Contact lens and spectacle lens orders and prescriptions (issue 10)
+        private static readonly StaticReferenceWhenReadyNotificationType[] WhenReadyNotificationTypes =
+        {
+            new StaticReferenceWhenReadyNotificationType { CODE = "N", NAME = "None" },
+            new StaticReferenceWhenReadyNotificationType { CODE = "S", NAME = "SMS" },
+            new StaticReferenceWhenReadyNotificationType { CODE = "E", NAME = "Email" },
+            new StaticReferenceWhenReadyNotificationType { CODE = "P", NAME = "Phone" },
+            new StaticReferenceWhenReadyNotificationType { CODE = "L", NAME = "Letter" }
+        };
+
+        /// <summary>The when-ready notification type with the given code (none for a null code).</summary>
+        public IEnumerable<StaticReferenceWhenReadyNotificationType> GetWhenReadyNotificationTypes(string code)
+        {
+            return WhenReadyNotificationTypes.Where(t => code != null && t.CODE == code);
+        }
+
+        private static readonly StaticReferenceWarrantyType[] WarrantyTypes =
+        {
+            new StaticReferenceWarrantyType { CODE = "N", NAME = "None" },
+            new StaticReferenceWarrantyType { CODE = "M", NAME = "Manufacturer" },
+            new StaticReferenceWarrantyType { CODE = "P", NAME = "Practice" }
+        };
+
+        /// <summary>The warranty type with the given code (none for a null code).</summary>
+        public IEnumerable<StaticReferenceWarrantyType> GetWarrantyTypes(string code)
+        {
+            return WarrantyTypes.Where(t => code != null && t.CODE == code);
+        }
+
+        private static readonly StaticReferenceContactLensOrderType[] ContactLensOrderTypes =
+        {
+            new StaticReferenceContactLensOrderType { CODE = "D", NAME = "Distance" },
+            new StaticReferenceContactLensOrderType { CODE = "N", NAME = "Near" },
+            new StaticReferenceContactLensOrderType { CODE = "H", NAME = "High add" },
+            new StaticReferenceContactLensOrderType { CODE = "M", NAME = "Medium add" },
+            new StaticReferenceContactLensOrderType { CODE = "L", NAME = "Low add" }
+        };
+
+        /// <summary>The contact lens order type (DNHML) with the given code (none for a null code).</summary>
+        public IEnumerable<StaticReferenceContactLensOrderType> GetContactLensOrderTypes(string code)
+        {
+            return ContactLensOrderTypes.Where(t => code != null && t.CODE == code);
+        }
+
+        private static readonly StaticReferenceContactLensMono[] ContactLensMono =
+        {
+            new StaticReferenceContactLensMono { CODE = "D", NAME = "Distance" },
+            new StaticReferenceContactLensMono { CODE = "N", NAME = "Near" }
+        };
+
+        /// <summary>The contact lens monovision eye use with the given code (none for a null code).</summary>
+        public IEnumerable<StaticReferenceContactLensMono> GetContactLensMono(string code)
+        {
+            return ContactLensMono.Where(t => code != null && t.CODE == code);
+        }
+
+        private static readonly StaticReferenceSpectacleLensDab[] SpectacleLensDab =
+        {
+            new StaticReferenceSpectacleLensDab { CODE = "D", NAME = "Distance" },
+            new StaticReferenceSpectacleLensDab { CODE = "A", NAME = "Add" },
+            new StaticReferenceSpectacleLensDab { CODE = "B", NAME = "Both" }
+        };
+
+        /// <summary>The spectacle lens distance, add or both with the given code (none for a null code).</summary>
+        public IEnumerable<StaticReferenceSpectacleLensDab> GetSpectacleLensDab(string code)
+        {
+            return SpectacleLensDab.Where(t => code != null && t.CODE == code);
+        }
+
+        private static readonly StaticReferenceSpectacleLensLabInhouse[] SpectacleLensLabInhouse =
+        {
+            new StaticReferenceSpectacleLensLabInhouse { CODE = "L", NAME = "Lab" },
+            new StaticReferenceSpectacleLensLabInhouse { CODE = "I", NAME = "In-house" }
+        };
+
+        /// <summary>The tint done by the lab or in-house with the given code (none for a null code).</summary>
+        public IEnumerable<StaticReferenceSpectacleLensLabInhouse> GetSpectacleLensLabInhouse(string code)
+        {
+            return SpectacleLensLabInhouse.Where(t => code != null && t.CODE == code);
+        }
+
+        private static readonly StaticReferenceSpectacleLensTintType[] SpectacleLensTintTypes =
+        {
+            new StaticReferenceSpectacleLensTintType { CODE = "G", NAME = "Graduated" },
+            new StaticReferenceSpectacleLensTintType { CODE = "U", NAME = "Uniform" }
+        };
+
+        /// <summary>The spectacle lens tint type with the given code (none for a null code).</summary>
+        public IEnumerable<StaticReferenceSpectacleLensTintType> GetSpectacleLensTintTypes(string code)
+        {
+            return SpectacleLensTintTypes.Where(t => code != null && t.CODE == code);
+        }
+
+        private static readonly StaticReferenceSpectacleLensOrderType[] SpectacleLensOrderTypes =
+        {
+            new StaticReferenceSpectacleLensOrderType { CODE = "S", NAME = "Single vision" },
+            new StaticReferenceSpectacleLensOrderType { CODE = "B", NAME = "Bifocal" },
+            new StaticReferenceSpectacleLensOrderType { CODE = "M", NAME = "Multifocal" },
+            new StaticReferenceSpectacleLensOrderType { CODE = "O", NAME = "Office" }
+        };
+
+        /// <summary>The spectacle lens order type with the given code (none for a null code).</summary>
+        public IEnumerable<StaticReferenceSpectacleLensOrderType> GetSpectacleLensOrderTypes(string code)
+        {
+            return SpectacleLensOrderTypes.Where(t => code != null && t.CODE == code);
+        }
+
+        private static readonly StaticReferenceSpectacleLensStockGrind[] SpectacleLensStockGrind =
+        {
+            new StaticReferenceSpectacleLensStockGrind { CODE = "S", NAME = "Stock" },
+            new StaticReferenceSpectacleLensStockGrind { CODE = "G", NAME = "Grind" }
+        };
+
+        /// <summary>The stock or ground lens with the given code (none for a null code).</summary>
+        public IEnumerable<StaticReferenceSpectacleLensStockGrind> GetSpectacleLensStockGrind(string code)
+        {
+            return SpectacleLensStockGrind.Where(t => code != null && t.CODE == code);
+        }
+
+        private static readonly StaticReferenceSpectacleLensFitUncut[] SpectacleLensFitUncut =
+        {
+            new StaticReferenceSpectacleLensFitUncut { CODE = "F", NAME = "Fit" },
+            new StaticReferenceSpectacleLensFitUncut { CODE = "U", NAME = "Uncut" }
+        };
+
+        /// <summary>The fitted or uncut lens with the given code (none for a null code).</summary>
+        public IEnumerable<StaticReferenceSpectacleLensFitUncut> GetSpectacleLensFitUncut(string code)
+        {
+            return SpectacleLensFitUncut.Where(t => code != null && t.CODE == code);
+        }
+
+        private static readonly StaticReferenceEyeSelection[] EyeSelections =
+        {
+            new StaticReferenceEyeSelection { CODE = "N", NAME = "None" },
+            new StaticReferenceEyeSelection { CODE = "L", NAME = "Left" },
+            new StaticReferenceEyeSelection { CODE = "R", NAME = "Right" }
+        };
+
+        /// <summary>The eye selection with the given code (none for a null code).</summary>
+        public IEnumerable<StaticReferenceEyeSelection> GetEyeSelections(string code)
+        {
+            return EyeSelections.Where(t => code != null && t.CODE == code);
+        }
+
+        private static readonly StaticReferenceHPrismType[] HPrismTypes =
+        {
+            new StaticReferenceHPrismType { CODE = "IN", NAME = "In" },
+            new StaticReferenceHPrismType { CODE = "OUT", NAME = "Out" }
+        };
+
+        /// <summary>The horizontal prism base with the given code (none for a null code).</summary>
+        public IEnumerable<StaticReferenceHPrismType> GetHPrismTypes(string code)
+        {
+            return HPrismTypes.Where(t => code != null && t.CODE == code);
+        }
+
+        private static readonly StaticReferenceVPrismType[] VPrismTypes =
+        {
+            new StaticReferenceVPrismType { CODE = "UP", NAME = "Up" },
+            new StaticReferenceVPrismType { CODE = "DOWN", NAME = "Down" }
+        };
+
+        /// <summary>The vertical prism base with the given code (none for a null code).</summary>
+        public IEnumerable<StaticReferenceVPrismType> GetVPrismTypes(string code)
+        {
+            return VPrismTypes.Where(t => code != null && t.CODE == code);
+        }
     }
 }

@@ -47,6 +47,13 @@ namespace SolneLia
             // Inventory arrivals, returns and purchase orders (issue 9)
 
             // Contact lens and spectacle lens orders and prescriptions (issue 10)
+            builder.EntitySet<ContactLensOrderModel>("ContactLensOrder");
+            builder.EntitySet<ContactLensOrdersModel>("ContactLensOrders");
+            builder.EntitySet<ContactLensRxModel>("ContactLensRx");
+            builder.EntitySet<ContactLensRxsModel>("ContactLensRxs");
+            builder.EntitySet<SpectacleLensOrderModel>("SpectacleLensOrder");
+            builder.ComplexType<SpectacleLensOrderAddonModel>();
+            builder.EntitySet<SpectacleLensRxModel>("SpectacleLensRx");
 
             return builder.GetEdmModel();
         }

@@ -14,6 +14,10 @@ namespace SolneLia.Models
     public enum UserType
     {
         Optometrist = 1,
-        Dispenser = 2
+        Dispenser = 2,
+        // ContactLensOrderController's dispenser check (code 827) reads these two; they are the
+        // types SpectacleLensOrderController's same check accepts (Dispenser and Optometrist).
+        Stock = Dispenser,
+        Manager = Optometrist
     }
 }

@@ -74,7 +74,7 @@ namespace SolneLia.Models
         public string RIGHT_TOP { get; set; }
         public decimal? RLEN_COST { get; set; }
         public DateTime? RXDATE { get; set; }
-        public string RX_REFERENCE { get; set; }
+        public int? RX_REFERENCE { get; set; }
         public bool? SMS_SENT_COLLECTION { get; set; }
         public bool? SMS_SENT_FOLLOWUP { get; set; }
         public bool? SMS_SENT_RESUPPLY { get; set; }
@@ -84,9 +84,9 @@ namespace SolneLia.Models
         public bool? TRIAL_ONLY { get; set; }
         public string USER_ADDED { get; set; }
         public string USER_EDITED { get; set; }
-        public bool? WARRANTY { get; set; }
+        public string WARRANTY { get; set; }
         public DateTime? WARRANTY_EXPIRY { get; set; }
-        public bool? WHEN_READY { get; set; }
+        public string WHEN_READY { get; set; }
         public string WHEN_READY_TEXT { get; set; }
         public DateTime? COLLECTED_DATE { get; set; }
     }

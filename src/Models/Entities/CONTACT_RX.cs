@@ -20,7 +20,7 @@ namespace SolneLia.Models
         public string LEFT_DIAMETER_2 { get; set; }
         public string LEFT_DIAMETER_3 { get; set; }
         public string LEFT_DNHML { get; set; }
-        public string LEFT_EYE { get; set; }
+        public bool? LEFT_EYE { get; set; }
         public bool? LEFT_EYE_ONLY { get; set; }
         public string LEFT_LENSCODE { get; set; }
         public string LEFT_LENS_DESCRIPTION { get; set; }
@@ -42,7 +42,7 @@ namespace SolneLia.Models
         public string RIGHT_DIAMETER_2 { get; set; }
         public string RIGHT_DIAMETER_3 { get; set; }
         public string RIGHT_DNHML { get; set; }
-        public string RIGHT_EYE { get; set; }
+        public bool? RIGHT_EYE { get; set; }
         public bool? RIGHT_EYE_ONLY { get; set; }
         public string RIGHT_LENSCODE { get; set; }
         public string RIGHT_LENS_DESCRIPTION { get; set; }

@@ -8,21 +8,21 @@ namespace SolneLia.Models
         public decimal? ADDON_COST { get; set; }
         public string API_STATUS { get; set; }
         public string BASE_CURVE { get; set; }
-        public string BOTTOM_PERCENT { get; set; }
+        public decimal? BOTTOM_PERCENT { get; set; }
         public string BRANCH_IDENTIFIER { get; set; }
         public string BRAND_IDENTIFIER { get; set; }
         public bool? CANCELLED { get; set; }
-        public string CANCELLED_REASON { get; set; }
+        public long? CANCELLED_REASON { get; set; }
         public string COLOUR_CODE { get; set; }
         public string COMMENT { get; set; }
         public string CONSTRUCTION_IDENTIFIER { get; set; }
         public string CORRIDOR_LENGTH { get; set; }
         public DateTime? DATE_ADDED { get; set; }
         public DateTime? DATE_EDITED { get; set; }
-        public string DBL { get; set; }
+        public decimal? DBL { get; set; }
         public string DELIVERY_BRANCH { get; set; }
-        public string DEPTH { get; set; }
-        public string DIAG { get; set; }
+        public decimal? DEPTH { get; set; }
+        public decimal? DIAG { get; set; }
         public string DISPENSER_IDENTIFIER { get; set; }
         public string DOMINANT_EYE { get; set; }
         public bool? EMAIL_SENT_COLLECTION { get; set; }
@@ -34,33 +34,33 @@ namespace SolneLia.Models
         public int? FRAME_STOCK_TYPE { get; set; }
         public string FRAME_SUPPLIER_IDENTIFIER { get; set; }
         public string GRAD_UNIFORM { get; set; }
-        public string HEADEYE_COEFFCICIENT { get; set; }
+        public decimal? HEADEYE_COEFFCICIENT { get; set; }
         public string INVOICE_NUMBER { get; set; }
         public string LAB_INHOUSE { get; set; }
         public string LEFT_ADD { get; set; }
         public string LEFT_AXIS { get; set; }
-        public string LEFT_BVD { get; set; }
+        public decimal? LEFT_BVD { get; set; }
         public string LEFT_CYLINDER { get; set; }
         public string LEFT_DAB { get; set; }
-        public string LEFT_DIAMETER { get; set; }
-        public string LEFT_EYE_ROTATION_CEN_DIS { get; set; }
+        public decimal? LEFT_DIAMETER { get; set; }
+        public decimal? LEFT_EYE_ROTATION_CEN_DIS { get; set; }
         public string LEFT_FITORUNCUT { get; set; }
-        public string LEFT_FITTING_HEIGHT { get; set; }
+        public decimal? LEFT_FITTING_HEIGHT { get; set; }
         public string LEFT_HPRISM { get; set; }
         public string LEFT_HPRISM_TYPE { get; set; }
-        public string LEFT_INSET { get; set; }
+        public decimal? LEFT_INSET { get; set; }
         public string LEFT_INTADD { get; set; }
         public string LEFT_LENSTYPE { get; set; }
         public string LEFT_LENS_BARCODE { get; set; }
         public string LEFT_LENS_DESCRIPTION { get; set; }
         public string LEFT_NEARPD { get; set; }
         public string LEFT_NVA { get; set; }
-        public string LEFT_NV_INSET { get; set; }
-        public string LEFT_OPTCENTRE { get; set; }
-        public string LEFT_PANTO { get; set; }
+        public decimal? LEFT_NV_INSET { get; set; }
+        public decimal? LEFT_OPTCENTRE { get; set; }
+        public decimal? LEFT_PANTO { get; set; }
         public string LEFT_PD { get; set; }
-        public string LEFT_SEGHEIGHT { get; set; }
-        public string LEFT_SEGSIZE { get; set; }
+        public decimal? LEFT_SEGHEIGHT { get; set; }
+        public decimal? LEFT_SEGSIZE { get; set; }
         public string LEFT_SPHERE { get; set; }
         public string LEFT_STOCKGRIND { get; set; }
         public string LEFT_VA { get; set; }
@@ -74,60 +74,60 @@ namespace SolneLia.Models
         public DateTime? ORDERED_DATE { get; set; }
         public string ORDER_COMMENTS { get; set; }
         public DateTime? ORDER_DATE { get; set; }
-        public string ORDER_TYPE { get; set; }
+        public int? ORDER_TYPE { get; set; }
         public bool? OWN_FRAME { get; set; }
         public long? PATIENTID { get; set; }
         public string PRACTICE_COMMENTS { get; set; }
         public bool? PRINT_ON_CARD { get; set; }
         public bool? PRINT_ON_ORDER { get; set; }
-        public string READING_DISTANCE { get; set; }
+        public decimal? READING_DISTANCE { get; set; }
         public DateTime? RECEIVED_DATE { get; set; }
         public string REFERENCE { get; set; }
         public DateTime? REQUIRED_DATE { get; set; }
         public string RIGHT_ADD { get; set; }
         public string RIGHT_AXIS { get; set; }
-        public string RIGHT_BVD { get; set; }
+        public decimal? RIGHT_BVD { get; set; }
         public string RIGHT_CYLINDER { get; set; }
         public string RIGHT_DAB { get; set; }
-        public string RIGHT_DIAMETER { get; set; }
-        public string RIGHT_EYE_ROTATION_CEN_DIS { get; set; }
+        public decimal? RIGHT_DIAMETER { get; set; }
+        public decimal? RIGHT_EYE_ROTATION_CEN_DIS { get; set; }
         public string RIGHT_FITORUNCUT { get; set; }
-        public string RIGHT_FITTING_HEIGHT { get; set; }
+        public decimal? RIGHT_FITTING_HEIGHT { get; set; }
         public string RIGHT_HPRISM { get; set; }
         public string RIGHT_HPRISM_TYPE { get; set; }
-        public string RIGHT_INSET { get; set; }
+        public decimal? RIGHT_INSET { get; set; }
         public string RIGHT_INTADD { get; set; }
         public string RIGHT_LENSTYPE { get; set; }
         public string RIGHT_LENS_BARCODE { get; set; }
         public string RIGHT_LENS_DESCRIPTION { get; set; }
         public string RIGHT_NEARPD { get; set; }
         public string RIGHT_NVA { get; set; }
-        public string RIGHT_NV_INSET { get; set; }
-        public string RIGHT_OPTCENTRE { get; set; }
-        public string RIGHT_PANTO { get; set; }
+        public decimal? RIGHT_NV_INSET { get; set; }
+        public decimal? RIGHT_OPTCENTRE { get; set; }
+        public decimal? RIGHT_PANTO { get; set; }
         public string RIGHT_PD { get; set; }
-        public string RIGHT_SEGHEIGHT { get; set; }
-        public string RIGHT_SEGSIZE { get; set; }
+        public decimal? RIGHT_SEGHEIGHT { get; set; }
+        public decimal? RIGHT_SEGSIZE { get; set; }
         public string RIGHT_SPHERE { get; set; }
         public string RIGHT_STOCKGRIND { get; set; }
         public string RIGHT_VA { get; set; }
         public string RIGHT_VPRISM { get; set; }
         public string RIGHT_VPRISM_TYPE { get; set; }
         public DateTime? RXDATE { get; set; }
-        public string RX_REFERENCE { get; set; }
+        public int? RX_REFERENCE { get; set; }
         public string SIZE { get; set; }
         public bool? SMS_SENT_COLLECTION { get; set; }
         public bool? SMS_SENT_FOLLOWUP { get; set; }
-        public string STABILITY_COEFFCICIENT { get; set; }
+        public decimal? STABILITY_COEFFCICIENT { get; set; }
         public string SUPPLIER_IDENTIFIER { get; set; }
         public string TINT { get; set; }
-        public string TOP_PERCENT { get; set; }
+        public decimal? TOP_PERCENT { get; set; }
         public string USER_ADDED { get; set; }
         public string USER_EDITED { get; set; }
-        public bool? WARRANTY { get; set; }
-        public bool? WHEN_READY { get; set; }
+        public string WARRANTY { get; set; }
+        public string WHEN_READY { get; set; }
         public string WHEN_READY_TEXT { get; set; }
-        public string WRAP { get; set; }
+        public decimal? WRAP { get; set; }
         public DateTime? COLLECTED_DATE { get; set; }
     }
 }

@@ -13,7 +13,7 @@ namespace SolneLia.Models
         public string LEFT_ADD { get; set; }
         public string LEFT_AXIS { get; set; }
         public string LEFT_CYLINDER { get; set; }
-        public string LEFT_EYE { get; set; }
+        public bool? LEFT_EYE { get; set; }
         public bool? LEFT_EYE_ONLY { get; set; }
         public string LEFT_HPRISM { get; set; }
         public string LEFT_HPRISM_TYPE { get; set; }
@@ -30,7 +30,7 @@ namespace SolneLia.Models
         public string RIGHT_ADD { get; set; }
         public string RIGHT_AXIS { get; set; }
         public string RIGHT_CYLINDER { get; set; }
-        public string RIGHT_EYE { get; set; }
+        public bool? RIGHT_EYE { get; set; }
         public bool? RIGHT_EYE_ONLY { get; set; }
         public string RIGHT_HPRISM { get; set; }
         public string RIGHT_HPRISM_TYPE { get; set; }
