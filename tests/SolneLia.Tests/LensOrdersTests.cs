@@ -181,5 +181,59 @@ namespace SolneLia.Tests
             Assert.Contains("OPTOMETRIST_ID", (string) Api.Send("POST", "ContactLensRx", rx(data.PatientId, data.DispenserId, null)).Expect(400)["error"]["message"]);
             Assert.Contains("LEFT_LENS_BARCODE", (string) Api.Send("POST", "ContactLensRx", rx(data.PatientId, data.OptometristId, "NO" + data.Tag)).Expect(400)["error"]["message"]);
         }
+
+        [Fact]
+        public void SpectacleLensRxPostThenPatchChangesThePdFields()
+        {
+            var data = new LensData();
+            var id = (long) Api.Send("POST", "SpectacleLensRx", new
+            {
+                PATIENT_ID = data.PatientId,
+                OPTOMETRIST_ID = data.OptometristId,
+                BRANCH_IDENTIFIER = "MAIN",
+                RXDATE = DateTime.Today,
+                EXPIRY_DATE = DateTime.Today.AddYears(2),
+                LEFT_LENS_BARCODE = data.SpecLens,
+                LEFT_SPHERE = "+1.00",
+                LEFT_HPRISM_TYPE = "IN",
+                LEFT_PD = "31",
+                RIGHT_PD = "32"
+            }).Expect(201)["ID"];
+
+            Api.Send("PATCH", $"SpectacleLensRx({id})", new { LEFT_NEARPD = "29", RIGHT_PD = "33", LEFT_SPHERE = "+9.00" }).Expect(202);
+            using (var db = Api.Db())
+            {
+                var rx = db.SPECTACLE_RX.Find(id);
+                Assert.Equal(data.Optometrist, rx.USER_IDENTIFIER);
+                Assert.Equal(data.SpecLens, rx.LEFT_LENSCODE);
+                Assert.Equal("Single vision " + data.Tag, rx.LEFT_LENS_DESCRIPTION);
+                // Only the PD fields change; the others stay as posted.
+                Assert.Equal("31", rx.LEFT_PD);
+                Assert.Equal("29", rx.LEFT_NEARPD);
+                Assert.Equal("33", rx.RIGHT_PD);
+                Assert.Equal("+1.00", rx.LEFT_SPHERE);
+                Assert.Equal(Api.User, rx.USER_EDITED);
+            }
+        }
+
+        [Fact]
+        public void SpectacleLensRxPostRefusesUnknownOptometristLensAndPrismType()
+        {
+            var data = new LensData();
+            Func<long, string, string, object> rx = (optometrist, lens, prism) => new
+            {
+                PATIENT_ID = data.PatientId,
+                OPTOMETRIST_ID = optometrist,
+                BRANCH_IDENTIFIER = "MAIN",
+                RXDATE = DateTime.Today,
+                EXPIRY_DATE = DateTime.Today,
+                RIGHT_LENS_BARCODE = lens,
+                RIGHT_VPRISM_TYPE = prism
+            };
+            Assert.Contains("OPTOMETRIST_ID", (string) Api.Send("POST", "SpectacleLensRx", rx(data.OtherUserId, null, null)).Expect(400)["error"]["message"]);
+            Assert.Contains("RIGHT_LENS_BARCODE", (string) Api.Send("POST", "SpectacleLensRx", rx(data.OptometristId, "NO" + data.Tag, null)).Expect(400)["error"]["message"]);
+            Assert.Equal("203", (string) Api.Send("POST", "SpectacleLensRx", rx(data.OptometristId, data.SpecLens, "SIDEWAYS")).Expect(400)["error"]["code"]);
+            Api.Send("POST", "SpectacleLensRx", rx(data.OptometristId, data.SpecLens, "DOWN")).Expect(201);
+        }
     }
 }
