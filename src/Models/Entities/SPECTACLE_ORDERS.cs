@@ -21,8 +21,8 @@ namespace SolneLia.Models
         public DateTime? DATE_EDITED { get; set; }
         public decimal? DBL { get; set; }
         public string DELIVERY_BRANCH { get; set; }
-        public decimal? DEPTH { get; set; }
-        public decimal? DIAG { get; set; }
+        public double? DEPTH { get; set; }
+        public double? DIAG { get; set; }
         public string DISPENSER_IDENTIFIER { get; set; }
         public string DOMINANT_EYE { get; set; }
         public bool? EMAIL_SENT_COLLECTION { get; set; }
