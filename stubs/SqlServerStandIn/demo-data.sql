@@ -85,3 +85,4 @@ VALUES (1, 'MAIN', 'Main Street Optometry', '1 Main Street', 'Springfield', 'NSW
 -- Inventory arrivals, returns and purchase orders (issue 9)
 
 -- Contact lens and spectacle lens orders and prescriptions (issue 10)
+INSERT INTO CANCELLED_REASONS (ID, REASON) VALUES (1000, 'Patient cancelled'), (1001, 'Supplier cannot supply');
