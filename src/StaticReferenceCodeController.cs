@@ -213,18 +213,6 @@ namespace SolneLia.Controllers
             return SpectacleLensLabInhouse.Where(t => code != null && t.CODE == code);
         }
 
-        private static readonly StaticReferenceSpectacleLensTintType[] SpectacleLensTintTypes =
-        {
-            new StaticReferenceSpectacleLensTintType { CODE = "G", NAME = "Graduated" },
-            new StaticReferenceSpectacleLensTintType { CODE = "U", NAME = "Uniform" }
-        };
-
-        /// <summary>The spectacle lens tint type with the given code (none for a null code).</summary>
-        public IEnumerable<StaticReferenceSpectacleLensTintType> GetSpectacleLensTintTypes(string code)
-        {
-            return SpectacleLensTintTypes.Where(t => code != null && t.CODE == code);
-        }
-
         private static readonly StaticReferenceSpectacleLensOrderType[] SpectacleLensOrderTypes =
         {
             new StaticReferenceSpectacleLensOrderType { CODE = "S", NAME = "Single vision" },
@@ -237,18 +225,6 @@ namespace SolneLia.Controllers
         public IEnumerable<StaticReferenceSpectacleLensOrderType> GetSpectacleLensOrderTypes(string code)
         {
             return SpectacleLensOrderTypes.Where(t => code != null && t.CODE == code);
-        }
-
-        private static readonly StaticReferenceSpectacleLensStockGrind[] SpectacleLensStockGrind =
-        {
-            new StaticReferenceSpectacleLensStockGrind { CODE = "S", NAME = "Stock" },
-            new StaticReferenceSpectacleLensStockGrind { CODE = "G", NAME = "Grind" }
-        };
-
-        /// <summary>The stock or ground lens with the given code (none for a null code).</summary>
-        public IEnumerable<StaticReferenceSpectacleLensStockGrind> GetSpectacleLensStockGrind(string code)
-        {
-            return SpectacleLensStockGrind.Where(t => code != null && t.CODE == code);
         }
 
         private static readonly StaticReferenceSpectacleLensFitUncut[] SpectacleLensFitUncut =

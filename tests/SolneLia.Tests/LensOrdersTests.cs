@@ -235,5 +235,85 @@ namespace SolneLia.Tests
             Assert.Equal("203", (string) Api.Send("POST", "SpectacleLensRx", rx(data.OptometristId, data.SpecLens, "SIDEWAYS")).Expect(400)["error"]["code"]);
             Api.Send("POST", "SpectacleLensRx", rx(data.OptometristId, data.SpecLens, "DOWN")).Expect(201);
         }
+
+        private static object SpectacleOrder(LensData data, string literality = "L", string dominantEye = null, long? patientId = null, long? addonId = null, string lens = null)
+        {
+            return new
+            {
+                PATIENT_ID = patientId ?? data.PatientId,
+                BRANCH_IDENTIFIER = "MAIN",
+                DELIVERY_BRANCH = "MAIN",
+                SUPPLIER_IDENTIFIER = data.Supplier,
+                LEFT_LENS_BARCODE = lens ?? data.SpecLens,
+                SPECFRAME_BARCODE = data.SpecFrame,
+                DISPENSER_IDENTIFIER = data.Dispenser,
+                LITERALITY = literality,
+                DOMINANT_EYE = dominantEye,
+                LEFT_HPRISM_TYPE = "OUT",
+                REFERENCE = data.Tag,
+                ADDONS = new[] { new { SPECLENS_ADDON_ID = addonId ?? data.AddonId } }
+            };
+        }
+
+        [Fact]
+        public void SpectacleLensOrderPostWritesTheOrderAndItsAddOns()
+        {
+            var data = new LensData();
+            var id = (long) Api.Send("POST", "SpectacleLensOrder", SpectacleOrder(data)).Expect(201)["ID"];
+            using (var db = Api.Db())
+            {
+                var order = db.SPECTACLE_ORDERS.Find(id);
+                Assert.Equal(data.PatientId, order.PATIENTID);
+                // The eye selection code is stored as a word; an empty one as "Q".
+                Assert.Equal("left", order.LITERALITY);
+                Assert.Equal("Q", order.DOMINANT_EYE);
+                Assert.Equal("Single vision " + data.Tag, order.LEFT_LENS_DESCRIPTION);
+                Assert.Equal(data.SpecFrame, order.FRAME_BARCODE);
+                Assert.Equal("M" + data.Tag, order.MODEL);
+                Assert.Equal(2, order.FRAME_STOCK_TYPE);
+                var addOn = db.SPECTACLE_ORDERS_ADD_ONS.Single(a => a.SPECTACLE_ORDER_ID == id);
+                Assert.Equal(data.Addon, addOn.BARCODE);
+                Assert.Equal("Coating " + data.Tag, addOn.DESCRIPTION);
+            }
+        }
+
+        [Fact]
+        public void SpectacleLensOrderPostRefusesUnknownValuesAndEyeSelectionsOutsideNlr()
+        {
+            var data = new LensData();
+            Assert.Equal("203", (string) Api.Send("POST", "SpectacleLensOrder", SpectacleOrder(data, literality: "B")).Expect(400)["error"]["code"]);
+            Assert.Contains("DOMINANT_EYE", (string) Api.Send("POST", "SpectacleLensOrder", SpectacleOrder(data, dominantEye: "X")).Expect(400)["error"]["message"]);
+            Assert.Contains("PATIENT_ID", (string) Api.Send("POST", "SpectacleLensOrder", SpectacleOrder(data, patientId: 987654)).Expect(400)["error"]["message"]);
+            Assert.Contains("LEFT_LENS_BARCODE", (string) Api.Send("POST", "SpectacleLensOrder", SpectacleOrder(data, lens: "NO" + data.Tag)).Expect(400)["error"]["message"]);
+            Assert.Contains("SPECTACLELENS_ADDON_ID", (string) Api.Send("POST", "SpectacleLensOrder", SpectacleOrder(data, addonId: 987654)).Expect(400)["error"]["message"]);
+            using (var db = Api.Db())
+                Assert.False(db.SPECTACLE_ORDERS.Any(o => o.REFERENCE == data.Tag));
+
+            Api.Send("POST", "SpectacleLensOrder", SpectacleOrder(data, literality: "N", dominantEye: "R")).Expect(201);
+        }
+
+        [Fact]
+        public void SpectacleLensOrderPatchChangesMeasurementsAndCancelsWithAKnownReason()
+        {
+            var data = new LensData();
+            var id = (long) Api.Send("POST", "SpectacleLensOrder", SpectacleOrder(data)).Expect(201)["ID"];
+            var received = new DateTime(2025, 5, 6, 9, 30, 0, DateTimeKind.Local);
+
+            Api.Send("PATCH", $"SpectacleLensOrder({id})", new { RECEIVED_DATE = received, LEFT_PD = "31.5", WRAP = 5 }).Expect(202);
+            Assert.Equal("201", (string) Api.Send("PATCH", $"SpectacleLensOrder({id})", new { CANCELLED = true }).Expect(400)["error"]["code"]);
+            Assert.Equal("202", (string) Api.Send("PATCH", $"SpectacleLensOrder({id})", new { CANCELLED = true, CANCELLED_REASON_ID = 987654 }).Expect(400)["error"]["code"]);
+            Api.Send("PATCH", $"SpectacleLensOrder({id})", new { CANCELLED = true, CANCELLED_REASON_ID = data.ReasonId }).Expect(202);
+            using (var db = Api.Db())
+            {
+                var order = db.SPECTACLE_ORDERS.Find(id);
+                Assert.True(order.CANCELLED);
+                Assert.Equal(data.ReasonId, order.CANCELLED_REASON);
+                Assert.Equal(received, order.RECEIVED_DATE);
+                Assert.Equal("31.5", order.LEFT_PD);
+                Assert.Equal(5m, order.WRAP);
+                Assert.Equal("left", order.LITERALITY);
+            }
+            Api.Send("PATCH", "SpectacleLensOrder(987654)", new { LEFT_PD = "30" }).Expect(404);
+        }
     }
 }
