@@ -163,3 +163,4 @@ INSERT INTO ITEMS_BRANCH (ID, ITEMSID, BRANCH_IDENTIFIER, INVENTORY, QOH, COSTEX
 VALUES (900, 900, 'MAIN', 1, 10, 2.00, 2.20, 2.00, 9.95, 0, '2024-01-01 09:00:00', 'ADMIN');
 
 -- Contact lens and spectacle lens orders and prescriptions (issue 10)
+INSERT INTO CANCELLED_REASONS (ID, REASON) VALUES (1000, 'Patient cancelled'), (1001, 'Supplier cannot supply');
