@@ -14,11 +14,11 @@ namespace SolneLia.Controllers
         // Reference lists, business details and users (issue 3)
 
         // Patients (issue 5)
-        private static readonly StaticReferenceGender[] PersonGenders =
+        private static readonly StaticReferenceCode[] PersonGenders =
         {
-            new StaticReferenceGender { CODE = "M", NAME = "Male" },
-            new StaticReferenceGender { CODE = "F", NAME = "Female" },
-            new StaticReferenceGender { CODE = "O", NAME = "Other" }
+            new StaticReferenceCode { CODE = "M", NAME = "Male" },
+            new StaticReferenceCode { CODE = "F", NAME = "Female" },
+            new StaticReferenceCode { CODE = "O", NAME = "Other" }
         };
 
         // The contact methods and what each may be chosen for (PATIENT's PREF_* columns).
@@ -48,7 +48,7 @@ namespace SolneLia.Controllers
             };
         }
 
-        public IEnumerable<StaticReferenceGender> GetPersonGender(string code)
+        public IEnumerable<StaticReferenceCode> GetPersonGender(string code)
         {
             return PersonGenders.Where(g => g.CODE == code);
         }
@@ -80,111 +80,111 @@ namespace SolneLia.Controllers
         }
 
         // Stock items and the barcode queue (issue 8)
-        private static readonly List<StaticReferenceStockItemGender> StockItemGender = new List<StaticReferenceStockItemGender>
+        private static readonly List<StaticReferenceCode> StockItemGender = new List<StaticReferenceCode>
         {
-            new StaticReferenceStockItemGender { CODE = "B", NAME = "Both" },
-            new StaticReferenceStockItemGender { CODE = "F", NAME = "Female" },
-            new StaticReferenceStockItemGender { CODE = "M", NAME = "Male" },
-            new StaticReferenceStockItemGender { CODE = "C", NAME = "Child" }
+            new StaticReferenceCode { CODE = "B", NAME = "Both" },
+            new StaticReferenceCode { CODE = "F", NAME = "Female" },
+            new StaticReferenceCode { CODE = "M", NAME = "Male" },
+            new StaticReferenceCode { CODE = "C", NAME = "Child" }
         };
 
         /// <summary>The gender codes of frames and sunglasses with this code; none for null.</summary>
-        public IEnumerable<StaticReferenceStockItemGender> GetStockItemGender(string code)
+        public IEnumerable<StaticReferenceCode> GetStockItemGender(string code)
         {
             return StockItemGender.Where(r => r.CODE == code);
         }
 
-        private static readonly List<StaticReferenceStockItemStatus> StockItemStatuses = new List<StaticReferenceStockItemStatus>
+        private static readonly List<StaticReferenceCode> StockItemStatuses = new List<StaticReferenceCode>
         {
-            new StaticReferenceStockItemStatus { CODE = "N", NAME = "New" },
-            new StaticReferenceStockItemStatus { CODE = "C", NAME = "Current" },
-            new StaticReferenceStockItemStatus { CODE = "D", NAME = "Discontinued" }
+            new StaticReferenceCode { CODE = "N", NAME = "New" },
+            new StaticReferenceCode { CODE = "C", NAME = "Current" },
+            new StaticReferenceCode { CODE = "D", NAME = "Discontinued" }
         };
 
         /// <summary>The status codes of frames and sunglasses with this code; none for null.</summary>
-        public IEnumerable<StaticReferenceStockItemStatus> GetStockItemStatuses(string code)
+        public IEnumerable<StaticReferenceCode> GetStockItemStatuses(string code)
         {
             return StockItemStatuses.Where(r => r.CODE == code);
         }
 
-        private static readonly List<StaticReferenceSpectacleLensStockGrind> SpectacleLensStockGrind = new List<StaticReferenceSpectacleLensStockGrind>
+        private static readonly List<StaticReferenceCode> SpectacleLensStockGrind = new List<StaticReferenceCode>
         {
-            new StaticReferenceSpectacleLensStockGrind { CODE = "S", NAME = "Stock" },
-            new StaticReferenceSpectacleLensStockGrind { CODE = "G", NAME = "Grind" }
+            new StaticReferenceCode { CODE = "S", NAME = "Stock" },
+            new StaticReferenceCode { CODE = "G", NAME = "Grind" }
         };
 
         /// <summary>Whether a spectacle lens is a stock or a ground lens with this code; none for null.</summary>
-        public IEnumerable<StaticReferenceSpectacleLensStockGrind> GetSpectacleLensStockGrind(string code)
+        public IEnumerable<StaticReferenceCode> GetSpectacleLensStockGrind(string code)
         {
             return SpectacleLensStockGrind.Where(r => r.CODE == code);
         }
 
-        private static readonly List<StaticReferenceSpectacleLensMaterial> SpectacleLensMaterials = new List<StaticReferenceSpectacleLensMaterial>
+        private static readonly List<StaticReferenceCode> SpectacleLensMaterials = new List<StaticReferenceCode>
         {
-            new StaticReferenceSpectacleLensMaterial { CODE = "G", NAME = "Glass" },
-            new StaticReferenceSpectacleLensMaterial { CODE = "P", NAME = "Plastic" },
-            new StaticReferenceSpectacleLensMaterial { CODE = "C", NAME = "Polycarbonate" },
-            new StaticReferenceSpectacleLensMaterial { CODE = "T", NAME = "Trivex" },
-            new StaticReferenceSpectacleLensMaterial { CODE = "H", NAME = "High Index" }
+            new StaticReferenceCode { CODE = "G", NAME = "Glass" },
+            new StaticReferenceCode { CODE = "P", NAME = "Plastic" },
+            new StaticReferenceCode { CODE = "C", NAME = "Polycarbonate" },
+            new StaticReferenceCode { CODE = "T", NAME = "Trivex" },
+            new StaticReferenceCode { CODE = "H", NAME = "High Index" }
         };
 
         /// <summary>The materials of spectacle lenses with this code; none for null.</summary>
-        public IEnumerable<StaticReferenceSpectacleLensMaterial> GetSpectacleLensMaterials(string code)
+        public IEnumerable<StaticReferenceCode> GetSpectacleLensMaterials(string code)
         {
             return SpectacleLensMaterials.Where(r => r.CODE == code);
         }
 
-        private static readonly List<StaticReferenceSpectacleLensType> SpectacleLensTypes = new List<StaticReferenceSpectacleLensType>
+        private static readonly List<StaticReferenceCode> SpectacleLensTypes = new List<StaticReferenceCode>
         {
-            new StaticReferenceSpectacleLensType { CODE = "S", NAME = "Single Vision" },
-            new StaticReferenceSpectacleLensType { CODE = "B", NAME = "Bifocal" },
-            new StaticReferenceSpectacleLensType { CODE = "T", NAME = "Trifocal" },
-            new StaticReferenceSpectacleLensType { CODE = "M", NAME = "Multifocal" },
-            new StaticReferenceSpectacleLensType { CODE = "O", NAME = "Office" }
+            new StaticReferenceCode { CODE = "S", NAME = "Single Vision" },
+            new StaticReferenceCode { CODE = "B", NAME = "Bifocal" },
+            new StaticReferenceCode { CODE = "T", NAME = "Trifocal" },
+            new StaticReferenceCode { CODE = "M", NAME = "Multifocal" },
+            new StaticReferenceCode { CODE = "O", NAME = "Office" }
         };
 
         /// <summary>The types of spectacle lenses with this code; none for null.</summary>
-        public IEnumerable<StaticReferenceSpectacleLensType> GetSpectacleLensTypes(string code)
+        public IEnumerable<StaticReferenceCode> GetSpectacleLensTypes(string code)
         {
             return SpectacleLensTypes.Where(r => r.CODE == code);
         }
 
-        private static readonly List<StaticReferenceOptilinkLensGroup> OptilinkLensGroups = new List<StaticReferenceOptilinkLensGroup>
+        private static readonly List<StaticReferenceCode> OptilinkLensGroups = new List<StaticReferenceCode>
         {
-            new StaticReferenceOptilinkLensGroup { CODE = "SV", NAME = "Single Vision" },
-            new StaticReferenceOptilinkLensGroup { CODE = "BF", NAME = "Bifocal" },
-            new StaticReferenceOptilinkLensGroup { CODE = "PR", NAME = "Progressive" },
-            new StaticReferenceOptilinkLensGroup { CODE = "OF", NAME = "Office" }
+            new StaticReferenceCode { CODE = "SV", NAME = "Single Vision" },
+            new StaticReferenceCode { CODE = "BF", NAME = "Bifocal" },
+            new StaticReferenceCode { CODE = "PR", NAME = "Progressive" },
+            new StaticReferenceCode { CODE = "OF", NAME = "Office" }
         };
 
         /// <summary>The Optilink lens groups with this code; none for null.</summary>
-        public IEnumerable<StaticReferenceOptilinkLensGroup> GetOptilinkLensGroups(string code)
+        public IEnumerable<StaticReferenceCode> GetOptilinkLensGroups(string code)
         {
             return OptilinkLensGroups.Where(r => r.CODE == code);
         }
 
-        private static readonly List<StaticReferenceResourceOperation> ResourceOperations = new List<StaticReferenceResourceOperation>
+        private static readonly List<StaticReferenceCode> ResourceOperations = new List<StaticReferenceCode>
         {
-            new StaticReferenceResourceOperation { CODE = "C", NAME = "Create" },
-            new StaticReferenceResourceOperation { CODE = "U", NAME = "Update" },
-            new StaticReferenceResourceOperation { CODE = "D", NAME = "Delete" }
+            new StaticReferenceCode { CODE = "C", NAME = "Create" },
+            new StaticReferenceCode { CODE = "U", NAME = "Update" },
+            new StaticReferenceCode { CODE = "D", NAME = "Delete" }
         };
 
         /// <summary>The operations on a sub-record of a request with this code; none for null.</summary>
-        public IEnumerable<StaticReferenceResourceOperation> GetResourceOperations(string code)
+        public IEnumerable<StaticReferenceCode> GetResourceOperations(string code)
         {
             return ResourceOperations.Where(r => r.CODE == code);
         }
 
-        private static readonly List<StaticReferenceSpectacleLensTintType> SpectacleLensTintTypes = new List<StaticReferenceSpectacleLensTintType>
+        private static readonly List<StaticReferenceCode> SpectacleLensTintTypes = new List<StaticReferenceCode>
         {
-            new StaticReferenceSpectacleLensTintType { CODE = "S", NAME = "Solid" },
-            new StaticReferenceSpectacleLensTintType { CODE = "G", NAME = "Graduated" },
-            new StaticReferenceSpectacleLensTintType { CODE = "Q", NAME = "Quote" }
+            new StaticReferenceCode { CODE = "S", NAME = "Solid" },
+            new StaticReferenceCode { CODE = "G", NAME = "Graduated" },
+            new StaticReferenceCode { CODE = "Q", NAME = "Quote" }
         };
 
         /// <summary>The types of spectacle lens tints with this code; none for null.</summary>
-        public IEnumerable<StaticReferenceSpectacleLensTintType> GetSpectacleLensTintTypes(string code)
+        public IEnumerable<StaticReferenceCode> GetSpectacleLensTintTypes(string code)
         {
             return SpectacleLensTintTypes.Where(r => r.CODE == code);
         }
@@ -192,157 +192,157 @@ namespace SolneLia.Controllers
 
         // Inventory arrivals, returns and purchase orders (issue 9)
         /// <summary>The purchase order status with the given code (none for a null code).</summary>
-        public IEnumerable<StaticReferencePurchaseOrderStatus> GetPurchaseOrderStatuses(string code)
+        public IEnumerable<StaticReferenceCode> GetPurchaseOrderStatuses(string code)
         {
-            return new List<StaticReferencePurchaseOrderStatus>
+            return new List<StaticReferenceCode>
             {
-                new StaticReferencePurchaseOrderStatus { CODE = "P", NAME = "Pending" },
-                new StaticReferencePurchaseOrderStatus { CODE = "O", NAME = "Ordered" },
-                new StaticReferencePurchaseOrderStatus { CODE = "R", NAME = "Received" },
-                new StaticReferencePurchaseOrderStatus { CODE = "C", NAME = "Cancelled" }
+                new StaticReferenceCode { CODE = "P", NAME = "Pending" },
+                new StaticReferenceCode { CODE = "O", NAME = "Ordered" },
+                new StaticReferenceCode { CODE = "R", NAME = "Received" },
+                new StaticReferenceCode { CODE = "C", NAME = "Cancelled" }
             }.Where(s => code != null && s.CODE == code);
         }
 
         // Contact lens and spectacle lens orders and prescriptions (issue 10)
-        private static readonly StaticReferenceWhenReadyNotificationType[] WhenReadyNotificationTypes =
+        private static readonly StaticReferenceCode[] WhenReadyNotificationTypes =
         {
-            new StaticReferenceWhenReadyNotificationType { CODE = "N", NAME = "None" },
-            new StaticReferenceWhenReadyNotificationType { CODE = "S", NAME = "SMS" },
-            new StaticReferenceWhenReadyNotificationType { CODE = "E", NAME = "Email" },
-            new StaticReferenceWhenReadyNotificationType { CODE = "P", NAME = "Phone" },
-            new StaticReferenceWhenReadyNotificationType { CODE = "L", NAME = "Letter" }
+            new StaticReferenceCode { CODE = "N", NAME = "None" },
+            new StaticReferenceCode { CODE = "S", NAME = "SMS" },
+            new StaticReferenceCode { CODE = "E", NAME = "Email" },
+            new StaticReferenceCode { CODE = "P", NAME = "Phone" },
+            new StaticReferenceCode { CODE = "L", NAME = "Letter" }
         };
 
         /// <summary>The when-ready notification type with the given code (none for a null code).</summary>
-        public IEnumerable<StaticReferenceWhenReadyNotificationType> GetWhenReadyNotificationTypes(string code)
+        public IEnumerable<StaticReferenceCode> GetWhenReadyNotificationTypes(string code)
         {
             return WhenReadyNotificationTypes.Where(t => code != null && t.CODE == code);
         }
 
-        private static readonly StaticReferenceWarrantyType[] WarrantyTypes =
+        private static readonly StaticReferenceCode[] WarrantyTypes =
         {
-            new StaticReferenceWarrantyType { CODE = "N", NAME = "None" },
-            new StaticReferenceWarrantyType { CODE = "M", NAME = "Manufacturer" },
-            new StaticReferenceWarrantyType { CODE = "P", NAME = "Practice" }
+            new StaticReferenceCode { CODE = "N", NAME = "None" },
+            new StaticReferenceCode { CODE = "M", NAME = "Manufacturer" },
+            new StaticReferenceCode { CODE = "P", NAME = "Practice" }
         };
 
         /// <summary>The warranty type with the given code (none for a null code).</summary>
-        public IEnumerable<StaticReferenceWarrantyType> GetWarrantyTypes(string code)
+        public IEnumerable<StaticReferenceCode> GetWarrantyTypes(string code)
         {
             return WarrantyTypes.Where(t => code != null && t.CODE == code);
         }
 
-        private static readonly StaticReferenceContactLensOrderType[] ContactLensOrderTypes =
+        private static readonly StaticReferenceCode[] ContactLensOrderTypes =
         {
-            new StaticReferenceContactLensOrderType { CODE = "D", NAME = "Distance" },
-            new StaticReferenceContactLensOrderType { CODE = "N", NAME = "Near" },
-            new StaticReferenceContactLensOrderType { CODE = "H", NAME = "High add" },
-            new StaticReferenceContactLensOrderType { CODE = "M", NAME = "Medium add" },
-            new StaticReferenceContactLensOrderType { CODE = "L", NAME = "Low add" }
+            new StaticReferenceCode { CODE = "D", NAME = "Distance" },
+            new StaticReferenceCode { CODE = "N", NAME = "Near" },
+            new StaticReferenceCode { CODE = "H", NAME = "High add" },
+            new StaticReferenceCode { CODE = "M", NAME = "Medium add" },
+            new StaticReferenceCode { CODE = "L", NAME = "Low add" }
         };
 
         /// <summary>The contact lens order type (DNHML) with the given code (none for a null code).</summary>
-        public IEnumerable<StaticReferenceContactLensOrderType> GetContactLensOrderTypes(string code)
+        public IEnumerable<StaticReferenceCode> GetContactLensOrderTypes(string code)
         {
             return ContactLensOrderTypes.Where(t => code != null && t.CODE == code);
         }
 
-        private static readonly StaticReferenceContactLensMono[] ContactLensMono =
+        private static readonly StaticReferenceCode[] ContactLensMono =
         {
-            new StaticReferenceContactLensMono { CODE = "D", NAME = "Distance" },
-            new StaticReferenceContactLensMono { CODE = "N", NAME = "Near" }
+            new StaticReferenceCode { CODE = "D", NAME = "Distance" },
+            new StaticReferenceCode { CODE = "N", NAME = "Near" }
         };
 
         /// <summary>The contact lens monovision eye use with the given code (none for a null code).</summary>
-        public IEnumerable<StaticReferenceContactLensMono> GetContactLensMono(string code)
+        public IEnumerable<StaticReferenceCode> GetContactLensMono(string code)
         {
             return ContactLensMono.Where(t => code != null && t.CODE == code);
         }
 
-        private static readonly StaticReferenceSpectacleLensDab[] SpectacleLensDab =
+        private static readonly StaticReferenceCode[] SpectacleLensDab =
         {
-            new StaticReferenceSpectacleLensDab { CODE = "D", NAME = "Distance" },
-            new StaticReferenceSpectacleLensDab { CODE = "A", NAME = "Add" },
-            new StaticReferenceSpectacleLensDab { CODE = "B", NAME = "Both" }
+            new StaticReferenceCode { CODE = "D", NAME = "Distance" },
+            new StaticReferenceCode { CODE = "A", NAME = "Add" },
+            new StaticReferenceCode { CODE = "B", NAME = "Both" }
         };
 
         /// <summary>The spectacle lens distance, add or both with the given code (none for a null code).</summary>
-        public IEnumerable<StaticReferenceSpectacleLensDab> GetSpectacleLensDab(string code)
+        public IEnumerable<StaticReferenceCode> GetSpectacleLensDab(string code)
         {
             return SpectacleLensDab.Where(t => code != null && t.CODE == code);
         }
 
-        private static readonly StaticReferenceSpectacleLensLabInhouse[] SpectacleLensLabInhouse =
+        private static readonly StaticReferenceCode[] SpectacleLensLabInhouse =
         {
-            new StaticReferenceSpectacleLensLabInhouse { CODE = "L", NAME = "Lab" },
-            new StaticReferenceSpectacleLensLabInhouse { CODE = "I", NAME = "In-house" }
+            new StaticReferenceCode { CODE = "L", NAME = "Lab" },
+            new StaticReferenceCode { CODE = "I", NAME = "In-house" }
         };
 
         /// <summary>The tint done by the lab or in-house with the given code (none for a null code).</summary>
-        public IEnumerable<StaticReferenceSpectacleLensLabInhouse> GetSpectacleLensLabInhouse(string code)
+        public IEnumerable<StaticReferenceCode> GetSpectacleLensLabInhouse(string code)
         {
             return SpectacleLensLabInhouse.Where(t => code != null && t.CODE == code);
         }
 
-        private static readonly StaticReferenceSpectacleLensOrderType[] SpectacleLensOrderTypes =
+        private static readonly StaticReferenceCode[] SpectacleLensOrderTypes =
         {
-            new StaticReferenceSpectacleLensOrderType { CODE = "S", NAME = "Single vision" },
-            new StaticReferenceSpectacleLensOrderType { CODE = "B", NAME = "Bifocal" },
-            new StaticReferenceSpectacleLensOrderType { CODE = "M", NAME = "Multifocal" },
-            new StaticReferenceSpectacleLensOrderType { CODE = "O", NAME = "Office" }
+            new StaticReferenceCode { CODE = "S", NAME = "Single vision" },
+            new StaticReferenceCode { CODE = "B", NAME = "Bifocal" },
+            new StaticReferenceCode { CODE = "M", NAME = "Multifocal" },
+            new StaticReferenceCode { CODE = "O", NAME = "Office" }
         };
 
         /// <summary>The spectacle lens order type with the given code (none for a null code).</summary>
-        public IEnumerable<StaticReferenceSpectacleLensOrderType> GetSpectacleLensOrderTypes(string code)
+        public IEnumerable<StaticReferenceCode> GetSpectacleLensOrderTypes(string code)
         {
             return SpectacleLensOrderTypes.Where(t => code != null && t.CODE == code);
         }
 
-        private static readonly StaticReferenceSpectacleLensFitUncut[] SpectacleLensFitUncut =
+        private static readonly StaticReferenceCode[] SpectacleLensFitUncut =
         {
-            new StaticReferenceSpectacleLensFitUncut { CODE = "F", NAME = "Fit" },
-            new StaticReferenceSpectacleLensFitUncut { CODE = "U", NAME = "Uncut" }
+            new StaticReferenceCode { CODE = "F", NAME = "Fit" },
+            new StaticReferenceCode { CODE = "U", NAME = "Uncut" }
         };
 
         /// <summary>The fitted or uncut lens with the given code (none for a null code).</summary>
-        public IEnumerable<StaticReferenceSpectacleLensFitUncut> GetSpectacleLensFitUncut(string code)
+        public IEnumerable<StaticReferenceCode> GetSpectacleLensFitUncut(string code)
         {
             return SpectacleLensFitUncut.Where(t => code != null && t.CODE == code);
         }
 
-        private static readonly StaticReferenceEyeSelection[] EyeSelections =
+        private static readonly StaticReferenceCode[] EyeSelections =
         {
-            new StaticReferenceEyeSelection { CODE = "N", NAME = "None" },
-            new StaticReferenceEyeSelection { CODE = "L", NAME = "Left" },
-            new StaticReferenceEyeSelection { CODE = "R", NAME = "Right" }
+            new StaticReferenceCode { CODE = "N", NAME = "None" },
+            new StaticReferenceCode { CODE = "L", NAME = "Left" },
+            new StaticReferenceCode { CODE = "R", NAME = "Right" }
         };
 
         /// <summary>The eye selection with the given code (none for a null code).</summary>
-        public IEnumerable<StaticReferenceEyeSelection> GetEyeSelections(string code)
+        public IEnumerable<StaticReferenceCode> GetEyeSelections(string code)
         {
             return EyeSelections.Where(t => code != null && t.CODE == code);
         }
 
-        private static readonly StaticReferenceHPrismType[] HPrismTypes =
+        private static readonly StaticReferenceCode[] HPrismTypes =
         {
-            new StaticReferenceHPrismType { CODE = "IN", NAME = "In" },
-            new StaticReferenceHPrismType { CODE = "OUT", NAME = "Out" }
+            new StaticReferenceCode { CODE = "IN", NAME = "In" },
+            new StaticReferenceCode { CODE = "OUT", NAME = "Out" }
         };
 
         /// <summary>The horizontal prism base with the given code (none for a null code).</summary>
-        public IEnumerable<StaticReferenceHPrismType> GetHPrismTypes(string code)
+        public IEnumerable<StaticReferenceCode> GetHPrismTypes(string code)
         {
             return HPrismTypes.Where(t => code != null && t.CODE == code);
         }
 
-        private static readonly StaticReferenceVPrismType[] VPrismTypes =
+        private static readonly StaticReferenceCode[] VPrismTypes =
         {
-            new StaticReferenceVPrismType { CODE = "UP", NAME = "Up" },
-            new StaticReferenceVPrismType { CODE = "DOWN", NAME = "Down" }
+            new StaticReferenceCode { CODE = "UP", NAME = "Up" },
+            new StaticReferenceCode { CODE = "DOWN", NAME = "Down" }
         };
 
         /// <summary>The vertical prism base with the given code (none for a null code).</summary>
-        public IEnumerable<StaticReferenceVPrismType> GetVPrismTypes(string code)
+        public IEnumerable<StaticReferenceCode> GetVPrismTypes(string code)
         {
             return VPrismTypes.Where(t => code != null && t.CODE == code);
         }

@@ -12,16 +12,16 @@ namespace SolneLia.Controllers
     public class StaticReferenceIdController : ODataController
     {
         // Reference lists, business details and users (issue 3)
-        public IQueryable<StaticReferenceUserType> GetUserTypes(int? id = null)
+        public IQueryable<StaticReferenceId> GetUserTypes(int? id = null)
         {
             if (id == null)
-                return Enumerable.Empty<StaticReferenceUserType>().AsQueryable();
-            return new List<StaticReferenceUserType>
+                return Enumerable.Empty<StaticReferenceId>().AsQueryable();
+            return new List<StaticReferenceId>
             {
-                new StaticReferenceUserType { ID = 1, NAME = "Optometrist" },
-                new StaticReferenceUserType { ID = 2, NAME = "Dispenser" },
-                new StaticReferenceUserType { ID = 3, NAME = "Manager" },
-                new StaticReferenceUserType { ID = 4, NAME = "Stock" }
+                new StaticReferenceId { ID = 1, NAME = "Optometrist" },
+                new StaticReferenceId { ID = 2, NAME = "Dispenser" },
+                new StaticReferenceId { ID = 3, NAME = "Manager" },
+                new StaticReferenceId { ID = 4, NAME = "Stock" }
             }.Where(t => t.ID == id).AsQueryable();
         }
 
@@ -51,17 +51,17 @@ namespace SolneLia.Controllers
             return StockTypes.Where(t => t.ID == id);
         }
 
-        private static readonly List<StaticReferenceSunglassesUvRating> SunglassesUvRatings = new List<StaticReferenceSunglassesUvRating>
+        private static readonly List<StaticReferenceId> SunglassesUvRatings = new List<StaticReferenceId>
         {
-            new StaticReferenceSunglassesUvRating { ID = 0, NAME = "Category 0" },
-            new StaticReferenceSunglassesUvRating { ID = 1, NAME = "Category 1" },
-            new StaticReferenceSunglassesUvRating { ID = 2, NAME = "Category 2" },
-            new StaticReferenceSunglassesUvRating { ID = 3, NAME = "Category 3" },
-            new StaticReferenceSunglassesUvRating { ID = 4, NAME = "Category 4" }
+            new StaticReferenceId { ID = 0, NAME = "Category 0" },
+            new StaticReferenceId { ID = 1, NAME = "Category 1" },
+            new StaticReferenceId { ID = 2, NAME = "Category 2" },
+            new StaticReferenceId { ID = 3, NAME = "Category 3" },
+            new StaticReferenceId { ID = 4, NAME = "Category 4" }
         };
 
         /// <summary>The UV rating of sunglasses with this id; none for null.</summary>
-        public IEnumerable<StaticReferenceSunglassesUvRating> GetSunglassesUvRating(long? id)
+        public IEnumerable<StaticReferenceId> GetSunglassesUvRating(long? id)
         {
             return SunglassesUvRatings.Where(r => r.ID == id);
         }
@@ -70,26 +70,26 @@ namespace SolneLia.Controllers
         // Inventory arrivals, returns and purchase orders (issue 9)
         /// <summary>The arrival type with the given id (none for a null id). Type 3 is consignment
         /// stock (no costs or totals), 2 and 5 leave the stock on hand as it is, 5 is display stock.</summary>
-        public IEnumerable<StaticReferenceArrivalType> GetArrivalTypes(int? id)
+        public IEnumerable<StaticReferenceId> GetArrivalTypes(int? id)
         {
-            return new List<StaticReferenceArrivalType>
+            return new List<StaticReferenceId>
             {
-                new StaticReferenceArrivalType { ID = 1, NAME = "Invoice" },
-                new StaticReferenceArrivalType { ID = 2, NAME = "Approval" },
-                new StaticReferenceArrivalType { ID = 3, NAME = "Consignment" },
-                new StaticReferenceArrivalType { ID = 5, NAME = "Display" }
+                new StaticReferenceId { ID = 1, NAME = "Invoice" },
+                new StaticReferenceId { ID = 2, NAME = "Approval" },
+                new StaticReferenceId { ID = 3, NAME = "Consignment" },
+                new StaticReferenceId { ID = 5, NAME = "Display" }
             }.Where(t => id != null && t.ID == id);
         }
 
         /// <summary>The return type with the given id (none for a null id). Type 2 adds nothing to
         /// the totals, type 3 leaves the stock on hand as it is.</summary>
-        public IEnumerable<StaticReferenceReturnType> GetReturnTypes(int? id)
+        public IEnumerable<StaticReferenceId> GetReturnTypes(int? id)
         {
-            return new List<StaticReferenceReturnType>
+            return new List<StaticReferenceId>
             {
-                new StaticReferenceReturnType { ID = 1, NAME = "Credit" },
-                new StaticReferenceReturnType { ID = 2, NAME = "Exchange" },
-                new StaticReferenceReturnType { ID = 3, NAME = "Consignment" }
+                new StaticReferenceId { ID = 1, NAME = "Credit" },
+                new StaticReferenceId { ID = 2, NAME = "Exchange" },
+                new StaticReferenceId { ID = 3, NAME = "Consignment" }
             }.Where(t => id != null && t.ID == id);
         }
 

@@ -1,7 +1,7 @@
 namespace SolneLia.Models
 {
-    /// <summary>One of the types of spectacle lens tints.</summary>
-    public class StaticReferenceSpectacleLensTintType
+    /// <summary>An entry of a reference list keyed by a string code.</summary>
+    public class StaticReferenceCode
     {
         public string CODE { get; set; }
         public string NAME { get; set; }

@@ -1,8 +1,0 @@
-namespace SolneLia.Models
-{
-    public class StaticReferenceUserType
-    {
-        public int ID { get; set; }
-        public string NAME { get; set; }
-    }
-}
