@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Web.Http;
+using Common.Utils;
 using Newtonsoft.Json.Linq;
 using SolneLia;
 using SolneLia.Controllers;
@@ -46,6 +47,28 @@ namespace SolneLia.Tests
         public static LanlazoTouchEntities Db()
         {
             return BaseODataController.GetNewConnection();
+        }
+
+        /// <summary>An enabled or disabled API user with the given access list rows.</summary>
+        public static void AddApiUser(string name, string password, bool enabled, params API_ACCESS_LIST[] access)
+        {
+            using (var db = Db())
+            {
+                var user = new API_ACCESS
+                {
+                    USERNAME = name,
+                    ENABLED = enabled,
+                    PASSWORD = new Encryption("ENCRYPTION_PASSWORD_PLACEHOLDER", "ENCRYPTION_SALT_PLACEHOLDER").Encrypt(password)
+                };
+                db.API_ACCESS.Add(user);
+                db.SaveChanges();
+                foreach (var row in access)
+                {
+                    row.USERNAME_ID = user.ID;
+                    db.API_ACCESS_LIST.Add(row);
+                }
+                db.SaveChanges();
+            }
         }
 
         public static HttpResponseMessage Send(string method, string url, object body = null, HttpClient client = null)

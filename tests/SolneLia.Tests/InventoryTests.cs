@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Common.Utils;
 using SolneLia.Models;
 using Xunit;
 
@@ -133,15 +132,7 @@ namespace SolneLia.Tests
         public void ReturnNeedsInventoryReturnsNotArrivalsInTheAccessList()
         {
             var (supplier, ids) = AddStock();
-            using (var db = Api.Db())
-            {
-                var user = new API_ACCESS { USERNAME = "ARRIVALS9", ENABLED = true,
-                    PASSWORD = new Encryption("ENCRYPTION_PASSWORD_PLACEHOLDER", "ENCRYPTION_SALT_PLACEHOLDER").Encrypt("pw") };
-                db.API_ACCESS.Add(user);
-                db.SaveChanges();
-                db.API_ACCESS_LIST.Add(new API_ACCESS_LIST { USERNAME_ID = user.ID, RESOURCE_CODE = "021", SET_READ = true, SET_CREATE = true, SET_UPDATE = true });
-                db.SaveChanges();
-            }
+            Api.AddApiUser("ARRIVALS9", "pw", true, new API_ACCESS_LIST { RESOURCE_CODE = "021", SET_READ = true, SET_CREATE = true, SET_UPDATE = true });
             var client = Api.Client("ARRIVALS9", "pw");
             Assert.Equal("103", (string) Api.Send("POST", "InventoryReturn", Return(supplier, ids[7]), client).Expect(401)["error"]["code"]);
             // The same user may post an arrival.

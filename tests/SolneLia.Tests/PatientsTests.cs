@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Common.Utils;
 using Newtonsoft.Json.Linq;
 using SolneLia.Models;
 using Xunit;
@@ -216,18 +215,7 @@ namespace SolneLia.Tests
         [Fact]
         public void ReaderWithoutUpdateRightSeesAndSearchesNamesOnly()
         {
-            using (var db = Api.Db())
-            {
-                var user = new API_ACCESS
-                {
-                    USERNAME = "PATIENTREADER", ENABLED = true,
-                    PASSWORD = new Encryption("ENCRYPTION_PASSWORD_PLACEHOLDER", "ENCRYPTION_SALT_PLACEHOLDER").Encrypt("pw")
-                };
-                db.API_ACCESS.Add(user);
-                db.SaveChanges();
-                db.API_ACCESS_LIST.Add(new API_ACCESS_LIST { USERNAME_ID = user.ID, RESOURCE_CODE = "024", SET_READ = true });
-                db.SaveChanges();
-            }
+            Api.AddApiUser("PATIENTREADER", "pw", true, new API_ACCESS_LIST { RESOURCE_CODE = "024", SET_READ = true });
             var reader = Api.Client("PATIENTREADER", "pw");
             var id = PatientTests.AddPatient("Private");
             var json = Search("{'Search':{'Or':[{'PropertyName':'SURNAME','StringPredicate':{'EqualsVal':'Private'}}]}}", client: reader);

@@ -1,5 +1,4 @@
 using System.Linq;
-using Common.Utils;
 using SolneLia.Models;
 using Xunit;
 
@@ -60,24 +59,6 @@ namespace SolneLia.Tests
 
     public class AuthenticationTests
     {
-        private static void AddApiUser(string name, string password, bool enabled, string resource, bool read)
-        {
-            using (var db = Api.Db())
-            {
-                var user = new API_ACCESS
-                {
-                    USERNAME = name,
-                    ENABLED = enabled,
-                    PASSWORD = new Encryption("ENCRYPTION_PASSWORD_PLACEHOLDER", "ENCRYPTION_SALT_PLACEHOLDER").Encrypt(password)
-                };
-                db.API_ACCESS.Add(user);
-                db.SaveChanges();
-                if (resource != null)
-                    db.API_ACCESS_LIST.Add(new API_ACCESS_LIST { USERNAME_ID = user.ID, RESOURCE_CODE = resource, SET_READ = read });
-                db.SaveChanges();
-            }
-        }
-
         [Fact]
         public void MissingOrWrongCredentialsAnswer401()
         {
@@ -89,15 +70,15 @@ namespace SolneLia.Tests
         [Fact]
         public void DisabledUserAnswers401()
         {
-            AddApiUser("SLEEPER", "pw", false, "001", true);
+            Api.AddApiUser("SLEEPER", "pw", false, new API_ACCESS_LIST { RESOURCE_CODE = "001", SET_READ = true });
             Assert.Equal("102", (string) Api.Send("GET", "Branches", client: Api.Client("SLEEPER", "pw")).Expect(401)["error"]["code"]);
         }
 
         [Fact]
         public void ResourceMissingFromAccessListOrWithFlagOffAnswers401()
         {
-            AddApiUser("READER", "pw", true, "001", false);
-            AddApiUser("STRANGER", "pw", true, null, false);
+            Api.AddApiUser("READER", "pw", true, new API_ACCESS_LIST { RESOURCE_CODE = "001" });
+            Api.AddApiUser("STRANGER", "pw", true);
             Assert.Equal("103", (string) Api.Send("GET", "Branches", client: Api.Client("READER", "pw")).Expect(401)["error"]["code"]);
             Api.Send("GET", "Branches", client: Api.Client("STRANGER", "pw")).Expect(401);
             // Resource 000 needs no entry in the access list.
