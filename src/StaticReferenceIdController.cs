@@ -19,9 +19,7 @@ namespace SolneLia.Controllers
             return new List<StaticReferenceId>
             {
                 new StaticReferenceId { ID = 1, NAME = "Optometrist" },
-                new StaticReferenceId { ID = 2, NAME = "Dispenser" },
-                new StaticReferenceId { ID = 3, NAME = "Manager" },
-                new StaticReferenceId { ID = 4, NAME = "Stock" }
+                new StaticReferenceId { ID = 2, NAME = "Dispenser" }
             }.Where(t => t.ID == id).AsQueryable();
         }
 
