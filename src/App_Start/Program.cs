@@ -44,11 +44,8 @@ namespace SolneLia
                 var request = new HttpRequestMessage(new HttpMethod(context.Request.HttpMethod), context.Request.Url);
                 var body = new MemoryStream();
                 await context.Request.InputStream.CopyToAsync(body).ConfigureAwait(false);
-                if (body.Length > 0 || context.Request.HasEntityBody)
-                {
-                    body.Position = 0;
-                    request.Content = new StreamContent(body);
-                }
+                body.Position = 0;
+                request.Content = new StreamContent(body);
                 foreach (string name in context.Request.Headers.AllKeys)
                 {
                     string[] values = context.Request.Headers.GetValues(name);
