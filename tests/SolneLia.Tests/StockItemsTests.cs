@@ -266,6 +266,20 @@ namespace SolneLia.Tests
         }
 
         [Fact]
+        public void BarcodeQueueTakesADemoContactLens()
+        {
+            long queued = (long) Api.Send("POST", "BarcodeQueueItem", new { STOCK_TYPE = 5, STOCK_ID = 401, BRANCH_IDENTIFIER = "EAST" }).Expect(201)["ID"];
+            using (var db = Api.Db())
+            {
+                var row = db.BARCODE_QUEUE.Find(queued);
+                Assert.Equal("CL401", row.BARCODE);
+                Assert.Equal("Optix Monthly 6 pack", row.DESCRIPTION);
+                Assert.Equal(5, row.STOCK_TYPE);
+                Assert.Equal(4, row.QTY);
+            }
+        }
+
+        [Fact]
         public void BarcodeUsedByAnotherStockItemIsRefused()
         {
             Post("OtherItem", Simple("dup801", "SUNDRIES"));
