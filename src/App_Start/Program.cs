@@ -50,7 +50,7 @@ namespace SolneLia
                 {
                     string[] values = context.Request.Headers.GetValues(name);
                     if (!request.Headers.TryAddWithoutValidation(name, values))
-                        request.Content?.Headers.TryAddWithoutValidation(name, values);
+                        request.Content.Headers.TryAddWithoutValidation(name, values);
                 }
 
                 using (HttpResponseMessage response = await invoker.SendAsync(request, CancellationToken.None).ConfigureAwait(false))
