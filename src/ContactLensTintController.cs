@@ -80,9 +80,9 @@ namespace SolneLia.Controllers
                         delta.Put(model);
                     else
                         delta.Patch(model);
-                    // The changed property names are passed so that, on update, checks can be
-                    // limited to the fields the request touched.
-                    if (!ModelIsValid(model, delta?.GetChangedPropertyNames(), method))
+                    // The changed property names are passed so that, on Patch, checks can be
+                    // limited to the fields the request touched; Put checks every field.
+                    if (!ModelIsValid(model, method == HttpMethodType.Put ? null : delta?.GetChangedPropertyNames(), method))
                         throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     Transfer(model, tint, method);
                     break;
@@ -120,8 +120,7 @@ namespace SolneLia.Controllers
         }
 
         /// <summary>
-        /// Copies only the item-level fields; BRANCH_INFO stays null unless the delta sets it, and
-        /// a null IS_GST becomes false.
+        /// Copies only the item-level fields; BRANCH_INFO stays null unless the delta sets it.
         /// </summary>
         private static ContactLensTintModel Transform(CONTACTLENS_TINT tint)
         {
@@ -132,7 +131,7 @@ namespace SolneLia.Controllers
                 BARCODE = tint.BARCODE,
                 CATEGORY_IDENTIFIER = tint.CATEGORY_IDENTIFIER,
                 CIBA_CODE = tint.CIBA_CODE,
-                IS_GST = tint.IS_GST.GetValueOrDefault(),
+                IS_GST = tint.IS_GST,
                 MULTI_HEALTH_FUND = tint.MULTI_HEALTH_FUND,
                 NOTES = tint.NOTES,
                 NPO_MEMBER_DISCOUNT = tint.NPO_MEMBER_DISCOUNT,
@@ -173,11 +172,11 @@ namespace SolneLia.Controllers
             tint.SINGLE_HEALTH_FUND = model.SINGLE_HEALTH_FUND;
             tint.SUPPLIER_IDENTIFIER = model.SUPPLIER_IDENTIFIER;
             tint.SUPPLIER_STOCK_CODE = model.SUPPLIER_STOCK_CODE;
-            // An item with no branch rows gets one per existing branch, so every branch can hold
-            // its own prices and flags.
-            if (!tint.CONTACTLENS_TINT_BRANCH.Any())
+            // Each branch with no row for this item gets one, so every branch, including one added
+            // after the item, can hold its own prices and flags.
+            foreach (BRANCH branch in db.BRANCHes.ToList())
             {
-                foreach (BRANCH branch in db.BRANCHes)
+                if (!tint.CONTACTLENS_TINT_BRANCH.Any(cb => cb.BRANCH_IDENTIFIER == branch.IDENTIFIER))
                 {
                     tint.CONTACTLENS_TINT_BRANCH.Add(new CONTACTLENS_TINT_BRANCH
                     {

@@ -74,7 +74,7 @@ namespace SolneLia.Controllers
 
                     // Changed property names let validation skip required-field checks for fields
                     // a patch did not send.
-                    if (!ModelIsValid(model, delta?.GetChangedPropertyNames(), method))
+                    if (!ModelIsValid(model, method == HttpMethodType.HttpPut ? null : delta?.GetChangedPropertyNames(), method))
                         throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
                     Transfer(model, item, method);
@@ -125,9 +125,9 @@ namespace SolneLia.Controllers
                 EYETALK_BOOKCODE = item.EYETALK_BOOKCODE,
                 EYETALK_PERMID = item.EYETALK_PERMID,
                 INSTITUTION_IDENTIFIER = item.INSTITUTION_IDENTIFIER,
-                IS_GIFT_VOUCHER = item.IS_GIFT_VOUCHER.GetValueOrDefault(),
-                IS_GST = item.IS_GST.GetValueOrDefault(),
-                IS_VTE = item.IS_VTE.GetValueOrDefault(),
+                IS_GIFT_VOUCHER = item.IS_GIFT_VOUCHER,
+                IS_GST = item.IS_GST,
+                IS_VTE = item.IS_VTE,
                 HEALTH_FUND = item.HEALTH_FUND,
                 NOTES = item.NOTES,
                 NPO_MEMBER_DISCOUNT = item.NPO_MEMBER_DISCOUNT,
@@ -174,12 +174,12 @@ namespace SolneLia.Controllers
             item.SUPPLIER_STOCK_CODE = model.SUPPLIER_STOCK_CODE;
             item.WEB_ADDRESS = model.WEB_ADDRESS;
 
-            // An item with no branch rows gets one per existing branch, so every branch can carry
-            // prices and stock; rows already present are left as they are, and branches added
-            // later are not back-filled here.
-            if (!item.ITEMS_BRANCH.Any())
+            // Each branch with no row for this item gets one, so every branch can carry prices
+            // and stock; rows already present are left as they are, and branches added later are
+            // back-filled here.
+            foreach (var branch in db.BRANCHes.ToList())
             {
-                foreach (var branch in db.BRANCHes)
+                if (!item.ITEMS_BRANCH.Any(cb => cb.BRANCH_IDENTIFIER == branch.IDENTIFIER))
                     item.ITEMS_BRANCH.Add(new ITEMS_BRANCH
                     {
                         BRANCH_IDENTIFIER = branch.IDENTIFIER

@@ -154,9 +154,9 @@ namespace SolneLia.Controllers
                     if (method == HttpMethodType.Put) { delta.Put(model); }
                     else { delta.Patch(model); }
 
-                    // The changed-property names let the shared checks skip fields an update did
+                    // The changed-property names let the shared checks skip fields a patch did
                     // not touch.
-                    if (!ModelIsValid(model, delta?.GetChangedPropertyNames(), method)) { throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message); }
+                    if (!ModelIsValid(model, method == HttpMethodType.Put ? null : delta?.GetChangedPropertyNames(), method)) { throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message); }
 
                     Transfer(model, solution, method);
                     break;
@@ -180,7 +180,7 @@ namespace SolneLia.Controllers
                 EYETALK_PERMID = solution.EYETALK_PERMID,
                 HEALTH_FUND = solution.HEALTH_FUND,
                 INSTITUTION_IDENTIFIER = solution.INSTITUTION_IDENTIFIER, 
-                IS_GST = solution.IS_GST.GetValueOrDefault(),
+                IS_GST = solution.IS_GST,
                 NOTES = solution.NOTES,
                 NPO_MEMBER_DISCOUNT = solution.NPO_MEMBER_DISCOUNT,
                 SUPPLIER_IDENTIFIER = solution.SUPPLIER_IDENTIFIER, 
@@ -230,9 +230,9 @@ namespace SolneLia.Controllers
             solution.WEB_ADDRESS = model.WEB_ADDRESS;
             
             //Include all missing SOLUTIONS_BRANCH records.
-            if (!solution.SOLUTIONS_BRANCH.Any())
+            foreach (var branch in db.BRANCHes.ToList())
             {
-                foreach (var branch in db.BRANCHes) { solution.SOLUTIONS_BRANCH.Add(new SOLUTIONS_BRANCH() { BRANCH_IDENTIFIER = branch.IDENTIFIER }); }
+                if (!solution.SOLUTIONS_BRANCH.Any(cb => cb.BRANCH_IDENTIFIER == branch.IDENTIFIER)) { solution.SOLUTIONS_BRANCH.Add(new SOLUTIONS_BRANCH() { BRANCH_IDENTIFIER = branch.IDENTIFIER }); }
             }
 
             //Transfer branch-related data.

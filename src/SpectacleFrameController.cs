@@ -147,8 +147,8 @@ namespace SolneLia.Controllers
                     // branches on method for per-branch values.
                     if (method == HttpMethodType.Put) delta.Put(model); else delta.Patch(model);
                     // The changed property names let validation take account of what the request
-                    // actually changed. A create passes null instead.
-                    if (!ModelIsValid(model, delta?.GetChangedPropertyNames(), method)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
+                    // actually changed. A create or a Put passes null instead.
+                    if (!ModelIsValid(model, method == HttpMethodType.Put ? null : delta?.GetChangedPropertyNames(), method)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     Transfer(model, spectacleFrame, method);
                     break;
             }
@@ -240,11 +240,12 @@ namespace SolneLia.Controllers
             spectacleFrame.TEMPLE = model.TEMPLE;
             spectacleFrame.WEB_ADDRESS = model.WEB_ADDRESS;
 
-            // A record with no branch rows gets one for every branch that exists now. A create
-            // therefore always starts with a row per branch before BRANCH_INFO is applied.
-            if (!spectacleFrame.SPECFRAME_BRANCH.Any())
+            // Each branch with no row for this record gets one. A create therefore always starts
+            // with a row per branch before BRANCH_INFO is applied, and a branch added later gets
+            // its row on the next edit.
+            foreach (var branch in db.BRANCHes.ToList())
             {
-                foreach (var branch in db.BRANCHes) _ = spectacleFrame.SPECFRAME_BRANCH.Add(new SPECFRAME_BRANCH {
+                if (!spectacleFrame.SPECFRAME_BRANCH.Any(cb => cb.BRANCH_IDENTIFIER == branch.IDENTIFIER)) _ = spectacleFrame.SPECFRAME_BRANCH.Add(new SPECFRAME_BRANCH {
                     BRANCH_IDENTIFIER = branch.IDENTIFIER
                 });
             }

@@ -43,8 +43,8 @@ namespace SolneLia.Controllers
         #region Process Request
         /// <summary>
         /// Checks the model in order and stops at the first failure, leaving the details in the
-        /// shared error for the caller to raise. On update, changedPropertyNames is passed to each
-        /// check, while on create it is null.
+        /// shared error for the caller to raise. On Patch, changedPropertyNames is passed to each
+        /// check, while on create and Put it is null.
         /// </summary>
         private bool ModelIsValid(SpectacleLensAddonModel model, IEnumerable<string> changedPropertyNames,
             HttpMethodType method)
@@ -188,7 +188,7 @@ namespace SolneLia.Controllers
 
                         // The merged model is validated, not the raw delta, so fields the caller
                         // left untouched must still pass the checks.
-                        if (!ModelIsValid(model, delta?.GetChangedPropertyNames(), method))
+                        if (!ModelIsValid(model, method == HttpMethodType.PUT ? null : delta?.GetChangedPropertyNames(), method))
                         {
                             throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                         }
@@ -204,7 +204,7 @@ namespace SolneLia.Controllers
 
         /// <summary>
         /// Maps only the header fields. BRANCH_INFO is left null here, so branch pricing changes
-        /// only when the request supplies it. IS_GST is nullable on the entity and becomes false
+        /// only when the request supplies it. IS_GST is nullable on the entity and stays null
         /// when unset.
         /// </summary>
         private static SpectacleLensAddonModel Transform(SPECTACLELENS_ADDON addOn)
@@ -218,7 +218,7 @@ namespace SolneLia.Controllers
                 CATEGORY_IDENTIFIER = addOn.CATEGORY_IDENTIFIER,
                 CR_SURFACING_PRODUCTCODE = addOn.CR_SURFACING_PRODUCTCODE,
                 INSTITUTION_IDENTIFIER = addOn.INSTITUTION_IDENTIFIER,
-                IS_GST = addOn.IS_GST.GetValueOrDefault(),
+                IS_GST = addOn.IS_GST,
                 MULTI_HEALTH_FUND = addOn.MULTI_HEALTH_FUND,
                 NOTES = addOn.NOTES,
                 NPO_MEMBER_DISCOUNT = addOn.NPO_MEMBER_DISCOUNT,
@@ -271,10 +271,10 @@ namespace SolneLia.Controllers
             addOn.VISUSTORE_COMMERCIAL_CODE = model.VISUSTORE_COMMERCIAL_CODE;
             addOn.WINLINX_CODE = model.WINLINX_CODE;
 
-            // Default to all of the branches being selected if none are present
-            if (!addOn.SPECTACLELENS_ADDON_BRANCH.Any())
+            // Each branch with no row for this add-on gets one
+            foreach (BRANCH branch in db.BRANCHes.ToList())
             {
-                foreach (BRANCH branch in db.BRANCHes)
+                if (!addOn.SPECTACLELENS_ADDON_BRANCH.Any(cb => cb.BRANCH_IDENTIFIER == branch.IDENTIFIER))
                 {
                     addOn.SPECTACLELENS_ADDON_BRANCH.Add(new SPECTACLELENS_ADDON_BRANCH
                     {

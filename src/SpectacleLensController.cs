@@ -95,7 +95,7 @@ namespace SolneLia.Controllers
 
                     // delta cannot be null here, because RequestIsInvalid(delta) has already
                     // passed.
-                    if (!ModelIsValid(model, delta?.GetChangedPropertyNames(), key))
+                    if (!ModelIsValid(model, method == HttpMethodType.Put ? null : delta?.GetChangedPropertyNames(), key))
                         throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
                     await TransferAsync(model, spectacleLens, method).ConfigureAwait(false);
@@ -229,7 +229,7 @@ namespace SolneLia.Controllers
 
         /// <summary>
         /// The model carries no BRANCH_INFO or ADDONS, so a PUT or PATCH delta is the only source
-        /// for those. Nullable numerics become 0 or false.
+        /// for those.
         /// </summary>
         private static SpectacleLensModel Transform(SPECLENS spectacleLens)
         {
@@ -238,33 +238,33 @@ namespace SolneLia.Controllers
                 DESCRIPTION = spectacleLens.DESCRIPTION,
                 ACCOUNT_DESCRIPTION = spectacleLens.ACCOUNT_DESCRIPTION1,
                 BARCODE = spectacleLens.BARCODE,
-                BASE_CURVE = spectacleLens.BASE_CURVE.GetValueOrDefault(),
+                BASE_CURVE = spectacleLens.BASE_CURVE,
                 CATEGORY_IDENTIFIER = spectacleLens.CATEGORY_IDENTIFIER,
                 CR_SURFACING_COAT1CODE = spectacleLens.CR_SURFACING_COAT1CODE,
                 CR_SURFACING_COAT2CODE = spectacleLens.CR_SURFACING_COAT2CODE,
                 CR_SURFACING_PRODUCTCODE = spectacleLens.CR_SURFACING_PRODUCTCODE,
                 CR_SURFACING_TINTCODE = spectacleLens.CR_SURFACING_TINTCODE,
-                DIAMETER = spectacleLens.DIAMETER.GetValueOrDefault(),
-                HIGHEST_SPH = spectacleLens.HIGHEST_SPH.GetValueOrDefault(),
+                DIAMETER = spectacleLens.DIAMETER,
+                HIGHEST_SPH = spectacleLens.HIGHEST_SPH,
                 HOYACOAT = spectacleLens.HOYACOAT,
                 HOYACODE = spectacleLens.HOYACODE,
                 HOYATINT = spectacleLens.HOYATINT,
                 INSTITUTION_IDENTIFIER = spectacleLens.INSTITUTION_IDENTIFIER,
-                IS_GST = spectacleLens.IS_GST.GetValueOrDefault(),
+                IS_GST = spectacleLens.IS_GST,
                 LENSTYPE = spectacleLens.LENSTYPE,
-                LOWEST_SPH = spectacleLens.LOWEST_SPH.GetValueOrDefault(),
+                LOWEST_SPH = spectacleLens.LOWEST_SPH,
                 MATERIAL = spectacleLens.MATERIAL,
-                MAX_CYL = spectacleLens.MAX_CYL.GetValueOrDefault(),
+                MAX_CYL = spectacleLens.MAX_CYL,
                 MULTI_HEALTH_FUND = spectacleLens.MULTI_HEALTH_FUND,
-                NODAYSATLAB = spectacleLens.NODAYSATLAB.GetValueOrDefault(),
+                NODAYSATLAB = spectacleLens.NODAYSATLAB,
                 NOTES = spectacleLens.NOTES,
                 NPO_MEMBER_DISCOUNT = spectacleLens.NPO_MEMBER_DISCOUNT,
                 OPTILINKCODE = spectacleLens.OPTILINKCODE,
                 OPTILINKGROUP = spectacleLens.OPTILINKGROUP,
-                POLARISED = spectacleLens.POLARISED.GetValueOrDefault(),
-                REFACTIVE_INDEX = spectacleLens.REFACTIVE_INDEX.GetValueOrDefault(),
+                POLARISED = spectacleLens.POLARISED,
+                REFACTIVE_INDEX = spectacleLens.REFACTIVE_INDEX,
                 RXOFFICECODE = spectacleLens.RXOFFICECODE,
-                SEG_SIZE = spectacleLens.SEG_SIZE.GetValueOrDefault(),
+                SEG_SIZE = spectacleLens.SEG_SIZE,
                 SHAMIRCODE = spectacleLens.SHAMIRCODE,
                 SINGLE_HEALTH_FUND = spectacleLens.SINGLE_HEALTH_FUND,
                 STOCKGRIND = spectacleLens.STOCKGRIND,
@@ -274,7 +274,7 @@ namespace SolneLia.Controllers
                 SWISSCOAT_COAT2CODE = spectacleLens.SWISSCOAT_COAT2CODE,
                 SWISSCOAT_LENSCODE = spectacleLens.SWISSCOAT_LENSCODE,
                 SWISSCOAT_TINTCODE = spectacleLens.SWISSCOAT_TINTCODE,
-                TRANSITIONS = spectacleLens.TRANSITIONS.GetValueOrDefault(),
+                TRANSITIONS = spectacleLens.TRANSITIONS,
                 VISUSTORE_COMMERCIAL_CODE = spectacleLens.VISUSTORE_COMMERCIAL_CODE,
                 WEB_ADDRESS = spectacleLens.WEB_ADDRESS,
                 WINFITCODE = spectacleLens.WINFITCODE,
@@ -350,9 +350,9 @@ namespace SolneLia.Controllers
             spectacleLens.WINLINX_CODE = model.WINLINX_CODE;
 
             // Ensure branch values are populated
-            if (!spectacleLens.SPECLENSES_BRANCH.Any())
+            foreach (var branch in db.BRANCHes.ToList())
             {
-                foreach (var branch in db.BRANCHes)
+                if (!spectacleLens.SPECLENSES_BRANCH.Any(cb => cb.BRANCH_IDENTIFIER == branch.IDENTIFIER))
                     spectacleLens.SPECLENSES_BRANCH.Add(new SPECLENSES_BRANCH() { BRANCH_IDENTIFIER = branch.IDENTIFIER });
             }
 
@@ -370,9 +370,8 @@ namespace SolneLia.Controllers
                 }
                 else
                 {
-                    // First throws if the branch has no SPECLENSES_BRANCH row. ModelIsValid only
-                    // checks that the branch exists in BRANCHes, so a branch created after this
-                    // lens was seeded will fail here.
+                    // ModelIsValid checks that the branch exists in BRANCHes, and every branch has
+                    // a SPECLENSES_BRANCH row by now, so First finds it.
                     toUpdate = new List<SPECLENSES_BRANCH> { spectacleLens.SPECLENSES_BRANCH.First(cb => cb.BRANCH_IDENTIFIER.Equals(model.BRANCH_INFO.BRANCH_IDENTIFIER)) };
                 }
 

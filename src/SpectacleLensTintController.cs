@@ -73,7 +73,7 @@ namespace SolneLia.Controllers
         /// <summary>
         /// Checks the model after any delta has been merged, and sets error before returning false
         /// so the caller can throw it. Passing changedPropertyNames lets the helpers skip
-        /// properties an update did not touch; Post passes null so every rule is checked.
+        /// properties a patch did not touch; Post and Put pass null so every rule is checked.
         /// </summary>
         private bool ModelIsValid(SpectacleLensTintModel model, IEnumerable<string> changedPropertyNames, HttpMethodType method)
         {
@@ -138,7 +138,7 @@ namespace SolneLia.Controllers
                     if (method.Equals(HttpMethodType.Put)) delta.Put(model); else delta.Patch(model);
                     // delta cannot be null on this path because RequestIsInvalid(delta) has
                     // already run.
-                    if (!ModelIsValid(model, delta?.GetChangedPropertyNames(), method)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
+                    if (!ModelIsValid(model, method == HttpMethodType.Put ? null : delta?.GetChangedPropertyNames(), method)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     Transfer(model, tint, method);
                     break;
             }
@@ -149,7 +149,7 @@ namespace SolneLia.Controllers
 
         /// <summary>
         /// Copies only the editable fields; audit fields, CATALOG, STOCK_TYPE and branch rows stay
-        /// on the entity. A null IS_GST becomes false.
+        /// on the entity.
         /// </summary>
         private static SpectacleLensTintModel Transform(SPECTACLELENS_TINT tint)
         {
@@ -161,7 +161,7 @@ namespace SolneLia.Controllers
                 CATEGORY_IDENTIFIER = tint.CATEGORY_IDENTIFIER,
                 CR_SURFACING_PRODUCTCODE = tint.CR_SURFACING_PRODUCTCODE,
                 INSTITUTION_IDENTIFIER = tint.INSTITUTION_IDENTIFIER,
-                IS_GST = tint.IS_GST.GetValueOrDefault(),
+                IS_GST = tint.IS_GST,
                 MULTI_HEALTH_FUND = tint.MULTI_HEALTH_FUND,
                 NOTES = tint.NOTES,
                 NPO_MEMBER_DISCOUNT = tint.NPO_MEMBER_DISCOUNT,
@@ -212,11 +212,11 @@ namespace SolneLia.Controllers
             tint.TYPE = model.TYPE ?? "Q";
             tint.VISUSTORE_COMMERCIAL_CODE = model.VISUSTORE_COMMERCIAL_CODE;
             tint.WINLINX_CODE = model.WINLINX_CODE;
-            // A record with no branch rows gets one per branch, so a price or flag can always be
+            // Each branch with no row for this record gets one, so a price or flag can always be
             // set for any branch.
-            if (!tint.SPECTACLELENS_TINT_BRANCH.Any())
+            foreach (var branch in db.BRANCHes.ToList())
             {
-                foreach (var branch in db.BRANCHes) tint.SPECTACLELENS_TINT_BRANCH.Add(new SPECTACLELENS_TINT_BRANCH { BRANCH_IDENTIFIER = branch.IDENTIFIER });
+                if (!tint.SPECTACLELENS_TINT_BRANCH.Any(cb => cb.BRANCH_IDENTIFIER == branch.IDENTIFIER)) tint.SPECTACLELENS_TINT_BRANCH.Add(new SPECTACLELENS_TINT_BRANCH { BRANCH_IDENTIFIER = branch.IDENTIFIER });
             }
             if (model.BRANCH_INFO != null)
             {

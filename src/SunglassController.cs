@@ -297,8 +297,8 @@ namespace SolneLia.Controllers
                     else delta.Patch(model);
 
                     // Passing the changed names lets the helpers check only the fields the client
-                    // touched. On POST the value is null, which validates everything.
-                    if (!ModelIsValid(model, delta?.GetChangedPropertyNames(), method)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
+                    // touched. On POST and PUT the value is null, which validates everything.
+                    if (!ModelIsValid(model, method == HttpMethodType.PUT ? null : delta?.GetChangedPropertyNames(), method)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
                     Transfer(model, sunglass, method);
                     break;
@@ -309,8 +309,7 @@ namespace SolneLia.Controllers
         }
 
         /// <summary>
-        /// Nullable numeric columns come back as 0 or false here, so once Transfer copies them
-        /// back, an edit stores 0 where the column was null.
+        /// Nullable columns stay null here, so an edit that leaves them out keeps them null.
         /// </summary>
         private static SunglassModel Transform(SUNGLASS sunglass)
         {
@@ -323,26 +322,26 @@ namespace SolneLia.Controllers
                 COLOUR_CODE = sunglass.COLOUR_CODE,
                 COLOUR_DESCRIPTION = sunglass.COLOUR_DESCRIPTION,
                 CONSTRUCTION_IDENTIFIER = sunglass.CONSTRUCTION_IDENTIFIER,
-                DEPTH = sunglass.DEPTH.GetValueOrDefault(),
+                DEPTH = sunglass.DEPTH,
                 DESCRIPTION = sunglass.DESCRIPTION,
-                DIAG = sunglass.DIAG.GetValueOrDefault(),
+                DIAG = sunglass.DIAG,
                 GENDER_CODE = sunglass.GENDER_CODE,
                 HEALTH_FUND = sunglass.HEALTH_FUND,
                 INSTITUTION_IDENTIFIER = sunglass.INSTITUTION_IDENTIFIER,
-                IS_GST = sunglass.IS_GST.GetValueOrDefault(),
+                IS_GST = sunglass.IS_GST,
                 MATERIAL_IDENTIFIER = sunglass.MATERIAL_IDENTIFIER,
                 MODEL = sunglass.MODEL,
                 NOTES = sunglass.NOTES,
                 NPO_MEMBER_DISCOUNT = sunglass.NPO_MEMBER_DISCOUNT,
                 SERIALNUMBER = sunglass.SERIALNUMBER,
-                SIZE = sunglass.SIZE.GetValueOrDefault(),
+                SIZE = sunglass.SIZE,
                 STATUS = sunglass.STATUS,
                 SUPPLIER_IDENTIFIER = sunglass.SUPPLIER_IDENTIFIER,
                 SUPPLIER_STOCK_CODE = sunglass.SUPPLIER_STOCK_CODE,
-                TEMPLE = sunglass.TEMPLE.GetValueOrDefault(),
+                TEMPLE = sunglass.TEMPLE,
                 UVRATING = (int?)sunglass.UVRATING,
                 WEB_ADDRESS = sunglass.WEB_ADDRESS,
-                RX = sunglass.RX.GetValueOrDefault()
+                RX = sunglass.RX
             };
 
             return model;
@@ -397,11 +396,12 @@ namespace SolneLia.Controllers
             sunglass.WEB_ADDRESS = model.WEB_ADDRESS;
             sunglass.RX = model.RX;
 
-            // An item with no branch rows gets one per existing branch. This covers new items, and
-            // edited items that never had any, so BRANCH_INFO always has rows to write to.
-            if (!sunglass.SUNGLASS_BRANCH.Any())
+            // Each branch with no row for this item gets one. This covers new items, edited items
+            // that never had any and branches added after the item, so BRANCH_INFO always has rows
+            // to write to.
+            foreach (BRANCH record in db.BRANCHes.ToList())
             {
-                foreach (BRANCH record in db.BRANCHes)
+                if (!sunglass.SUNGLASS_BRANCH.Any(cb => cb.BRANCH_IDENTIFIER == record.IDENTIFIER))
                 {
                     sunglass.SUNGLASS_BRANCH.Add(new SUNGLASS_BRANCH { BRANCH_IDENTIFIER = record.IDENTIFIER });
                 }
@@ -412,8 +412,7 @@ namespace SolneLia.Controllers
                 List<SUNGLASS_BRANCH> branchInformation = new List<SUNGLASS_BRANCH>();
 
                 // On POST, or when no branch is named, BRANCH_INFO is applied to every branch.
-                // Otherwise only the named branch changes. First throws if that branch has no row
-                // for this item, which can happen when a branch exists but was never added here.
+                // Otherwise only the named branch changes; the rows added above give it a row.
                 if (method.Equals(HttpMethodType.POST) || string.IsNullOrWhiteSpace(model.BRANCH_INFO.BRANCH_IDENTIFIER)) branchInformation = sunglass.SUNGLASS_BRANCH.ToList();
                 else branchInformation.Add(sunglass.SUNGLASS_BRANCH.First(cb => cb.BRANCH_IDENTIFIER.Equals(model.BRANCH_INFO.BRANCH_IDENTIFIER)));
 

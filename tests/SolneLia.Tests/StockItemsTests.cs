@@ -103,6 +103,9 @@ namespace SolneLia.Tests
                 Assert.Equal(3, sunglass.STOCK_TYPE);
                 Assert.Equal(2, sunglass.UVRATING);
                 Assert.Equal(2, sunglass.SUNGLASS_BRANCH.Count);
+                // Columns the request never set stay null through a PATCH.
+                Assert.Null(sunglass.DEPTH);
+                Assert.Null(sunglass.TEMPLE);
             }
         }
 
@@ -227,6 +230,46 @@ namespace SolneLia.Tests
                 var item = db.ITEMS.Find(id);
                 Assert.True(item.IS_VTE);
                 Assert.Equal(7, item.STOCK_TYPE);
+            }
+            // A PUT replaces the whole item, so a required field it leaves out is refused.
+            var json = Api.Send("PUT", $"OtherItem({id})", new { CATEGORY_IDENTIFIER = "SUNDRIES", SUPPLIER_IDENTIFIER = "STOCKSUP" }).Expect(400);
+            Assert.Equal("201", (string) json["error"]["code"]);
+            using (var db = Api.Db())
+                Assert.Equal("Item ot801a", db.ITEMS.Find(id).DESCRIPTION);
+        }
+
+        [Fact]
+        public void AnEditNamingABranchAddedAfterTheItemGivesItItsRow()
+        {
+            var items = new[]
+            {
+                ("SpectacleFrame", Post("SpectacleFrame", Frame("nb801-2"))),
+                ("Sunglass", Post("Sunglass", Frame("nb801-3"))),
+                ("SpectacleLens", Post("SpectacleLens", Simple("nb801-4", "LENSES"))),
+                ("Solution", Post("Solution", Simple("nb801-6", "SUNDRIES"))),
+                ("OtherItem", Post("OtherItem", Simple("nb801-7", "SUNDRIES"))),
+                ("SpectacleLensAddon", Post("SpectacleLensAddon", Simple("nb801-8", "LENSES"))),
+                ("SpectacleLensTint", Post("SpectacleLensTint", Simple("nb801-9", "LENSES"))),
+                ("ContactLensTint", Post("ContactLensTint", Simple("nb801-10", "LENSES")))
+            };
+            using (var db = Api.Db())
+                db.Database.ExecuteSqlCommand("INSERT INTO BRANCH (IDENTIFIER, NAME) VALUES ('NB801', 'New branch')");
+            try
+            {
+                foreach (var (set, id) in items)
+                    Api.Send("PATCH", $"{set}({id})", new { BRANCH_INFO = new { BRANCH_IDENTIFIER = "NB801", SELLINC = 7m } }).Expect(202);
+                using (var db = Api.Db())
+                {
+                    long frameId = items[0].Item2, itemId = items[4].Item2, tintId = items[7].Item2;
+                    Assert.Equal(7m, db.SPECFRAME_BRANCH.Single(b => b.SPECFRAMEID == frameId && b.BRANCH_IDENTIFIER == "NB801").SELLINC);
+                    Assert.Equal(7m, db.ITEMS_BRANCH.Single(b => b.ITEMSID == itemId && b.BRANCH_IDENTIFIER == "NB801").SELLINC);
+                    Assert.Equal(3, db.CONTACTLENS_TINT_BRANCH.Count(b => b.CONTACTLENS_TINTID == tintId));
+                }
+            }
+            finally
+            {
+                using (var db = Api.Db())
+                    db.Database.ExecuteSqlCommand("DELETE FROM BRANCH WHERE IDENTIFIER = 'NB801'");
             }
         }
 
