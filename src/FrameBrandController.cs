@@ -72,7 +72,7 @@ namespace SolneLia.Controllers
             // The delta is applied to a model built from the stored row, so fields absent from the
             // request keep their current values.
             var model = Transfer(frameBrand);
-            delta.Put(model);
+            delta.Patch(model);
 
             // Passing a non-zero key skips every check in ModelIsValidAsync, so an edit never
             // revalidates supplier or identifier.

@@ -99,7 +99,7 @@ namespace SolneLia.Controllers
                     if (method.Equals(HttpMethodType.Put)) delta.Put(model);
                     else delta.Patch(model);
 
-                    if (!ModelIsValid(model, delta?.GetChangedPropertyNames(), method)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
+                    if (!ModelIsValid(model, method == HttpMethodType.Put ? null : delta?.GetChangedPropertyNames(), method)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
                     // --------- Transfer
                     Transfer(model, supplier, method);

@@ -266,6 +266,10 @@ namespace SolneLia.Tests
                 Assert.Equal("S4FBPUT", brand.SUPPLIER_IDENTIFIER);
                 Assert.Equal("DEMO", brand.USER_EDITED);
             }
+            // A PUT that leaves DOWNLOAD out keeps it.
+            Api.Send("PUT", $"FrameBrand({id})", new { IDENTIFIER = "KEEP" }).Expect(202);
+            using (var db = Api.Db())
+                Assert.True(db.FRAMEBRANDS.Find(id).DOWNLOAD);
             Api.Send("PUT", "FrameBrand(4999)", new { DOWNLOAD = true }).Expect(404);
         }
     }
