@@ -63,8 +63,7 @@ namespace SolneLia.Controllers
                     }
                 }
 
-                // The response is always the one from the order save. A failure here is only
-                // recorded in error, and the order stays saved.
+                // A failure here is answered with its error, though the order stays saved.
                 try
                 {
                     await db.SaveChangesAsync().ConfigureAwait(false);
@@ -79,7 +78,7 @@ namespace SolneLia.Controllers
                 }
             }
 
-            return res;
+            return error == null ? res : GetActionResult(spectacleOrder.ID, HttpMethodType.POST);
         }
 
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<SpectacleLensOrderModel> delta)
