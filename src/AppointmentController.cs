@@ -136,9 +136,9 @@ namespace SolneLia.Controllers
 
         private void Transfer(AppointmentModel appointmentModel, APPOINTMENT appointment, HttpMethodType method)
         {
-            // This throws if no user matches OPTOMETRIST_ID, because IDENTIFIER is read from the
-            // FirstOrDefault result without a null check.
-            var optometristIdentifier = db.USERS.FirstOrDefault(u => u.ID.Equals(appointmentModel.OPTOMETRIST_ID)).IDENTIFIER;
+            // If no user matches OPTOMETRIST_ID (a stored RESID that names no user comes back as
+            // 0), the stored RESID is kept.
+            var optometristIdentifier = db.USERS.FirstOrDefault(u => u.ID.Equals(appointmentModel.OPTOMETRIST_ID))?.IDENTIFIER ?? appointment.RESID;
 
             if (method.Equals(HttpMethodType.POST))
             {

@@ -51,6 +51,25 @@ namespace SolneLia.Tests
         }
 
         [Fact]
+        public void AppointmentOfAResourceThatIsNoUserCanBeEdited()
+        {
+            long id;
+            using (var db = Api.Db())
+            {
+                var row = new APPOINTMENT { PATIENTID = 600, RESID = "ROOM9", BRANCH_IDENTIFIER = "MAIN", CAPTION = "Room", STARTDATE = new DateTime(2031, 5, 5, 9, 0, 0), ENDDATE = new DateTime(2031, 5, 5, 9, 30, 0), DURATION = 30, APP_PROGRESS = 15 };
+                db.APPOINTMENTs.Add(row);
+                db.SaveChanges();
+                id = row.ID;
+            }
+            Api.Send("PATCH", $"Appointment({id})", new { CAPTION = "Room moved" }).Expect(202);
+            using (var db = Api.Db())
+            {
+                Assert.Equal("Room moved", db.APPOINTMENTs.Find(id).CAPTION);
+                Assert.Equal("ROOM9", db.APPOINTMENTs.Find(id).RESID);
+            }
+        }
+
+        [Fact]
         public void ExaminationPostAddsItsClensRowAndUpdatesChangeTheNotes()
         {
             var exam = new { OPTOMETRIST_ID = 600, PATIENT_ID = 600, BRANCH_IDENTIFIER = "MAIN", EXAM_DATE = "2031-03-05", EXAM_TIME = "09:00 AM", DETAILS = new { COMPLAINT_NOTE = "Blurry" } };
