@@ -205,7 +205,7 @@ namespace SolneLia.Controllers
 
                     // Locked ("Do Not Move") records may still change other fields; only a change
                     // to STARTDATE or ENDDATE is refused, and it is checked before anything is
-                    // saved.
+                    // saved. Its 806 error passes the catches below to the client.
                     if (record.LOCK_APP.GetValueOrDefault() && changes.Any(c => (c.ItemName.Equals("STARTDATE") && c.OriginalValue != c.CurrentValue) || (c.ItemName.Equals("ENDDATE") && c.OriginalValue != c.CurrentValue)))
                         throw ODataErrorException(HttpStatusCode.BadRequest, "806", "The appointment has been marked as 'Do Not Move'.");
 
@@ -245,7 +245,7 @@ namespace SolneLia.Controllers
             {
                 error = ErrorGeneratorLocal.AppendDbValidationException(ex);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is HttpResponseException))
             {
                 error = ErrorGeneratorLocal.AppendDbSaveException(ex);
             }

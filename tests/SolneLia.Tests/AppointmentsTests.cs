@@ -51,6 +51,15 @@ namespace SolneLia.Tests
         }
 
         [Fact]
+        public void LockedAppointmentRefusesAMoveWith806()
+        {
+            long id = (long) Api.Send("POST", "Appointment", NewAppointment("Do not move", "13:00:00", "13:30:00")).Expect(201)["ID"];
+            Api.Send("PATCH", $"Appointment({id})", new { LOCK_APP = true }).Expect(202);
+            Assert.Equal("806", (string) Api.Send("PATCH", $"Appointment({id})", new { STARTTIME = "14:00:00", ENDTIME = "14:30:00" }).Expect(400)["error"]["code"]);
+            Api.Send("PATCH", $"Appointment({id})", new { CAPTION = "Renamed" }).Expect(202);
+        }
+
+        [Fact]
         public void AppointmentOfAResourceThatIsNoUserCanBeEdited()
         {
             long id;
