@@ -256,7 +256,7 @@ namespace SolneLia.Controllers
             {
                 // Save Appointment Transactions
                 await SaveAppointmentTransactions(
-                    record.USER_ADDED,
+                    Username,
                     key.Equals(0) ? "Added" : "Modified",
                     record.ID,
                     record.PATIENTID,

@@ -39,6 +39,19 @@ namespace SolneLia.Tests
         }
 
         [Fact]
+        public void AppointmentEditByAnotherUserIsThatUsersHistoryRow()
+        {
+            long id = (long) Api.Send("POST", "Appointment", NewAppointment("Booked", "15:00:00", "15:30:00")).Expect(201)["ID"];
+            Api.AddApiUser("APPCLERK", "pw", true, new API_ACCESS_LIST { RESOURCE_CODE = "015", SET_READ = true, SET_UPDATE = true });
+            Api.Send("PATCH", $"Appointment({id})", new { CAPTION = "Rebooked" }, Api.Client("APPCLERK", "pw")).Expect(202);
+            using (var db = Api.Db())
+            {
+                Assert.Equal("DEMO", db.APPOINTMENT_TRANSACTIONS.Single(t => t.APPOINTMENT_ID == id && t.TRANSACTION == "Added").USER_ADDED);
+                Assert.Equal("APPCLERK", db.APPOINTMENT_TRANSACTIONS.Single(t => t.APPOINTMENT_ID == id && t.TRANSACTION == "Modified").USER_ADDED);
+            }
+        }
+
+        [Fact]
         public void AppointmentChecksTimesOptometristAndPatient()
         {
             Assert.Equal("801", (string) Api.Send("POST", "Appointment", NewAppointment("Off grid", "09:02:00", "09:30:00")).Expect(400)["error"]["code"]);
