@@ -669,6 +669,20 @@ namespace SolneLia.Controllers
                                     orFilter = orFilter.Or(p => (p.REFERENCE != null) && predicate.InVals.Contains(p.REFERENCE));
                                 }
                                 break;
+                            case "NHI_NUMBER":
+                                if (predicate.EqualsVal != null)
+                                {
+                                    orFilter = orFilter.Or(p => (p.NHI_NUMBER != null) && p.NHI_NUMBER.Equals(predicate.EqualsVal));
+                                }
+                                else if (predicate.ContainsVal != null)
+                                {
+                                    orFilter = orFilter.Or(p => (p.NHI_NUMBER != null) && p.NHI_NUMBER.Contains(predicate.ContainsVal));
+                                }
+                                else if (predicate.InVals != null)
+                                {
+                                    orFilter = orFilter.Or(p => (p.NHI_NUMBER != null) && predicate.InVals.Contains(p.NHI_NUMBER));
+                                }
+                                break;
                             default:
                                 throw ODataErrorException(HttpStatusCode.BadRequest, ErrorGeneratorLocal.InvalidProperty("StringPredicate", propertyName));
                         }
@@ -740,14 +754,13 @@ namespace SolneLia.Controllers
                 }
                 else
                 {
-                    // In an OR chain, each bound is ORed in as its own disjunct rather than
-                    // combined with the other. Setting both bounds therefore matches rows that
-                    // satisfy either bound, not only rows inside the range.
+                    // In an OR chain, both bounds together are ORed in as one disjunct, so
+                    // setting both matches only rows inside the range, as in the AND overload.
                     if (predicate.GreaterOrEqualVal.HasValue)
                     {
-                        orFilter = orFilter.Or(p => p.BIRTHDATE.HasValue && p.BIRTHDATE.Value >= predicate.GreaterOrEqualVal.Value);
+                        orFilter = orFilter.Or(p => p.BIRTHDATE.HasValue && p.BIRTHDATE.Value >= predicate.GreaterOrEqualVal.Value && (!predicate.LessOrEqualVal.HasValue || p.BIRTHDATE.Value <= predicate.LessOrEqualVal.Value));
                     }
-                    if (predicate.LessOrEqualVal.HasValue)
+                    else if (predicate.LessOrEqualVal.HasValue)
                     {
                         orFilter = orFilter.Or(p => p.BIRTHDATE.HasValue && p.BIRTHDATE.Value <= predicate.LessOrEqualVal.Value);
                     }

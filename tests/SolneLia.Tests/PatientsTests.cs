@@ -185,6 +185,24 @@ namespace SolneLia.Tests
         }
 
         [Fact]
+        public void SensitiveSearchOrGroupTakesADateRangeAndTheNhiNumber()
+        {
+            var early = PatientTests.AddPatient("Ranged", "Early", new DateTime(1901, 6, 1));
+            PatientTests.AddPatient("Ranged", "Late", new DateTime(1950, 6, 1));
+            var json = Search("{'Search':{'And':[{'PropertyName':'SURNAME','StringPredicate':{'EqualsVal':'Ranged'}}," +
+                "{'Or':[{'PropertyName':'BIRTHDATE','DatePredicate':{'GreaterOrEqualVal':'1901-01-01T00:00:00Z','LessOrEqualVal':'1901-12-31T00:00:00Z'}}]}]}}");
+            Assert.Equal(new[] { early }, json["value"].Select(p => (long) p["ID"]));
+
+            using (var db = Api.Db())
+            {
+                db.PATIENTs.Find(early).NHI_NUMBER = "NHI1901";
+                db.SaveChanges();
+            }
+            json = Search("{'Search':{'Or':[{'PropertyName':'NHI_NUMBER','StringPredicate':{'EqualsVal':'NHI1901'}}]}}");
+            Assert.Equal(new[] { early }, json["value"].Select(p => (long) p["ID"]));
+        }
+
+        [Fact]
         public void SensitiveSearchOnAnExactNumber()
         {
             var id = PatientTests.AddPatient("Numbered");
