@@ -27,7 +27,7 @@ namespace SolneLia.Controllers
         }
 
         [HttpPost]
-        public IQueryable<PatientsModel> SensitiveSearch(ODataActionParameters parameters, ODataQueryOptions options)
+        public IHttpActionResult SensitiveSearch(ODataActionParameters parameters, ODataQueryOptions<PatientsModel> options)
         {
             IQueryable<PatientsModel> patientQuery = GetPatientsData();
             object odataParameters;
@@ -185,8 +185,10 @@ namespace SolneLia.Controllers
 
             // The OData query options ($filter, $orderby, $top and so on) are applied after the
             // sensitive filter. They can therefore only narrow or reorder the rows that the filter
-            // already selected.
-            return options.ApplyTo(patientQuery) as IQueryable<PatientsModel>;
+            // already selected. With $select the rows are wrappers of PatientsModel, so the reply
+            // is made for the type ApplyTo returns.
+            IQueryable result = options.ApplyTo(patientQuery);
+            return (IHttpActionResult) Activator.CreateInstance(typeof(System.Web.Http.Results.OkNegotiatedContentResult<>).MakeGenericType(result.GetType()), result, this);
         }
 
         /// <summary>

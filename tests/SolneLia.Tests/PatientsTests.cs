@@ -203,6 +203,16 @@ namespace SolneLia.Tests
         }
 
         [Fact]
+        public void SensitiveSearchTakesSelect()
+        {
+            var id = PatientTests.AddPatient("Selected");
+            var row = Assert.Single(Search("{'Search':{'Or':[{'PropertyName':'SURNAME','StringPredicate':{'EqualsVal':'Selected'}}]}}", "?$select=ID,SURNAME")["value"]);
+            Assert.Equal(id, (long) row["ID"]);
+            Assert.Equal("Selected", (string) row["SURNAME"]);
+            Assert.Null(row["GIVEN"]);
+        }
+
+        [Fact]
         public void SensitiveSearchOnAnExactNumber()
         {
             var id = PatientTests.AddPatient("Numbered");
