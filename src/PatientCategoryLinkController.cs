@@ -54,7 +54,7 @@ namespace SolneLia.Controllers
             {
                 case HttpMethodType.Post:
                     if (RequestIsInvalid(model)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
-                    if (!await ModelIsValidAsync(model, null).ConfigureAwait(false)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
+                    if (!await ModelIsValidAsync(model, null, 0).ConfigureAwait(false)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     Transfer(model, patientCategoryLink, method);
                     db.PATIENT_CATEGORIES_LINK.Add(patientCategoryLink);
                     break;
@@ -77,7 +77,7 @@ namespace SolneLia.Controllers
                     else delta.Patch(model);
                     // Only changed property names are passed, so missing or not-found checks can
                     // be limited to what the client sent.
-                    if (!await ModelIsValidAsync(model, delta?.GetChangedPropertyNames()).ConfigureAwait(false)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
+                    if (!await ModelIsValidAsync(model, delta?.GetChangedPropertyNames(), key).ConfigureAwait(false)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     Transfer(model, patientCategoryLink, method);
                     break;
             }
@@ -89,7 +89,7 @@ namespace SolneLia.Controllers
         /// Also loads the category into the field; returns false with error set for the caller to
         /// report.
         /// </summary>
-        private async Task<bool> ModelIsValidAsync(PatientCategoryLinkModel model, IEnumerable<string> changedPropertyNames)
+        private async Task<bool> ModelIsValidAsync(PatientCategoryLinkModel model, IEnumerable<string> changedPropertyNames, long key)
         {
             if (RequestIsInvalid(model)) return false;
             if (ValueIsMissing("PATIENT_ID", model.PATIENT_ID.ToString(), changedPropertyNames)) return false;
@@ -98,9 +98,8 @@ namespace SolneLia.Controllers
             category = await db.PATIENT_CATEGORIES.FindAsync(model.PATIENT_CATEGORY_ID).ConfigureAwait(false);
             if (ValueIsNotFound("PATIENT_CATEGORY_ID", category != null, changedPropertyNames)) return false;
             // Duplicate check compares by category IDENTIFIER, and a null PATIENT_ID counts as 0.
-            // On update this also matches the record being edited when patient and category are
-            // unchanged.
-            if (db.PATIENT_CATEGORIES_LINK.Any(pcl => (pcl.PATIENT_ID ?? 0).Equals(model.PATIENT_ID) && pcl.IDENTIFIER.Equals(category.IDENTIFIER)))
+            // On update the record being edited (key) is not counted.
+            if (db.PATIENT_CATEGORIES_LINK.Any(pcl => (pcl.PATIENT_ID ?? 0).Equals(model.PATIENT_ID) && pcl.IDENTIFIER.Equals(category.IDENTIFIER) && pcl.ID != key))
             {
                 error = new ErrorMessageLocal() { Code = "885", Message = $"The Patient is already linked to the Patient Category" };
                 return false;
