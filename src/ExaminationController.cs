@@ -72,9 +72,9 @@ namespace SolneLia.Controllers
                         }
                         catch (DbUpdateConcurrencyException ex)
                         {
-                            // On a POST the key is always 0, so this check asks whether a record
-                            // with ID 0 exists.
-                            if (!ResourceExists(key))
+                            // On a POST the key is always 0 and no stored record is missing, so
+                            // the save error is reported.
+                            if (!key.Equals(0) && !ResourceExists(key))
                                 return NotFound();
 
                             error = ErrorGeneratorLocal.AppendDbSaveException(ex);
