@@ -136,9 +136,9 @@ namespace SolneLia.Controllers
 
         private void Transfer(AppointmentModel appointmentModel, APPOINTMENT appointment, HttpMethodType method)
         {
-            // This throws if no user matches OPTOMETRIST_ID, because IDENTIFIER is read from the
-            // FirstOrDefault result without a null check.
-            var optometristIdentifier = db.USERS.FirstOrDefault(u => u.ID.Equals(appointmentModel.OPTOMETRIST_ID)).IDENTIFIER;
+            // If no user matches OPTOMETRIST_ID (a stored RESID that names no user comes back as
+            // 0), the stored RESID is kept.
+            var optometristIdentifier = db.USERS.FirstOrDefault(u => u.ID.Equals(appointmentModel.OPTOMETRIST_ID))?.IDENTIFIER ?? appointment.RESID;
 
             if (method.Equals(HttpMethodType.POST))
             {
@@ -205,7 +205,7 @@ namespace SolneLia.Controllers
 
                     // Locked ("Do Not Move") records may still change other fields; only a change
                     // to STARTDATE or ENDDATE is refused, and it is checked before anything is
-                    // saved.
+                    // saved. Its 806 error passes the catches below to the client.
                     if (record.LOCK_APP.GetValueOrDefault() && changes.Any(c => (c.ItemName.Equals("STARTDATE") && c.OriginalValue != c.CurrentValue) || (c.ItemName.Equals("ENDDATE") && c.OriginalValue != c.CurrentValue)))
                         throw ODataErrorException(HttpStatusCode.BadRequest, "806", "The appointment has been marked as 'Do Not Move'.");
 
@@ -245,7 +245,7 @@ namespace SolneLia.Controllers
             {
                 error = ErrorGeneratorLocal.AppendDbValidationException(ex);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is HttpResponseException))
             {
                 error = ErrorGeneratorLocal.AppendDbSaveException(ex);
             }
@@ -256,7 +256,7 @@ namespace SolneLia.Controllers
             {
                 // Save Appointment Transactions
                 await SaveAppointmentTransactions(
-                    record.USER_ADDED,
+                    Username,
                     key.Equals(0) ? "Added" : "Modified",
                     record.ID,
                     record.PATIENTID,

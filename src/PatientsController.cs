@@ -27,7 +27,7 @@ namespace SolneLia.Controllers
         }
 
         [HttpPost]
-        public IQueryable<PatientsModel> SensitiveSearch(ODataActionParameters parameters, ODataQueryOptions options)
+        public IHttpActionResult SensitiveSearch(ODataActionParameters parameters, ODataQueryOptions<PatientsModel> options)
         {
             IQueryable<PatientsModel> patientQuery = GetPatientsData();
             object odataParameters;
@@ -185,8 +185,10 @@ namespace SolneLia.Controllers
 
             // The OData query options ($filter, $orderby, $top and so on) are applied after the
             // sensitive filter. They can therefore only narrow or reorder the rows that the filter
-            // already selected.
-            return options.ApplyTo(patientQuery) as IQueryable<PatientsModel>;
+            // already selected. With $select the rows are wrappers of PatientsModel, so the reply
+            // is made for the type ApplyTo returns.
+            IQueryable result = options.ApplyTo(patientQuery);
+            return (IHttpActionResult) Activator.CreateInstance(typeof(System.Web.Http.Results.OkNegotiatedContentResult<>).MakeGenericType(result.GetType()), result, this);
         }
 
         /// <summary>
@@ -669,6 +671,20 @@ namespace SolneLia.Controllers
                                     orFilter = orFilter.Or(p => (p.REFERENCE != null) && predicate.InVals.Contains(p.REFERENCE));
                                 }
                                 break;
+                            case "NHI_NUMBER":
+                                if (predicate.EqualsVal != null)
+                                {
+                                    orFilter = orFilter.Or(p => (p.NHI_NUMBER != null) && p.NHI_NUMBER.Equals(predicate.EqualsVal));
+                                }
+                                else if (predicate.ContainsVal != null)
+                                {
+                                    orFilter = orFilter.Or(p => (p.NHI_NUMBER != null) && p.NHI_NUMBER.Contains(predicate.ContainsVal));
+                                }
+                                else if (predicate.InVals != null)
+                                {
+                                    orFilter = orFilter.Or(p => (p.NHI_NUMBER != null) && predicate.InVals.Contains(p.NHI_NUMBER));
+                                }
+                                break;
                             default:
                                 throw ODataErrorException(HttpStatusCode.BadRequest, ErrorGeneratorLocal.InvalidProperty("StringPredicate", propertyName));
                         }
@@ -740,14 +756,13 @@ namespace SolneLia.Controllers
                 }
                 else
                 {
-                    // In an OR chain, each bound is ORed in as its own disjunct rather than
-                    // combined with the other. Setting both bounds therefore matches rows that
-                    // satisfy either bound, not only rows inside the range.
+                    // In an OR chain, both bounds together are ORed in as one disjunct, so
+                    // setting both matches only rows inside the range, as in the AND overload.
                     if (predicate.GreaterOrEqualVal.HasValue)
                     {
-                        orFilter = orFilter.Or(p => p.BIRTHDATE.HasValue && p.BIRTHDATE.Value >= predicate.GreaterOrEqualVal.Value);
+                        orFilter = orFilter.Or(p => p.BIRTHDATE.HasValue && p.BIRTHDATE.Value >= predicate.GreaterOrEqualVal.Value && (!predicate.LessOrEqualVal.HasValue || p.BIRTHDATE.Value <= predicate.LessOrEqualVal.Value));
                     }
-                    if (predicate.LessOrEqualVal.HasValue)
+                    else if (predicate.LessOrEqualVal.HasValue)
                     {
                         orFilter = orFilter.Or(p => p.BIRTHDATE.HasValue && p.BIRTHDATE.Value <= predicate.LessOrEqualVal.Value);
                     }

@@ -39,6 +39,19 @@ namespace SolneLia.Tests
         }
 
         [Fact]
+        public void AppointmentEditByAnotherUserIsThatUsersHistoryRow()
+        {
+            long id = (long) Api.Send("POST", "Appointment", NewAppointment("Booked", "15:00:00", "15:30:00")).Expect(201)["ID"];
+            Api.AddApiUser("APPCLERK", "pw", true, new API_ACCESS_LIST { RESOURCE_CODE = "015", SET_READ = true, SET_UPDATE = true });
+            Api.Send("PATCH", $"Appointment({id})", new { CAPTION = "Rebooked" }, Api.Client("APPCLERK", "pw")).Expect(202);
+            using (var db = Api.Db())
+            {
+                Assert.Equal("DEMO", db.APPOINTMENT_TRANSACTIONS.Single(t => t.APPOINTMENT_ID == id && t.TRANSACTION == "Added").USER_ADDED);
+                Assert.Equal("APPCLERK", db.APPOINTMENT_TRANSACTIONS.Single(t => t.APPOINTMENT_ID == id && t.TRANSACTION == "Modified").USER_ADDED);
+            }
+        }
+
+        [Fact]
         public void AppointmentChecksTimesOptometristAndPatient()
         {
             Assert.Equal("801", (string) Api.Send("POST", "Appointment", NewAppointment("Off grid", "09:02:00", "09:30:00")).Expect(400)["error"]["code"]);
@@ -48,6 +61,34 @@ namespace SolneLia.Tests
             Assert.Equal("202", (string) Api.Send("POST", "Appointment", new { OPTOMETRIST_ID = 99999, PATIENT_ID = 600, STARTDATE = "2031-03-04", STARTTIME = "09:00:00", ENDTIME = "09:30:00" }).Expect(400)["error"]["code"]);
             Assert.Equal("201", (string) Api.Send("POST", "Appointment", new { OPTOMETRIST_ID = 600, STARTDATE = "2031-03-04", STARTTIME = "09:00:00", ENDTIME = "09:30:00" }).Expect(400)["error"]["code"]);
             Api.Send("PATCH", "Appointment(99999)", new { CAPTION = "x" }).Expect(404);
+        }
+
+        [Fact]
+        public void LockedAppointmentRefusesAMoveWith806()
+        {
+            long id = (long) Api.Send("POST", "Appointment", NewAppointment("Do not move", "13:00:00", "13:30:00")).Expect(201)["ID"];
+            Api.Send("PATCH", $"Appointment({id})", new { LOCK_APP = true }).Expect(202);
+            Assert.Equal("806", (string) Api.Send("PATCH", $"Appointment({id})", new { STARTTIME = "14:00:00", ENDTIME = "14:30:00" }).Expect(400)["error"]["code"]);
+            Api.Send("PATCH", $"Appointment({id})", new { CAPTION = "Renamed" }).Expect(202);
+        }
+
+        [Fact]
+        public void AppointmentOfAResourceThatIsNoUserCanBeEdited()
+        {
+            long id;
+            using (var db = Api.Db())
+            {
+                var row = new APPOINTMENT { PATIENTID = 600, RESID = "ROOM9", BRANCH_IDENTIFIER = "MAIN", CAPTION = "Room", STARTDATE = new DateTime(2031, 5, 5, 9, 0, 0), ENDDATE = new DateTime(2031, 5, 5, 9, 30, 0), DURATION = 30, APP_PROGRESS = 15 };
+                db.APPOINTMENTs.Add(row);
+                db.SaveChanges();
+                id = row.ID;
+            }
+            Api.Send("PATCH", $"Appointment({id})", new { CAPTION = "Room moved" }).Expect(202);
+            using (var db = Api.Db())
+            {
+                Assert.Equal("Room moved", db.APPOINTMENTs.Find(id).CAPTION);
+                Assert.Equal("ROOM9", db.APPOINTMENTs.Find(id).RESID);
+            }
         }
 
         [Fact]
