@@ -16,7 +16,7 @@ namespace SolneLia.Controllers {
         /// </summary>
         StockItemBranch stb;
         public async Task<IHttpActionResult> Post(BarcodeQueueItemModel model) {
-            AuthenticateUser("016", HttpMethodType.CREATE);
+            AuthenticateUser("016", HttpMethodType.POST);
             if (!ModelIsValid(model))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
             var barcodeQueue = new BARCODE_QUEUE();
@@ -24,7 +24,7 @@ namespace SolneLia.Controllers {
             // description and quantity from stb rather than from the model.
             Transfer(model, barcodeQueue);
             db.BARCODE_QUEUE.Add(barcodeQueue);
-            return await SaveChangesAsync(0, barcodeQueue, HttpMethodType.CREATE).ConfigureAwait(false);
+            return await SaveChangesAsync(0, barcodeQueue, HttpMethodType.POST).ConfigureAwait(false);
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace SolneLia.Controllers
 
             // Uses the same "041" code as the list controller, with the POST method type, before
             // any validation touches the database.
-            AuthenticateUser("041", HttpMethodType.Post);
+            AuthenticateUser("041", HttpMethodType.POST);
 
             #endregion
 
@@ -53,7 +53,7 @@ namespace SolneLia.Controllers
 
             // Passes 0 as the key because the ID is not known until the insert. GetRecordId below
             // reads the generated ID back from the saved entity.
-            return await SaveChangesAsync(0, contactRx, HttpMethodType.Post).ConfigureAwait(false);
+            return await SaveChangesAsync(0, contactRx, HttpMethodType.POST).ConfigureAwait(false);
 
             #endregion
         }

@@ -22,7 +22,7 @@ namespace SolneLia.Controllers
 
             // Runs before the query is built, so an unauthorised caller never reaches the
             // database. The same "041" code guards the POST in ContactLensRxController.
-            AuthenticateUser("041", HttpMethodType.Get);
+            AuthenticateUser("041", HttpMethodType.GET);
 
             #endregion
 

@@ -25,18 +25,18 @@ namespace SolneLia.Controllers
     {
         public async Task<IHttpActionResult> Post(ContactLensTintModel model)
         {
-            return await ProcessRequest(0, null, model, HttpMethodType.Post).ConfigureAwait(continueOnCapturedContext: false);
+            return await ProcessRequest(0, null, model, HttpMethodType.POST).ConfigureAwait(continueOnCapturedContext: false);
         }
 
         public async Task<IHttpActionResult> Put([FromODataUri] long key, Delta<ContactLensTintModel> delta)
         {
-            return await ProcessRequest(key, delta, null, HttpMethodType.Put).ConfigureAwait(continueOnCapturedContext: false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PUT).ConfigureAwait(continueOnCapturedContext: false);
         }
 
         [AcceptVerbs("PATCH", "MERGE")]
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<ContactLensTintModel> delta)
         {
-            return await ProcessRequest(key, delta, null, HttpMethodType.Patch).ConfigureAwait(continueOnCapturedContext: false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PATCH).ConfigureAwait(continueOnCapturedContext: false);
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace SolneLia.Controllers
             CONTACTLENS_TINT tint = new CONTACTLENS_TINT();
             switch (method)
             {
-                case HttpMethodType.Post:
+                case HttpMethodType.POST:
                     if (RequestIsInvalid(model))
                         throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     if (!ModelIsValid(model, null, method))
@@ -60,8 +60,8 @@ namespace SolneLia.Controllers
                     db.CONTACTLENS_TINT.Add(tint);
                     break;
 
-                case HttpMethodType.Put:
-                case HttpMethodType.Patch:
+                case HttpMethodType.PUT:
+                case HttpMethodType.PATCH:
                     if (RequestIsInvalid(delta))
                         throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     // Lazy loading is switched on before the find so Transfer can reach
@@ -76,13 +76,13 @@ namespace SolneLia.Controllers
                     // The delta is applied to a copy of the stored values, so on Patch fields left
                     // out of the request keep their saved values when copied back by Transfer.
                     model = Transform(tint);
-                    if (method == HttpMethodType.Put)
+                    if (method == HttpMethodType.PUT)
                         delta.Put(model);
                     else
                         delta.Patch(model);
                     // The changed property names are passed so that, on Patch, checks can be
                     // limited to the fields the request touched; Put checks every field.
-                    if (!ModelIsValid(model, method == HttpMethodType.Put ? null : delta?.GetChangedPropertyNames(), method))
+                    if (!ModelIsValid(model, method == HttpMethodType.PUT ? null : delta?.GetChangedPropertyNames(), method))
                         throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     Transfer(model, tint, method);
                     break;
@@ -98,7 +98,7 @@ namespace SolneLia.Controllers
         {
             // The barcode is trimmed, upper-cased and checked only on Post, since Transfer writes
             // BARCODE only when adding.
-            if (method == HttpMethodType.Post)
+            if (method == HttpMethodType.POST)
             {
                 model.BARCODE = model.BARCODE?.Trim().ToUpper();
                 if (BarcodeIsInvalid(model.BARCODE, changedPropertyNames))
@@ -147,7 +147,7 @@ namespace SolneLia.Controllers
         /// </summary>
         private void Transfer(ContactLensTintModel model, CONTACTLENS_TINT tint, HttpMethodType method)
         {
-            if (method.Equals(HttpMethodType.Post))
+            if (method.Equals(HttpMethodType.POST))
             {
                 tint.DATE_ADDED = GetLanlazoAddEditDate();
                 tint.USER_ADDED = Username;
@@ -190,13 +190,13 @@ namespace SolneLia.Controllers
             List<CONTACTLENS_TINT_BRANCH> branches = new List<CONTACTLENS_TINT_BRANCH>();
             // An update naming a branch touches only that branch's row; Post, or an update without
             // a branch, applies the same values to every row.
-            branches = ((!method.Equals(HttpMethodType.Post) && !string.IsNullOrWhiteSpace(model.BRANCH_INFO.BRANCH_IDENTIFIER)) ? new List<CONTACTLENS_TINT_BRANCH>
+            branches = ((!method.Equals(HttpMethodType.POST) && !string.IsNullOrWhiteSpace(model.BRANCH_INFO.BRANCH_IDENTIFIER)) ? new List<CONTACTLENS_TINT_BRANCH>
             {
                 tint.CONTACTLENS_TINT_BRANCH.First((CONTACTLENS_TINT_BRANCH cb) => cb.BRANCH_IDENTIFIER.Equals(model.BRANCH_INFO.BRANCH_IDENTIFIER))
             } : tint.CONTACTLENS_TINT_BRANCH.ToList());
             foreach (CONTACTLENS_TINT_BRANCH tintBranch in branches)
             {
-                if (method.Equals(HttpMethodType.Post))
+                if (method.Equals(HttpMethodType.POST))
                 {
                     // Branch stamps are formatted with milliseconds from local time, unlike the
                     // item stamps set from GetLanlazoAddEditDate.
@@ -210,7 +210,7 @@ namespace SolneLia.Controllers
                 }
                 // Patch writes only the branch values that were sent; Post and Put overwrite every
                 // value, using 0 or false for any left out.
-                if (method.Equals(HttpMethodType.Patch))
+                if (method.Equals(HttpMethodType.PATCH))
                 {
                     if (model.BRANCH_INFO.COSTINC.HasValue)
                         tintBranch.COSTINC = FormatItemValue(model.BRANCH_INFO.COSTINC.Value);

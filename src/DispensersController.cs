@@ -14,7 +14,7 @@ namespace SolneLia.Controllers
     {
         public IQueryable<DispensersModel> GetDispensers()
         {
-            AuthenticateUser("039", HttpMethodType.Get);
+            AuthenticateUser("039", HttpMethodType.GET);
             // Only users with USER_TYPE 2 are listed, and a null INACTIVE is returned as false.
             return from u in (from u in db.USERS
                 where u.USER_TYPE == 2

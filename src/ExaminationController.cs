@@ -21,18 +21,18 @@ namespace SolneLia.Controllers
     {
         public async Task<IHttpActionResult> Post(ExaminationModel model)
         {
-            return await ProcessRequest(0, null, model, HttpMethodType.HTTP_POST).ConfigureAwait(false);
+            return await ProcessRequest(0, null, model, HttpMethodType.POST).ConfigureAwait(false);
         }
 
         public async Task<IHttpActionResult> Put([FromODataUri] long key, Delta<ExaminationModel> delta)
         {
-            return await ProcessRequest(key, delta, null, HttpMethodType.HTTP_PUT).ConfigureAwait(false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PUT).ConfigureAwait(false);
         }
 
         [AcceptVerbs("PATCH", "MERGE")]
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<ExaminationModel> delta)
         {
-            return await ProcessRequest(key, delta, null, HttpMethodType.HTTP_PATCH).ConfigureAwait(false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PATCH).ConfigureAwait(false);
         }
 
         private async Task<IHttpActionResult> ProcessRequest(
@@ -46,7 +46,7 @@ namespace SolneLia.Controllers
             EXAMINATION examination = new EXAMINATION();
             switch (method)
             {
-                case HttpMethodType.HTTP_POST:
+                case HttpMethodType.POST:
                     if (RequestIsInvalid(model))
                         throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
@@ -96,8 +96,8 @@ namespace SolneLia.Controllers
                     // saved ID, and the error recorded above is handed to GetActionResult.
                     return GetActionResult(examination.ID, method);
 
-                case HttpMethodType.HTTP_PUT:
-                case HttpMethodType.HTTP_PATCH:
+                case HttpMethodType.PUT:
+                case HttpMethodType.PATCH:
                     if (RequestIsInvalid(delta))
                         throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
@@ -118,7 +118,7 @@ namespace SolneLia.Controllers
                     // properties the client leaves out are reset rather than kept.
                     model = Transform(examination);
 
-                    if (method == HttpMethodType.HTTP_PUT)
+                    if (method == HttpMethodType.PUT)
                         delta.Put(model);
                     else
                         delta.Patch(model);
@@ -184,7 +184,7 @@ namespace SolneLia.Controllers
         {
             // A POST fills in the audit fields and fixed defaults. Every other method only stamps
             // the edit fields.
-            if (method.Equals(HttpMethodType.HTTP_POST))
+            if (method.Equals(HttpMethodType.POST))
             {
                 examination.DATE_ADDED = GetLanlazoAddEditDate();
                 examination.USER_ADDED = Username;
@@ -223,7 +223,7 @@ namespace SolneLia.Controllers
             {
                 // A PATCH copies only non-null detail values, so a note cannot be cleared through
                 // PATCH. PUT and POST copy every value, nulls included.
-                if (method.Equals(HttpMethodType.HTTP_PATCH))
+                if (method.Equals(HttpMethodType.PATCH))
                 {
                     if (model.DETAILS.ADVICE_MANAGEMENT_NOTE != null) examination.ADVICE_MANAGEMENT_NOTE = model.DETAILS.ADVICE_MANAGEMENT_NOTE;
                     if (model.DETAILS.COMPLAINT_NOTE != null) examination.COMPLAINT_NOTE = model.DETAILS.COMPLAINT_NOTE;

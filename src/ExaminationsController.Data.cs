@@ -12,7 +12,7 @@ namespace SolneLia.Controllers
         /// <summary>Gets the examinations; OData query options apply.</summary>
         public IQueryable<ExaminationsModel> GetExaminations()
         {
-            AuthenticateUser("011", HttpMethodType.HTTP_GET);
+            AuthenticateUser("011", HttpMethodType.GET);
             return db.EXAMINATIONs.Select(e => new ExaminationsModel
             {
                 ID = e.ID,

@@ -10,7 +10,7 @@ namespace SolneLia.Controllers
     {
         public SingleResult<OptometristsModel> GetOptometrist([FromODataUri] long key)
         {
-            AuthenticateUser("011", HttpMethodType.HTTP_GET);
+            AuthenticateUser("011", HttpMethodType.GET);
 
             // When no examination has this key the identifier is null, the filter below matches
             // nothing and the result is empty rather than an error.

@@ -23,7 +23,7 @@ namespace SolneLia.Controllers
     {
         public async Task<IHttpActionResult> Post(FrameBrandModel model)
         {
-            AuthenticateUser("020", HttpMethodType.Post);
+            AuthenticateUser("020", HttpMethodType.POST);
 
             if (RequestIsInvalid(model))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
@@ -38,16 +38,16 @@ namespace SolneLia.Controllers
                 await CheckRecordIsLockedAsync("SUPPLIER", supplierId, "related Supplier").ConfigureAwait(false);
 
             var frameBrand = new FRAMEBRAND();
-            await TransferAsync(model, frameBrand, HttpMethodType.Post).ConfigureAwait(false);
+            await TransferAsync(model, frameBrand, HttpMethodType.POST).ConfigureAwait(false);
 
             db.FRAMEBRANDS.Add(frameBrand);
-            return await SaveChangesAsync(0, frameBrand, HttpMethodType.Post).ConfigureAwait(false);
+            return await SaveChangesAsync(0, frameBrand, HttpMethodType.POST).ConfigureAwait(false);
         }
 
         // PUT FrameBrand(key)
         public async Task<IHttpActionResult> Put([FromODataUri] long key, Delta<FrameBrandModel> delta)
         {
-            AuthenticateUser("020", HttpMethodType.Put);
+            AuthenticateUser("020", HttpMethodType.PUT);
 
             if (RequestIsInvalid(delta))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
@@ -79,8 +79,8 @@ namespace SolneLia.Controllers
             if (!await ModelIsValidAsync(model, key: key).ConfigureAwait(false))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
-            await TransferAsync(model, frameBrand, HttpMethodType.Put).ConfigureAwait(false);
-            return await SaveChangesAsync(key, frameBrand, HttpMethodType.Put).ConfigureAwait(false);
+            await TransferAsync(model, frameBrand, HttpMethodType.PUT).ConfigureAwait(false);
+            return await SaveChangesAsync(key, frameBrand, HttpMethodType.PUT).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace SolneLia.Controllers
         /// </summary>
         private async Task TransferAsync(FrameBrandModel frameBrandModel, FRAMEBRAND frameBrand, HttpMethodType method)
         {
-            if (method.Equals(HttpMethodType.Post))
+            if (method.Equals(HttpMethodType.POST))
             {
                 frameBrand.DATE_ADDED = GetLanlazoAddEditDate();
                 frameBrand.USER_ADDED = Username;

@@ -10,7 +10,7 @@ namespace SolneLia.Controllers
     {
         public IQueryable<FrameBrandsModel> GetFrameBrands()
         {
-            AuthenticateUser("020", HttpMethodType.HTTP_GET);
+            AuthenticateUser("020", HttpMethodType.GET);
 
             return GetFrameBrandsData();
         }
@@ -40,7 +40,7 @@ namespace SolneLia.Controllers
 
         public SingleResult<SuppliersModel> GetSupplier([FromODataUri] long key)
         {
-            AuthenticateUser("033", HttpMethodType.HTTP_GET);
+            AuthenticateUser("033", HttpMethodType.GET);
 
             // A missing brand or a null supplier ID gives 0, and the query below then returns an
             // empty result unless a supplier has ID 0.

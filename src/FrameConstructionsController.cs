@@ -14,7 +14,7 @@ namespace SolneLia.Controllers
         {
             // The get-by-key action goes through this method, so the same authorisation applies to
             // both routes.
-            AuthenticateUser("003", HttpMethodType.Get);
+            AuthenticateUser("003", HttpMethodType.GET);
 
             return from fc in db.FRAMECONSTRUCTIONs
                    select new FrameConstructionsModel

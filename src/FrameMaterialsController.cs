@@ -13,7 +13,7 @@ namespace SolneLia.Controllers
         public IQueryable<FrameMaterialsModel> GetFrameMaterials()
         {
             // The get-by-key action goes through this method and is authorised the same way.
-            AuthenticateUser("004", HttpMethodType.Get);
+            AuthenticateUser("004", HttpMethodType.GET);
 
             return from fm in db.FRAMEMATERIALS
                    select new FrameMaterialsModel

@@ -14,7 +14,7 @@ namespace SolneLia.Controllers
         public IQueryable<HealthFundsModel> GetHealthFunds()
         {
             // The single-item action below reuses this query, so this check also guards it.
-            AuthenticateUser("052", HttpMethodType.Get);
+            AuthenticateUser("052", HttpMethodType.GET);
 
             return from b in db.HEALTH_FUNDS
                    select new HealthFundsModel

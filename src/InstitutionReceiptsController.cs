@@ -12,7 +12,7 @@ namespace SolneLia.Controllers
         // GET InstitutionReceipts
         public IQueryable<InstitutionReceiptsModel> GetInstitutionReceipts()
         {
-            AuthenticateUser("045", HttpMethodType.Get);
+            AuthenticateUser("045", HttpMethodType.GET);
 
             // The inner join on identifier drops receipts that have no matching institution. It
             // exposes the institution's numeric ID instead of its identifier.

@@ -267,7 +267,7 @@ namespace SolneLia.Controllers
                     DISCOUNT_DOLLAR_INC = 0,
                     GST = inventoryArrival.ARRIVAL_TYPE == 3 ? 0 : gstExtended,
                     IS_GST = StockItem.IsTaxable,
-                    DISPLAY_STOCK = (inventoryArrival.ARRIVAL_TYPE == 5 && (StockItem.StockType == StockType.FRAME || StockItem.StockType == StockType.SUN)) || StockItem.IsDisplay,
+                    DISPLAY_STOCK = (inventoryArrival.ARRIVAL_TYPE == 5 && (StockItem.StockType == StockType.SpectacleFrame || StockItem.StockType == StockType.Sunglass)) || StockItem.IsDisplay,
                     ITEM_COMMENT = StockItem.ItemComment,
                     LIST_PRICEEX = FormatItemValue(StockItem.ListPriceEx),
                     EXTENDEDEX = inventoryArrival.ARRIVAL_TYPE == 3 ? 0 : (listPriceEx - discount).FormatDecimal(2),
@@ -332,7 +332,7 @@ namespace SolneLia.Controllers
                     var StockType = StockItem.StockType;
                     switch (StockType)
                     {
-                        case StockType.CONTACT:
+                        case StockType.ContactLens:
                             var CONTACTLENSES_BRANCH = (CONTACTLENSES_BRANCH)StockItem.ItemBranch;
                             // Arrival type 3 leaves branch costs and list price untouched. Each
                             // field is compared first so the history lists only values that
@@ -408,7 +408,7 @@ namespace SolneLia.Controllers
                             break;
                         // Lens tints, add-ons and spectacle tints only have their costs updated:
                         // no list price, no stock count and no audit row.
-                        case StockType.LENTINT:
+                        case StockType.ContactLensTint:
                             var CONTACTLENS_TINT_BRANCH = (CONTACTLENS_TINT_BRANCH)StockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != 3) 
                             {
@@ -432,7 +432,7 @@ namespace SolneLia.Controllers
                                 CONTACTLENS_TINT_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
                             }
                             break;
-                        case StockType.OTHER:
+                        case StockType.Other:
                             var ITEMS_BRANCH = (ITEMS_BRANCH)StockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != 3) 
                             {
@@ -509,7 +509,7 @@ namespace SolneLia.Controllers
                                 ITEMS_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
                             }
                             break;
-                        case StockType.SEED:
+                        case StockType.Solution:
                             var SOLUTIONS_BRANCH = (SOLUTIONS_BRANCH)StockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != 3) 
                             {
@@ -581,7 +581,7 @@ namespace SolneLia.Controllers
                                 SOLUTIONS_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
                             }
                             break;
-                        case StockType.FRAME:
+                        case StockType.SpectacleFrame:
                             var SPECFRAME_BRANCH = (SPECFRAME_BRANCH)StockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != 3) 
                             {
@@ -669,7 +669,7 @@ namespace SolneLia.Controllers
                                 SPECFRAME_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
                             }
                             break;
-                        case StockType.LENS:
+                        case StockType.SpectacleLens:
                             var SPECLENSES_BRANCH = (SPECLENSES_BRANCH)StockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != 3) 
                             {
@@ -734,7 +734,7 @@ namespace SolneLia.Controllers
                                 SPECLENSES_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
                             }
                             break;
-                        case StockType.ADDON:
+                        case StockType.SpectacleLensAddon:
                             var SPECTACLELENS_ADDON_BRANCH = (SPECTACLELENS_ADDON_BRANCH)StockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != 3) 
                             {
@@ -759,7 +759,7 @@ namespace SolneLia.Controllers
                                 SPECTACLELENS_ADDON_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
                             }
                             break;
-                        case StockType.TINT:
+                        case StockType.SpectacleLensTint:
                             var SPECTACLELENS_TINT_BRANCH = (SPECTACLELENS_TINT_BRANCH)StockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != 3) 
                             {
@@ -784,7 +784,7 @@ namespace SolneLia.Controllers
                                 SPECTACLELENS_TINT_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
                             }
                             break;
-                        case StockType.SUN:
+                        case StockType.Sunglass:
                             var SUNGLASS_BRANCH = (SUNGLASS_BRANCH)StockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != 3) 
                             {

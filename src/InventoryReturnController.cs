@@ -27,7 +27,7 @@ namespace SolneLia.Controllers
         public async Task<IHttpActionResult> Post(InventoryReturnModel model)
         {
             // Validate access & request
-            AuthenticateUser(ApiResource.InventoryReturns, HttpMethodType.Post);
+            AuthenticateUser(ApiResource.InventoryReturns, HttpMethodType.POST);
             if (!ModelIsValid(model)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
             // Transfer into Models
@@ -74,7 +74,7 @@ namespace SolneLia.Controllers
             
             // Runs whether or not the commit happened. On failure the catch blocks have already
             // set error with the cause.
-            return GetActionResult(inventoryReturn.ID, HttpMethodType.Post);
+            return GetActionResult(inventoryReturn.ID, HttpMethodType.POST);
         }
 
         // Validation
@@ -327,7 +327,7 @@ namespace SolneLia.Controllers
                                 });
                             }
                             break;
-                        case StockType.Item:
+                        case StockType.Other:
                             ITEMS_BRANCH I = (ITEMS_BRANCH)item.ItemBranch;
                             if (!inventoryReturn.RETURN_TYPE.Value.Equals(3) && I.INVENTORY.GetValueOrDefault())
                             {
@@ -381,7 +381,7 @@ namespace SolneLia.Controllers
                                 });
                             }
                             break;
-                        case StockType.SpecFrame:
+                        case StockType.SpectacleFrame:
                             SPECFRAME_BRANCH SF = (SPECFRAME_BRANCH)item.ItemBranch;
                             if (!inventoryReturn.RETURN_TYPE.Value.Equals(3) && SF.INVENTORY.GetValueOrDefault())
                             {
@@ -408,7 +408,7 @@ namespace SolneLia.Controllers
                                 });
                             }
                             break;
-                        case StockType.SpecLens:
+                        case StockType.SpectacleLens:
                             SPECLENSES_BRANCH SL = (SPECLENSES_BRANCH)item.ItemBranch;
                             if (!inventoryReturn.RETURN_TYPE.Value.Equals(3) && SL.INVENTORY.GetValueOrDefault())
                             {

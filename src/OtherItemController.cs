@@ -19,18 +19,18 @@ namespace SolneLia.Controllers
     {
         public async Task<IHttpActionResult> Post(OtherItemModel model)
         {
-            return await ProcessRequest(0, null, model, HttpMethodType.HttpPost).ConfigureAwait(false);
+            return await ProcessRequest(0, null, model, HttpMethodType.POST).ConfigureAwait(false);
         }
 
         public async Task<IHttpActionResult> Put([FromODataUriAttribute] long key, Delta<OtherItemModel> delta)
         {
-            return await ProcessRequest(key, delta, null, HttpMethodType.HttpPut).ConfigureAwait(false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PUT).ConfigureAwait(false);
         }
 
         [AcceptVerbs("PATCH", "MERGE")]
         public async Task<IHttpActionResult> Patch([FromODataUriAttribute] long key, Delta<OtherItemModel> delta)
         {
-            return await ProcessRequest(key, delta, null, HttpMethodType.HttpPatch).ConfigureAwait(false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PATCH).ConfigureAwait(false);
         }
 
         private async Task<IHttpActionResult> ProcessRequest(long key, Delta<OtherItemModel> delta, OtherItemModel model, HttpMethodType method)
@@ -40,7 +40,7 @@ namespace SolneLia.Controllers
             ITEM item = new ITEM();
             switch (method)
             {
-                case HttpMethodType.HttpPost:
+                case HttpMethodType.POST:
                     if (RequestIsInvalid(model))
                         throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     if (!ModelIsValid(model, null, method))
@@ -49,8 +49,8 @@ namespace SolneLia.Controllers
                     Transfer(model, item, method);
                     db.ITEMS.Add(item);
                     break;
-                case HttpMethodType.HttpPut:
-                case HttpMethodType.HttpPatch:
+                case HttpMethodType.PUT:
+                case HttpMethodType.PATCH:
                     if (RequestIsInvalid(delta))
                         throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
@@ -69,12 +69,12 @@ namespace SolneLia.Controllers
                     // come only from the request.
                     model = Transform(item);
 
-                    if (method == HttpMethodType.HttpPut) delta.Put(model);
+                    if (method == HttpMethodType.PUT) delta.Put(model);
                     else delta.Patch(model);
 
                     // Changed property names let validation skip required-field checks for fields
                     // a patch did not send.
-                    if (!ModelIsValid(model, method == HttpMethodType.HttpPut ? null : delta?.GetChangedPropertyNames(), method))
+                    if (!ModelIsValid(model, method == HttpMethodType.PUT ? null : delta?.GetChangedPropertyNames(), method))
                         throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
                     Transfer(model, item, method);
@@ -88,7 +88,7 @@ namespace SolneLia.Controllers
         {
             switch (method)
             {
-                case HttpMethodType.HttpPost:
+                case HttpMethodType.POST:
                     // The barcode is normalised before the check and is set only on post, so it
                     // cannot be changed later through put or patch.
                     model.BARCODE = model.BARCODE?.Trim().ToUpper();
@@ -143,7 +143,7 @@ namespace SolneLia.Controllers
         /// </summary>
         private void Transfer(OtherItemModel model, ITEM item, HttpMethodType method)
         {
-            if (method.Equals(HttpMethodType.HttpPost))
+            if (method.Equals(HttpMethodType.POST))
             {
                 item.DATE_ADDED = GetLanlazoAddEditDate();
                 item.USER_ADDED = Username;
@@ -192,7 +192,7 @@ namespace SolneLia.Controllers
                 // branch row; otherwise only the named branch is touched. First throws if the item
                 // has no row for that branch, which ModelIsValid only partly guards by checking
                 // the branch exists.
-                var branchStockItems = method.Equals(HttpMethodType.HttpPost) || string.IsNullOrWhiteSpace(model.BRANCH_INFO.BRANCH_IDENTIFIER)
+                var branchStockItems = method.Equals(HttpMethodType.POST) || string.IsNullOrWhiteSpace(model.BRANCH_INFO.BRANCH_IDENTIFIER)
                     ? item.ITEMS_BRANCH.ToList()
                     : new List<ITEMS_BRANCH> { item.ITEMS_BRANCH.First(cb => cb.BRANCH_IDENTIFIER.Equals(model.BRANCH_INFO.BRANCH_IDENTIFIER)) };
 
@@ -202,7 +202,7 @@ namespace SolneLia.Controllers
                     // against the stored quantity; a null QOH counts as 0.
                     long previousQOH = branchItem.QOH.GetValueOrDefault();
 
-                    if (method.Equals(HttpMethodType.HttpPost))
+                    if (method.Equals(HttpMethodType.POST))
                     {
                         branchItem.DATE_ADDED = Formats.FormatDate(DateTime.Now, Formats.DateWithMilliseconds);
                         branchItem.USER_ADDED = Username;
@@ -217,7 +217,7 @@ namespace SolneLia.Controllers
                         branchItem.USER_EDITED = Username;
                     }
 
-                    if (method.Equals(HttpMethodType.HttpPatch))
+                    if (method.Equals(HttpMethodType.PATCH))
                     {
                         if (model.BRANCH_INFO.COSTINC.HasValue) branchItem.COSTINC = FormatItemValue(model.BRANCH_INFO.COSTINC.Value);
                         if (model.BRANCH_INFO.COSTEX.HasValue) branchItem.COSTEX = FormatItemValue(model.BRANCH_INFO.COSTEX.Value);
@@ -324,7 +324,7 @@ namespace SolneLia.Controllers
                         new StockItemTransaction() {
                             UserAdded = Username,
                             TransactionType = key.Equals(0) ? "Added" : "Modified",
-                            StockType = Common.ReferenceData.StockType.OTHER,
+                            StockType = Common.ReferenceData.StockType.Other,
                             StockId = record.ID,
                             Barcode = record.BARCODE,
                             Changes = transactionDescriptions.Distinct().ToList()

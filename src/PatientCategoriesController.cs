@@ -10,7 +10,7 @@ namespace SolneLia.Controllers
     {
         public IQueryable<PatientCategoriesModel> GetPatientCategories()
         {
-            AuthenticateUser("047", HttpMethodType.HttpGet);
+            AuthenticateUser("047", HttpMethodType.GET);
 
             // Projected in the query so that OData filters and paging run in the database.
             return db.PATIENT_CATEGORIES.Select(pc => new PatientCategoriesModel

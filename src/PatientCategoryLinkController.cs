@@ -27,18 +27,18 @@ namespace SolneLia.Controllers
 
         public async Task<IHttpActionResult> Post(PatientCategoryLinkModel model)
         {
-            return await ProcessRequest(0, null, model, HttpMethodType.Post).ConfigureAwait(false);
+            return await ProcessRequest(0, null, model, HttpMethodType.POST).ConfigureAwait(false);
         }
 
         public async Task<IHttpActionResult> Put([FromODataUri] long key, Delta<PatientCategoryLinkModel> delta)
         {
-            return await ProcessRequest(key, delta, null, HttpMethodType.Put).ConfigureAwait(false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PUT).ConfigureAwait(false);
         }
 
         [AcceptVerbs("PATCH", "MERGE")]
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<PatientCategoryLinkModel> delta)
         {
-            return await ProcessRequest(key, delta, null, HttpMethodType.Patch).ConfigureAwait(false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PATCH).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -52,14 +52,14 @@ namespace SolneLia.Controllers
 
             switch (method)
             {
-                case HttpMethodType.Post:
+                case HttpMethodType.POST:
                     if (RequestIsInvalid(model)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     if (!await ModelIsValidAsync(model, null, 0).ConfigureAwait(false)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     Transfer(model, patientCategoryLink, method);
                     db.PATIENT_CATEGORIES_LINK.Add(patientCategoryLink);
                     break;
-                case HttpMethodType.Put:
-                case HttpMethodType.Patch:
+                case HttpMethodType.PUT:
+                case HttpMethodType.PATCH:
                     if (RequestIsInvalid(delta)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     db.Configuration.LazyLoadingEnabled = true;
 
@@ -73,7 +73,7 @@ namespace SolneLia.Controllers
                     // current values and the full model can be revalidated.
                     model = Transform(patientCategoryLink);
 
-                    if (method == HttpMethodType.Put) delta.Put(model);
+                    if (method == HttpMethodType.PUT) delta.Put(model);
                     else delta.Patch(model);
                     // Only changed property names are passed, so missing or not-found checks can
                     // be limited to what the client sent.
@@ -125,7 +125,7 @@ namespace SolneLia.Controllers
         /// </summary>
         private void Transfer(PatientCategoryLinkModel patientCategoryLinkModel, PATIENT_CATEGORIES_LINK patientCategoryLink, HttpMethodType method)
         {
-            if (method.Equals(HttpMethodType.Post))
+            if (method.Equals(HttpMethodType.POST))
             {
                 patientCategoryLink.DATE_ADDED = GetLanlazoAddEditDate();
                 patientCategoryLink.USER_ADDED = Username;

@@ -10,7 +10,7 @@ namespace SolneLia.Controllers
     {
         public IQueryable<PatientCategoryLinksModel> GetPatientCategoryLinks()
         {
-            AuthenticateUser("048", HttpMethodType.HttpGet);
+            AuthenticateUser("048", HttpMethodType.GET);
 
             IQueryable<PATIENT_CATEGORIES> patientCategories = db.PATIENT_CATEGORIES;
 

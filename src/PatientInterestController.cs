@@ -16,7 +16,7 @@ namespace SolneLia.Controllers
         public async Task<IHttpActionResult> Post(PatientInterestModel model)
         {
             // Same permission code as the interests listing.
-            AuthenticateUser("023", HttpMethodType.Post);
+            AuthenticateUser("023", HttpMethodType.POST);
 
             if (!ModelIsValid(model)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
@@ -25,7 +25,7 @@ namespace SolneLia.Controllers
             
             db.PATIENT_INTERESTS.Add(patientInterest);
 
-            return await SaveChangesAsync(0, patientInterest, HttpMethodType.Post).ConfigureAwait(false);
+            return await SaveChangesAsync(0, patientInterest, HttpMethodType.POST).ConfigureAwait(false);
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace SolneLia.Controllers
         /// </summary>
         public async Task<IHttpActionResult> Put([FromODataUri] long key, PatientInvoiceModel delta)
         {
-            AuthenticateUser("036", HttpMethodType.Put);
+            AuthenticateUser("036", HttpMethodType.PUT);
 
             if (RequestIsInvalid(delta)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
@@ -32,7 +32,7 @@ namespace SolneLia.Controllers
             // Items take the same EXPORTED value so the invoice and its lines stay consistent.
             foreach (INVOICE_ITEMS item in patientInvoice.INVOICE_ITEMS) item.EXPORTED = delta.EXPORTED;
 
-            return await SaveChangesAsync(key, patientInvoice, HttpMethodType.Put).ConfigureAwait(false);
+            return await SaveChangesAsync(key, patientInvoice, HttpMethodType.PUT).ConfigureAwait(false);
         }
 
         internal override bool ResourceExists(long key)

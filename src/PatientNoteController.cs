@@ -13,7 +13,7 @@ namespace SolneLia.Controllers
     {
         public async Task<IHttpActionResult> Post(PatientNoteModel model)
         {
-            AuthenticateUser("053", HttpMethodType.Post);
+            AuthenticateUser("053", HttpMethodType.POST);
 
             // Validation must pass before anything is added to the context.
             if (!ModelIsValid(model)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
@@ -23,7 +23,7 @@ namespace SolneLia.Controllers
 
             db.PATIENT_NOTE.Add(patientNote);
 
-            return await SaveChangesAsync(0, patientNote, HttpMethodType.Post).ConfigureAwait(false);
+            return await SaveChangesAsync(0, patientNote, HttpMethodType.POST).ConfigureAwait(false);
         }
 
         private bool ModelIsValid(PatientNoteModel model)

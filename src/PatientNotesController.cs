@@ -14,7 +14,7 @@ namespace SolneLia.Controllers
     {
         public IQueryable<PatientNotesModel> GetPatientNotes()
         {
-            AuthenticateUser("053", HttpMethodType.Get);
+            AuthenticateUser("053", HttpMethodType.GET);
             return db.PATIENT_NOTE.Select(p => new PatientNotesModel
             {
                 ID = p.ID,

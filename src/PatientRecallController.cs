@@ -14,7 +14,7 @@ namespace SolneLia.Controllers
     {
         public async Task<IHttpActionResult> Put([FromODataUri]long key, Delta<PatientRecallModel> delta)
         {
-            AuthenticateUser("035", HttpMethodType.Put);
+            AuthenticateUser("035", HttpMethodType.PUT);
 
             if (RequestIsInvalid(delta))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
@@ -39,7 +39,7 @@ namespace SolneLia.Controllers
 
             UpdateNextRecall(patientRecall);
 
-            return await SaveChangesAsync(key, patientRecall, HttpMethodType.Put).ConfigureAwait(false);
+            return await SaveChangesAsync(key, patientRecall, HttpMethodType.PUT).ConfigureAwait(false);
         }
 
         bool ModelIsValid(PatientRecallModel model,

@@ -16,7 +16,7 @@ namespace SolneLia.Controllers
         [HttpGet]
         public IQueryable<SentRecallsModel> Sent()
         {
-            AuthenticateUser("035", Common.Utils.Http.HttpMethodType.Get);
+            AuthenticateUser("035", Common.Utils.Http.HttpMethodType.GET);
 
             return db.PATIENT_RECALLS.Join(db.RECALLS
                                                  , pr => pr.RECALLIDENT

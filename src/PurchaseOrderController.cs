@@ -82,7 +82,7 @@ namespace SolneLia.Controllers
         /// </summary>
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<PurchaseOrderModel> delta)
         {
-            AuthenticateUser("025", Common.Utils.Http.HttpMethodType.Patch);
+            AuthenticateUser("025", Common.Utils.Http.HttpMethodType.PATCH);
             if (RequestIsInvalid(delta))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
@@ -112,7 +112,7 @@ namespace SolneLia.Controllers
                 }
             }
 
-            return await SaveChangesAsync(key, purchaseOrder, Common.Utils.Http.HttpMethodType.Patch).ConfigureAwait(false);
+            return await SaveChangesAsync(key, purchaseOrder, Common.Utils.Http.HttpMethodType.PATCH).ConfigureAwait(false);
         }
 
 

@@ -12,7 +12,7 @@ namespace SolneLia.Controllers
     {
         public IQueryable<RecallTypesModel> GetRecallTypes()
         {
-            AuthenticateUser("038", HttpMethodType.Get);
+            AuthenticateUser("038", HttpMethodType.GET);
             return db.RECALLS.Select(r => new RecallTypesModel()
             {
                 ID = r.ID,

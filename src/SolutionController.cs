@@ -34,7 +34,7 @@ namespace SolneLia.Controllers
         {
             // Key 0 marks a create. SaveChangesAsync relies on this to choose between "Added" and
             // "Modified" and to skip the change-history lookup.
-            return await ProcessRequest(0, null, model, HttpMethodType.Post).ConfigureAwait(false);
+            return await ProcessRequest(0, null, model, HttpMethodType.POST).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace SolneLia.Controllers
         /// <returns>An updated odata object for the record with the new changes.</returns>
         public async Task<IHttpActionResult> Put([FromODataUri] long key, Delta<SolutionModel> delta)
         {
-            return await ProcessRequest(key, delta, null, HttpMethodType.Put).ConfigureAwait(false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PUT).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace SolneLia.Controllers
         [AcceptVerbs("PATCH", "MERGE")]
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<SolutionModel> delta)
         {
-            return await ProcessRequest(key, delta, null, HttpMethodType.Patch).ConfigureAwait(false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PATCH).ConfigureAwait(false);
         }
         #endregion
 
@@ -72,7 +72,7 @@ namespace SolneLia.Controllers
         {
             // Only a create normalises and checks the barcode. Transfer copies BARCODE only on
             // POST, so updates cannot change it.
-            if (method == HttpMethodType.Post)
+            if (method == HttpMethodType.POST)
             {
                 //Perform uppercase formatting.
                 model.BARCODE = model.BARCODE?.Trim().ToUpper();
@@ -119,7 +119,7 @@ namespace SolneLia.Controllers
 
             switch (method)
             {
-                case HttpMethodType.Post:
+                case HttpMethodType.POST:
                     // POST validates the raw model. PUT and PATCH validate only after the delta
                     // has been applied to a copy of the stored record.
                     if (RequestIsInvalid(model)) { throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message); }
@@ -128,8 +128,8 @@ namespace SolneLia.Controllers
                     Transfer(model, solution, method);
                     db.SOLUTIONS.Add(solution);
                     break;
-                case HttpMethodType.Put:
-                case HttpMethodType.Patch:
+                case HttpMethodType.PUT:
+                case HttpMethodType.PATCH:
                     if (RequestIsInvalid(delta)) { throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message); }
                     
                     // Lazy loading is switched on before the find so that SOLUTIONS_BRANCH can
@@ -151,12 +151,12 @@ namespace SolneLia.Controllers
                     
                     // Put overwrites every model property, including those the client left out.
                     // Patch changes only the properties the client supplied.
-                    if (method == HttpMethodType.Put) { delta.Put(model); }
+                    if (method == HttpMethodType.PUT) { delta.Put(model); }
                     else { delta.Patch(model); }
 
                     // The changed-property names let the shared checks skip fields a patch did
                     // not touch.
-                    if (!ModelIsValid(model, method == HttpMethodType.Put ? null : delta?.GetChangedPropertyNames(), method)) { throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message); }
+                    if (!ModelIsValid(model, method == HttpMethodType.PUT ? null : delta?.GetChangedPropertyNames(), method)) { throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message); }
 
                     Transfer(model, solution, method);
                     break;
@@ -200,7 +200,7 @@ namespace SolneLia.Controllers
             // On create the audit fields, barcode, catalog flag and stock type are set once. On
             // update only the edit stamp changes, so those create-time fields are never
             // overwritten.
-            if (method.Equals(HttpMethodType.Post))
+            if (method.Equals(HttpMethodType.POST))
             {
                 solution.DATE_ADDED = GetLanlazoAddEditDate();
                 solution.USER_ADDED = Username;
@@ -239,7 +239,7 @@ namespace SolneLia.Controllers
             if (model.BRANCH_INFO != null)
             {
                 //Update all records if POST or no branch identifier was provided.
-                var records = method.Equals(HttpMethodType.Post) || string.IsNullOrWhiteSpace(model.BRANCH_INFO.BRANCH_IDENTIFIER) ?
+                var records = method.Equals(HttpMethodType.POST) || string.IsNullOrWhiteSpace(model.BRANCH_INFO.BRANCH_IDENTIFIER) ?
                                     solution.SOLUTIONS_BRANCH.ToList() :
                                     new List<SOLUTIONS_BRANCH>() { solution.SOLUTIONS_BRANCH.First(cb => cb.BRANCH_IDENTIFIER.Equals(model.BRANCH_INFO.BRANCH_IDENTIFIER)) };
 
@@ -249,7 +249,7 @@ namespace SolneLia.Controllers
                     // before and after values. A null quantity counts as 0.
                     var preQOH = x.QOH.GetValueOrDefault();
 
-                    if (method.Equals(HttpMethodType.Post))
+                    if (method.Equals(HttpMethodType.POST))
                     {
                         x.DATE_ADDED = Formats.FormatDate(DateTime.Now, Formats.DateWithMilliseconds);
                         x.USER_ADDED = Username;
@@ -264,7 +264,7 @@ namespace SolneLia.Controllers
                         x.USER_EDITED = Username;
                     }
 
-                    if (method.Equals(HttpMethodType.Patch))
+                    if (method.Equals(HttpMethodType.PATCH))
                     {
                         if (model.BRANCH_INFO.COSTINC.HasValue) { x.COSTINC = FormatItemValue(model.BRANCH_INFO.COSTINC.Value); }
                         if (model.BRANCH_INFO.COSTEX.HasValue) { x.COSTEX = FormatItemValue(model.BRANCH_INFO.COSTEX.Value); }

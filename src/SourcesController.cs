@@ -17,7 +17,7 @@ namespace SolneLia.Controllers
         public IQueryable<SourcesModel> GetSources()
         {
             // The permission code differs from the one used by SolutionController.
-            AuthenticateUser("013", Common.Utils.Http.HttpMethodType.Get);
+            AuthenticateUser("013", Common.Utils.Http.HttpMethodType.GET);
 
             // The projection is returned as an IQueryable, so OData query options are applied in
             // the database.

@@ -24,7 +24,7 @@ namespace SolneLia.Controllers
         /// <summary> Creates a record with the model <paramref name="model"/>. </summary>
         /// <param name="model"> The <see cref="SpectacleFrameModel"/> model containing values to add. </param>
         /// <returns> The <see cref="IHttpActionResult"/> for this <see langword="async"/> operation. </returns>
-        public async Task<IHttpActionResult> Post(SpectacleFrameModel model) => await ProcessRequest(0, null, model, HttpMethodType.Post).ConfigureAwait(false);
+        public async Task<IHttpActionResult> Post(SpectacleFrameModel model) => await ProcessRequest(0, null, model, HttpMethodType.POST).ConfigureAwait(false);
 
         /// <summary> Updates the record with the given <paramref name="key"/> and model <paramref name="delta"/>. </summary>
         /// <param name="key"> The identity. </param>
@@ -33,7 +33,7 @@ namespace SolneLia.Controllers
         public async Task<IHttpActionResult> Put(
             [FromODataUri] long key,
             Delta<SpectacleFrameModel> delta)
-            => await ProcessRequest(key, delta, null, HttpMethodType.Put).ConfigureAwait(false);
+            => await ProcessRequest(key, delta, null, HttpMethodType.PUT).ConfigureAwait(false);
 
         /// <summary> Updates the record with the given <paramref name="key"/> and model <paramref name="delta"/>. </summary>
         /// <param name="key"> The identity. </param>
@@ -43,7 +43,7 @@ namespace SolneLia.Controllers
         public async Task<IHttpActionResult> Patch(
             [FromODataUri] long key,
             Delta<SpectacleFrameModel> delta)
-            => await ProcessRequest(key, delta, null, HttpMethodType.Patch).ConfigureAwait(false);
+            => await ProcessRequest(key, delta, null, HttpMethodType.PATCH).ConfigureAwait(false);
 
         /// <summary> Checks the model property values are valid for this instance. </summary>
         /// <param name="model"> The <see cref="SpectacleFrameModel"/> containing values. </param>
@@ -52,7 +52,7 @@ namespace SolneLia.Controllers
         /// <returns> <see langword="true"/> if the model properties are valid; otherwise <see langword="false"/>. </returns>
         private bool ModelIsValid(SpectacleFrameModel model, IEnumerable<string> changedPropertyNames, HttpMethodType method)
         {
-            if (method == HttpMethodType.Post)
+            if (method == HttpMethodType.POST)
             {
                 // The barcode is trimmed and upper-cased before validation, so the check and the
                 // stored value use the same form. A null barcode stays null here.
@@ -120,15 +120,15 @@ namespace SolneLia.Controllers
 
             switch (method)
             {
-                case HttpMethodType.Post:
+                case HttpMethodType.POST:
                     if (RequestIsInvalid(model)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     if (!ModelIsValid(model, null, method)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     Transfer(model, spectacleFrame, method);
                     _ = db.SPECFRAMEs.Add(spectacleFrame);
                     break;
 
-                case HttpMethodType.Put:
-                case HttpMethodType.Patch:
+                case HttpMethodType.PUT:
+                case HttpMethodType.PATCH:
                     if (RequestIsInvalid(delta)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     // Lazy loading is switched on so SPECFRAME_BRANCH loads on demand when
                     // Transfer reads the found record's branch rows.
@@ -145,10 +145,10 @@ namespace SolneLia.Controllers
                     model = Transform(spectacleFrame);
                     // Put and Patch differ only in how the delta is merged here. Transfer still
                     // branches on method for per-branch values.
-                    if (method == HttpMethodType.Put) delta.Put(model); else delta.Patch(model);
+                    if (method == HttpMethodType.PUT) delta.Put(model); else delta.Patch(model);
                     // The changed property names let validation take account of what the request
                     // actually changed. A create or a Put passes null instead.
-                    if (!ModelIsValid(model, method == HttpMethodType.Put ? null : delta?.GetChangedPropertyNames(), method)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
+                    if (!ModelIsValid(model, method == HttpMethodType.PUT ? null : delta?.GetChangedPropertyNames(), method)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     Transfer(model, spectacleFrame, method);
                     break;
             }
@@ -196,7 +196,7 @@ namespace SolneLia.Controllers
         /// <param name="method"> The <see cref="HttpMethodType"/> of the operation. </param>
         private void Transfer(SpectacleFrameModel model, SpecFrame spectacleFrame, HttpMethodType method)
         {
-            if (method.Equals(HttpMethodType.Post))
+            if (method.Equals(HttpMethodType.POST))
             {
                 // Add fields are set only on create, and edit fields are cleared. On update only
                 // the edit fields change, so the add audit is kept.
@@ -256,7 +256,7 @@ namespace SolneLia.Controllers
             {
                 // A create, or an update with a blank branch identifier, applies the same
                 // BRANCH_INFO to every branch row. Otherwise only the matching row is changed.
-                List<SPECFRAME_BRANCH> branchList = method.Equals(HttpMethodType.Post) || string.IsNullOrWhiteSpace(model.BRANCH_INFO.BRANCH_IDENTIFIER)
+                List<SPECFRAME_BRANCH> branchList = method.Equals(HttpMethodType.POST) || string.IsNullOrWhiteSpace(model.BRANCH_INFO.BRANCH_IDENTIFIER)
                     ? spectacleFrame.SPECFRAME_BRANCH.ToList()
                     : new List<SPECFRAME_BRANCH> { spectacleFrame.SPECFRAME_BRANCH.First(cb => cb.BRANCH_IDENTIFIER.Equals(model.BRANCH_INFO.BRANCH_IDENTIFIER)) };
 
@@ -266,7 +266,7 @@ namespace SolneLia.Controllers
                     // null quantity counts as 0.
                     var preQuantity = branch.QOH ?? 0;
 
-                    if (method.Equals(HttpMethodType.Post))
+                    if (method.Equals(HttpMethodType.POST))
                     {
                         branch.DATE_ADDED = Formats.FormatDate(DateTime.Now, Formats.DateWithMilliseconds);
                         branch.USER_ADDED = Username;
@@ -285,7 +285,7 @@ namespace SolneLia.Controllers
 
                     // Patch overwrites only the values the request supplies. Put and create reset
                     // every omitted price to 0 and every omitted flag to false.
-                    if (method.Equals(HttpMethodType.Patch))
+                    if (method.Equals(HttpMethodType.PATCH))
                     {
                         if (model.BRANCH_INFO.COSTINC.HasValue) branch.COSTINC = FormatItemValue((decimal)model.BRANCH_INFO.COSTINC);
                         if (model.BRANCH_INFO.COSTEX.HasValue) branch.COSTEX = FormatItemValue((decimal)model.BRANCH_INFO.COSTEX);

@@ -22,20 +22,20 @@ namespace SolneLia.Controllers
         {
             // A zero key marks a create all the way down. ModelIsValid and SaveChangesAsync both
             // branch on key equal to default(long).
-            return await ProcessRequest(default(long), null, model, HttpMethodType.Post).ConfigureAwait(false);
+            return await ProcessRequest(default(long), null, model, HttpMethodType.POST).ConfigureAwait(false);
         }
 
         // PUT: odata/SpectacleLenses(5)
         public async Task<IHttpActionResult> Put([FromODataUri] long key, Delta<SpectacleLensModel> delta)
         {
-            return await ProcessRequest(key, delta, null, HttpMethodType.Put).ConfigureAwait(false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PUT).ConfigureAwait(false);
         }
 
         // PATCH: odata/SpectacleLenses(5)
         [AcceptVerbs("PATCH", "MERGE")]
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<SpectacleLensModel> delta)
         {
-            return await ProcessRequest(key, delta, null, HttpMethodType.Patch).ConfigureAwait(false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PATCH).ConfigureAwait(false);
         }
 
         private async Task<IHttpActionResult> ProcessRequest(long key, Delta<SpectacleLensModel> delta, SpectacleLensModel model, HttpMethodType method)
@@ -50,7 +50,7 @@ namespace SolneLia.Controllers
 
             switch (method)
             {
-                case HttpMethodType.Post:
+                case HttpMethodType.POST:
                     // The shape of the request is checked before the business rules. Both failures
                     // return 400 with the code and message set in the shared error field.
                     if (RequestIsInvalid(model))
@@ -64,8 +64,8 @@ namespace SolneLia.Controllers
                     // Persist new
                     db.SPECLENSES.Add(spectacleLens);
                     break;
-                case HttpMethodType.Put:
-                case HttpMethodType.Patch:
+                case HttpMethodType.PUT:
+                case HttpMethodType.PATCH:
                     if (RequestIsInvalid(delta))
                         throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
@@ -88,14 +88,14 @@ namespace SolneLia.Controllers
                     model = Transform(spectacleLens);
 
                     // Parse deltas
-                    if (method.Equals(HttpMethodType.Put))
+                    if (method.Equals(HttpMethodType.PUT))
                         delta.Put(model);
                     else
                         delta.Patch(model);
 
                     // delta cannot be null here, because RequestIsInvalid(delta) has already
                     // passed.
-                    if (!ModelIsValid(model, method == HttpMethodType.Put ? null : delta?.GetChangedPropertyNames(), key))
+                    if (!ModelIsValid(model, method == HttpMethodType.PUT ? null : delta?.GetChangedPropertyNames(), key))
                         throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
                     await TransferAsync(model, spectacleLens, method).ConfigureAwait(false);
@@ -285,7 +285,7 @@ namespace SolneLia.Controllers
 
         private async Task TransferAsync(SpectacleLensModel model, SPECLENS spectacleLens, HttpMethodType method)
         {
-            if (method.Equals(HttpMethodType.Post))
+            if (method.Equals(HttpMethodType.POST))
             {
                 // Audit stamps are set per method. Creation also fixes the barcode, the catalog
                 // flag and the stock type, and edits never change them.
@@ -295,7 +295,7 @@ namespace SolneLia.Controllers
                 spectacleLens.DATE_EDITED = null;
                 spectacleLens.BARCODE = model.BARCODE;
                 spectacleLens.CATALOG = false;
-                spectacleLens.STOCK_TYPE = (int)StockType.SpecLens;
+                spectacleLens.STOCK_TYPE = (int)StockType.SpectacleLens;
             }
             else
             {
@@ -363,7 +363,7 @@ namespace SolneLia.Controllers
 
                 // POST, or a request with no branch identifier, applies BRANCH_INFO to every
                 // branch. An edit that names a branch touches only that branch.
-                if (method.Equals(HttpMethodType.Post) ||
+                if (method.Equals(HttpMethodType.POST) ||
                     string.IsNullOrWhiteSpace(model.BRANCH_INFO.BRANCH_IDENTIFIER))
                 {
                     toUpdate = spectacleLens.SPECLENSES_BRANCH.ToList();
@@ -381,7 +381,7 @@ namespace SolneLia.Controllers
                     // below compares against it after QOH has been overwritten.
                     var orgQoh = slb.QOH.GetValueOrDefault();
 
-                    if (method.Equals(HttpMethodType.Post))
+                    if (method.Equals(HttpMethodType.POST))
                     {
                         slb.DATE_ADDED = Formats.FormatDate(DateTime.Now, Formats.DateWithMilliseconds);
                         slb.USER_ADDED = Username;
@@ -395,7 +395,7 @@ namespace SolneLia.Controllers
                         slb.USER_EDITED = Username;
                     }
 
-                    if (method.Equals(HttpMethodType.Patch))
+                    if (method.Equals(HttpMethodType.PATCH))
                     {
                         if (model.BRANCH_INFO.COSTINC != null)
                             slb.COSTINC = FormatItemValue(model.BRANCH_INFO.COSTINC.Value);
@@ -468,7 +468,7 @@ namespace SolneLia.Controllers
                             BARCODE = spectacleLens.BARCODE,
                             SUPPLIER_STOCK_CODE = spectacleLens.SUPPLIER_STOCK_CODE,
                             INVENTORY_DESCRIPTION = spectacleLens.DESCRIPTION,
-                            INVENTORY_TYPE = (int)StockType.SpecLens,
+                            INVENTORY_TYPE = (int)StockType.SpectacleLens,
                             DISPLAY = false,
                             CONSIGNMENT = false,
                             SUPPLIER_IDENTIFIER = spectacleLens.SUPPLIER_IDENTIFIER
@@ -513,7 +513,7 @@ namespace SolneLia.Controllers
                     {
                         // Updates and deletes are ignored on POST, because a new lens has no
                         // existing add-ons. Validation also allows only C when there is no key.
-                        if (!method.Equals(HttpMethodType.Post))
+                        if (!method.Equals(HttpMethodType.POST))
                         {
                             // An ID that does not belong to this lens gives null and the operation
                             // is skipped. Validation has already rejected such IDs.
@@ -598,7 +598,7 @@ namespace SolneLia.Controllers
                         {
                             UserAdded = Username,
                             TransactionType = key.Equals(default(long)) ? "Added" : "Modified",
-                            StockType = StockType.SpecLens,
+                            StockType = StockType.SpectacleLens,
                             StockId = record.ID,
                             Barcode = record.BARCODE,
                             Changes = transactionDescriptions.Distinct().ToList()

@@ -32,7 +32,7 @@ namespace SolneLia.Controllers
         {
             // Post always passes key 0 and no delta, and SaveChangesAsync reads a key of 0 as a
             // create, so its history records "Item created".
-            return await ProcessRequest(0, null, model, HttpMethodType.Post).ConfigureAwait(false);
+            return await ProcessRequest(0, null, model, HttpMethodType.POST).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace SolneLia.Controllers
         {
             // Put applies every property of the delta to the stored record, so properties the
             // client leaves out are reset rather than kept.
-            return await ProcessRequest(key, delta, null, HttpMethodType.Put).ConfigureAwait(false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PUT).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace SolneLia.Controllers
         {
             // Patch applies only the properties the client sent, and Transfer changes only the
             // branch values the client sent.
-            return await ProcessRequest(key, delta, null, HttpMethodType.Patch).ConfigureAwait(false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PATCH).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace SolneLia.Controllers
         /// </summary>
         private bool ModelIsValid(SpectacleLensTintModel model, IEnumerable<string> changedPropertyNames, HttpMethodType method)
         {
-            if (method.Equals(HttpMethodType.Post))
+            if (method.Equals(HttpMethodType.POST))
             {
                 // Only a new record gets its barcode normalised and checked, because Transfer
                 // copies the barcode to the record only on Post.
@@ -114,15 +114,15 @@ namespace SolneLia.Controllers
             var tint = new SPECTACLELENS_TINT();
             switch (method)
             {
-                case HttpMethodType.Post:
+                case HttpMethodType.POST:
                     if (RequestIsInvalid(model)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     if (!ModelIsValid(model, null, method)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     Transfer(model, tint, method);
                     db.SPECTACLELENS_TINT.Add(tint);
                     break;
 
-                case HttpMethodType.Put:
-                case HttpMethodType.Patch:
+                case HttpMethodType.PUT:
+                case HttpMethodType.PATCH:
                     if (RequestIsInvalid(delta)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     // Lazy loading is switched on before the find so that Transfer can read the
                     // record's SPECTACLELENS_TINT_BRANCH rows.
@@ -135,10 +135,10 @@ namespace SolneLia.Controllers
                     // The stored record is turned into a model so the delta is merged over its
                     // current values, and ModelIsValid then checks the merged result.
                     model = Transform(tint);
-                    if (method.Equals(HttpMethodType.Put)) delta.Put(model); else delta.Patch(model);
+                    if (method.Equals(HttpMethodType.PUT)) delta.Put(model); else delta.Patch(model);
                     // delta cannot be null on this path because RequestIsInvalid(delta) has
                     // already run.
-                    if (!ModelIsValid(model, method == HttpMethodType.Put ? null : delta?.GetChangedPropertyNames(), method)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
+                    if (!ModelIsValid(model, method == HttpMethodType.PUT ? null : delta?.GetChangedPropertyNames(), method)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
                     Transfer(model, tint, method);
                     break;
             }
@@ -181,7 +181,7 @@ namespace SolneLia.Controllers
         /// </summary>
         private void Transfer(SpectacleLensTintModel model, SPECTACLELENS_TINT tint, HttpMethodType method)
         {
-            if (method.Equals(HttpMethodType.Post))
+            if (method.Equals(HttpMethodType.POST))
             {
                 tint.DATE_ADDED = GetLanlazoAddEditDate();
                 tint.USER_ADDED = Username;
@@ -189,7 +189,7 @@ namespace SolneLia.Controllers
                 tint.DATE_EDITED = null;
                 tint.BARCODE = model.BARCODE;
                 tint.CATALOG = false;
-                tint.STOCK_TYPE = (int)StockType.Tint;
+                tint.STOCK_TYPE = (int)StockType.SpectacleLensTint;
             }
             else
             {
@@ -223,10 +223,10 @@ namespace SolneLia.Controllers
                 // Post, or an empty branch identifier, applies the values to every branch.
                 // Otherwise only the named branch is changed; ModelIsValid has already confirmed
                 // that branch exists.
-                var items = (method.Equals(HttpMethodType.Post) || string.IsNullOrWhiteSpace(model.BRANCH_INFO.BRANCH_IDENTIFIER) ? tint.SPECTACLELENS_TINT_BRANCH.ToList() : new List<SPECTACLELENS_TINT_BRANCH> { tint.SPECTACLELENS_TINT_BRANCH.First(cb => cb.BRANCH_IDENTIFIER.Equals(model.BRANCH_INFO.BRANCH_IDENTIFIER)) });
+                var items = (method.Equals(HttpMethodType.POST) || string.IsNullOrWhiteSpace(model.BRANCH_INFO.BRANCH_IDENTIFIER) ? tint.SPECTACLELENS_TINT_BRANCH.ToList() : new List<SPECTACLELENS_TINT_BRANCH> { tint.SPECTACLELENS_TINT_BRANCH.First(cb => cb.BRANCH_IDENTIFIER.Equals(model.BRANCH_INFO.BRANCH_IDENTIFIER)) });
                 foreach (var branch in items)
                 {
-                    if (method.Equals(HttpMethodType.Post))
+                    if (method.Equals(HttpMethodType.POST))
                     {
                         branch.DATE_ADDED = Formats.FormatDate(DateTime.Now, Formats.DateWithMilliseconds);
                         branch.USER_ADDED = Username;
@@ -238,7 +238,7 @@ namespace SolneLia.Controllers
                     }
                     // On Patch only the values sent are written. On Post and Put a value left out
                     // becomes 0 or false, so Put can clear prices.
-                    if (method.Equals(HttpMethodType.Patch))
+                    if (method.Equals(HttpMethodType.PATCH))
                     {
                         if (model.BRANCH_INFO.COSTINC.HasValue) branch.COSTINC = FormatItemValue(model.BRANCH_INFO.COSTINC.Value);
                         if (model.BRANCH_INFO.COSTEX.HasValue) branch.COSTEX = FormatItemValue(model.BRANCH_INFO.COSTEX.Value);
@@ -286,7 +286,7 @@ namespace SolneLia.Controllers
                     await db.SaveChangesAsync().ConfigureAwait(false);
                     // Distinct drops duplicate change lines, for example the same change repeated
                     // across branches.
-                    AddStockTransactionsAsync(new List<StockItemTransaction> { new StockItemTransaction { UserAdded = Username, TransactionType = key.Equals(0) ? "Added" : "Modified", StockType = StockType.Tint, StockId = record.ID, Barcode = record.BARCODE, Changes = transactionDescriptions.Distinct().ToList() } });
+                    AddStockTransactionsAsync(new List<StockItemTransaction> { new StockItemTransaction { UserAdded = Username, TransactionType = key.Equals(0) ? "Added" : "Modified", StockType = StockType.SpectacleLensTint, StockId = record.ID, Barcode = record.BARCODE, Changes = transactionDescriptions.Distinct().ToList() } });
                     await db.SaveChangesAsync().ConfigureAwait(false);
                     dbTransaction.Commit();
                     return GetActionResult(record.ID, method);

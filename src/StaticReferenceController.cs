@@ -19,7 +19,7 @@ namespace SolneLia.Controllers
         public StaticReferenceModel Get()
         {
             // The caller is authenticated before any settings are read.
-            AuthenticateUser("000", HttpMethodType.Get);
+            AuthenticateUser("000", HttpMethodType.GET);
             // "?" is returned as OT_VERSION when the settings row cannot be read.
             string otVersion = "?";
             try

@@ -23,7 +23,7 @@ namespace SolneLia.Controllers
 
       switch (stockTypeId)
       {
-        case (int)StockType.Specframe:
+        case (int)StockType.SpectacleFrame:
           SPECFRAME specframe = db.SPECFRAMEs.Where(u => u.ID.Equals(stockItemId) && (supplierIdentifier == null || u.SUPPLIER_IDENTIFIER.Equals(supplierIdentifier))).FirstOrDefault();
           if (specframe != null)
           {
@@ -38,7 +38,7 @@ namespace SolneLia.Controllers
               ListPriceEx = bItem?.COSTEX ?? 0.0M,
               SellPriceInc = bItem?.SELLINC ?? 0.0M,
               StockId = specframe.ID,
-              StockType = StockType.Specframe,
+              StockType = StockType.SpectacleFrame,
               SupplierStockCode = specframe.SUPPLIER_STOCK_CODE,
               IsTaxable = (specframe.IS_GST ?? true),
               IsDisplay = bItem?.DISPLAY ?? false
@@ -65,7 +65,7 @@ namespace SolneLia.Controllers
             };
           }
           break;
-        case (int)StockType.Speclens:
+        case (int)StockType.SpectacleLens:
           SPECLENS speclens = db.SPECLENSES.Where(u => u.ID.Equals(stockItemId) && (supplierIdentifier == null || u.SUPPLIER_IDENTIFIER.Equals(supplierIdentifier))).FirstOrDefault();
           // From this case on, IsDisplay is never set, so these kinds keep the StockItem default
           // for it whatever the branch row holds.
@@ -80,13 +80,13 @@ namespace SolneLia.Controllers
               ListPriceEx = bItem?.COSTEX ?? 0.0M,
               SellPriceInc = bItem?.SELLINC ?? 0.0M,
               StockId = speclens.ID,
-              StockType = StockType.Speclens,
+              StockType = StockType.SpectacleLens,
               SupplierStockCode = speclens.SUPPLIER_STOCK_CODE,
               IsTaxable = (speclens.IS_GST ?? true)
             };
           }
           break;
-        case (int)StockType.SpeclensAddon:
+        case (int)StockType.SpectacleLensAddon:
           SPECTACLELENS_ADDON addon = db.SPECTACLELENS_ADDON.Where(u => u.ID.Equals(stockItemId) && (supplierIdentifier == null || u.SUPPLIER_IDENTIFIER.Equals(supplierIdentifier))).FirstOrDefault();
           if (addon != null)
           {
@@ -99,13 +99,13 @@ namespace SolneLia.Controllers
               ListPriceEx = bItem?.COSTEX ?? 0.0M,
               SellPriceInc = bItem?.SELLINC ?? 0.0M,
               StockId = addon.ID,
-              StockType = StockType.SpeclensAddon,
+              StockType = StockType.SpectacleLensAddon,
               SupplierStockCode = addon.SUPPLIER_STOCK_CODE,
               IsTaxable = (addon.IS_GST ?? true)
             };
           }
           break;
-        case (int)StockType.SpeclensTint:
+        case (int)StockType.SpectacleLensTint:
           SPECTACLELENS_TINT speclensTint = db.SPECTACLELENS_TINT.Where(u => u.ID.Equals(stockItemId) && (supplierIdentifier == null || u.SUPPLIER_IDENTIFIER.Equals(supplierIdentifier))).FirstOrDefault();
           if (speclensTint != null)
           {
@@ -118,13 +118,13 @@ namespace SolneLia.Controllers
               ListPriceEx = bItem?.COSTEX ?? 0.0M,
               SellPriceInc = bItem?.SELLINC ?? 0.0M,
               StockId = speclensTint.ID,
-              StockType = StockType.SpeclensTint,
+              StockType = StockType.SpectacleLensTint,
               SupplierStockCode = speclensTint.SUPPLIER_STOCK_CODE,
               IsTaxable = (speclensTint.IS_GST ?? true)
             };
           }
           break;
-        case (int)StockType.Contactlens:
+        case (int)StockType.ContactLens:
           CONTACTLENS contactlens = db.CONTACTLENSES.Where(u => u.ID.Equals(stockItemId) && (supplierIdentifier == null || u.SUPPLIER_IDENTIFIER.Equals(supplierIdentifier))).FirstOrDefault();
           if (contactlens != null)
           {
@@ -137,7 +137,7 @@ namespace SolneLia.Controllers
               ListPriceEx = bItem?.COSTEX ?? 0.0M,
               SellPriceInc = bItem?.SELLINC ?? 0.0M,
               StockId = contactlens.ID,
-              StockType = StockType.Contactlens,
+              StockType = StockType.ContactLens,
               SupplierStockCode = contactlens.SUPPLIER_STOCK_CODE,
               IsTaxable = (contactlens.IS_GST ?? true)
             };
@@ -162,7 +162,7 @@ namespace SolneLia.Controllers
             };
           }
           break;
-        case (int)StockType.Contactlenstint:
+        case (int)StockType.ContactLensTint:
           CONTACTLENS_TINT contactlensTint = db.CONTACTLENS_TINT.Where(u => u.ID.Equals(stockItemId) && (supplierIdentifier == null || u.SUPPLIER_IDENTIFIER.Equals(supplierIdentifier))).FirstOrDefault();
           if (contactlensTint != null)
           {
@@ -175,7 +175,7 @@ namespace SolneLia.Controllers
               ListPriceEx = bItem?.COSTEX ?? 0.0M,
               SellPriceInc = bItem?.SELLINC ?? 0.0M,
               StockId = contactlensTint.ID,
-              StockType = StockType.Contactlenstint,
+              StockType = StockType.ContactLensTint,
               SupplierStockCode = contactlensTint.SUPPLIER_STOCK_CODE,
               IsTaxable = (contactlensTint.IS_GST ?? true)
             };

@@ -361,7 +361,7 @@ namespace SolneLia.Controllers
                 sunglass.BRIDGE = 0;
                 sunglass.CATALOG = false;
                 // STOCK_TYPE is always forced to sunglasses, whatever the body sends.
-                sunglass.STOCK_TYPE = (int)Common.ReferenceData.StockType.SUNGLASS;
+                sunglass.STOCK_TYPE = (int)Common.ReferenceData.StockType.Sunglass;
             }
             else
             {
@@ -496,7 +496,7 @@ namespace SolneLia.Controllers
                             BARCODE = sunglass.BARCODE,
                             SUPPLIER_STOCK_CODE = sunglass.SUPPLIER_STOCK_CODE,
                             INVENTORY_DESCRIPTION = sunglass.DESCRIPTION,
-                            INVENTORY_TYPE = (long)Common.ReferenceData.StockType.SUNGLASS,
+                            INVENTORY_TYPE = (long)Common.ReferenceData.StockType.Sunglass,
                             DISPLAY = model.BRANCH_INFO.DISPLAY.GetValueOrDefault(),
                             CONSIGNMENT = model.BRANCH_INFO.CONSIGNMENT.GetValueOrDefault(),
                             SUPPLIER_IDENTIFIER = sunglass.SUPPLIER_IDENTIFIER
@@ -545,7 +545,7 @@ namespace SolneLia.Controllers
                     {
                         UserAdded = Username,
                         TransactionType = key.Equals(0) ? "Added" : "Modified",
-                        StockType = Common.ReferenceData.StockType.SUNGLASS,
+                        StockType = Common.ReferenceData.StockType.Sunglass,
                         StockId =  record.ID,
                         Barcode =  record.BARCODE,
                         Changes =  transactionDescriptions.Distinct().ToList()

@@ -20,18 +20,18 @@ namespace SolneLia.Controllers
     {
         public async Task<IHttpActionResult> Post(SupplierModel model)
         {
-            return await ProcessRequest(0, null, model, HttpMethodType.Post).ConfigureAwait(false);
+            return await ProcessRequest(0, null, model, HttpMethodType.POST).ConfigureAwait(false);
         }
 
         public async Task<IHttpActionResult> Put([FromODataUri] long key, Delta<SupplierModel> delta)
         {
-            return await ProcessRequest(key, delta, null, HttpMethodType.Put).ConfigureAwait(false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PUT).ConfigureAwait(false);
         }
 
         [AcceptVerbs("PATCH", "MERGE")]
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<SupplierModel> delta)
         {
-            return await ProcessRequest(key, delta, null, HttpMethodType.Patch).ConfigureAwait(false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PATCH).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace SolneLia.Controllers
         /// </summary>
         private bool ModelIsValid(SupplierModel model, IEnumerable<string> changedPropertyNames, HttpMethodType method)
         {
-            if (method.Equals(HttpMethodType.Post))
+            if (method.Equals(HttpMethodType.POST))
             {
                 if (ValueIsMissing("IDENTIFIER", model.IDENTIFIER, changedPropertyNames)) return false;
                 // Normalised before the duplicate check so " ab1" and "AB1" count as the same
@@ -67,7 +67,7 @@ namespace SolneLia.Controllers
 
             switch (method)
             {
-                case HttpMethodType.Post:
+                case HttpMethodType.POST:
                 {
                     // --------- Validate
                     if (RequestIsInvalid(model)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
@@ -78,8 +78,8 @@ namespace SolneLia.Controllers
                     db.SUPPLIERs.Add(supplier);
                     break;
                 }
-                case HttpMethodType.Put:
-                case HttpMethodType.Patch:
+                case HttpMethodType.PUT:
+                case HttpMethodType.PATCH:
                 {
                     // --------- Validate
                     if (RequestIsInvalid(delta)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
@@ -96,10 +96,10 @@ namespace SolneLia.Controllers
                     // send.
                     model = Transform(supplier);
 
-                    if (method.Equals(HttpMethodType.Put)) delta.Put(model);
+                    if (method.Equals(HttpMethodType.PUT)) delta.Put(model);
                     else delta.Patch(model);
 
-                    if (!ModelIsValid(model, method == HttpMethodType.Put ? null : delta?.GetChangedPropertyNames(), method)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
+                    if (!ModelIsValid(model, method == HttpMethodType.PUT ? null : delta?.GetChangedPropertyNames(), method)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
                     // --------- Transfer
                     Transfer(model, supplier, method);
@@ -139,7 +139,7 @@ namespace SolneLia.Controllers
         private void Transfer(SupplierModel supplierServiceModel, SUPPLIER supplier,
             HttpMethodType method)
         {
-            if (method.Equals(HttpMethodType.Post))
+            if (method.Equals(HttpMethodType.POST))
             {
                 supplier.IDENTIFIER = supplierServiceModel.IDENTIFIER;
                 supplier.DATE_ADDED = GetLanlazoAddEditDate();

@@ -20,18 +20,18 @@ namespace SolneLia.Controllers
     {
         public async Task<IHttpActionResult> Post(SupplierRepModel model)
         {
-            return await ProcessRequest(0, null, model, HttpMethodType.Post).ConfigureAwait(false);
+            return await ProcessRequest(0, null, model, HttpMethodType.POST).ConfigureAwait(false);
         }
 
         public async Task<IHttpActionResult> Put([FromODataUri] long key, Delta<SupplierRepModel> delta)
         {
-            return await ProcessRequest(key, delta, null, HttpMethodType.Put).ConfigureAwait(false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PUT).ConfigureAwait(false);
         }
 
         [AcceptVerbs("PATCH", "MERGE")]
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<SupplierRepModel> delta)
         {
-            return await ProcessRequest(key, delta, null, HttpMethodType.Patch).ConfigureAwait(false);
+            return await ProcessRequest(key, delta, null, HttpMethodType.PATCH).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace SolneLia.Controllers
 
             switch (method)
             {
-                case HttpMethodType.Post:
+                case HttpMethodType.POST:
                 {
                     // --------- Validate
                     if (RequestIsInvalid(model)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
@@ -89,8 +89,8 @@ namespace SolneLia.Controllers
                     db.SUPPLIER_REP.Add(supplierRep);
                     break;
                 }
-                case HttpMethodType.Put:
-                case HttpMethodType.Patch:
+                case HttpMethodType.PUT:
+                case HttpMethodType.PATCH:
                 {
                     // --------- Validate
                     if (RequestIsInvalid(delta)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
@@ -110,7 +110,7 @@ namespace SolneLia.Controllers
                     // Builds a model from the stored row so that Patch changes only the sent
                     // fields, while Put overwrites every field.
                     model = Transform(supplierRep);
-                    if (method.Equals(HttpMethodType.Put)) delta.Put(model);
+                    if (method.Equals(HttpMethodType.PUT)) delta.Put(model);
                     else delta.Patch(model);
 
                     // Validation runs after the delta is applied, so it sees the merged values.
@@ -144,7 +144,7 @@ namespace SolneLia.Controllers
         /// </summary>
         private void Transfer(SupplierRepModel supplierRepModel, SUPPLIER_REP supplierRep, HttpMethodType method)
         {
-            if (method.Equals(HttpMethodType.Post))
+            if (method.Equals(HttpMethodType.POST))
             {
                 supplierRep.DATE_ADDED = GetLanlazoAddEditDate();
                 supplierRep.USER_ADDED = Username;
