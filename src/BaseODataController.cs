@@ -114,7 +114,7 @@ namespace SolneLia.Controllers
             API_ACCESS_LIST res = null;
 
             // The username doesn't have any restriction in the API_ACCESS_LIST table
-            if (!resource.Equals("000"))
+            if (!resource.Equals(ApiResource.StaticReferenceData))
             {
                 res = db.API_ACCESS_LIST.FirstOrDefault(al => (al.USERNAME_ID ?? 0).Equals(access.ID) && al.RESOURCE_CODE.Equals(resource));
 

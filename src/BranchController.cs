@@ -42,7 +42,7 @@ namespace SolneLia.Controllers
         [AcceptVerbs("PATCH", "MERGE")]
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<BranchModel> delta)
         {
-            AuthenticateUser("001", HttpMethodType.PATCH);
+            AuthenticateUser(ApiResource.Branches, HttpMethodType.PATCH);
 
             if (RequestIsInvalid(delta))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);

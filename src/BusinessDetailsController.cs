@@ -4,6 +4,7 @@ using Microsoft.AspNet.OData;
 using SolneLia.Models;
 using Common.Utils.Http;
 using Microsoft.AspNet.OData.Query;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -21,7 +22,7 @@ namespace SolneLia.Controllers
         /// <response code="500">InternalServerError - An unexpected error occurred processing the request.</response>
         public IQueryable<BusinessDetailsModel> GetBusinessDetails()
         {
-            AuthenticateUser("050", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.BusinessDetails, HttpMethodType.GET);
             return db.SYSTEMSETTINGS
                 .Select(s => new BusinessDetailsModel
                 {

@@ -2,6 +2,7 @@ using SolneLia.Models;
 using Common.Utils.Http;
 using Microsoft.AspNet.OData;
 using System.Linq;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -14,7 +15,7 @@ namespace SolneLia.Controllers
         public IQueryable<HealthFundsModel> GetHealthFunds()
         {
             // The single-item action below reuses this query, so this check also guards it.
-            AuthenticateUser("052", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.HealthFunds, HttpMethodType.GET);
 
             return from b in db.HEALTH_FUNDS
                    select new HealthFundsModel

@@ -3,6 +3,7 @@ using Microsoft.AspNet.OData;
 using Microsoft.AspNet.OData.Routing;
 using SolneLia.Models;
 using System.Web.Http;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -16,7 +17,7 @@ namespace SolneLia.Controllers
         public IQueryable<OrderCancelledReasonsModel> GetOrderCancelledReasons()
         {
             // Authenticate username and password
-            AuthenticateUser("037", Common.Utils.Http.HttpMethodType.GET);
+            AuthenticateUser(ApiResource.OrderCancelledReasons, Common.Utils.Http.HttpMethodType.GET);
 
             // Return query
             return from r in db.CANCELLED_REASONS

@@ -2,6 +2,7 @@ using SolneLia.Models;
 using System.Linq;
 using Microsoft.AspNet.OData;
 using Common.Utils.Http;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -12,7 +13,7 @@ namespace SolneLia.Controllers
     {
         public IQueryable<RecallTypesModel> GetRecallTypes()
         {
-            AuthenticateUser("038", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.RecallTypes, HttpMethodType.GET);
             return db.RECALLS.Select(r => new RecallTypesModel()
             {
                 ID = r.ID,

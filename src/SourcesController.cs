@@ -3,6 +3,7 @@ using SolneLia.General;
 using SolneLia.Models;
 using System.Linq;
 using System.Web.Http;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -17,7 +18,7 @@ namespace SolneLia.Controllers
         public IQueryable<SourcesModel> GetSources()
         {
             // The permission code differs from the one used by SolutionController.
-            AuthenticateUser("013", Common.Utils.Http.HttpMethodType.GET);
+            AuthenticateUser(ApiResource.Sources, Common.Utils.Http.HttpMethodType.GET);
 
             // The projection is returned as an IQueryable, so OData query options are applied in
             // the database.

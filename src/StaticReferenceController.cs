@@ -1,6 +1,7 @@
 using Common.Utils.Http;
 using SolneLia.Models;
 using System.Linq;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -19,7 +20,7 @@ namespace SolneLia.Controllers
         public StaticReferenceModel Get()
         {
             // The caller is authenticated before any settings are read.
-            AuthenticateUser("000", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.StaticReferenceData, HttpMethodType.GET);
             // "?" is returned as OT_VERSION when the settings row cannot be read.
             string otVersion = "?";
             try
