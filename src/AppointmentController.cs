@@ -46,7 +46,7 @@ namespace SolneLia.Controllers
         private async Task<IHttpActionResult> ProcessRequest(long key, Delta<AppointmentModel> delta, AppointmentModel model, HttpMethodType method)
         {
             // Validate User Here
-            AuthenticateUser("015", method);
+            AuthenticateUser(ApiResource.Appointments, method);
 
             var appointment = new APPOINTMENT();
 

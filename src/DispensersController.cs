@@ -4,6 +4,7 @@ using SolneLia.Models;
 using System;
 using System.Linq;
 using System.Web.Http;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -14,7 +15,7 @@ namespace SolneLia.Controllers
     {
         public IQueryable<DispensersModel> GetDispensers()
         {
-            AuthenticateUser("039", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.Dispensers, HttpMethodType.GET);
             // Only users with USER_TYPE 2 are listed, and a null INACTIVE is returned as false.
             return from u in (from u in db.USERS
                 where u.USER_TYPE == 2

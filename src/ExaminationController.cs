@@ -41,7 +41,7 @@ namespace SolneLia.Controllers
             ExaminationModel           model,
             HttpMethodType             method)
         {
-            AuthenticateUser("002", method);
+            AuthenticateUser(ApiResource.Examinations, method);
 
             EXAMINATION examination = new EXAMINATION();
             switch (method)

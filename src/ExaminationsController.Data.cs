@@ -3,6 +3,7 @@ using System.Web.Http;
 using Microsoft.AspNet.OData;
 using Common.Utils.Http;
 using SolneLia.Models;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -12,7 +13,7 @@ namespace SolneLia.Controllers
         /// <summary>Gets the examinations; OData query options apply.</summary>
         public IQueryable<ExaminationsModel> GetExaminations()
         {
-            AuthenticateUser("011", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.Optometrists, HttpMethodType.GET);
             return db.EXAMINATIONs.Select(e => new ExaminationsModel
             {
                 ID = e.ID,

@@ -3,6 +3,7 @@ using System.Linq;
 using SolneLia.Models;
 using Microsoft.AspNet.OData;
 using Common.Utils.Http;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -10,7 +11,7 @@ namespace SolneLia.Controllers
     {
         public SingleResult<OptometristsModel> GetOptometrist([FromODataUri] long key)
         {
-            AuthenticateUser("011", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.Optometrists, HttpMethodType.GET);
 
             // When no examination has this key the identifier is null, the filter below matches
             // nothing and the result is empty rather than an error.

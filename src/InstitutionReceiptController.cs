@@ -36,7 +36,7 @@ namespace SolneLia.Controllers
         /// </summary>
         public async Task<IHttpActionResult> Post(InstitutionReceiptModel model)
         {
-            AuthenticateUser("045", HttpMethodType.POST);
+            AuthenticateUser(ApiResource.InstitutionReceipts, HttpMethodType.POST);
             if (RequestIsInvalid(model))
                 throw ODataErrorException(System.Net.HttpStatusCode.BadRequest, error.Code, error.Message);
 

@@ -1,6 +1,7 @@
 using SolneLia.Models;
 using Common.Utils.Http;
 using System.Linq;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -12,7 +13,7 @@ namespace SolneLia.Controllers
         // GET InstitutionReceipts
         public IQueryable<InstitutionReceiptsModel> GetInstitutionReceipts()
         {
-            AuthenticateUser("045", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.InstitutionReceipts, HttpMethodType.GET);
 
             // The inner join on identifier drops receipts that have no matching institution. It
             // exposes the institution's numeric ID instead of its identifier.

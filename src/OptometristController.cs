@@ -37,7 +37,7 @@ namespace SolneLia.Controllers
         public async Task<IHttpActionResult> AppSetup([FromODataUri] long key, ODataActionParameters parameters)
         {
             // Authenticate username and password
-            AuthenticateUser("011", HttpMethodType.POST);
+            AuthenticateUser(ApiResource.Optometrists, HttpMethodType.POST);
 
             // Check model state
             if (parameters == null || !parameters.ContainsKey("APP_SETUP"))
@@ -303,7 +303,7 @@ namespace SolneLia.Controllers
         public async Task<IHttpActionResult> AppAdjust([FromODataUri] long key, ODataActionParameters parameters)
         {
             // Authenticate username and password
-            AuthenticateUser("011", HttpMethodType.POST);
+            AuthenticateUser(ApiResource.Optometrists, HttpMethodType.POST);
 
             // Check model state
             if (parameters == null || !parameters.ContainsKey("APP_ADJUST"))

@@ -3,6 +3,7 @@ using System.Web.Http;
 using Common.Utils.Http;
 using Microsoft.AspNet.OData;
 using SolneLia.Models;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -10,7 +11,7 @@ namespace SolneLia.Controllers
     {
         public IQueryable<PatientCategoriesModel> GetPatientCategories()
         {
-            AuthenticateUser("047", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.PatientCategories, HttpMethodType.GET);
 
             // Projected in the query so that OData filters and paging run in the database.
             return db.PATIENT_CATEGORIES.Select(pc => new PatientCategoriesModel

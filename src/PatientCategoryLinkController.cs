@@ -47,7 +47,7 @@ namespace SolneLia.Controllers
         /// </summary>
         private async Task<IHttpActionResult> ProcessRequest(long key, Delta<PatientCategoryLinkModel> delta, PatientCategoryLinkModel model, HttpMethodType method)
         {
-            AuthenticateUser("048", method);
+            AuthenticateUser(ApiResource.PatientCategoriesLink, method);
             PATIENT_CATEGORIES_LINK patientCategoryLink = new PATIENT_CATEGORIES_LINK();
 
             switch (method)

@@ -3,6 +3,7 @@ using System.Web.Http;
 using Microsoft.AspNet.OData;
 using SolneLia.Models;
 using Common.Utils.Http;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -10,7 +11,7 @@ namespace SolneLia.Controllers
     {
         public IQueryable<PatientCategoryLinksModel> GetPatientCategoryLinks()
         {
-            AuthenticateUser("048", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.PatientCategoriesLink, HttpMethodType.GET);
 
             IQueryable<PATIENT_CATEGORIES> patientCategories = db.PATIENT_CATEGORIES;
 

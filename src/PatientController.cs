@@ -44,7 +44,7 @@ namespace SolneLia.Controllers
 
 		private async Task<IHttpActionResult> ProcessRequest(long key, Delta<PatientModel> delta, PatientModel model, HttpMethodType method)
 		{
-			AuthenticateUser("024", method);
+			AuthenticateUser(ApiResource.Patients, method);
 
 			var patient = new PATIENT();
 

@@ -16,7 +16,7 @@ namespace SolneLia.Controllers
         public async Task<IHttpActionResult> Post(PatientInterestModel model)
         {
             // Same permission code as the interests listing.
-            AuthenticateUser("023", HttpMethodType.POST);
+            AuthenticateUser(ApiResource.PatientInterests, HttpMethodType.POST);
 
             if (!ModelIsValid(model)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 

@@ -17,7 +17,7 @@ namespace SolneLia.Controllers
     {
         public IQueryable<PatientInterestsModel> GetPatientInterests()
         {
-            AuthenticateUser("023", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.PatientInterests, HttpMethodType.GET);
             return db.PATIENT_INTERESTS.Select(p => new PatientInterestsModel
             {
                 ID = p.ID,

@@ -17,7 +17,7 @@ namespace SolneLia.Controllers
         /// </summary>
         public async Task<IHttpActionResult> Put([FromODataUri] long key, PatientInvoiceModel delta)
         {
-            AuthenticateUser("036", HttpMethodType.PUT);
+            AuthenticateUser(ApiResource.PatientInvoices, HttpMethodType.PUT);
 
             if (RequestIsInvalid(delta)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 

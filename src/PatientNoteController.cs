@@ -13,7 +13,7 @@ namespace SolneLia.Controllers
     {
         public async Task<IHttpActionResult> Post(PatientNoteModel model)
         {
-            AuthenticateUser("053", HttpMethodType.POST);
+            AuthenticateUser(ApiResource.PatientNotes, HttpMethodType.POST);
 
             // Validation must pass before anything is added to the context.
             if (!ModelIsValid(model)) throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);

@@ -4,6 +4,7 @@ using System.Linq;
 using Common.Utils.Http;
 using Microsoft.AspNet.OData;
 using SolneLia.Models;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -14,7 +15,7 @@ namespace SolneLia.Controllers
     {
         public IQueryable<PatientNotesModel> GetPatientNotes()
         {
-            AuthenticateUser("053", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.PatientNotes, HttpMethodType.GET);
             return db.PATIENT_NOTE.Select(p => new PatientNotesModel
             {
                 ID = p.ID,

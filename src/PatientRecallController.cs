@@ -14,7 +14,7 @@ namespace SolneLia.Controllers
     {
         public async Task<IHttpActionResult> Put([FromODataUri]long key, Delta<PatientRecallModel> delta)
         {
-            AuthenticateUser("035", HttpMethodType.PUT);
+            AuthenticateUser(ApiResource.PatientRecalls, HttpMethodType.PUT);
 
             if (RequestIsInvalid(delta))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);

@@ -19,7 +19,7 @@ namespace SolneLia.Controllers
     {
         public async Task<IHttpActionResult> Post(PatientRecallsBatchModel batch)
         {
-            AuthenticateUser("035", HttpMethodType.POST);
+            AuthenticateUser(ApiResource.PatientRecalls, HttpMethodType.POST);
             if (RequestIsInvalid(batch))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 

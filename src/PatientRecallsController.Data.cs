@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Common.Utils.Http;
 using SolneLia.Models;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -10,7 +11,7 @@ namespace SolneLia.Controllers
         /// <summary>The patients' recalls with no DATE_DUE or one due by <paramref name="dueBy"/>.</summary>
         internal IQueryable<PatientRecallsModel> GetPatientRecalls(DateTime dueBy)
         {
-            AuthenticateUser("035", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.PatientRecalls, HttpMethodType.GET);
             return db.PATIENT_RECALLS.Where(pr => !pr.DATE_DUE.HasValue || pr.DATE_DUE <= dueBy)
                 .Select(pr => new PatientRecallsModel
                 {

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Web.Http;
 using Microsoft.AspNet.OData;
 using SolneLia.Models;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -16,7 +17,7 @@ namespace SolneLia.Controllers
         [HttpGet]
         public IQueryable<SentRecallsModel> Sent()
         {
-            AuthenticateUser("035", Common.Utils.Http.HttpMethodType.GET);
+            AuthenticateUser(ApiResource.PatientRecalls, Common.Utils.Http.HttpMethodType.GET);
 
             return db.PATIENT_RECALLS.Join(db.RECALLS
                                                  , pr => pr.RECALLIDENT

@@ -19,7 +19,7 @@ namespace SolneLia.Controllers
         // ========================================================
         public IQueryable<UsersModel> GetUsers()
         {
-            AuthenticateUser("055");
+            AuthenticateUser(ApiResource.Users);
 
             // The database column names differ from the model names here: EMAILADDRESS,
             // ROAMING_USER and USEAPPBOOK.
