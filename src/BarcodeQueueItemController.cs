@@ -16,7 +16,7 @@ namespace SolneLia.Controllers {
         /// </summary>
         StockItemBranch stb;
         public async Task<IHttpActionResult> Post(BarcodeQueueItemModel model) {
-            AuthenticateUser("016", HttpMethodType.POST);
+            AuthenticateUser(ApiResource.BarcodeQueueItems, HttpMethodType.POST);
             if (!ModelIsValid(model))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
             var barcodeQueue = new BARCODE_QUEUE();

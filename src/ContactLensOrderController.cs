@@ -16,7 +16,7 @@ namespace SolneLia.Controllers
     {
         public async Task<IHttpActionResult> Post(ContactLensOrderModel model)
         {
-            AuthenticateUser("040", HttpMethodType.POST);
+            AuthenticateUser(ApiResource.ContactLensOrders, HttpMethodType.POST);
 
             if (!ModelIsValid(model))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
@@ -30,7 +30,7 @@ namespace SolneLia.Controllers
 
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<ContactLensOrderModel> delta)
         {
-            AuthenticateUser("040", HttpMethodType.PATCH);
+            AuthenticateUser(ApiResource.ContactLensOrders, HttpMethodType.PATCH);
 
             if (RequestIsInvalid(delta))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);

@@ -1,6 +1,7 @@
 using System.Linq;
 using Common.Utils.Http;
 using SolneLia.Models;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -10,7 +11,7 @@ namespace SolneLia.Controllers
         /// <summary>Gets the contact lens orders; OData query options apply.</summary>
         public IQueryable<ContactLensOrdersModel> GetContactLensOrders()
         {
-            AuthenticateUser("040", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.ContactLensOrders, HttpMethodType.GET);
             return db.CONTACT_LENS_ORDERS.Select(o => new ContactLensOrdersModel
             {
                 ID = o.ID,

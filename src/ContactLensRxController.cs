@@ -26,7 +26,7 @@ namespace SolneLia.Controllers
 
             // Uses the same "041" code as the list controller, with the POST method type, before
             // any validation touches the database.
-            AuthenticateUser("041", HttpMethodType.POST);
+            AuthenticateUser(ApiResource.ContactLensRxs, HttpMethodType.POST);
 
             #endregion
 

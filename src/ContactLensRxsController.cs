@@ -3,6 +3,7 @@ using System.Web.Http;
 using Microsoft.AspNet.OData;
 using SolneLia.Models;
 using Common.Utils.Http;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -22,7 +23,7 @@ namespace SolneLia.Controllers
 
             // Runs before the query is built, so an unauthorised caller never reaches the
             // database. The same "041" code guards the POST in ContactLensRxController.
-            AuthenticateUser("041", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.ContactLensRxs, HttpMethodType.GET);
 
             #endregion
 

@@ -45,7 +45,7 @@ namespace SolneLia.Controllers
         /// </summary>
         private async Task<IHttpActionResult> ProcessRequest(long key, Delta<ContactLensTintModel> delta, ContactLensTintModel model, HttpMethodType method)
         {
-            AuthenticateUser("019", method);
+            AuthenticateUser(ApiResource.ContactLensTints, method);
             // Post fills this fresh entity; Put and Patch replace it with the tracked row loaded
             // by key.
             CONTACTLENS_TINT tint = new CONTACTLENS_TINT();

@@ -11,6 +11,7 @@ using System.Web;
 using System.Web.Http;
 using Microsoft.AspNet.OData;
 using System.Data.Entity;
+using SolneLia.Utils;
 
 
 namespace SolneLia.Controllers
@@ -23,7 +24,7 @@ namespace SolneLia.Controllers
     {
         public async Task<IHttpActionResult> Post(FrameBrandModel model)
         {
-            AuthenticateUser("020", HttpMethodType.POST);
+            AuthenticateUser(ApiResource.FrameBrands, HttpMethodType.POST);
 
             if (RequestIsInvalid(model))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
@@ -47,7 +48,7 @@ namespace SolneLia.Controllers
         // PUT FrameBrand(key)
         public async Task<IHttpActionResult> Put([FromODataUri] long key, Delta<FrameBrandModel> delta)
         {
-            AuthenticateUser("020", HttpMethodType.PUT);
+            AuthenticateUser(ApiResource.FrameBrands, HttpMethodType.PUT);
 
             if (RequestIsInvalid(delta))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);

@@ -3,6 +3,7 @@ using System.Linq;
 using SolneLia.Models;
 using Microsoft.AspNet.OData;
 using Common.Utils.Http;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -10,7 +11,7 @@ namespace SolneLia.Controllers
     {
         public IQueryable<FrameBrandsModel> GetFrameBrands()
         {
-            AuthenticateUser("020", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.FrameBrands, HttpMethodType.GET);
 
             return GetFrameBrandsData();
         }
@@ -40,7 +41,7 @@ namespace SolneLia.Controllers
 
         public SingleResult<SuppliersModel> GetSupplier([FromODataUri] long key)
         {
-            AuthenticateUser("033", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.Suppliers, HttpMethodType.GET);
 
             // A missing brand or a null supplier ID gives 0, and the query below then returns an
             // empty result unless a supplier has ID 0.

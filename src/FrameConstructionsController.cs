@@ -3,6 +3,7 @@ using Common.Utils.Http;
 using Microsoft.AspNet.OData;
 using System;
 using System.Linq;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -14,7 +15,7 @@ namespace SolneLia.Controllers
         {
             // The get-by-key action goes through this method, so the same authorisation applies to
             // both routes.
-            AuthenticateUser("003", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.FrameConstructions, HttpMethodType.GET);
 
             return from fc in db.FRAMECONSTRUCTIONs
                    select new FrameConstructionsModel

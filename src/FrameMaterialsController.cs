@@ -3,6 +3,7 @@ using Common.Utils.Http;
 using Microsoft.AspNet.OData;
 using System;
 using System.Linq;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -13,7 +14,7 @@ namespace SolneLia.Controllers
         public IQueryable<FrameMaterialsModel> GetFrameMaterials()
         {
             // The get-by-key action goes through this method and is authorised the same way.
-            AuthenticateUser("004", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.FrameMaterials, HttpMethodType.GET);
 
             return from fm in db.FRAMEMATERIALS
                    select new FrameMaterialsModel

@@ -31,7 +31,7 @@ namespace SolneLia.Controllers
         {
             // Checked before validation, so a caller without this permission never reaches the
             // database lookups below.
-            AuthenticateUser("021", HttpMethodType.POST);
+            AuthenticateUser(ApiResource.InventoryArrivals, HttpMethodType.POST);
 
             // ModelIsValidAsync returns false at the first failing check, which ends the request
             // here.

@@ -35,7 +35,7 @@ namespace SolneLia.Controllers
 
         private async Task<IHttpActionResult> ProcessRequest(long key, Delta<OtherItemModel> delta, OtherItemModel model, HttpMethodType method)
         {
-            AuthenticateUser("022", method);
+            AuthenticateUser(ApiResource.OtherItems, method);
 
             ITEM item = new ITEM();
             switch (method)

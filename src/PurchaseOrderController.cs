@@ -31,7 +31,7 @@ namespace SolneLia.Controllers
         /// </summary>
         public async Task<IHttpActionResult> Post(PurchaseOrderModel model)
         {
-            AuthenticateUser("025");
+            AuthenticateUser(ApiResource.PurchaseOrders);
             if (!await ModelIsValidAsync(model).ConfigureAwait(false))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
@@ -82,7 +82,7 @@ namespace SolneLia.Controllers
         /// </summary>
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<PurchaseOrderModel> delta)
         {
-            AuthenticateUser("025", Common.Utils.Http.HttpMethodType.PATCH);
+            AuthenticateUser(ApiResource.PurchaseOrders, Common.Utils.Http.HttpMethodType.PATCH);
             if (RequestIsInvalid(delta))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 

@@ -114,7 +114,7 @@ namespace SolneLia.Controllers
         {
             // Authorisation runs before any validation or database read, so an unauthorised caller
             // learns nothing about the record.
-            AuthenticateUser("026", method);
+            AuthenticateUser(ApiResource.Solutions, method);
             var solution = new SOLUTION();
 
             switch (method)

@@ -112,7 +112,7 @@ namespace SolneLia.Controllers
         {
             // Authorisation runs before any database read, so a refused caller never reaches the
             // record lookup or lock check.
-            AuthenticateUser("027", method);
+            AuthenticateUser(ApiResource.SpectacleFrames, method);
 
             // A create keeps this new instance. An update replaces it with the tracked entity
             // found by key.

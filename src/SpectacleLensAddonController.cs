@@ -126,7 +126,7 @@ namespace SolneLia.Controllers
         {
             // Permission is checked before any database work, so an unauthorised caller learns
             // nothing about whether the record exists.
-            AuthenticateUser("029", method);
+            AuthenticateUser(ApiResource.SpectacleLensAddons, method);
 
             // This new entity is used only by POST. For PUT and PATCH it is replaced by the row
             // loaded from the database.

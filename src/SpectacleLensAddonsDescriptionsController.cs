@@ -3,6 +3,7 @@ using System.Web.Http;
 using Microsoft.AspNet.OData;
 using SolneLia.Models;
 using Common.Utils.Http;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -13,7 +14,7 @@ namespace SolneLia.Controllers
     {
         public IQueryable<SpectacleLensAddonsDescriptionsModel> GetSpectacleLensAddonsDescriptions()
         {
-            AuthenticateUser("014", HttpMethodType.GET);
+            AuthenticateUser(ApiResource.SpectacleLensAddonsDescriptions, HttpMethodType.GET);
 
             // Returned as IQueryable so that OData query options are applied in the database.
             return db.SPECLENS_ADDON_LOOKUP.Select(slal => new SpectacleLensAddonsDescriptionsModel

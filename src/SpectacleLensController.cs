@@ -42,7 +42,7 @@ namespace SolneLia.Controllers
         {
             // Access is checked before any lookup, so an unauthorised caller cannot probe which
             // keys exist.
-            AuthenticateUser("028", method);
+            AuthenticateUser(ApiResource.SpectacleLenses, method);
 
             // POST fills this new entity. PUT and PATCH replace it with the tracked entity that is
             // found.

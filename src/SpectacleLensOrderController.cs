@@ -29,7 +29,7 @@ namespace SolneLia.Controllers
 
         public async Task<IHttpActionResult> Post(SpectacleLensOrderModel model)
         {
-            AuthenticateUser("031", HttpMethodType.POST);
+            AuthenticateUser(ApiResource.SpectacleLensOrders, HttpMethodType.POST);
             if (!await ModelIsValidAsync(model).ConfigureAwait(false))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
@@ -83,7 +83,7 @@ namespace SolneLia.Controllers
 
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<SpectacleLensOrderModel> delta)
         {
-            AuthenticateUser("031", HttpMethodType.PATCH);
+            AuthenticateUser(ApiResource.SpectacleLensOrders, HttpMethodType.PATCH);
             if (RequestIsInvalid(delta))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 

@@ -17,7 +17,7 @@ namespace SolneLia.Controllers
         [HttpPost]
         public async Task<IHttpActionResult> Post(SpectacleLensRxModel model)
         {
-            AuthenticateUser("042", HttpMethodType.POST);
+            AuthenticateUser(ApiResource.SpectacleLensRxs, HttpMethodType.POST);
 
             if (!ModelIsValid(model))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
@@ -32,7 +32,7 @@ namespace SolneLia.Controllers
 
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Microsoft.AspNet.OData.Delta<SpectacleLensRxModel> delta)
         {
-            AuthenticateUser("042", HttpMethodType.PATCH);
+            AuthenticateUser(ApiResource.SpectacleLensRxs, HttpMethodType.PATCH);
 
             if (RequestIsInvalid(delta))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);

@@ -110,7 +110,7 @@ namespace SolneLia.Controllers
         private async Task<IHttpActionResult> ProcessRequest(long key, Delta<SpectacleLensTintModel> delta, SpectacleLensTintModel model, HttpMethodType method)
         {
             // The user is authenticated before anything is read from or added to the database.
-            AuthenticateUser("030", method);
+            AuthenticateUser(ApiResource.SpectacleLensTints, method);
             var tint = new SPECTACLELENS_TINT();
             switch (method)
             {

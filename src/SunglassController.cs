@@ -252,7 +252,7 @@ namespace SolneLia.Controllers
 
         private async Task<IHttpActionResult> ProcessRequest(long key, Delta<SunglassModel> delta, SunglassModel model, HttpMethodType method)
         {
-            AuthenticateUser("032", method);
+            AuthenticateUser(ApiResource.Sunglasses, method);
 
             // For POST this new entity is the one that gets filled and added. For edits it is
             // replaced by the stored record.

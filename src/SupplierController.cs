@@ -61,7 +61,7 @@ namespace SolneLia.Controllers
         private async Task<IHttpActionResult> ProcessRequest(long key, Delta<SupplierModel> delta,
             SupplierModel model, HttpMethodType method)
         {
-            AuthenticateUser("033", method);
+            AuthenticateUser(ApiResource.Suppliers, method);
 
             var supplier = new SUPPLIER();
 

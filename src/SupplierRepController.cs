@@ -66,7 +66,7 @@ namespace SolneLia.Controllers
         private async Task<IHttpActionResult> ProcessRequest(long key, Delta<SupplierRepModel> delta,
             SupplierRepModel model, HttpMethodType method)
         {
-            AuthenticateUser("034", method);
+            AuthenticateUser(ApiResource.SupplierReps, method);
 
             // Replaced by the stored row on update; only Post saves this new instance.
             var supplierRep = new SUPPLIER_REP();

@@ -3,6 +3,7 @@ using System.Web.Http;
 using Microsoft.AspNet.OData;
 using Newtonsoft.Json;
 using SolneLia.Models;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -14,7 +15,7 @@ namespace SolneLia.Controllers
     {
         public IQueryable<SupplierRepsModel> GetSupplierReps()
         {
-            AuthenticateUser("034");
+            AuthenticateUser(ApiResource.SupplierReps);
 
             return GetSupplierRepsData();
         }
@@ -50,7 +51,7 @@ namespace SolneLia.Controllers
 
         public SingleResult<SuppliersModel> GetSupplier([FromODataUri] long key)
         {
-            AuthenticateUser("033");
+            AuthenticateUser(ApiResource.Suppliers);
 
             // A missing rep or a rep with no supplier both fall back to 0, which matches no
             // supplier and gives an empty result.

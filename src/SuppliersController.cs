@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using SolneLia.Models;
 using System.Linq;
 using System.Web.Http;
+using SolneLia.Utils;
 
 namespace SolneLia.Controllers
 {
@@ -18,7 +19,7 @@ namespace SolneLia.Controllers
         // ========================================================
         public IQueryable<SuppliersModel> GetSuppliers()
         {
-            AuthenticateUser("033");
+            AuthenticateUser(ApiResource.Suppliers);
 
             return GetSuppliersData();
         }
@@ -63,7 +64,7 @@ namespace SolneLia.Controllers
         /// </summary>
         public IQueryable<SupplierRepsModel> GetSupplierReps([FromODataUri] long key)
         {
-            AuthenticateUser("034");
+            AuthenticateUser(ApiResource.SupplierReps);
 
             using (var supplierRepsController = new SupplierRepsController())
             {
@@ -74,7 +75,7 @@ namespace SolneLia.Controllers
 
         public IQueryable<FrameBrandsModel> GetFrameBrands([FromODataUri] long key)
         {
-            AuthenticateUser("020");
+            AuthenticateUser(ApiResource.FrameBrands);
 
             using (var frameBrandsController = new FrameBrandsController())
             {
@@ -84,7 +85,7 @@ namespace SolneLia.Controllers
 
         public IQueryable<ContactLensBrandsModel> GetContactLensBrands([FromODataUri] long key)
         {
-            AuthenticateUser("018");
+            AuthenticateUser(ApiResource.ContactLensBrands);
 
             using (var contactLensBrandsController = new ContactLensBrandsController())
             {
