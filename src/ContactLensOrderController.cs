@@ -9,6 +9,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web.Http;
+using Common.Enums;
 
 namespace SolneLia.Controllers
 {
@@ -159,9 +160,9 @@ namespace SolneLia.Controllers
 
                 if (!string.IsNullOrEmpty(model.DISPENSER_IDENTIFIER))
                 {
-                    // Only Stock or Manager users count as dispensers, and a null INACTIVE is
+                    // Only Dispenser or Optometrist users count as dispensers, and a null INACTIVE is
                     // treated as active.
-                    Dispenser = db.USERS.FirstOrDefault(u => u.IDENTIFIER.Equals(model.DISPENSER_IDENTIFIER) && (u.USER_TYPE == (int)UserType.Stock || u.USER_TYPE == (int)UserType.Manager)
+                    Dispenser = db.USERS.FirstOrDefault(u => u.IDENTIFIER.Equals(model.DISPENSER_IDENTIFIER) && (u.USER_TYPE == (int)UserType.Dispenser || u.USER_TYPE == (int)UserType.Optometrist)
                             && (u.INACTIVE == null || u.INACTIVE == false));
                     if (Dispenser == null)
                     {

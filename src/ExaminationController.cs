@@ -14,6 +14,7 @@ using Common.Utils.Http;
 using System.Globalization;
 using System.Threading.Tasks;
 using SolneLia.Utils;
+using Common.Enums;
 
 namespace SolneLia.Controllers
 {

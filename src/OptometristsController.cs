@@ -1,5 +1,6 @@
 using System.Linq;
 using SolneLia.Models;
+using Common.Enums;
 
 namespace SolneLia.Controllers
 {

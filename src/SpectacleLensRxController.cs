@@ -91,7 +91,7 @@ namespace SolneLia.Controllers
 
             // The user must exist and have the optometrist type; a valid user of another type is
             // reported as not found.
-            Optometrist = db.USERS.FirstOrDefault(u => u.ID.Equals(model.OPTOMETRIST_ID) && u.USER_TYPE == (int)UserTypeId.Optometrist);
+            Optometrist = db.USERS.FirstOrDefault(u => u.ID.Equals(model.OPTOMETRIST_ID) && u.USER_TYPE == (int)UserType.Optometrist);
             if (ValueIsNotFound(nameof(model.OPTOMETRIST_ID), Optometrist != null))
                 return false;
             if (ValueIsMissing(nameof(model.BRANCH_IDENTIFIER), model.BRANCH_IDENTIFIER))
