@@ -11,9 +11,9 @@ namespace SolneLia.Controllers
     /// </summary>
     public class StaticReferenceCodeController : ODataController
     {
-        // Reference lists, business details and users (issue 3)
+        // Reference lists, business details and users
 
-        // Patients (issue 5)
+        // Patients
         private static readonly StaticReferenceCode[] PersonGenders =
         {
             new StaticReferenceCode { CODE = "M", NAME = "Male" },
@@ -58,9 +58,9 @@ namespace SolneLia.Controllers
             return ContactMethods.Where(m => m.CODE == code);
         }
 
-        // Appointments, examinations, optometrists and recalls (issue 6)
+        // Appointments, examinations, optometrists and recalls
 
-        // Patient invoices and receipts (issue 7)
+        // Patient invoices and receipts
         private static readonly StaticReferencePaymentType[] PaymentTypes =
         {
             new StaticReferencePaymentType { CODE = "CASH", NAME = "Cash", IS_INSTITUTION_PAYMENT = false },
@@ -79,7 +79,7 @@ namespace SolneLia.Controllers
             return PaymentTypes.Where(p => code != null && p.CODE == code);
         }
 
-        // Stock items and the barcode queue (issue 8)
+        // Stock items and the barcode queue
         private static readonly List<StaticReferenceCode> StockItemGender = new List<StaticReferenceCode>
         {
             new StaticReferenceCode { CODE = "B", NAME = "Both" },
@@ -190,7 +190,7 @@ namespace SolneLia.Controllers
         }
 
 
-        // Inventory arrivals, returns and purchase orders (issue 9)
+        // Inventory arrivals, returns and purchase orders
         /// <summary>The purchase order status with the given code (none for a null code).</summary>
         public IEnumerable<StaticReferenceCode> GetPurchaseOrderStatuses(string code)
         {
@@ -203,7 +203,7 @@ namespace SolneLia.Controllers
             }.Where(s => code != null && s.CODE == code);
         }
 
-        // Contact lens and spectacle lens orders and prescriptions (issue 10)
+        // Contact lens and spectacle lens orders and prescriptions
         private static readonly StaticReferenceCode[] WhenReadyNotificationTypes =
         {
             new StaticReferenceCode { CODE = "N", NAME = "None" },

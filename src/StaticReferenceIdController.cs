@@ -11,7 +11,7 @@ namespace SolneLia.Controllers
     /// </summary>
     public class StaticReferenceIdController : ODataController
     {
-        // Reference lists, business details and users (issue 3)
+        // Reference lists, business details and users
         public IQueryable<StaticReferenceId> GetUserTypes(int? id = null)
         {
             if (id == null)
@@ -23,13 +23,13 @@ namespace SolneLia.Controllers
             }.Where(t => t.ID == id).AsQueryable();
         }
 
-        // Patients (issue 5)
+        // Patients
 
-        // Appointments, examinations, optometrists and recalls (issue 6)
+        // Appointments, examinations, optometrists and recalls
 
-        // Patient invoices and receipts (issue 7)
+        // Patient invoices and receipts
 
-        // Stock items and the barcode queue (issue 8)
+        // Stock items and the barcode queue
         private static readonly List<StaticReferenceStockType> StockTypes = new List<StaticReferenceStockType>
         {
             new StaticReferenceStockType { ID = 2, NAME = "Frame", BARCODE_QUEUE = true },
@@ -65,7 +65,7 @@ namespace SolneLia.Controllers
         }
 
 
-        // Inventory arrivals, returns and purchase orders (issue 9)
+        // Inventory arrivals, returns and purchase orders
         /// <summary>The arrival type with the given id (none for a null id). Type 3 is consignment
         /// stock (no costs or totals), 2 and 5 leave the stock on hand as it is, 5 is display stock.</summary>
         public IEnumerable<StaticReferenceId> GetArrivalTypes(int? id)
@@ -91,6 +91,6 @@ namespace SolneLia.Controllers
             }.Where(t => id != null && t.ID == id);
         }
 
-        // Contact lens and spectacle lens orders and prescriptions (issue 10)
+        // Contact lens and spectacle lens orders and prescriptions
     }
 }

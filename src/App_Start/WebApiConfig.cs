@@ -32,7 +32,7 @@ namespace SolneLia
             builder.EntitySet<BranchModel>("Branch");
             builder.ComplexType<Result>();
 
-            // Reference lists, business details and users (issue 3)
+            // Reference lists, business details and users
             builder.EntitySet<BusinessDetailsModel>("BusinessDetails");
             builder.EntitySet<DispensersModel>("Dispensers");
             builder.EntitySet<FrameConstructionsModel>("FrameConstructions");
@@ -47,7 +47,7 @@ namespace SolneLia
             builder.EntitySet<UsersModel>("Users");
             builder.EntitySet<UserModel>("User");
 
-            // Suppliers, supplier reps, frame brands and contact lens brands (issue 4)
+            // Suppliers, supplier reps, frame brands and contact lens brands
             var suppliers = builder.EntitySet<SuppliersModel>("Suppliers");
             builder.EntitySet<SupplierModel>("Supplier");
             var supplierReps = builder.EntitySet<SupplierRepsModel>("SupplierReps");
@@ -61,7 +61,7 @@ namespace SolneLia
             supplierReps.HasOptionalBinding(r => r.Supplier, suppliers);
             frameBrands.HasOptionalBinding(b => b.Supplier, suppliers);
 
-            // Patients (issue 5)
+            // Patients
             builder.EntitySet<PatientModel>("Patient");
             builder.EntitySet<PatientsModel>("Patients");
             var sensitiveSearch = builder.EntityType<PatientsModel>().Collection.Action("SensitiveSearch");
@@ -74,7 +74,7 @@ namespace SolneLia
             builder.EntitySet<PatientNoteModel>("PatientNote");
             builder.EntitySet<PatientNotesModel>("PatientNotes");
 
-            // Appointments, examinations, optometrists and recalls (issue 6)
+            // Appointments, examinations, optometrists and recalls
             builder.EntitySet<AppointmentModel>("Appointment");
             builder.ComplexType<AppointmentResult>();
             builder.EntitySet<ExaminationModel>("Examination");
@@ -95,7 +95,7 @@ namespace SolneLia
             builder.ComplexType<PatientRecallInfo>();
             builder.ComplexType<BatchResult>();
 
-            // Patient invoices and receipts (issue 7)
+            // Patient invoices and receipts
             builder.EntitySet<PatientInvoiceModel>("PatientInvoice");
             builder.EntitySet<PatientInvoicesModel>("PatientInvoices");
             builder.EntitySet<PatientReceiptsModel>("PatientReceipts");
@@ -103,7 +103,7 @@ namespace SolneLia
             builder.ComplexType<InvoiceRebatePaymentsModel>();
             builder.EntitySet<InstitutionReceiptsModel>("InstitutionReceipts");
 
-            // Stock items and the barcode queue (issue 8)
+            // Stock items and the barcode queue
             builder.ComplexType<BRANCH_INFO>();
             builder.ComplexType<ADDONS>();
             builder.EntitySet<SpectacleFrameModel>("SpectacleFrame");
@@ -116,7 +116,7 @@ namespace SolneLia
             builder.EntitySet<OtherItemModel>("OtherItem");
             builder.EntitySet<BarcodeQueueItemModel>("BarcodeQueueItem");
 
-            // Inventory arrivals, returns and purchase orders (issue 9)
+            // Inventory arrivals, returns and purchase orders
             builder.ComplexType<InventoryArrivalItemsModel>();
             builder.ComplexType<InventoryReturnItemsModel>();
             builder.ComplexType<PurchaseOrderItemsModel>();
@@ -124,7 +124,7 @@ namespace SolneLia
             builder.EntitySet<InventoryReturnModel>("InventoryReturn");
             builder.EntitySet<PurchaseOrderModel>("PurchaseOrder");
 
-            // Contact lens and spectacle lens orders and prescriptions (issue 10)
+            // Contact lens and spectacle lens orders and prescriptions
             builder.EntitySet<ContactLensOrderModel>("ContactLensOrder");
             builder.EntitySet<ContactLensOrdersModel>("ContactLensOrders");
             builder.EntitySet<ContactLensRxModel>("ContactLensRx");

@@ -97,20 +97,20 @@ namespace SolneLia.Models
         public virtual DbSet<USER_APP_ADJUST> USER_APP_ADJUST { get; set; }
         public virtual DbSet<VOUCHER_TYPES> VOUCHER_TYPES { get; set; }
 
-        // Reference lists, business details and users (issue 3)
+        // Reference lists, business details and users
 
-        // Suppliers, supplier reps, frame brands and contact lens brands (issue 4)
+        // Suppliers, supplier reps, frame brands and contact lens brands
 
-        // Patients (issue 5)
+        // Patients
 
-        // Appointments, examinations, optometrists and recalls (issue 6)
+        // Appointments, examinations, optometrists and recalls
 
-        // Patient invoices and receipts (issue 7)
+        // Patient invoices and receipts
 
-        // Stock items and the barcode queue (issue 8)
+        // Stock items and the barcode queue
 
-        // Inventory arrivals, returns and purchase orders (issue 9)
+        // Inventory arrivals, returns and purchase orders
 
-        // Contact lens and spectacle lens orders and prescriptions (issue 10)
+        // Contact lens and spectacle lens orders and prescriptions
     }
 }

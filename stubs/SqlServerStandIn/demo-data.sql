@@ -70,7 +70,7 @@ INSERT INTO BRANCH (ID, IDENTIFIER, NAME, ADDRESS, SUBURB, STATE, POSTCODE, PHON
 VALUES (1, 'MAIN', 'Main Street Optometry', '1 Main Street', 'Springfield', 'NSW', '2000', '02 9000 0001', 'main@example.com', '2024-01-01 09:00:00', 'ADMIN'),
        (2, 'EAST', 'Eastside Optometry', '22 East Road', 'Eastwood', 'NSW', '2122', '02 9000 0002', 'east@example.com', '2024-01-01 09:00:00', 'ADMIN');
 
--- Reference lists, business details and users (issue 3)
+-- Reference lists, business details and users
 UPDATE SYSTEMSETTING SET BUSINESS_NAME = 'Springfield Eyecare', ADDRESS = '1 Main Street', SUBURB = 'Springfield',
     STATE = 'NSW', POSTCODE = '2000', PHONE = '02 9000 0001', EMAIL = 'info@example.com', SOFTWARETYPE = 1 WHERE ID = 1;
 INSERT INTO FRAMECONSTRUCTION (ID, IDENTIFIER, NAME) VALUES (300, 'FULL', 'Full rim'), (301, 'RIMLESS', 'Rimless');
@@ -90,7 +90,7 @@ INSERT INTO USERS (ID, IDENTIFIER, USERNAME, GIVEN_NAME, SURNAME, FULL_NAME, USE
 VALUES (300, 'OPT3', 'OPTOM', 'Olivia', 'Optom', 'Olivia Optom', 1, 'MAIN', 0, 0, '2024-01-01 09:00:00', 'ADMIN'),
        (301, 'DSP1', 'DISPENSER', 'Dan', 'Dispenser', 'Dan Dispenser', 2, 'MAIN', 0, 0, '2024-01-01 09:00:00', 'ADMIN');
 
--- Suppliers, supplier reps, frame brands and contact lens brands (issue 4)
+-- Suppliers, supplier reps, frame brands and contact lens brands
 INSERT INTO SUPPLIER (ID, IDENTIFIER, NAME, ADDRESS, SUBURB, STATE, POSTCODE, TELEPHONE1, ORDER_EMAIL, DATE_ADDED, USER_ADDED)
 VALUES (400, 'OPTIX', 'Optix Lens Supplies', '5 Lens Lane', 'ALEXANDRIA', 'NSW', '2015', '02 9100 0400', 'orders@optix.example.com', '2024-01-01 09:00:00', 'ADMIN'),
        (401, 'FRAMECO', 'Frame Company', '9 Rim Road', 'RICHMOND', 'VIC', '3121', '03 9100 0401', 'orders@frameco.example.com', '2024-01-01 09:00:00', 'ADMIN'),
@@ -110,7 +110,7 @@ VALUES (400, 400, 'MAIN', 1, 10, 20.00, 22.00, 20.00, 49.95),
        (402, 401, 'MAIN', 1, 8, 30.00, 33.00, 30.00, 69.95),
        (403, 401, 'EAST', 1, 4, 30.00, 33.00, 30.00, 69.95);
 
--- Patients (issue 5)
+-- Patients
 INSERT INTO USERS (ID, IDENTIFIER, USERNAME, SURNAME, GIVEN_NAME, USER_TYPE) VALUES (500, 'OPT500', 'OPTOM500', 'Lens', 'Olive', 1);
 INSERT INTO OCCUPATION (ID, NAME) VALUES (500, 'Optical Engineer');
 INSERT INTO SOURCE (ID, NAME) VALUES (500, 'Practice Website');
@@ -123,7 +123,7 @@ INSERT INTO PATIENT_CATEGORIES_LINK (ID, PATIENT_ID, IDENTIFIER, DATE_ADDED, USE
 INSERT INTO PATIENT_INTERESTS (ID, PATIENT_ID, INTEREST_NAME, DATE_ADDED, USER_ADDED) VALUES (500, 500, 'Reading', '2024-01-01 09:00:00', 'ADMIN');
 INSERT INTO PATIENT_NOTE (ID, PATIENTID, BRANCH_IDENTIFIER, NOTE_DATE, DESCRIPTION, NOTE, DATE_ADDED, USER_ADDED) VALUES (500, 500, 'MAIN', '2024-01-01 00:00:00', 'Welcome', 'First visit booked by phone.', '2024-01-01 09:00:00', 'ADMIN');
 
--- Appointments, examinations, optometrists and recalls (issue 6)
+-- Appointments, examinations, optometrists and recalls
 INSERT INTO USERS (ID, IDENTIFIER, USERNAME, GIVEN_NAME, SURNAME, USER_TYPE, INACTIVE, USEAPPBOOK, DATE_ADDED, USER_ADDED)
 VALUES (600, 'OPT1', 'OPT1', 'Olivia', 'Optom', 1, 0, 1, '2024-01-01 09:00:00', 'ADMIN'),
        (601, 'OPT2', 'OPT2', 'Oscar', 'Retired', 1, 1, 0, '2024-01-01 09:00:00', 'ADMIN');
@@ -137,7 +137,7 @@ INSERT INTO PATIENT_RECALLS (ID, PATIENTID, BRANCH_IDENTIFIER, RECALLIDENT, RECA
 VALUES (600, 600, 'MAIN', 'EYE2', 'Initial', 24, '2024-06-01 00:00:00', '2024-01-01 09:00:00', 'ADMIN'),
        (601, 600, 'MAIN', 'EYE2', 'Subsequent', 24, NULL, '2024-01-01 09:00:00', 'ADMIN');
 
--- Patient invoices and receipts (issue 7)
+-- Patient invoices and receipts
 INSERT INTO INSTITUTION (ID, IDENTIFIER) VALUES (700, 'HEALTHFUND7');
 INSERT INTO USERS (ID, IDENTIFIER, USERNAME, GIVEN_NAME, SURNAME, USER_TYPE) VALUES (700, 'OPT7', 'OPTOM7', 'Olivia', 'Sevens', 1);
 INSERT INTO PATIENT (ID, GIVEN, SURNAME, BRANCH_IDENTIFIER) VALUES (700, 'Ivy', 'Invoice', 'MAIN');
@@ -149,14 +149,14 @@ INSERT INTO INVOICE_REBATE_PAYMENTS (ID, INVOICE_ID, INVOICE_ITEM_ID, PATIENT_ID
 INSERT INTO RECEIPT (ID, PATIENT_ID, BRANCH_IDENTIFIER, RECEIPT_DATE, PAYABLE, PAID, CHANGE, GST_TOTAL, TYPE, DATE_ADDED, USER_ADDED)
 VALUES (700, 700, 'MAIN', '2024-03-01 10:05:00', 190, 190, 0, 0, 1, '2024-03-01 10:05:00', 'ADMIN');
 
--- Stock items and the barcode queue (issue 8)
+-- Stock items and the barcode queue
 INSERT INTO ITEMCATEGORY (ID, IDENTIFIER) VALUES (800, 'FRAMES'), (801, 'LENSES'), (802, 'SUNDRIES');
 INSERT INTO SUPPLIER (ID, IDENTIFIER, NAME) VALUES (800, 'STOCKSUP', 'Stock Supplies Pty Ltd');
 INSERT INTO FRAMEBRANDS (ID, IDENTIFIER, SUPPLIER_IDENTIFIER) VALUES (800, 'ACME', 'STOCKSUP');
 INSERT INTO FRAMECONSTRUCTION (ID, IDENTIFIER) VALUES (800, 'FULLRIM');
 INSERT INTO SPECLENS_ADDON_LOOKUP (ID, MULTI, SINGLE) VALUES (800, 'M800', 'S800'), (801, 'M801', 'S801');
 
--- Inventory arrivals, returns and purchase orders (issue 9)
+-- Inventory arrivals, returns and purchase orders
 -- A supplier and one other item (stock type 7) stocked at MAIN, to arrive, return and order.
 INSERT INTO SUPPLIER (ID, IDENTIFIER, NAME, DATE_ADDED, USER_ADDED)
 VALUES (900, 'OPTISUP', 'Opti Supplies', '2024-01-01 09:00:00', 'ADMIN');
@@ -165,5 +165,5 @@ VALUES (900, '9000000000900', 'Lens cleaning cloth', 1, 7, 'OPTISUP', 'LCC-1', '
 INSERT INTO ITEMS_BRANCH (ID, ITEMSID, BRANCH_IDENTIFIER, INVENTORY, QOH, COSTEX, COSTINC, LISTPRICEEX, SELLINC, CONSIGNMENT, DATE_ADDED, USER_ADDED)
 VALUES (900, 900, 'MAIN', 1, 10, 2.00, 2.20, 2.00, 9.95, 0, '2024-01-01 09:00:00', 'ADMIN');
 
--- Contact lens and spectacle lens orders and prescriptions (issue 10)
+-- Contact lens and spectacle lens orders and prescriptions
 INSERT INTO CANCELLED_REASONS (ID, REASON) VALUES (1000, 'Patient cancelled'), (1001, 'Supplier cannot supply');

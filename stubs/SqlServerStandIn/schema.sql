@@ -1565,7 +1565,7 @@ CREATE TABLE VOUCHER_TYPES (
 -- Row locks held by other sessions (SQLite has none): WITH(READPAST) skips the rows listed here.
 CREATE TABLE STANDIN_LOCKS (TABLE_NAME TEXT COLLATE NOCASE, RECORD_ID INTEGER);
 
--- Reference lists, business details and users (issue 3)
+-- Reference lists, business details and users
 -- As the real database does: each new USERS row gets a USERACCESS row per screen of
 -- USER_ACCESS_TEMPLATES; UserController then sets their ACCESS from the templates of the user's type.
 CREATE TRIGGER USERACCESS_FOR_NEW_USER AFTER INSERT ON USERS
@@ -1574,16 +1574,16 @@ BEGIN
     SELECT DISTINCT NEW.ID, SCREENCODE FROM USER_ACCESS_TEMPLATES;
 END;
 
--- Suppliers, supplier reps, frame brands and contact lens brands (issue 4)
+-- Suppliers, supplier reps, frame brands and contact lens brands
 
--- Patients (issue 5)
+-- Patients
 
--- Appointments, examinations, optometrists and recalls (issue 6)
+-- Appointments, examinations, optometrists and recalls
 
--- Patient invoices and receipts (issue 7)
+-- Patient invoices and receipts
 
--- Stock items and the barcode queue (issue 8)
+-- Stock items and the barcode queue
 
--- Inventory arrivals, returns and purchase orders (issue 9)
+-- Inventory arrivals, returns and purchase orders
 
--- Contact lens and spectacle lens orders and prescriptions (issue 10)
+-- Contact lens and spectacle lens orders and prescriptions
