@@ -42,9 +42,9 @@ namespace SolneLia.Controllers
             var newConn = new LanlazoTouchEntities(connString);
             newConn.Database.ExecuteSqlCommand("SET TRANSACTION ISOLATION LEVEL READ UNCOMMITTED;");
 
-            int CommandTimeout;
-            if (int.TryParse(ConfigurationManager.AppSettings["ExecutionTimeout"], out CommandTimeout))
-                newConn.Database.CommandTimeout = CommandTimeout;
+            int commandTimeout;
+            if (int.TryParse(ConfigurationManager.AppSettings["ExecutionTimeout"], out commandTimeout))
+                newConn.Database.CommandTimeout = commandTimeout;
             return newConn;
         }
 
@@ -101,8 +101,8 @@ namespace SolneLia.Controllers
                 throw ODataErrorException(HttpStatusCode.Unauthorized, ErrorGenerator.InvalidCredentials(1).Code,
                     ErrorGenerator.InvalidCredentials(1).Message);
             // Decrypt the password stored 
-            var en = new Encryption("ENCRYPTION_PASSWORD_PLACEHOLDER", "ENCRYPTION_SALT_PLACEHOLDER");
-            string decryptedPassword = en.Decrypt(access.PASSWORD);
+            var encryption = new Encryption("ENCRYPTION_PASSWORD_PLACEHOLDER", "ENCRYPTION_SALT_PLACEHOLDER");
+            string decryptedPassword = encryption.Decrypt(access.PASSWORD);
 
             if (decryptedPassword != Password)
                 throw ODataErrorException(HttpStatusCode.Unauthorized, ErrorGenerator.InvalidCredentials(1).Code,
@@ -111,19 +111,19 @@ namespace SolneLia.Controllers
                 throw ODataErrorException(HttpStatusCode.Unauthorized, ErrorGenerator.UserDisabled().Code,
                     ErrorGenerator.UserDisabled().Message);
 
-            API_ACCESS_LIST res = null;
+            API_ACCESS_LIST accessListEntry = null;
 
             // The username doesn't have any restriction in the API_ACCESS_LIST table
             if (!resource.Equals(ApiResource.StaticReferenceData))
             {
-                res = db.API_ACCESS_LIST.FirstOrDefault(al => (al.USERNAME_ID ?? 0).Equals(access.ID) && al.RESOURCE_CODE.Equals(resource));
+                accessListEntry = db.API_ACCESS_LIST.FirstOrDefault(al => (al.USERNAME_ID ?? 0).Equals(access.ID) && al.RESOURCE_CODE.Equals(resource));
 
 
-                if ((res == null) || 
-                    (httpMethod == HttpMethodType.GET && !res.SET_READ) ||
-                    (httpMethod == HttpMethodType.POST && !res.SET_CREATE) ||
-                    (httpMethod == HttpMethodType.PUT && !res.SET_UPDATE) ||
-                    (httpMethod == HttpMethodType.PATCH && !res.SET_UPDATE))
+                if ((accessListEntry == null) || 
+                    (httpMethod == HttpMethodType.GET && !accessListEntry.SET_READ) ||
+                    (httpMethod == HttpMethodType.POST && !accessListEntry.SET_CREATE) ||
+                    (httpMethod == HttpMethodType.PUT && !accessListEntry.SET_UPDATE) ||
+                    (httpMethod == HttpMethodType.PATCH && !accessListEntry.SET_UPDATE))
                 {
                     error = ErrorGeneratorLocal.GetErrorFromBase(ErrorGenerator.UserPermissions());
                     throw ODataErrorException(HttpStatusCode.Unauthorized, error.Code, error.Message);
@@ -135,20 +135,20 @@ namespace SolneLia.Controllers
             // Initializing here because AuthenticateUser() is always called before any data access call 
             try 
             {
-                var apiName = "Lanlazo Touch API".RemoveSpaces();
+                var apiName = ApiVersion.Name.RemoveSpaces();
                 var apiInfo = db.API_INFO.FirstOrDefault(ai => ai.NAME.Equals(apiName));
                 if (apiInfo != null && !IsCurrentVersion(apiInfo.API_VERSION))
 
                 {
                     apiInfo.DATE_EDITED = GetLanlazoAddEditDate();
                     apiInfo.USER_EDITED = "...";
-                    apiInfo.API_VERSION = "2.12.19";
+                    apiInfo.API_VERSION = $"{ApiVersion.Major}.{ApiVersion.Minor}.{ApiVersion.Revision}";
                     db.SaveChanges();
                 }
             }
             catch { }
 
-            return res;
+            return accessListEntry;
         }
 
         // Are the version numbers in the API_INFO entry corresponding with the latest version of Lanlazo API
@@ -177,7 +177,7 @@ namespace SolneLia.Controllers
             else
                 return false;
 
-            return verNumber.Equals(2012019);
+            return verNumber.Equals(ApiVersion.Major * 1000000 + ApiVersion.Minor * 1000 + ApiVersion.Revision);
         }
 
         // Get a DateTime value to populate an Add/Edit record date when not specified from an application
