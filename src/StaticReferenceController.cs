@@ -32,10 +32,10 @@ namespace SolneLia.Controllers
             catch { }
             return new StaticReferenceModel
             {
-                NAME = "Lanlazo Touch API",
-                API_VERSION = $"{WebApiConfig.WEB_API_MAJOR_VERSION}.{WebApiConfig.WEB_API_MINOR_VERSION}.{WebApiConfig.WEB_API_REVISION_VERSION}",
+                NAME = ApiVersion.Name,
+                API_VERSION = $"{ApiVersion.Major}.{ApiVersion.Minor}.{ApiVersion.Revision}",
                 OT_VERSION = otVersion,
-                MIN_OT_VERSION = "4.0.0",
+                MIN_OT_VERSION = ApiVersion.MinimumLanlazoTouchVersion,
                 PUBLISHER = "Contoso Labs"
             };
         }

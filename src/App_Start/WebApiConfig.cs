@@ -9,10 +9,6 @@ namespace SolneLia
 {
     public static class WebApiConfig
     {
-        public const short WEB_API_MAJOR_VERSION = ApiVersion.Major;
-        public const short WEB_API_MINOR_VERSION = ApiVersion.Minor;
-        public const short WEB_API_REVISION_VERSION = ApiVersion.Revision;
-
         public static void Register(HttpConfiguration config)
         {
             config.MessageHandlers.Add(new BasicAuthenticationHandler());
