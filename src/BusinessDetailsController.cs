@@ -37,7 +37,7 @@ namespace SolneLia.Controllers
                     FAX = s.FAX, 
                     EMAIL = s.EMAIL, 
                     WEBSITE = s.WEBSITE, 
-                    SOFTWARE_TYPE_ID = (short)(s.SOFTWARETYPE ?? 0)
+                    SOFTWARE_TYPE_ID = s.SOFTWARETYPE ?? 0
 
                 });
         }
