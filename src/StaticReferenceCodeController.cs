@@ -11,8 +11,6 @@ namespace SolneLia.Controllers
     /// </summary>
     public class StaticReferenceCodeController : ODataController
     {
-        // Reference lists, business details and users
-
         // Patients
         private static readonly StaticReferenceCode[] PersonGenders =
         {
@@ -57,8 +55,6 @@ namespace SolneLia.Controllers
         {
             return ContactMethods.Where(m => m.CODE == code);
         }
-
-        // Appointments, examinations, optometrists and recalls
 
         // Patient invoices and receipts
         private static readonly StaticReferencePaymentType[] PaymentTypes =

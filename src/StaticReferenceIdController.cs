@@ -23,12 +23,6 @@ namespace SolneLia.Controllers
             }.Where(t => t.ID == id).AsQueryable();
         }
 
-        // Patients
-
-        // Appointments, examinations, optometrists and recalls
-
-        // Patient invoices and receipts
-
         // Stock items and the barcode queue
         private static readonly List<StaticReferenceStockType> StockTypes = new List<StaticReferenceStockType>
         {
@@ -90,7 +84,5 @@ namespace SolneLia.Controllers
                 new StaticReferenceId { ID = 3, NAME = "Consignment" }
             }.Where(t => id != null && t.ID == id);
         }
-
-        // Contact lens and spectacle lens orders and prescriptions
     }
 }

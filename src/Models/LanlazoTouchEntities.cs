@@ -96,21 +96,5 @@ namespace SolneLia.Models
         public virtual DbSet<USER_APPSETUP> USER_APPSETUP { get; set; }
         public virtual DbSet<USER_APP_ADJUST> USER_APP_ADJUST { get; set; }
         public virtual DbSet<VOUCHER_TYPES> VOUCHER_TYPES { get; set; }
-
-        // Reference lists, business details and users
-
-        // Suppliers, supplier reps, frame brands and contact lens brands
-
-        // Patients
-
-        // Appointments, examinations, optometrists and recalls
-
-        // Patient invoices and receipts
-
-        // Stock items and the barcode queue
-
-        // Inventory arrivals, returns and purchase orders
-
-        // Contact lens and spectacle lens orders and prescriptions
     }
 }

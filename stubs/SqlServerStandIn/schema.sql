@@ -1560,7 +1560,7 @@ CREATE TABLE VOUCHER_TYPES (
     "EXPIRY_DATE" DATETIME);
 -- End of the tables.
 
--- Triggers and other statements, by part.
+-- Triggers and other statements.
 
 -- Row locks held by other sessions (SQLite has none): WITH(READPAST) skips the rows listed here.
 CREATE TABLE STANDIN_LOCKS (TABLE_NAME TEXT COLLATE NOCASE, RECORD_ID INTEGER);
@@ -1573,17 +1573,3 @@ BEGIN
     INSERT INTO USERACCESS (USERID, SCREENCODE)
     SELECT DISTINCT NEW.ID, SCREENCODE FROM USER_ACCESS_TEMPLATES;
 END;
-
--- Suppliers, supplier reps, frame brands and contact lens brands
-
--- Patients
-
--- Appointments, examinations, optometrists and recalls
-
--- Patient invoices and receipts
-
--- Stock items and the barcode queue
-
--- Inventory arrivals, returns and purchase orders
-
--- Contact lens and spectacle lens orders and prescriptions
