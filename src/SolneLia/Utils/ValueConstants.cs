@@ -71,8 +71,8 @@ namespace SolneLia.Utils
 
     public static class AppointmentStatus
     {
-        public const byte Cancelled = (byte) 6;
-        public const byte WebAppointment = (byte) 15;
+        public const byte Cancelled = 6;
+        public const byte WebAppointment = 15;
     }
 
     public enum ArrivalType
