@@ -1,6 +1,5 @@
 using Common.ReferenceData;
 using Common.Utils.Http;
-using Common.ValidationResources;
 using Microsoft.AspNet.OData;
 using SolneLia.Models;
 using SolneLia.Utils;

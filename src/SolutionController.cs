@@ -2,7 +2,6 @@ using Common.ReferenceData;
 using Common.Utils;
 using Common.Utils.Http;
 using Microsoft.AspNet.OData;
-using SolneLia.General;
 using SolneLia.Models;
 using SolneLia.Utils;
 using System;

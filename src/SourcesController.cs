@@ -1,5 +1,4 @@
 using Microsoft.AspNet.OData;
-using SolneLia.General;
 using SolneLia.Models;
 using System.Linq;
 using System.Web.Http;

@@ -1,5 +1,4 @@
 using Common.Utils;
-using Common.Utils.Events;
 using Common.Utils.Http;
 using System;
 using System.Collections.Generic;

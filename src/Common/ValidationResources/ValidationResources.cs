@@ -1,4 +1,0 @@
-// ContactLensTintController imports this namespace; nothing it calls lives here.
-namespace Common.ValidationResources
-{
-}
