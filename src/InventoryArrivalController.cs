@@ -142,9 +142,9 @@ namespace SolneLia.Controllers
 
                         // Looked up by ID and stock type within the requested branch; a null
                         // result rejects the request.
-                        StockItem StockItem = GetStockItem(iai.ID, iai.STOCK_TYPE_ID, null, model.BRANCH_IDENTIFIER);
+                        StockItem stockItem = GetStockItem(iai.ID, iai.STOCK_TYPE_ID, null, model.BRANCH_IDENTIFIER);
 
-                        if (ValueIsNotFound("ITEMS.ID", iai.ID, StockItem != null))
+                        if (ValueIsNotFound("ITEMS.ID", iai.ID, stockItem != null))
                             return false;
 
                         if (ValueIsMissing("ITEMS.QTY", iai.QTY))
@@ -164,16 +164,16 @@ namespace SolneLia.Controllers
                         // The stock item loaded for the branch is overwritten with the request's
                         // values. These, not the stored ones, drive the line amounts and branch
                         // costs later.
-                        StockItem.ItemComment = iai.ITEM_COMMENT;
-                        StockItem.Qty = iai.QTY.Value;
+                        stockItem.ItemComment = iai.ITEM_COMMENT;
+                        stockItem.Qty = iai.QTY.Value;
                         // When no list price is sent, the stock item's own ListPriceEx is kept,
                         // and costs are re-derived from that existing price.
-                        StockItem.ListPriceEx = iai.LIST_PRICEEX ?? StockItem.ListPriceEx;
+                        stockItem.ListPriceEx = iai.LIST_PRICEEX ?? stockItem.ListPriceEx;
                         // A missing discount becomes 0, and the percentage is kept to two decimal
                         // places; for example 10.126 becomes 10.13.
-                        StockItem.DiscountPercent = Math.Round(iai.DISCOUNT_PERCENT.GetValueOrDefault(), 2);
+                        stockItem.DiscountPercent = Math.Round(iai.DISCOUNT_PERCENT.GetValueOrDefault(), 2);
 
-                        Items.Add(StockItem);
+                        Items.Add(stockItem);
                     }
                 }
             }
@@ -241,15 +241,15 @@ namespace SolneLia.Controllers
         /// </summary>
         private async Task TransferItems(InventoryArrivalModel inventoryArrivalModel, STOCK_ARRIVAL inventoryArrival)
         {
-            foreach (var StockItem in Items)
+            foreach (var stockItem in Items)
             {
                 #region Calculations
                 // Worked line: unit price 20.00, Qty 3 and a 10% discount give listPriceEx 60.00
                 // and a discount of 6.00, and GST is the tax on 54.00. Only the discount is
                 // rounded on the line; GST is stored as returned.
-                var listPriceEx = StockItem.ListPriceEx * StockItem.Qty;
-                var discount = listPriceEx * ((decimal)StockItem.DiscountPercent / 100);
-                var gstExtended = StockItem.IsTaxable ? await CalculateTaxAmountWithRate(listPriceEx - discount).ConfigureAwait(false) : 0;
+                var listPriceEx = stockItem.ListPriceEx * stockItem.Qty;
+                var discount = listPriceEx * ((decimal)stockItem.DiscountPercent / 100);
+                var gstExtended = stockItem.IsTaxable ? await CalculateTaxAmountWithRate(listPriceEx - discount).ConfigureAwait(false) : 0;
                 #endregion
 
                 #region Audit Details
@@ -258,24 +258,24 @@ namespace SolneLia.Controllers
                 // on arrival type 5, and kept on for items already marked display.
                 inventoryArrival.STOCK_ARRIVAL_ITEMS.Add(new STOCK_ARRIVAL_ITEMS
                 {
-                    BARCODE = StockItem.Barcode,
+                    BARCODE = stockItem.Barcode,
                     DATE_ADDED = inventoryArrival.DATE_ADDED,
                     USER_ADDED = inventoryArrival.USER_ADDED,
-                    DESCRIPTION = StockItem.Description,
-                    DISCOUNT_PERCENT = StockItem.DiscountPercent,
+                    DESCRIPTION = stockItem.Description,
+                    DISCOUNT_PERCENT = stockItem.DiscountPercent,
                     DISCOUNT_DOLLAR_EX = discount.FormatDecimal(2),
                     DISCOUNT_DOLLAR_INC = 0,
                     GST = inventoryArrival.ARRIVAL_TYPE == 3 ? 0 : gstExtended,
-                    IS_GST = StockItem.IsTaxable,
-                    DISPLAY_STOCK = (inventoryArrival.ARRIVAL_TYPE == 5 && (StockItem.StockType == StockType.SpectacleFrame || StockItem.StockType == StockType.Sunglass)) || StockItem.IsDisplay,
-                    ITEM_COMMENT = StockItem.ItemComment,
-                    LIST_PRICEEX = FormatItemValue(StockItem.ListPriceEx),
+                    IS_GST = stockItem.IsTaxable,
+                    DISPLAY_STOCK = (inventoryArrival.ARRIVAL_TYPE == 5 && (stockItem.StockType == StockType.SpectacleFrame || stockItem.StockType == StockType.Sunglass)) || stockItem.IsDisplay,
+                    ITEM_COMMENT = stockItem.ItemComment,
+                    LIST_PRICEEX = FormatItemValue(stockItem.ListPriceEx),
                     EXTENDEDEX = inventoryArrival.ARRIVAL_TYPE == 3 ? 0 : (listPriceEx - discount).FormatDecimal(2),
-                    QTY = StockItem.Qty,
-                    SELL_PRICEINC = StockItem.SellPriceInc,
-                    STOCK_TYPE = (int)StockItem.StockType,
-                    STOCK_ID = StockItem.StockId,
-                    SUPPLIER_STOCK_CODE = StockItem.SupplierStockCode,
+                    QTY = stockItem.Qty,
+                    SELL_PRICEINC = stockItem.SellPriceInc,
+                    STOCK_TYPE = (int)stockItem.StockType,
+                    STOCK_ID = stockItem.StockId,
+                    SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
                     COSTEX = 0,
                     COSTINC = 0,
                     BARCODE_QUEUE = false,
@@ -295,16 +295,16 @@ namespace SolneLia.Controllers
 
                 // Lines whose stock item has no branch record are still saved as arrival lines.
                 // They get no cost, QOH or flag changes and no change-history entry.
-                if (StockItem.ItemBranch != null)
+                if (stockItem.ItemBranch != null)
                 {
                     #region Calculations
                     // Branch costs are per unit, not per line. With a unit price of 20.00 and a
                     // 10% discount, costWithDiscount is 18.00. costexGst holds the tax on that
                     // amount rather than a cost, so at a 10% tax result costincGst is 19.80. None
                     // of these are rounded before being compared and stored.
-                    var cost = FormatItemValue(StockItem.ListPriceEx);
-                    var costWithDiscount = cost - (cost * ((decimal)StockItem.DiscountPercent / 100));
-                    var costexGst = StockItem.IsTaxable ? await CalculateTaxAmountWithRate(costWithDiscount).ConfigureAwait(false) : 0;
+                    var cost = FormatItemValue(stockItem.ListPriceEx);
+                    var costWithDiscount = cost - (cost * ((decimal)stockItem.DiscountPercent / 100));
+                    var costexGst = stockItem.IsTaxable ? await CalculateTaxAmountWithRate(costWithDiscount).ConfigureAwait(false) : 0;
                     var costincGst = costWithDiscount + costexGst;
                     #endregion
 
@@ -318,10 +318,10 @@ namespace SolneLia.Controllers
                     var transaction = new StockItemTransaction
                     {
                         UserAdded = inventoryArrival.USER_ADDED,
-                        StockId = StockItem.StockId,
-                        StockType = StockItem.StockType,
+                        StockId = stockItem.StockId,
+                        StockType = stockItem.StockType,
                         TransactionType = "Modified",
-                        Barcode = StockItem.Barcode,
+                        Barcode = stockItem.Barcode,
                         Changes = new List<TransactionDescription>(),
                         Location = "Inventory Arrival",
                         LocationId = inventoryArrival.ID
@@ -329,11 +329,11 @@ namespace SolneLia.Controllers
 
                     // There is no default case, so a stock type not listed here gets only the
                     // "units arrived" history entry.
-                    var StockType = StockItem.StockType;
+                    var StockType = stockItem.StockType;
                     switch (StockType)
                     {
                         case StockType.ContactLens:
-                            var CONTACTLENSES_BRANCH = (CONTACTLENSES_BRANCH)StockItem.ItemBranch;
+                            var CONTACTLENSES_BRANCH = (CONTACTLENSES_BRANCH)stockItem.ItemBranch;
                             // Arrival type 3 leaves branch costs and list price untouched. Each
                             // field is compared first so the history lists only values that
                             // actually change.
@@ -371,7 +371,7 @@ namespace SolneLia.Controllers
                                 var preQoh = CONTACTLENSES_BRANCH.QOH.GetValueOrDefault();
 
                                 #region Update Branch QOH
-                                CONTACTLENSES_BRANCH.QOH = CONTACTLENSES_BRANCH.QOH.GetValueOrDefault() + StockItem.Qty;
+                                CONTACTLENSES_BRANCH.QOH = CONTACTLENSES_BRANCH.QOH.GetValueOrDefault() + stockItem.Qty;
                                 postQoh = CONTACTLENSES_BRANCH.QOH;
                                 branchHasUpdate = true;
                                 #endregion
@@ -386,12 +386,12 @@ namespace SolneLia.Controllers
                                     USER_ADDED = Username,
                                     BRANCH_IDENTIFIER = CONTACTLENSES_BRANCH.BRANCH_IDENTIFIER,
                                     TYPE = 16,
-                                    QTY = StockItem.Qty,
+                                    QTY = stockItem.Qty,
                                     PRE_QOH = preQoh,
                                     POST_QOH = CONTACTLENSES_BRANCH.QOH,
-                                    BARCODE = StockItem.Barcode,
-                                    SUPPLIER_STOCK_CODE = StockItem.SupplierStockCode,
-                                    INVENTORY_DESCRIPTION = StockItem.Description,
+                                    BARCODE = stockItem.Barcode,
+                                    SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
+                                    INVENTORY_DESCRIPTION = stockItem.Description,
                                     INVENTORY_TYPE = 5,
                                     DISPLAY = false,
                                     CONSIGNMENT = false,
@@ -409,7 +409,7 @@ namespace SolneLia.Controllers
                         // Lens tints, add-ons and spectacle tints only have their costs updated:
                         // no list price, no stock count and no audit row.
                         case StockType.ContactLensTint:
-                            var CONTACTLENS_TINT_BRANCH = (CONTACTLENS_TINT_BRANCH)StockItem.ItemBranch;
+                            var CONTACTLENS_TINT_BRANCH = (CONTACTLENS_TINT_BRANCH)stockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != 3) 
                             {
                                 if (CONTACTLENS_TINT_BRANCH.COSTEX != costWithDiscount)
@@ -433,7 +433,7 @@ namespace SolneLia.Controllers
                             }
                             break;
                         case StockType.Other:
-                            var ITEMS_BRANCH = (ITEMS_BRANCH)StockItem.ItemBranch;
+                            var ITEMS_BRANCH = (ITEMS_BRANCH)stockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != 3) 
                             {
                                 if (ITEMS_BRANCH.COSTEX != costWithDiscount)
@@ -463,7 +463,7 @@ namespace SolneLia.Controllers
                                 var preQoh = ITEMS_BRANCH.QOH.GetValueOrDefault();
 
                                 #region Update Branch QOH
-                                ITEMS_BRANCH.QOH = ITEMS_BRANCH.QOH.GetValueOrDefault() + StockItem.Qty;
+                                ITEMS_BRANCH.QOH = ITEMS_BRANCH.QOH.GetValueOrDefault() + stockItem.Qty;
                                 postQoh = ITEMS_BRANCH.QOH;
                                 branchHasUpdate = true;
                                 #endregion
@@ -479,12 +479,12 @@ namespace SolneLia.Controllers
                                     USER_ADDED = Username,
                                     BRANCH_IDENTIFIER = ITEMS_BRANCH.BRANCH_IDENTIFIER,
                                     TYPE = 16,
-                                    QTY = StockItem.Qty,
+                                    QTY = stockItem.Qty,
                                     PRE_QOH = preQoh,
                                     POST_QOH = ITEMS_BRANCH.QOH,
-                                    BARCODE = StockItem.Barcode,
-                                    SUPPLIER_STOCK_CODE = StockItem.SupplierStockCode,
-                                    INVENTORY_DESCRIPTION = StockItem.Description,
+                                    BARCODE = stockItem.Barcode,
+                                    SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
+                                    INVENTORY_DESCRIPTION = stockItem.Description,
                                     INVENTORY_TYPE = 7,
                                     DISPLAY = false,
                                     CONSIGNMENT = ITEMS_BRANCH.CONSIGNMENT.GetValueOrDefault(),
@@ -510,7 +510,7 @@ namespace SolneLia.Controllers
                             }
                             break;
                         case StockType.Solution:
-                            var SOLUTIONS_BRANCH = (SOLUTIONS_BRANCH)StockItem.ItemBranch;
+                            var SOLUTIONS_BRANCH = (SOLUTIONS_BRANCH)stockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != 3) 
                             {
                                 if (SOLUTIONS_BRANCH.COSTEX != costWithDiscount)
@@ -540,7 +540,7 @@ namespace SolneLia.Controllers
                                 var preQoh = SOLUTIONS_BRANCH.QOH.GetValueOrDefault();
 
                                 #region Update Branch QOH
-                                SOLUTIONS_BRANCH.QOH = SOLUTIONS_BRANCH.QOH.GetValueOrDefault() + StockItem.Qty;
+                                SOLUTIONS_BRANCH.QOH = SOLUTIONS_BRANCH.QOH.GetValueOrDefault() + stockItem.Qty;
                                 postQoh = SOLUTIONS_BRANCH.QOH;
                                 branchHasUpdate = true;
                                 #endregion
@@ -552,12 +552,12 @@ namespace SolneLia.Controllers
                                     USER_ADDED = Username,
                                     BRANCH_IDENTIFIER = SOLUTIONS_BRANCH.BRANCH_IDENTIFIER,
                                     TYPE = 16,
-                                    QTY = StockItem.Qty,
+                                    QTY = stockItem.Qty,
                                     PRE_QOH = preQoh,
                                     POST_QOH = SOLUTIONS_BRANCH.QOH,
-                                    BARCODE = StockItem.Barcode,
-                                    SUPPLIER_STOCK_CODE = StockItem.SupplierStockCode,
-                                    INVENTORY_DESCRIPTION = StockItem.Description,
+                                    BARCODE = stockItem.Barcode,
+                                    SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
+                                    INVENTORY_DESCRIPTION = stockItem.Description,
                                     INVENTORY_TYPE = 6,
                                     DISPLAY = false,
                                     CONSIGNMENT = SOLUTIONS_BRANCH.CONSIGNMENT.GetValueOrDefault(),
@@ -582,7 +582,7 @@ namespace SolneLia.Controllers
                             }
                             break;
                         case StockType.SpectacleFrame:
-                            var SPECFRAME_BRANCH = (SPECFRAME_BRANCH)StockItem.ItemBranch;
+                            var SPECFRAME_BRANCH = (SPECFRAME_BRANCH)stockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != 3) 
                             {
                                 if (SPECFRAME_BRANCH.COSTEX != costWithDiscount)
@@ -612,7 +612,7 @@ namespace SolneLia.Controllers
                                 var preQoh = SPECFRAME_BRANCH.QOH.GetValueOrDefault();
 
                                 #region Update Branch QOH
-                                SPECFRAME_BRANCH.QOH = SPECFRAME_BRANCH.QOH.GetValueOrDefault() + StockItem.Qty;
+                                SPECFRAME_BRANCH.QOH = SPECFRAME_BRANCH.QOH.GetValueOrDefault() + stockItem.Qty;
                                 postQoh = SPECFRAME_BRANCH.QOH;
                                 branchHasUpdate = true;
                                 #endregion
@@ -626,12 +626,12 @@ namespace SolneLia.Controllers
                                     USER_ADDED = Username,
                                     BRANCH_IDENTIFIER = SPECFRAME_BRANCH.BRANCH_IDENTIFIER,
                                     TYPE = 16,
-                                    QTY = StockItem.Qty,
+                                    QTY = stockItem.Qty,
                                     PRE_QOH = preQoh,
                                     POST_QOH = SPECFRAME_BRANCH.QOH,
-                                    BARCODE = StockItem.Barcode,
-                                    SUPPLIER_STOCK_CODE = StockItem.SupplierStockCode,
-                                    INVENTORY_DESCRIPTION = StockItem.Description,
+                                    BARCODE = stockItem.Barcode,
+                                    SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
+                                    INVENTORY_DESCRIPTION = stockItem.Description,
                                     INVENTORY_TYPE = 2,
                                     DISPLAY = SPECFRAME_BRANCH.DISPLAY.GetValueOrDefault(),
                                     CONSIGNMENT = SPECFRAME_BRANCH.CONSIGNMENT.GetValueOrDefault(),
@@ -670,7 +670,7 @@ namespace SolneLia.Controllers
                             }
                             break;
                         case StockType.SpectacleLens:
-                            var SPECLENSES_BRANCH = (SPECLENSES_BRANCH)StockItem.ItemBranch;
+                            var SPECLENSES_BRANCH = (SPECLENSES_BRANCH)stockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != 3) 
                             {
                                 if (SPECLENSES_BRANCH.COSTEX != costWithDiscount)
@@ -700,7 +700,7 @@ namespace SolneLia.Controllers
                                 var preQoh = SPECLENSES_BRANCH.QOH.GetValueOrDefault();
 
                                 #region Update Branch QOH
-                                SPECLENSES_BRANCH.QOH = SPECLENSES_BRANCH.QOH.GetValueOrDefault() + StockItem.Qty;
+                                SPECLENSES_BRANCH.QOH = SPECLENSES_BRANCH.QOH.GetValueOrDefault() + stockItem.Qty;
                                 postQoh = SPECLENSES_BRANCH.QOH;
                                 branchHasUpdate = true;
                                 #endregion
@@ -714,12 +714,12 @@ namespace SolneLia.Controllers
                                     USER_ADDED = Username,
                                     BRANCH_IDENTIFIER = SPECLENSES_BRANCH.BRANCH_IDENTIFIER,
                                     TYPE = 16,
-                                    QTY = StockItem.Qty,
+                                    QTY = stockItem.Qty,
                                     PRE_QOH = preQoh,
                                     POST_QOH = SPECLENSES_BRANCH.QOH,
-                                    BARCODE = StockItem.Barcode,
-                                    SUPPLIER_STOCK_CODE = StockItem.SupplierStockCode,
-                                    INVENTORY_DESCRIPTION = StockItem.Description,
+                                    BARCODE = stockItem.Barcode,
+                                    SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
+                                    INVENTORY_DESCRIPTION = stockItem.Description,
                                     INVENTORY_TYPE = 4,
                                     DISPLAY = false,
                                     CONSIGNMENT = false,
@@ -735,7 +735,7 @@ namespace SolneLia.Controllers
                             }
                             break;
                         case StockType.SpectacleLensAddon:
-                            var SPECTACLELENS_ADDON_BRANCH = (SPECTACLELENS_ADDON_BRANCH)StockItem.ItemBranch;
+                            var SPECTACLELENS_ADDON_BRANCH = (SPECTACLELENS_ADDON_BRANCH)stockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != 3) 
                             {
                                 if (SPECTACLELENS_ADDON_BRANCH.COSTEX != costWithDiscount)
@@ -760,7 +760,7 @@ namespace SolneLia.Controllers
                             }
                             break;
                         case StockType.SpectacleLensTint:
-                            var SPECTACLELENS_TINT_BRANCH = (SPECTACLELENS_TINT_BRANCH)StockItem.ItemBranch;
+                            var SPECTACLELENS_TINT_BRANCH = (SPECTACLELENS_TINT_BRANCH)stockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != 3) 
                             {
                                 if (SPECTACLELENS_TINT_BRANCH.COSTEX != costWithDiscount)
@@ -785,7 +785,7 @@ namespace SolneLia.Controllers
                             }
                             break;
                         case StockType.Sunglass:
-                            var SUNGLASS_BRANCH = (SUNGLASS_BRANCH)StockItem.ItemBranch;
+                            var SUNGLASS_BRANCH = (SUNGLASS_BRANCH)stockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != 3) 
                             {
                                 if (SUNGLASS_BRANCH.COSTEX != costWithDiscount)
@@ -815,7 +815,7 @@ namespace SolneLia.Controllers
                                 var preQoh = SUNGLASS_BRANCH.QOH.GetValueOrDefault();
 
                                 #region Update Branch QOH
-                                SUNGLASS_BRANCH.QOH = SUNGLASS_BRANCH.QOH.GetValueOrDefault() + StockItem.Qty;
+                                SUNGLASS_BRANCH.QOH = SUNGLASS_BRANCH.QOH.GetValueOrDefault() + stockItem.Qty;
                                 postQoh = SUNGLASS_BRANCH.QOH;
                                 branchHasUpdate = true;
                                 #endregion
@@ -827,12 +827,12 @@ namespace SolneLia.Controllers
                                     USER_ADDED = Username,
                                     BRANCH_IDENTIFIER = SUNGLASS_BRANCH.BRANCH_IDENTIFIER,
                                     TYPE = 16,
-                                    QTY = StockItem.Qty,
+                                    QTY = stockItem.Qty,
                                     PRE_QOH = preQoh,
                                     POST_QOH = SUNGLASS_BRANCH.QOH,
-                                    BARCODE = StockItem.Barcode,
-                                    SUPPLIER_STOCK_CODE = StockItem.SupplierStockCode,
-                                    INVENTORY_DESCRIPTION = StockItem.Description,
+                                    BARCODE = stockItem.Barcode,
+                                    SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
+                                    INVENTORY_DESCRIPTION = stockItem.Description,
                                     INVENTORY_TYPE = 3,
                                     DISPLAY = SUNGLASS_BRANCH.DISPLAY.GetValueOrDefault(),
                                     CONSIGNMENT = SUNGLASS_BRANCH.CONSIGNMENT.GetValueOrDefault(),
@@ -876,7 +876,7 @@ namespace SolneLia.Controllers
                         // invoice number. This entry is added even when no branch field changed.
                         transaction.Changes.Add(new TransactionDescription 
                         { 
-                            Description = $"{StockItem.Qty} unit{(StockItem.Qty.Equals(1) ? "" : "s")} arrived on {src.GetArrivalTypes((int)inventoryArrival.ARRIVAL_TYPE).First().NAME} {inventoryArrivalModel.INVOICE_NUMBER}",
+                            Description = $"{stockItem.Qty} unit{(stockItem.Qty.Equals(1) ? "" : "s")} arrived on {src.GetArrivalTypes((int)inventoryArrival.ARRIVAL_TYPE).First().NAME} {inventoryArrivalModel.INVOICE_NUMBER}",
                             BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER,
                             QOH = postQoh
                         });
