@@ -329,8 +329,7 @@ namespace SolneLia.Controllers
 
                     // There is no default case, so a stock type not listed here gets only the
                     // "units arrived" history entry.
-                    var StockType = stockItem.StockType;
-                    switch (StockType)
+                    switch (stockItem.StockType)
                     {
                         case StockType.ContactLens:
                             var CONTACTLENSES_BRANCH = (CONTACTLENSES_BRANCH)stockItem.ItemBranch;
