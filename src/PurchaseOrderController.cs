@@ -187,8 +187,8 @@ namespace SolneLia.Controllers
                     return false;
                 // The stock item must be found for this stock type, supplier and branch. Its
                 // details become the base for the order line.
-                var StockItem = GetStockItem(poi.STOCK_ITEM_ID, poi.STOCK_TYPE_ID, model.SUPPLIER_IDENTIFIER, model.BRANCH_IDENTIFIER);
-                if (ValueIsNotFound("ITEMS.STOCK_ITEM_ID", poi.STOCK_ITEM_ID, StockItem != null, "for the given supplier"))
+                var stockItem = GetStockItem(poi.STOCK_ITEM_ID, poi.STOCK_TYPE_ID, model.SUPPLIER_IDENTIFIER, model.BRANCH_IDENTIFIER);
+                if (ValueIsNotFound("ITEMS.STOCK_ITEM_ID", poi.STOCK_ITEM_ID, stockItem != null, "for the given supplier"))
                     return false;
 
                 if (ValueIsMissing("ITEMS.QTY", poi.QTY, changedPropertyNames))
@@ -202,15 +202,15 @@ namespace SolneLia.Controllers
                 if (poi.DISCOUNT_PERCENT != null && ValueIsNotAllowed("ITEMS.DISCOUNT_PERCENT", poi.DISCOUNT_PERCENT, poi.DISCOUNT_PERCENT >= 0))
                     return false;
 
-                StockItem.ItemComment = poi.ITEM_COMMENT;
-                StockItem.DateRequired = poi.DATE_REQUIRED;
-                StockItem.Qty = poi.QTY.GetValueOrDefault();
+                stockItem.ItemComment = poi.ITEM_COMMENT;
+                stockItem.DateRequired = poi.DATE_REQUIRED;
+                stockItem.Qty = poi.QTY.GetValueOrDefault();
                 // A price left out of the request falls back to the stock item's own list price.
-                StockItem.ListPriceEx = poi.LIST_PRICEEX ?? StockItem.ListPriceEx;
+                stockItem.ListPriceEx = poi.LIST_PRICEEX ?? stockItem.ListPriceEx;
                 // Discount is rounded to two places before it is stored and used. A missing
                 // discount counts as 0.
-                StockItem.DiscountPercent = Math.Round(poi.DISCOUNT_PERCENT.GetValueOrDefault(), 2);
-                Items.Add(StockItem);
+                stockItem.DiscountPercent = Math.Round(poi.DISCOUNT_PERCENT.GetValueOrDefault(), 2);
+                Items.Add(stockItem);
             }
 
             return true;
