@@ -265,12 +265,12 @@ namespace SolneLia.Controllers
                     DISCOUNT_PERCENT = stockItem.DiscountPercent,
                     DISCOUNT_DOLLAR_EX = discount.FormatDecimal(2),
                     DISCOUNT_DOLLAR_INC = 0,
-                    GST = inventoryArrival.ARRIVAL_TYPE == 3 ? 0 : gstExtended,
+                    GST = inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.ConsignmentNote ? 0 : gstExtended,
                     IS_GST = stockItem.IsTaxable,
-                    DISPLAY_STOCK = (inventoryArrival.ARRIVAL_TYPE == 5 && (stockItem.StockType == StockType.SpectacleFrame || stockItem.StockType == StockType.Sunglass)) || stockItem.IsDisplay,
+                    DISPLAY_STOCK = (inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.DisplayInvoice && (stockItem.StockType == StockType.SpectacleFrame || stockItem.StockType == StockType.Sunglass)) || stockItem.IsDisplay,
                     ITEM_COMMENT = stockItem.ItemComment,
                     LIST_PRICEEX = FormatItemValue(stockItem.ListPriceEx),
-                    EXTENDEDEX = inventoryArrival.ARRIVAL_TYPE == 3 ? 0 : (listPriceEx - discount).FormatDecimal(2),
+                    EXTENDEDEX = inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.ConsignmentNote ? 0 : (listPriceEx - discount).FormatDecimal(2),
                     QTY = stockItem.Qty,
                     SELL_PRICEINC = stockItem.SellPriceInc,
                     STOCK_TYPE = (int)stockItem.StockType,
@@ -286,7 +286,7 @@ namespace SolneLia.Controllers
                 // pre-discount subtotal are only added for other types. SUB_TOTAL therefore holds
                 // list value before discount.
                 inventoryArrival.DISCOUNT += discount;
-                if (inventoryArrival.ARRIVAL_TYPE != 3)
+                if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote)
                 {
                     inventoryArrival.TOTAL_GST += gstExtended;
                     inventoryArrival.SUB_TOTAL += listPriceEx;
@@ -336,7 +336,7 @@ namespace SolneLia.Controllers
                             // Arrival type 3 leaves branch costs and list price untouched. Each
                             // field is compared first so the history lists only values that
                             // actually change.
-                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
                                 if (CONTACTLENSES_BRANCH.COSTEX != costWithDiscount)
                                 {
@@ -363,7 +363,7 @@ namespace SolneLia.Controllers
                             // Stock on hand rises only when the branch record tracks inventory and
                             // the arrival type is neither 2 nor 5. A null QOH counts as 0, so 4 on
                             // hand plus Qty 3 gives 7.
-                            if (inventoryArrival.ARRIVAL_TYPE != 2 && inventoryArrival.ARRIVAL_TYPE != 5 && CONTACTLENSES_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && CONTACTLENSES_BRANCH.INVENTORY.GetValueOrDefault() == true)
                             {
                                 // Captured before the increment so the audit row can show both the
                                 // before and after counts.
@@ -409,7 +409,7 @@ namespace SolneLia.Controllers
                         // no list price, no stock count and no audit row.
                         case StockType.ContactLensTint:
                             var CONTACTLENS_TINT_BRANCH = (CONTACTLENS_TINT_BRANCH)stockItem.ItemBranch;
-                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
                                 if (CONTACTLENS_TINT_BRANCH.COSTEX != costWithDiscount)
                                 {
@@ -433,7 +433,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.Other:
                             var ITEMS_BRANCH = (ITEMS_BRANCH)stockItem.ItemBranch;
-                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
                                 if (ITEMS_BRANCH.COSTEX != costWithDiscount)
                                 {
@@ -457,7 +457,7 @@ namespace SolneLia.Controllers
                                 }
                             }
 
-                            if (inventoryArrival.ARRIVAL_TYPE != 2 && inventoryArrival.ARRIVAL_TYPE != 5 && ITEMS_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && ITEMS_BRANCH.INVENTORY.GetValueOrDefault() == true)
                             {
                                 var preQoh = ITEMS_BRANCH.QOH.GetValueOrDefault();
 
@@ -495,7 +495,7 @@ namespace SolneLia.Controllers
                             // For other items, any arrival type except 1 marks the branch record
                             // as consignment. Nothing here clears the flag, so a later type 1
                             // arrival leaves it set.
-                            if (inventoryArrival.ARRIVAL_TYPE != 1 && !ITEMS_BRANCH.CONSIGNMENT.GetValueOrDefault())
+                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.Invoice && !ITEMS_BRANCH.CONSIGNMENT.GetValueOrDefault())
                             {
                                 transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("CONSIGNMENT", ITEMS_BRANCH.CONSIGNMENT?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
                                 ITEMS_BRANCH.CONSIGNMENT = true;
@@ -510,7 +510,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.Solution:
                             var SOLUTIONS_BRANCH = (SOLUTIONS_BRANCH)stockItem.ItemBranch;
-                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
                                 if (SOLUTIONS_BRANCH.COSTEX != costWithDiscount)
                                 {
@@ -534,7 +534,7 @@ namespace SolneLia.Controllers
                                 }
                             }
 
-                            if (inventoryArrival.ARRIVAL_TYPE != 2 && inventoryArrival.ARRIVAL_TYPE != 5 && SOLUTIONS_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && SOLUTIONS_BRANCH.INVENTORY.GetValueOrDefault() == true)
                             {
                                 var preQoh = SOLUTIONS_BRANCH.QOH.GetValueOrDefault();
 
@@ -567,7 +567,7 @@ namespace SolneLia.Controllers
 
                             // Same consignment rule as for other items: any arrival type except 1
                             // sets the flag, and nothing here clears it.
-                            if (inventoryArrival.ARRIVAL_TYPE != 1 && !SOLUTIONS_BRANCH.CONSIGNMENT.GetValueOrDefault())
+                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.Invoice && !SOLUTIONS_BRANCH.CONSIGNMENT.GetValueOrDefault())
                             {
                                 transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("CONSIGNMENT", SOLUTIONS_BRANCH.CONSIGNMENT?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
                                 SOLUTIONS_BRANCH.CONSIGNMENT = true;
@@ -582,7 +582,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.SpectacleFrame:
                             var SPECFRAME_BRANCH = (SPECFRAME_BRANCH)stockItem.ItemBranch;
-                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
                                 if (SPECFRAME_BRANCH.COSTEX != costWithDiscount)
                                 {
@@ -606,7 +606,7 @@ namespace SolneLia.Controllers
                                 }
                             }
                             
-                            if (inventoryArrival.ARRIVAL_TYPE != 2 && inventoryArrival.ARRIVAL_TYPE != 5 && SPECFRAME_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && SPECFRAME_BRANCH.INVENTORY.GetValueOrDefault() == true)
                             {
                                 var preQoh = SPECFRAME_BRANCH.QOH.GetValueOrDefault();
 
@@ -642,8 +642,8 @@ namespace SolneLia.Controllers
                             // Frames become consignment on arrival type 3, or on type 2 when the
                             // branch record is not a display item. An item already on consignment
                             // is left alone and gets no history line.
-                            if ((inventoryArrival.ARRIVAL_TYPE == 3 ||
-                                (inventoryArrival.ARRIVAL_TYPE == 2 &&
+                            if ((inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.ConsignmentNote ||
+                                (inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.ConsignmentInvoice &&
                                 SPECFRAME_BRANCH.DISPLAY.GetValueOrDefault() == false)) &&
                                 SPECFRAME_BRANCH.CONSIGNMENT.GetValueOrDefault() == false)
                             {
@@ -655,7 +655,7 @@ namespace SolneLia.Controllers
                             // Arrival type 5 marks the frame as display stock, matching the
                             // DISPLAY_STOCK flag set on the arrival line. Under the QOH rule
                             // above, such an arrival does not change stock on hand.
-                            if (inventoryArrival.ARRIVAL_TYPE == 5 && SPECFRAME_BRANCH.DISPLAY.GetValueOrDefault() == false)
+                            if (inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.DisplayInvoice && SPECFRAME_BRANCH.DISPLAY.GetValueOrDefault() == false)
                             {
                                 transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("DISPLAY", SPECFRAME_BRANCH.DISPLAY?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
                                 SPECFRAME_BRANCH.DISPLAY = true;
@@ -670,7 +670,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.SpectacleLens:
                             var SPECLENSES_BRANCH = (SPECLENSES_BRANCH)stockItem.ItemBranch;
-                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
                                 if (SPECLENSES_BRANCH.COSTEX != costWithDiscount)
                                 {
@@ -694,7 +694,7 @@ namespace SolneLia.Controllers
                                 }
                             }
                             
-                            if (inventoryArrival.ARRIVAL_TYPE != 2 && inventoryArrival.ARRIVAL_TYPE != 5 && SPECLENSES_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && SPECLENSES_BRANCH.INVENTORY.GetValueOrDefault() == true)
                             {
                                 var preQoh = SPECLENSES_BRANCH.QOH.GetValueOrDefault();
 
@@ -735,7 +735,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.SpectacleLensAddon:
                             var SPECTACLELENS_ADDON_BRANCH = (SPECTACLELENS_ADDON_BRANCH)stockItem.ItemBranch;
-                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
                                 if (SPECTACLELENS_ADDON_BRANCH.COSTEX != costWithDiscount)
                                 {
@@ -760,7 +760,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.SpectacleLensTint:
                             var SPECTACLELENS_TINT_BRANCH = (SPECTACLELENS_TINT_BRANCH)stockItem.ItemBranch;
-                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
                                 if (SPECTACLELENS_TINT_BRANCH.COSTEX != costWithDiscount)
                                 {
@@ -785,7 +785,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.Sunglass:
                             var SUNGLASS_BRANCH = (SUNGLASS_BRANCH)stockItem.ItemBranch;
-                            if(inventoryArrival.ARRIVAL_TYPE != 3) 
+                            if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
                                 if (SUNGLASS_BRANCH.COSTEX != costWithDiscount)
                                 {
@@ -809,7 +809,7 @@ namespace SolneLia.Controllers
                                 }
                             }
                             
-                            if (inventoryArrival.ARRIVAL_TYPE != 2 && inventoryArrival.ARRIVAL_TYPE != 5 && SUNGLASS_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && SUNGLASS_BRANCH.INVENTORY.GetValueOrDefault() == true)
                             {
                                 var preQoh = SUNGLASS_BRANCH.QOH.GetValueOrDefault();
 
@@ -842,8 +842,8 @@ namespace SolneLia.Controllers
 
                             // Same consignment rule as for frames; the block after it applies the
                             // type 5 display rule.
-                            if ((inventoryArrival.ARRIVAL_TYPE == 3 ||
-                                (inventoryArrival.ARRIVAL_TYPE == 2 &&
+                            if ((inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.ConsignmentNote ||
+                                (inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.ConsignmentInvoice &&
                                 SUNGLASS_BRANCH.DISPLAY.GetValueOrDefault() == false)) &&
                                 SUNGLASS_BRANCH.CONSIGNMENT.GetValueOrDefault() == false)
                             {
@@ -852,7 +852,7 @@ namespace SolneLia.Controllers
                                 branchHasUpdate = true;
                             }
 
-                            if (inventoryArrival.ARRIVAL_TYPE == 5 && SUNGLASS_BRANCH.DISPLAY.GetValueOrDefault() == false)
+                            if (inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.DisplayInvoice && SUNGLASS_BRANCH.DISPLAY.GetValueOrDefault() == false)
                             {
                                 transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("DISPLAY", SUNGLASS_BRANCH.DISPLAY?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
                                 SUNGLASS_BRANCH.DISPLAY = true;
@@ -888,7 +888,7 @@ namespace SolneLia.Controllers
             }
 
             // For arrival type 3 this block is skipped, so TOTAL stays at the 0 set in Transfer.
-            if (inventoryArrival.ARRIVAL_TYPE != 3)
+            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote)
             {
                 // Freight and other-item GST is taken as the difference of the already rounded inc
                 // and ex amounts, so it agrees with the header figures.
