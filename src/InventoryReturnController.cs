@@ -247,10 +247,10 @@ namespace SolneLia.Controllers
                     DATE_ADDED = inventoryReturn.DATE_ADDED,
                     USER_ADDED = inventoryReturn.USER_ADDED,
                     DESCRIPTION = item.Description,
-                    GST = inventoryReturn.RETURN_TYPE.Value.Equals(3) ? zeroDecimal : Formats.FormatDecimal(gst),
+                    GST = inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.SupplierCredit) ? zeroDecimal : Formats.FormatDecimal(gst),
                     IS_GST = item.IsTaxable,
                     LIST_PRICEEX = Formats.FormatDecimal(item.ListPriceEx),
-                    EXTENDEDEX = inventoryReturn.RETURN_TYPE.Value.Equals(3) ? zeroDecimal : Formats.FormatDecimal(extendedEx),
+                    EXTENDEDEX = inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.SupplierCredit) ? zeroDecimal : Formats.FormatDecimal(extendedEx),
                     QTY = item.Qty,
                     STOCK_TYPE = (double)item.StockType,
                     STOCK_ID = item.StockId,
@@ -263,7 +263,7 @@ namespace SolneLia.Controllers
                 });
 
                 // Establish totals for column order
-                if (!inventoryReturn.RETURN_TYPE.Value.Equals(2))
+                if (!inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.FloorPlanConsignment))
                 {
                     // The unrounded gst and extendedEx are added here even though the line stores
                     // formatted values, so totals are built from raw amounts. Return type 2 adds
@@ -297,7 +297,7 @@ namespace SolneLia.Controllers
                             // and the return type is not 3. Otherwise the item still gets a
                             // history entry but no QOH audit row. The same rule applies in every
                             // case below.
-                            if (!inventoryReturn.RETURN_TYPE.Value.Equals(3) && CL.INVENTORY.GetValueOrDefault())
+                            if (!inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.SupplierCredit) && CL.INVENTORY.GetValueOrDefault())
                             {
                                 CL.USER_EDITED = inventoryReturn.USER_ADDED; CL.DATE_EDITED = inventoryReturn.DATE_ADDED;
                                 // Add to audit
@@ -329,7 +329,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.Other:
                             ITEMS_BRANCH I = (ITEMS_BRANCH)item.ItemBranch;
-                            if (!inventoryReturn.RETURN_TYPE.Value.Equals(3) && I.INVENTORY.GetValueOrDefault())
+                            if (!inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.SupplierCredit) && I.INVENTORY.GetValueOrDefault())
                             {
                                 I.USER_EDITED = inventoryReturn.USER_ADDED; I.DATE_EDITED = inventoryReturn.DATE_ADDED;
                                 // Add to audit
@@ -356,7 +356,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.Solution:
                             SOLUTIONS_BRANCH S = (SOLUTIONS_BRANCH)item.ItemBranch;
-                            if (!inventoryReturn.RETURN_TYPE.Value.Equals(3) && S.INVENTORY.GetValueOrDefault())
+                            if (!inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.SupplierCredit) && S.INVENTORY.GetValueOrDefault())
                             {
                                 S.USER_EDITED = inventoryReturn.USER_ADDED; S.DATE_EDITED = inventoryReturn.DATE_ADDED;
                                 // Add to audit
@@ -383,7 +383,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.SpectacleFrame:
                             SPECFRAME_BRANCH SF = (SPECFRAME_BRANCH)item.ItemBranch;
-                            if (!inventoryReturn.RETURN_TYPE.Value.Equals(3) && SF.INVENTORY.GetValueOrDefault())
+                            if (!inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.SupplierCredit) && SF.INVENTORY.GetValueOrDefault())
                             {
                                 SF.USER_EDITED = inventoryReturn.USER_ADDED; SF.DATE_EDITED = inventoryReturn.DATE_ADDED;
                                 // Add to audit
@@ -410,7 +410,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.SpectacleLens:
                             SPECLENSES_BRANCH SL = (SPECLENSES_BRANCH)item.ItemBranch;
-                            if (!inventoryReturn.RETURN_TYPE.Value.Equals(3) && SL.INVENTORY.GetValueOrDefault())
+                            if (!inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.SupplierCredit) && SL.INVENTORY.GetValueOrDefault())
                             {
                                 SL.USER_EDITED = inventoryReturn.USER_ADDED; SL.DATE_EDITED = inventoryReturn.DATE_ADDED;
                                 // Add to audit
@@ -437,7 +437,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.Sunglass:
                             SUNGLASS_BRANCH SG = (SUNGLASS_BRANCH)item.ItemBranch;
-                            if (!inventoryReturn.RETURN_TYPE.Value.Equals(3) && SG.INVENTORY.GetValueOrDefault())
+                            if (!inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.SupplierCredit) && SG.INVENTORY.GetValueOrDefault())
                             {
                                 SG.USER_EDITED = inventoryReturn.USER_ADDED; SG.DATE_EDITED = inventoryReturn.DATE_ADDED;
                                 // Add to audit
@@ -483,7 +483,7 @@ namespace SolneLia.Controllers
                 }
             }
             // Return type 2 leaves SUB_TOTAL, TOTAL_GST and TOTAL at the zeros set in Transfer.
-            if (!inventoryReturn.RETURN_TYPE.Value.Equals(2))
+            if (!inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.FloorPlanConsignment))
             {
                 // Freight and other-item tax are recovered as the difference between their inc and
                 // ex amounts, so only amounts flagged as taxable add anything.
