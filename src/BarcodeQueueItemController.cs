@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using SolneLia.Models;
 using System.Web.Http;
 using SolneLia.Utils;
+using Common.ReferenceData;
 using Common.Utils.Http;
 
 namespace SolneLia.Controllers {
@@ -64,7 +65,7 @@ namespace SolneLia.Controllers {
                     // per-branch table on the item id. A match needs both the item id and the
                     // branch to agree.
                     switch (model.STOCK_TYPE) {
-                        case 5: // Contact Lens
+                        case (long)StockType.ContactLens: // Contact Lens
                             stb = (from i in db.CONTACTLENSES
                                    join b in db.CONTACTLENSES_BRANCH on i.ID equals b.CONTACTLENSESID
                                    where i.ID.Equals(model.STOCK_ID) && b.BRANCH_IDENTIFIER.Equals(model.BRANCH_IDENTIFIER)
@@ -77,7 +78,7 @@ namespace SolneLia.Controllers {
                             // item itself exists.
                             if (stb == null) resourceIsFound = false;
                             break;
-                        case 10: // Contact Lens Tint
+                        case (long)StockType.ContactLensTint: // Contact Lens Tint
                             // The tint branch rows keep no quantity on hand, so Qty is 0. A null tint
                             // id is compared as 0.
                             stb = (from i in db.CONTACTLENS_TINT
@@ -90,7 +91,7 @@ namespace SolneLia.Controllers {
                                    }).FirstOrDefault();
                             if (stb == null) resourceIsFound = false;
                             break;
-                        case 7: // Contact Lens Lens Care
+                        case (long)StockType.Other: // Contact Lens Lens Care
                             stb = (from i in db.ITEMS
                                    join b in db.ITEMS_BRANCH on i.ID equals b.ITEMSID
                                    where i.ID.Equals(model.STOCK_ID) && b.BRANCH_IDENTIFIER.Equals(model.BRANCH_IDENTIFIER)
@@ -101,7 +102,7 @@ namespace SolneLia.Controllers {
                                    }).FirstOrDefault();
                             if (stb == null) resourceIsFound = false;
                             break;
-                        case 6: // Contact Lens Solution
+                        case (long)StockType.Solution: // Contact Lens Solution
                             stb = (from i in db.SOLUTIONS
                                    join b in db.SOLUTIONS_BRANCH on i.ID equals b.SOLUTIONSID
                                    where i.ID.Equals(model.STOCK_ID) && b.BRANCH_IDENTIFIER.Equals(model.BRANCH_IDENTIFIER)
@@ -112,7 +113,7 @@ namespace SolneLia.Controllers {
                                    }).FirstOrDefault();
                             if (stb == null) resourceIsFound = false;
                             break;
-                        case 2: // Frame
+                        case (long)StockType.SpectacleFrame: // Frame
                             stb = (from i in db.SPECFRAMEs
                                    join b in db.SPECFRAME_BRANCH on i.ID equals b.SPECFRAMEID
                                    where i.ID.Equals(model.STOCK_ID) && b.BRANCH_IDENTIFIER.Equals(model.BRANCH_IDENTIFIER)
@@ -123,7 +124,7 @@ namespace SolneLia.Controllers {
                                    }).FirstOrDefault();
                             if (stb == null) resourceIsFound = false;
                             break;
-                        case 4: // Spectacle Lens
+                        case (long)StockType.SpectacleLens: // Spectacle Lens
                             stb = (from i in db.SPECLENSES
                                    join b in db.SPECLENSES_BRANCH on i.ID equals b.SPECLENSESID
                                    where i.ID.Equals(model.STOCK_ID) && b.BRANCH_IDENTIFIER.Equals(model.BRANCH_IDENTIFIER)
@@ -134,7 +135,7 @@ namespace SolneLia.Controllers {
                                    }).FirstOrDefault();
                             if (stb == null) resourceIsFound = false;
                             break;
-                        case 8: // Spectacle Lens Addon
+                        case (long)StockType.SpectacleLensAddon: // Spectacle Lens Addon
                             // As for tints, the branch rows keep no quantity on hand.
                             stb = (from i in db.SPECTACLELENS_ADDON
                                    join b in db.SPECTACLELENS_ADDON_BRANCH on i.ID equals (b.SPECTACLELENS_ADDONID ?? 0L)
@@ -146,7 +147,7 @@ namespace SolneLia.Controllers {
                                    }).FirstOrDefault();
                             if (stb == null) resourceIsFound = false;
                             break;
-                        case 9: // Spectacle Lens Tint
+                        case (long)StockType.SpectacleLensTint: // Spectacle Lens Tint
                             stb = (from i in db.SPECTACLELENS_TINT
                                    join b in db.SPECTACLELENS_TINT_BRANCH on i.ID equals (b.SPECTACLELENS_TINTID ?? 0L)
                                    where i.ID.Equals(model.STOCK_ID) && b.BRANCH_IDENTIFIER.Equals(model.BRANCH_IDENTIFIER)
@@ -157,7 +158,7 @@ namespace SolneLia.Controllers {
                                    }).FirstOrDefault();
                             if (stb == null) resourceIsFound = false;
                             break;
-                        case 3: // Sunglasses (without Lenses)
+                        case (long)StockType.Sunglass: // Sunglasses (without Lenses)
                             stb = (from i in db.SUNGLASSes
                                    join b in db.SUNGLASS_BRANCH on i.ID equals b.SUNGLASSID
                                    where i.ID.Equals(model.STOCK_ID) && b.BRANCH_IDENTIFIER.Equals(model.BRANCH_IDENTIFIER)

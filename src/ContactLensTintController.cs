@@ -154,7 +154,7 @@ namespace SolneLia.Controllers
                 tint.USER_EDITED = null;
                 tint.DATE_EDITED = null;
                 tint.BARCODE = model.BARCODE;
-                tint.STOCK_TYPE = 10;
+                tint.STOCK_TYPE = (int)StockType.ContactLensTint;
             }
             else
             {

@@ -151,7 +151,7 @@ namespace SolneLia.Controllers
                 item.DATE_EDITED = null;
                 item.BARCODE = model.BARCODE;
                 item.CATALOG = false;
-                item.STOCK_TYPE = 7;
+                item.STOCK_TYPE = (int)Common.ReferenceData.StockType.Other;
             }
             else
             {

@@ -207,7 +207,7 @@ namespace SolneLia.Controllers
                 spectacleFrame.BARCODE = model.BARCODE;
                 spectacleFrame.BRIDGE = 0.00;
                 spectacleFrame.CATALOG = false;
-                spectacleFrame.STOCK_TYPE = 2;
+                spectacleFrame.STOCK_TYPE = (int)StockType.SpectacleFrame;
             }
             else
             {

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web.Http;
+using Common.ReferenceData;
 using Common.Utils;
 using Common.Utils.Http;
 
@@ -524,7 +525,7 @@ namespace SolneLia.Controllers
                 // loaded per request, because the lookup depends on IS_SUNGLASS_FRAME.
                 if (SpecFrame != null)
                 {
-                    spectacleOrder.FRAME_STOCK_TYPE = 2;
+                    spectacleOrder.FRAME_STOCK_TYPE = (int)StockType.SpectacleFrame;
                     spectacleOrder.BRAND_IDENTIFIER = SpecFrame.BRAND_IDENTIFIER;
                     spectacleOrder.MODEL = SpecFrame.MODEL;
                     spectacleOrder.COLOUR_CODE = SpecFrame.COLOUR_CODE;
@@ -540,7 +541,7 @@ namespace SolneLia.Controllers
                 }
                 else if (Sunglass != null)
                 {
-                    spectacleOrder.FRAME_STOCK_TYPE = 3;
+                    spectacleOrder.FRAME_STOCK_TYPE = (int)StockType.Sunglass;
                     spectacleOrder.BRAND_IDENTIFIER = Sunglass.BRAND_IDENTIFIER;
                     spectacleOrder.MODEL = Sunglass.MODEL;
                     spectacleOrder.COLOUR_CODE = Sunglass.COLOUR_CODE;
