@@ -248,7 +248,7 @@ namespace SolneLia.Controllers
                 // and a discount of 6.00, and GST is the tax on 54.00. Only the discount is
                 // rounded on the line; GST is stored as returned.
                 var listPriceEx = stockItem.ListPriceEx * stockItem.Qty;
-                var discount = listPriceEx * ((decimal)stockItem.DiscountPercent / 100);
+                var discount = listPriceEx * (stockItem.DiscountPercent / 100);
                 var gstExtended = stockItem.IsTaxable ? await CalculateTaxAmountWithRate(listPriceEx - discount).ConfigureAwait(false) : 0;
                 #endregion
 
@@ -303,7 +303,7 @@ namespace SolneLia.Controllers
                     // amount rather than a cost, so at a 10% tax result costincGst is 19.80. None
                     // of these are rounded before being compared and stored.
                     var cost = FormatItemValue(stockItem.ListPriceEx);
-                    var costWithDiscount = cost - (cost * ((decimal)stockItem.DiscountPercent / 100));
+                    var costWithDiscount = cost - (cost * (stockItem.DiscountPercent / 100));
                     var costexGst = stockItem.IsTaxable ? await CalculateTaxAmountWithRate(costWithDiscount).ConfigureAwait(false) : 0;
                     var costincGst = costWithDiscount + costexGst;
                     #endregion

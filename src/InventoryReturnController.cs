@@ -146,17 +146,17 @@ namespace SolneLia.Controllers
                 foreach (InventoryReturnItemsModel iri in model.ITEMS)
                 {
                     // Validate items
-                    if (ValueIsMissing("ITEMS.STOCK_TYPE_ID", (long?)iri.STOCK_TYPE_ID)) return false;
+                    if (ValueIsMissing("ITEMS.STOCK_TYPE_ID", iri.STOCK_TYPE_ID)) return false;
                     if (ValueIsNotFound("ITEMS.STOCK_TYPE_ID", iri.STOCK_TYPE_ID, StaticReferenceId.GetStockTypes(iri.STOCK_TYPE_ID).Any())) return false;
 
                     // Get StockItem for use within later code & within transfer
-                    if (ValueIsMissing("ITEMS.ID", (long?)iri.ID)) return false;
+                    if (ValueIsMissing("ITEMS.ID", iri.ID)) return false;
                     // The item is looked up with the supplier and branch too, so an ID that exists
                     // under another supplier reports as not found.
                     StockItem item = GetStockItem(iri.ID, iri.STOCK_TYPE_ID, model.SUPPLIER_IDENTIFIER, model.BRANCH_IDENTIFIER);
                     if (ValueIsNotFound("ITEMS.ID", iri.ID, item != null, "for the given supplier")) return false;
 
-                    if (ValueIsMissing("ITEMS.QTY", (long?)iri.QTY)) return false;
+                    if (ValueIsMissing("ITEMS.QTY", iri.QTY)) return false;
                     // QTY must be at least 1. Zero or negative values are refused before any stock
                     // moves.
                     if (ValueIsNotAllowed("ITEMS.QTY", iri.QTY, iri.QTY.Value > 0)) return false;
@@ -472,7 +472,7 @@ namespace SolneLia.Controllers
                         transaction.Changes.Add(new TransactionDescription
                         {
                             Description = $"{item.Qty} unit{(item.Qty.Equals(1) ? "" : "s")} returned on " +
-                            $"{IdController.GetReturnTypes((int)inventoryReturn.RETURN_TYPE.Value).First().NAME} {inventoryReturn.ID}",
+                            $"{IdController.GetReturnTypes(inventoryReturn.RETURN_TYPE.Value).First().NAME} {inventoryReturn.ID}",
                             BranchIdentifier = inventoryReturnModel.BRANCH_IDENTIFIER
                         });
                     }

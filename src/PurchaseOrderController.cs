@@ -264,7 +264,7 @@ namespace SolneLia.Controllers
                 {
                     // Line total is price less discount, times quantity. For example, 100 at 10%
                     // for 3 gives (100 - 10) * 3 = 270, which FormatItemValue then formats.
-                    var extended = FormatItemValue((item.ListPriceEx - (item.ListPriceEx * ((decimal)item.DiscountPercent / 100))) * item.Qty);
+                    var extended = FormatItemValue((item.ListPriceEx - (item.ListPriceEx * (item.DiscountPercent / 100))) * item.Qty);
                     purchaseOrder.PURCHASE_ORDER_ITEMS.Add(new PURCHASE_ORDER_ITEMS()
                     {
                         BARCODE = item.Barcode,

@@ -237,7 +237,7 @@ namespace SolneLia.Controllers
                     else
                         SpecFrame = db.SPECFRAMEs.Where(b => b.BARCODE.Equals(model.SPECFRAME_BARCODE)).FirstOrDefault();
 
-                    if (ValueIsNotFound("SPECFRAME_BARCODE", (object)null, SpecFrame != null || Sunglass != null, $"in {(model.IS_SUNGLASS_FRAME ? "Sunglasses" : "Spectacle Frames")}", changedPropertyNames))
+                    if (ValueIsNotFound("SPECFRAME_BARCODE", null, SpecFrame != null || Sunglass != null, $"in {(model.IS_SUNGLASS_FRAME ? "Sunglasses" : "Spectacle Frames")}", changedPropertyNames))
                         return false;
                 }
 
@@ -322,7 +322,7 @@ namespace SolneLia.Controllers
                     if (ValueIsMissing("ADDONS_INPUT.SPECTACLELENS_ADDON_ID", addOn.SPECLENS_ADDON_ID))
                         return false;
 
-                    if (ValueIsNotFound("ADDONS_INPUT.SPECTACLELENS_ADDON_ID", (object)addOn.SPECLENS_ADDON_ID, sla != null))
+                    if (ValueIsNotFound("ADDONS_INPUT.SPECTACLELENS_ADDON_ID", addOn.SPECLENS_ADDON_ID, sla != null))
                         return false;
 
                     Addons.Add(sla);
