@@ -283,7 +283,7 @@ namespace SolneLia.Controllers
                         new StockItemTransaction
                         {
                             UserAdded = Username,
-                            TransactionType = (key.Equals(0L) ? "Added" : "Modified"),
+                            TransactionType = (key.Equals(0L) ? TransactionType.Added : TransactionType.Modified),
                             StockType = StockType.ContactLensTint,
                             StockId = record.ID,
                             Barcode = record.BARCODE,

@@ -320,7 +320,7 @@ namespace SolneLia.Controllers
                         UserAdded = inventoryArrival.USER_ADDED,
                         StockId = stockItem.StockId,
                         StockType = stockItem.StockType,
-                        TransactionType = "Modified",
+                        TransactionType = TransactionType.Modified,
                         Barcode = stockItem.Barcode,
                         Changes = new List<TransactionDescription>(),
                         Location = "Inventory Arrival",

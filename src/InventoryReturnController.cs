@@ -280,7 +280,7 @@ namespace SolneLia.Controllers
                         UserAdded = inventoryReturn.USER_ADDED,
                         StockId = item.StockId,
                         StockType = item.StockType,
-                        TransactionType = "Modified",
+                        TransactionType = TransactionType.Modified,
                         Barcode = item.Barcode,
                         Changes = new List<TransactionDescription>(),
                         Location = "Inventory Return",

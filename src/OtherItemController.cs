@@ -323,7 +323,7 @@ namespace SolneLia.Controllers
                     {
                         new StockItemTransaction() {
                             UserAdded = Username,
-                            TransactionType = key.Equals(0) ? "Added" : "Modified",
+                            TransactionType = key.Equals(0) ? TransactionType.Added : TransactionType.Modified,
                             StockType = Common.ReferenceData.StockType.Other,
                             StockId = record.ID,
                             Barcode = record.BARCODE,

@@ -377,7 +377,7 @@ namespace SolneLia.Controllers
                     //Add Transactions.
                     AddStockTransactionsAsync(new List<StockItemTransaction>() { new StockItemTransaction() {
                         UserAdded = Username,
-                        TransactionType = key.Equals(0) ? "Added" : "Modified",
+                        TransactionType = key.Equals(0) ? TransactionType.Added : TransactionType.Modified,
                         StockType = StockType.Solution,
                         StockId = record.ID,
                         Barcode = record.BARCODE,

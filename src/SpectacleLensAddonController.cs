@@ -414,7 +414,7 @@ namespace SolneLia.Controllers
                         new StockItemTransaction
                         {
                             UserAdded = Username,
-                            TransactionType = key.Equals(0) ? "Added":"Modified",
+                            TransactionType = key.Equals(0) ? TransactionType.Added : TransactionType.Modified,
                             StockType = StockType.SpectacleLensAddon,
                             StockId = record.ID,
                             Barcode = record.BARCODE,

@@ -597,7 +597,7 @@ namespace SolneLia.Controllers
                         new StockItemTransaction()
                         {
                             UserAdded = Username,
-                            TransactionType = key.Equals(default(long)) ? "Added" : "Modified",
+                            TransactionType = key.Equals(default(long)) ? TransactionType.Added : TransactionType.Modified,
                             StockType = StockType.SpectacleLens,
                             StockId = record.ID,
                             Barcode = record.BARCODE,

@@ -544,7 +544,7 @@ namespace SolneLia.Controllers
                     AddStockTransactionsAsync(new List<StockItemTransaction> { new StockItemTransaction
                     {
                         UserAdded = Username,
-                        TransactionType = key.Equals(0) ? "Added" : "Modified",
+                        TransactionType = key.Equals(0) ? TransactionType.Added : TransactionType.Modified,
                         StockType = Common.ReferenceData.StockType.Sunglass,
                         StockId =  record.ID,
                         Barcode =  record.BARCODE,
