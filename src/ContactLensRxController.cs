@@ -104,7 +104,7 @@ namespace SolneLia.Controllers
             // The optometrist must exist with USER_TYPE 1. Any other user with that ID is treated
             // as not found. The row is kept because Transfer stores its IDENTIFIER, not the
             // numeric ID.
-            Optometrist = db.USERS.FirstOrDefault(u => u.ID.Equals(model.OPTOMETRIST_ID) && u.USER_TYPE == 1);
+            Optometrist = db.USERS.FirstOrDefault(u => u.ID.Equals(model.OPTOMETRIST_ID) && u.USER_TYPE == (int)UserType.Optometrist);
             if (ValueIsNotFound("OPTOMETRIST_ID", Optometrist != null))
                 return false;
 

@@ -244,7 +244,7 @@ namespace SolneLia.Controllers
                 if (!string.IsNullOrEmpty(model.DISPENSER_IDENTIFIER))
                 {
                     // Only users of type 1 or 2 qualify, and a null INACTIVE counts as active.
-                    Dispenser = db.USERS.Where(u => u.IDENTIFIER.Equals(model.DISPENSER_IDENTIFIER) && (u.USER_TYPE == 2 || u.USER_TYPE == 1) && !(u.INACTIVE ?? false)).FirstOrDefault();
+                    Dispenser = db.USERS.Where(u => u.IDENTIFIER.Equals(model.DISPENSER_IDENTIFIER) && (u.USER_TYPE == (int)UserType.Dispenser || u.USER_TYPE == (int)UserType.Optometrist) && !(u.INACTIVE ?? false)).FirstOrDefault();
                     if (Dispenser == null)
                     {
                         error = new ErrorMessageLocal
