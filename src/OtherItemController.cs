@@ -267,7 +267,7 @@ namespace SolneLia.Controllers
                             DATE_ADDED = GetLanlazoAddEditDate(),
                             USER_ADDED = Username,
                             BRANCH_IDENTIFIER = branchItem.BRANCH_IDENTIFIER,
-                            TYPE = 16,
+                            TYPE = (long)Common.ReferenceData.QOHAuditStockTransactionTypes.Manual,
                             QTY = model.BRANCH_INFO.QOH.GetValueOrDefault() - previousQOH,
                             PRE_QOH = previousQOH,
                             POST_QOH = model.BRANCH_INFO.QOH.GetValueOrDefault(),

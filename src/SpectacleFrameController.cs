@@ -331,7 +331,7 @@ namespace SolneLia.Controllers
                             DATE_ADDED = GetLanlazoAddEditDate(),
                             USER_ADDED = Username,
                             BRANCH_IDENTIFIER = branch.BRANCH_IDENTIFIER,
-                            TYPE = 16,
+                            TYPE = (long)QOHAuditStockTransactionTypes.Manual,
                             QTY = (model.BRANCH_INFO.QOH ?? 0) - preQuantity,
                             PRE_QOH = preQuantity,
                             POST_QOH = model.BRANCH_INFO.QOH ?? 0,

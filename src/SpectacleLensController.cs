@@ -461,7 +461,7 @@ namespace SolneLia.Controllers
                             DATE_ADDED = GetLanlazoAddEditDate(),
                             USER_ADDED = Username,
                             BRANCH_IDENTIFIER = slb.BRANCH_IDENTIFIER,
-                            TYPE = 16,
+                            TYPE = (long)QOHAuditStockTransactionTypes.Manual,
                             QTY = model.BRANCH_INFO.QOH.GetValueOrDefault() - orgQoh,
                             PRE_QOH = orgQoh,
                             POST_QOH = model.BRANCH_INFO.QOH.GetValueOrDefault(),

@@ -489,7 +489,7 @@ namespace SolneLia.Controllers
                             DATE_ADDED = GetLanlazoAddEditDate(),
                             USER_ADDED = Username,
                             BRANCH_IDENTIFIER = record.BRANCH_IDENTIFIER,
-                            TYPE = 16,
+                            TYPE = (long)Common.ReferenceData.QOHAuditStockTransactionTypes.Manual,
                             QTY = model.BRANCH_INFO.QOH.GetValueOrDefault() - qoh,
                             PRE_QOH = qoh,
                             POST_QOH = model.BRANCH_INFO.QOH.GetValueOrDefault(),
