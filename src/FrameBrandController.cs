@@ -130,7 +130,7 @@ namespace SolneLia.Controllers
         /// </summary>
         private FrameBrandModel Transfer(FRAMEBRAND frameBrand)
         {
-            var model = new FrameBrandModel
+            return new FrameBrandModel
             {
                 // copy from frame
                 IDENTIFIER = frameBrand.IDENTIFIER,
@@ -141,8 +141,6 @@ namespace SolneLia.Controllers
                                 ?.ID, // nullable,
                 DOWNLOAD = frameBrand.DOWNLOAD.GetValueOrDefault()
             };
-
-            return model;
         }
 
         /// <summary>

@@ -487,8 +487,7 @@ namespace SolneLia.Controllers
                 {
                     // The lookup is fetched for every operation, including U and D, but it is only
                     // read on the create path.
-                    var ap = await db.SPECLENS_ADDON_LOOKUP.FindAsync(addOn.SPECLENS_ADDON_DESCRIPTION_ID).ConfigureAwait(false);
-                    addOnLookup = ap;
+                    addOnLookup = await db.SPECLENS_ADDON_LOOKUP.FindAsync(addOn.SPECLENS_ADDON_DESCRIPTION_ID).ConfigureAwait(false);
 
                     if (addOn.OPERATION.Equals("C"))
                     {

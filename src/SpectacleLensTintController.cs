@@ -153,7 +153,7 @@ namespace SolneLia.Controllers
         /// </summary>
         private static SpectacleLensTintModel Transform(SPECTACLELENS_TINT tint)
         {
-            var model = new SpectacleLensTintModel
+            return new SpectacleLensTintModel
             {
                 DESCRIPTION = tint.DESCRIPTION,
                 ACCOUNT_DESCRIPTION = tint.ACCOUNT_DESCRIPTION,
@@ -172,7 +172,6 @@ namespace SolneLia.Controllers
                 VISUSTORE_COMMERCIAL_CODE = tint.VISUSTORE_COMMERCIAL_CODE,
                 WINLINX_CODE = tint.WINLINX_CODE
             };
-            return model;
         }
 
         /// <summary>

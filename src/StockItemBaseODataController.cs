@@ -278,8 +278,7 @@ namespace SolneLia.Controllers
       // A decimal value is first rounded to 2 decimal places before being
       // rounded to 4 decimal places.
       decimal val2 = Formats.FormatDecimal(value, 2);
-      decimal val = Formats.FormatDecimal(val2, 4);
-      return val;
+      return Formats.FormatDecimal(val2, 4);
     }
 
   }

@@ -313,7 +313,7 @@ namespace SolneLia.Controllers
         /// </summary>
         private static SunglassModel Transform(SUNGLASS sunglass)
         {
-            SunglassModel model = new SunglassModel
+            return new SunglassModel
             {
                 ACCOUNT_DESCRIPTION = sunglass.ACCOUNT_DESCRIPTION,
                 BARCODE = sunglass.BARCODE,
@@ -343,8 +343,6 @@ namespace SolneLia.Controllers
                 WEB_ADDRESS = sunglass.WEB_ADDRESS,
                 RX = sunglass.RX
             };
-
-            return model;
         }
 
         private void Transfer(SunglassModel model, SUNGLASS sunglass, HttpMethodType method)
