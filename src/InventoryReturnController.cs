@@ -124,9 +124,9 @@ namespace SolneLia.Controllers
             // RETURN_TYPE_ID is checked here so that later code can use RETURN_TYPE.Value
             // directly, and GetReturnTypes(...).First() finds its name.
             if (ValueIsMissing(nameof(model.RETURN_TYPE_ID), model.RETURN_TYPE_ID.ToString())) return false;
-            using (StaticReferenceIdController StaticReferenceId = new StaticReferenceIdController())
+            using (StaticReferenceIdController referenceIds = new StaticReferenceIdController())
             {
-                if (ValueIsNotFound(nameof(model.RETURN_TYPE_ID), StaticReferenceId.GetReturnTypes(model.RETURN_TYPE_ID).Any())) return false;
+                if (ValueIsNotFound(nameof(model.RETURN_TYPE_ID), referenceIds.GetReturnTypes(model.RETURN_TYPE_ID).Any())) return false;
 
                 // A null or empty ITEMS list is refused, so every saved return has at least one
                 // line.
@@ -147,7 +147,7 @@ namespace SolneLia.Controllers
                 {
                     // Validate items
                     if (ValueIsMissing("ITEMS.STOCK_TYPE_ID", iri.STOCK_TYPE_ID)) return false;
-                    if (ValueIsNotFound("ITEMS.STOCK_TYPE_ID", iri.STOCK_TYPE_ID, StaticReferenceId.GetStockTypes(iri.STOCK_TYPE_ID).Any())) return false;
+                    if (ValueIsNotFound("ITEMS.STOCK_TYPE_ID", iri.STOCK_TYPE_ID, referenceIds.GetStockTypes(iri.STOCK_TYPE_ID).Any())) return false;
 
                     // Get StockItem for use within later code & within transfer
                     if (ValueIsMissing("ITEMS.ID", iri.ID)) return false;
@@ -494,8 +494,8 @@ namespace SolneLia.Controllers
                 // For example, at a 10% rate: items ex 100 with tax 10, other item ex 20 (inc 22)
                 // and freight ex 10 (inc 11). TOTAL_GST is 10+1+2 = 13, SUB_TOTAL is 120, and
                 // TOTAL is 120+10+13 = 143.
-                decimal Total = (inventoryReturn.SUB_TOTAL.Value + inventoryReturn.RETURN_FREIGHT_EXGST.Value + inventoryReturn.TOTAL_GST.Value);
-                inventoryReturn.TOTAL = Formats.FormatDecimal(Total);
+                decimal total = (inventoryReturn.SUB_TOTAL.Value + inventoryReturn.RETURN_FREIGHT_EXGST.Value + inventoryReturn.TOTAL_GST.Value);
+                inventoryReturn.TOTAL = Formats.FormatDecimal(total);
             }
         }
 

@@ -38,7 +38,7 @@ namespace SolneLia.Controllers
             Transfer(model, spectacleOrder, HttpMethodType.POST);
             db.SPECTACLE_ORDERS.Add(spectacleOrder);
 
-            var res = await SaveChangesAsync(0, spectacleOrder, HttpMethodType.POST).ConfigureAwait(false);
+            var saveResult = await SaveChangesAsync(0, spectacleOrder, HttpMethodType.POST).ConfigureAwait(false);
 
             // Add-ons are written only after the order row is saved, because each one needs the
             // order's generated ID. An ID of 0 means the order was not stored, and then no add-ons
@@ -79,7 +79,7 @@ namespace SolneLia.Controllers
                 }
             }
 
-            return error == null ? res : GetActionResult(spectacleOrder.ID, HttpMethodType.POST);
+            return error == null ? saveResult : GetActionResult(spectacleOrder.ID, HttpMethodType.POST);
         }
 
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<SpectacleLensOrderModel> delta)

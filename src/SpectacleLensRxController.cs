@@ -22,12 +22,12 @@ namespace SolneLia.Controllers
             if (!ModelIsValid(model))
                 throw ODataErrorException(HttpStatusCode.BadRequest, error.Code, error.Message);
 
-            SPECTACLE_RX SpectacleRx = new SPECTACLE_RX();
-            Transfer(model, SpectacleRx, HttpMethodType.POST);
-            db.SPECTACLE_RX.Add(SpectacleRx);
+            SPECTACLE_RX spectacleRx = new SPECTACLE_RX();
+            Transfer(model, spectacleRx, HttpMethodType.POST);
+            db.SPECTACLE_RX.Add(spectacleRx);
 
             // Key 0 is passed for a new record, whose ID is not known until it is saved.
-            return await SaveChangesAsync(0, SpectacleRx, HttpMethodType.POST).ConfigureAwait(false);
+            return await SaveChangesAsync(0, spectacleRx, HttpMethodType.POST).ConfigureAwait(false);
         }
 
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Microsoft.AspNet.OData.Delta<SpectacleLensRxModel> delta)

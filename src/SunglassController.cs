@@ -240,11 +240,11 @@ namespace SolneLia.Controllers
 
             if (!string.IsNullOrWhiteSpace(model.INSTITUTION_IDENTIFIER) && ValueIsNotFound("INSTITUTION_IDENTIFIER", db.INSTITUTIONS.Any(b => b.IDENTIFIER.Equals(model.INSTITUTION_IDENTIFIER)), changedPropertyNames)) return false;
 
-            using (StaticReferenceIdController system = new StaticReferenceIdController())
+            using (StaticReferenceIdController referenceIds = new StaticReferenceIdController())
             {
                 // UVRATING is optional. Only a supplied value is checked against the allowed
                 // ratings.
-                if (model.UVRATING.HasValue && ValueIsNotAllowed("UVRATING", system.GetSunglassesUvRating(model.UVRATING.Value).Any(), changedPropertyNames)) return false;
+                if (model.UVRATING.HasValue && ValueIsNotAllowed("UVRATING", referenceIds.GetSunglassesUvRating(model.UVRATING.Value).Any(), changedPropertyNames)) return false;
             }
 
             return true;
