@@ -22,13 +22,13 @@ namespace SolneLia.Controllers
             return await ProcessRequest(0, null, model, HttpMethodType.POST).ConfigureAwait(false);
         }
 
-        public async Task<IHttpActionResult> Put([FromODataUriAttribute] long key, Delta<OtherItemModel> delta)
+        public async Task<IHttpActionResult> Put([FromODataUri] long key, Delta<OtherItemModel> delta)
         {
             return await ProcessRequest(key, delta, null, HttpMethodType.PUT).ConfigureAwait(false);
         }
 
         [AcceptVerbs("PATCH", "MERGE")]
-        public async Task<IHttpActionResult> Patch([FromODataUriAttribute] long key, Delta<OtherItemModel> delta)
+        public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<OtherItemModel> delta)
         {
             return await ProcessRequest(key, delta, null, HttpMethodType.PATCH).ConfigureAwait(false);
         }
