@@ -208,7 +208,7 @@ namespace SolneLia.Controllers
                 }
                 spectacleRx.RIGHT_EYE = false;
                 spectacleRx.RIGHT_EYE_ONLY = spectacleLensRxModel.RIGHT_EYE_ONLY;
-                spectacleRx.RXDATE = spectacleLensRxModel.RXDATE; ;
+                spectacleRx.RXDATE = spectacleLensRxModel.RXDATE;
                 // Optometrist was loaded by ModelIsValid, which must run first in the same request
                 // or this dereference fails; the stored value is the user's IDENTIFIER, not the
                 // OPTOMETRIST_ID that was sent.
