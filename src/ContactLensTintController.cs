@@ -278,7 +278,7 @@ namespace SolneLia.Controllers
                     // This first save assigns record.ID on insert, which the stock transaction
                     // below needs.
                     await db.SaveChangesAsync().ConfigureAwait(continueOnCapturedContext: false);
-                    AddStockTransactionsAsync(new List<StockItemTransaction>
+                    AddStockTransactions(new List<StockItemTransaction>
                     {
                         new StockItemTransaction
                         {

@@ -55,7 +55,7 @@ namespace SolneLia.Controllers
                     // there.
                     await db.SaveChangesAsync().ConfigureAwait(false);
                     await TransferItems(model, inventoryArrival).ConfigureAwait(false);
-                    AddStockTransactionsAsync(Transactions);
+                    AddStockTransactions(Transactions);
                     await db.SaveChangesAsync().ConfigureAwait(false);
                     dbTransaction.Commit();
                 }
@@ -881,7 +881,7 @@ namespace SolneLia.Controllers
                         });
                     }
 
-                    // Entries are handed to AddStockTransactionsAsync only after all lines are
+                    // Entries are handed to AddStockTransactions only after all lines are
                     // processed, still inside the same database transaction.
                     Transactions.Add(transaction);
                 }

@@ -50,7 +50,7 @@ namespace SolneLia.Controllers
                     await TransferItems(model, inventoryReturn).ConfigureAwait(false);
 
                     // Finalise transactions
-                    AddStockTransactionsAsync(Transactions);
+                    AddStockTransactions(Transactions);
 
                     // Save again to update items with stock return id, and finalise stock transaction changes
                     await db.SaveChangesAsync().ConfigureAwait(false);

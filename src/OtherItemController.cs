@@ -319,7 +319,7 @@ namespace SolneLia.Controllers
                     // StockId.
                     await db.SaveChangesAsync().ConfigureAwait(false);
 
-                    AddStockTransactionsAsync(new List<StockItemTransaction>() 
+                    AddStockTransactions(new List<StockItemTransaction>() 
                     {
                         new StockItemTransaction() {
                             UserAdded = Username,

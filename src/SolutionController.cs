@@ -375,7 +375,7 @@ namespace SolneLia.Controllers
                     await db.SaveChangesAsync().ConfigureAwait(false);
 
                     //Add Transactions.
-                    AddStockTransactionsAsync(new List<StockItemTransaction>() { new StockItemTransaction() {
+                    AddStockTransactions(new List<StockItemTransaction>() { new StockItemTransaction() {
                         UserAdded = Username,
                         TransactionType = key.Equals(0) ? TransactionType.Added : TransactionType.Modified,
                         StockType = StockType.Solution,

@@ -397,7 +397,7 @@ namespace SolneLia.Controllers
 
                     // The stock transaction is added inside the same database transaction. Its
                     // save and the item save are committed together or not at all.
-                    AddStockTransactionsAsync(new List<StockItemTransaction> { new StockItemTransaction
+                    AddStockTransactions(new List<StockItemTransaction> { new StockItemTransaction
                     {
                         UserAdded = Username,
                         TransactionType = key.Equals(0) ? TransactionType.Added : TransactionType.Modified,
@@ -407,7 +407,7 @@ namespace SolneLia.Controllers
                         Changes = transactionDescriptions.Distinct().ToList()
                     } });
 
-                    // This second save persists what AddStockTransactionsAsync added before the
+                    // This second save persists what AddStockTransactions added before the
                     // commit.
                     await db.SaveChangesAsync().ConfigureAwait(false);
 

@@ -592,7 +592,7 @@ namespace SolneLia.Controllers
                     // needs that ID.
                     await db.SaveChangesAsync().ConfigureAwait(false);
 
-                    AddStockTransactionsAsync(new List<StockItemTransaction> {
+                    AddStockTransactions(new List<StockItemTransaction> {
                         new StockItemTransaction()
                         {
                             UserAdded = Username,

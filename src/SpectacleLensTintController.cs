@@ -285,7 +285,7 @@ namespace SolneLia.Controllers
                     await db.SaveChangesAsync().ConfigureAwait(false);
                     // Distinct drops duplicate change lines, for example the same change repeated
                     // across branches.
-                    AddStockTransactionsAsync(new List<StockItemTransaction> { new StockItemTransaction { UserAdded = Username, TransactionType = key.Equals(0) ? TransactionType.Added : TransactionType.Modified, StockType = StockType.SpectacleLensTint, StockId = record.ID, Barcode = record.BARCODE, Changes = transactionDescriptions.Distinct().ToList() } });
+                    AddStockTransactions(new List<StockItemTransaction> { new StockItemTransaction { UserAdded = Username, TransactionType = key.Equals(0) ? TransactionType.Added : TransactionType.Modified, StockType = StockType.SpectacleLensTint, StockId = record.ID, Barcode = record.BARCODE, Changes = transactionDescriptions.Distinct().ToList() } });
                     await db.SaveChangesAsync().ConfigureAwait(false);
                     dbTransaction.Commit();
                     return GetActionResult(record.ID, method);

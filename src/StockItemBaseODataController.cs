@@ -233,7 +233,7 @@ namespace SolneLia.Controllers
     /// to the context here. Nothing is saved, so the caller must save for them to persist. A null
     /// or empty list adds nothing.
     /// </summary>
-    internal void AddStockTransactionsAsync(List<StockItemTransaction> transactions)
+    internal void AddStockTransactions(List<StockItemTransaction> transactions)
     {
       if ((transactions != null) && (transactions.Any()))
       {

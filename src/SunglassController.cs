@@ -539,7 +539,7 @@ namespace SolneLia.Controllers
                     // for new items.
                     await db.SaveChangesAsync().ConfigureAwait(false);
 
-                    AddStockTransactionsAsync(new List<StockItemTransaction> { new StockItemTransaction
+                    AddStockTransactions(new List<StockItemTransaction> { new StockItemTransaction
                     {
                         UserAdded = Username,
                         TransactionType = key.Equals(0) ? TransactionType.Added : TransactionType.Modified,
