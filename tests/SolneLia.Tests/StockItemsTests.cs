@@ -6,7 +6,7 @@ namespace SolneLia.Tests
 {
     /// <summary>
     /// Stock items (frames, sunglasses, lenses, add-ons, tints, solutions, other items) and the
-    /// barcode queue, over the demo rows of issue 8 (category FRAMES/LENSES/SUNDRIES, supplier
+    /// barcode queue, over the demo rows (category FRAMES/LENSES/SUNDRIES, supplier
     /// STOCKSUP, brand ACME, lens add-on lookups 800 and 801) and the branches MAIN and EAST.
     /// </summary>
     public class StockItemsTests

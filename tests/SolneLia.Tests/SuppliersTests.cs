@@ -5,7 +5,7 @@ using Xunit;
 namespace SolneLia.Tests
 {
     /// <summary>
-    /// Suppliers, supplier reps, frame brands and contact lens brands (issue 4). The reads use the
+    /// Suppliers, supplier reps, frame brands and contact lens brands. The reads use the
     /// demo rows 400-402; the writes make their own suppliers.
     /// </summary>
     public class SuppliersTests
