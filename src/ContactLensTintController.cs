@@ -296,13 +296,13 @@ namespace SolneLia.Controllers
                     await db.SaveChangesAsync().ConfigureAwait(continueOnCapturedContext: false);
                     dbTransaction.Commit();
                 }
-                catch (DbUpdateConcurrencyException ex2)
+                catch (DbUpdateConcurrencyException ex)
                 {
                     // A concurrency failure on a row that no longer exists is reported as 404; any
                     // other failure is stored in error and rolled back.
                     if (!ContactLensTintExists(key))
                         return NotFound();
-                    error = ErrorGeneratorLocal.AppendDbSaveException(ex2);
+                    error = ErrorGeneratorLocal.AppendDbSaveException(ex);
                     dbTransaction.Rollback();
                 }
                 catch (DbEntityValidationException ex)
@@ -310,9 +310,9 @@ namespace SolneLia.Controllers
                     error = ErrorGeneratorLocal.AppendDbValidationException(ex);
                     dbTransaction.Rollback();
                 }
-                catch (Exception ex3)
+                catch (Exception ex)
                 {
-                    error = ErrorGeneratorLocal.AppendDbSaveException(ex3);
+                    error = ErrorGeneratorLocal.AppendDbSaveException(ex);
                     dbTransaction.Rollback();
                 }
             }
