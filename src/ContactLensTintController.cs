@@ -153,7 +153,7 @@ namespace SolneLia.Controllers
                 tint.USER_EDITED = null;
                 tint.DATE_EDITED = null;
                 tint.BARCODE = model.BARCODE;
-                tint.STOCK_TYPE = 10;
+                tint.STOCK_TYPE = (int)StockType.ContactLensTint;
             }
             else
             {
@@ -277,12 +277,12 @@ namespace SolneLia.Controllers
                     // This first save assigns record.ID on insert, which the stock transaction
                     // below needs.
                     await db.SaveChangesAsync().ConfigureAwait(continueOnCapturedContext: false);
-                    AddStockTransactionsAsync(new List<StockItemTransaction>
+                    AddStockTransactions(new List<StockItemTransaction>
                     {
                         new StockItemTransaction
                         {
                             UserAdded = Username,
-                            TransactionType = (key.Equals(0L) ? "Added" : "Modified"),
+                            TransactionType = (key.Equals(0L) ? TransactionType.Added : TransactionType.Modified),
                             StockType = StockType.ContactLensTint,
                             StockId = record.ID,
                             Barcode = record.BARCODE,
@@ -295,13 +295,13 @@ namespace SolneLia.Controllers
                     await db.SaveChangesAsync().ConfigureAwait(continueOnCapturedContext: false);
                     dbTransaction.Commit();
                 }
-                catch (DbUpdateConcurrencyException ex2)
+                catch (DbUpdateConcurrencyException ex)
                 {
                     // A concurrency failure on a row that no longer exists is reported as 404; any
                     // other failure is stored in error and rolled back.
                     if (!ContactLensTintExists(key))
                         return NotFound();
-                    error = ErrorGeneratorLocal.AppendDbSaveException(ex2);
+                    error = ErrorGeneratorLocal.AppendDbSaveException(ex);
                     dbTransaction.Rollback();
                 }
                 catch (DbEntityValidationException ex)
@@ -309,9 +309,9 @@ namespace SolneLia.Controllers
                     error = ErrorGeneratorLocal.AppendDbValidationException(ex);
                     dbTransaction.Rollback();
                 }
-                catch (Exception ex3)
+                catch (Exception ex)
                 {
-                    error = ErrorGeneratorLocal.AppendDbSaveException(ex3);
+                    error = ErrorGeneratorLocal.AppendDbSaveException(ex);
                     dbTransaction.Rollback();
                 }
             }

@@ -50,7 +50,7 @@ namespace SolneLia.Controllers
                     await TransferItems(model, inventoryReturn).ConfigureAwait(false);
 
                     // Finalise transactions
-                    AddStockTransactionsAsync(Transactions);
+                    AddStockTransactions(Transactions);
 
                     // Save again to update items with stock return id, and finalise stock transaction changes
                     await db.SaveChangesAsync().ConfigureAwait(false);
@@ -124,9 +124,9 @@ namespace SolneLia.Controllers
             // RETURN_TYPE_ID is checked here so that later code can use RETURN_TYPE.Value
             // directly, and GetReturnTypes(...).First() finds its name.
             if (ValueIsMissing(nameof(model.RETURN_TYPE_ID), model.RETURN_TYPE_ID.ToString())) return false;
-            using (StaticReferenceIdController StaticReferenceId = new StaticReferenceIdController())
+            using (StaticReferenceIdController referenceIds = new StaticReferenceIdController())
             {
-                if (ValueIsNotFound(nameof(model.RETURN_TYPE_ID), StaticReferenceId.GetReturnTypes(model.RETURN_TYPE_ID).Any())) return false;
+                if (ValueIsNotFound(nameof(model.RETURN_TYPE_ID), referenceIds.GetReturnTypes(model.RETURN_TYPE_ID).Any())) return false;
 
                 // A null or empty ITEMS list is refused, so every saved return has at least one
                 // line.
@@ -146,17 +146,17 @@ namespace SolneLia.Controllers
                 foreach (InventoryReturnItemsModel iri in model.ITEMS)
                 {
                     // Validate items
-                    if (ValueIsMissing("ITEMS.STOCK_TYPE_ID", (long?)iri.STOCK_TYPE_ID)) return false;
-                    if (ValueIsNotFound("ITEMS.STOCK_TYPE_ID", iri.STOCK_TYPE_ID, StaticReferenceId.GetStockTypes(iri.STOCK_TYPE_ID).Any())) return false;
+                    if (ValueIsMissing("ITEMS.STOCK_TYPE_ID", iri.STOCK_TYPE_ID)) return false;
+                    if (ValueIsNotFound("ITEMS.STOCK_TYPE_ID", iri.STOCK_TYPE_ID, referenceIds.GetStockTypes(iri.STOCK_TYPE_ID).Any())) return false;
 
                     // Get StockItem for use within later code & within transfer
-                    if (ValueIsMissing("ITEMS.ID", (long?)iri.ID)) return false;
+                    if (ValueIsMissing("ITEMS.ID", iri.ID)) return false;
                     // The item is looked up with the supplier and branch too, so an ID that exists
                     // under another supplier reports as not found.
                     StockItem item = GetStockItem(iri.ID, iri.STOCK_TYPE_ID, model.SUPPLIER_IDENTIFIER, model.BRANCH_IDENTIFIER);
                     if (ValueIsNotFound("ITEMS.ID", iri.ID, item != null, "for the given supplier")) return false;
 
-                    if (ValueIsMissing("ITEMS.QTY", (long?)iri.QTY)) return false;
+                    if (ValueIsMissing("ITEMS.QTY", iri.QTY)) return false;
                     // QTY must be at least 1. Zero or negative values are refused before any stock
                     // moves.
                     if (ValueIsNotAllowed("ITEMS.QTY", iri.QTY, iri.QTY.Value > 0)) return false;
@@ -247,10 +247,10 @@ namespace SolneLia.Controllers
                     DATE_ADDED = inventoryReturn.DATE_ADDED,
                     USER_ADDED = inventoryReturn.USER_ADDED,
                     DESCRIPTION = item.Description,
-                    GST = inventoryReturn.RETURN_TYPE.Value.Equals(3) ? zeroDecimal : Formats.FormatDecimal(gst),
+                    GST = inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.SupplierCredit) ? zeroDecimal : Formats.FormatDecimal(gst),
                     IS_GST = item.IsTaxable,
                     LIST_PRICEEX = Formats.FormatDecimal(item.ListPriceEx),
-                    EXTENDEDEX = inventoryReturn.RETURN_TYPE.Value.Equals(3) ? zeroDecimal : Formats.FormatDecimal(extendedEx),
+                    EXTENDEDEX = inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.SupplierCredit) ? zeroDecimal : Formats.FormatDecimal(extendedEx),
                     QTY = item.Qty,
                     STOCK_TYPE = (double)item.StockType,
                     STOCK_ID = item.StockId,
@@ -263,7 +263,7 @@ namespace SolneLia.Controllers
                 });
 
                 // Establish totals for column order
-                if (!inventoryReturn.RETURN_TYPE.Value.Equals(2))
+                if (!inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.FloorPlanConsignment))
                 {
                     // The unrounded gst and extendedEx are added here even though the line stores
                     // formatted values, so totals are built from raw amounts. Return type 2 adds
@@ -280,7 +280,7 @@ namespace SolneLia.Controllers
                         UserAdded = inventoryReturn.USER_ADDED,
                         StockId = item.StockId,
                         StockType = item.StockType,
-                        TransactionType = "Modified",
+                        TransactionType = TransactionType.Modified,
                         Barcode = item.Barcode,
                         Changes = new List<TransactionDescription>(),
                         Location = "Inventory Return",
@@ -297,7 +297,7 @@ namespace SolneLia.Controllers
                             // and the return type is not 3. Otherwise the item still gets a
                             // history entry but no QOH audit row. The same rule applies in every
                             // case below.
-                            if (!inventoryReturn.RETURN_TYPE.Value.Equals(3) && CL.INVENTORY.GetValueOrDefault())
+                            if (!inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.SupplierCredit) && CL.INVENTORY.GetValueOrDefault())
                             {
                                 CL.USER_EDITED = inventoryReturn.USER_ADDED; CL.DATE_EDITED = inventoryReturn.DATE_ADDED;
                                 // Add to audit
@@ -329,7 +329,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.Other:
                             ITEMS_BRANCH I = (ITEMS_BRANCH)item.ItemBranch;
-                            if (!inventoryReturn.RETURN_TYPE.Value.Equals(3) && I.INVENTORY.GetValueOrDefault())
+                            if (!inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.SupplierCredit) && I.INVENTORY.GetValueOrDefault())
                             {
                                 I.USER_EDITED = inventoryReturn.USER_ADDED; I.DATE_EDITED = inventoryReturn.DATE_ADDED;
                                 // Add to audit
@@ -356,7 +356,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.Solution:
                             SOLUTIONS_BRANCH S = (SOLUTIONS_BRANCH)item.ItemBranch;
-                            if (!inventoryReturn.RETURN_TYPE.Value.Equals(3) && S.INVENTORY.GetValueOrDefault())
+                            if (!inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.SupplierCredit) && S.INVENTORY.GetValueOrDefault())
                             {
                                 S.USER_EDITED = inventoryReturn.USER_ADDED; S.DATE_EDITED = inventoryReturn.DATE_ADDED;
                                 // Add to audit
@@ -383,7 +383,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.SpectacleFrame:
                             SPECFRAME_BRANCH SF = (SPECFRAME_BRANCH)item.ItemBranch;
-                            if (!inventoryReturn.RETURN_TYPE.Value.Equals(3) && SF.INVENTORY.GetValueOrDefault())
+                            if (!inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.SupplierCredit) && SF.INVENTORY.GetValueOrDefault())
                             {
                                 SF.USER_EDITED = inventoryReturn.USER_ADDED; SF.DATE_EDITED = inventoryReturn.DATE_ADDED;
                                 // Add to audit
@@ -410,7 +410,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.SpectacleLens:
                             SPECLENSES_BRANCH SL = (SPECLENSES_BRANCH)item.ItemBranch;
-                            if (!inventoryReturn.RETURN_TYPE.Value.Equals(3) && SL.INVENTORY.GetValueOrDefault())
+                            if (!inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.SupplierCredit) && SL.INVENTORY.GetValueOrDefault())
                             {
                                 SL.USER_EDITED = inventoryReturn.USER_ADDED; SL.DATE_EDITED = inventoryReturn.DATE_ADDED;
                                 // Add to audit
@@ -437,7 +437,7 @@ namespace SolneLia.Controllers
                             break;
                         case StockType.Sunglass:
                             SUNGLASS_BRANCH SG = (SUNGLASS_BRANCH)item.ItemBranch;
-                            if (!inventoryReturn.RETURN_TYPE.Value.Equals(3) && SG.INVENTORY.GetValueOrDefault())
+                            if (!inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.SupplierCredit) && SG.INVENTORY.GetValueOrDefault())
                             {
                                 SG.USER_EDITED = inventoryReturn.USER_ADDED; SG.DATE_EDITED = inventoryReturn.DATE_ADDED;
                                 // Add to audit
@@ -472,7 +472,7 @@ namespace SolneLia.Controllers
                         transaction.Changes.Add(new TransactionDescription
                         {
                             Description = $"{item.Qty} unit{(item.Qty.Equals(1) ? "" : "s")} returned on " +
-                            $"{IdController.GetReturnTypes((int)inventoryReturn.RETURN_TYPE.Value).First().NAME} {inventoryReturn.ID}",
+                            $"{IdController.GetReturnTypes(inventoryReturn.RETURN_TYPE.Value).First().NAME} {inventoryReturn.ID}",
                             BranchIdentifier = inventoryReturnModel.BRANCH_IDENTIFIER
                         });
                     }
@@ -483,7 +483,7 @@ namespace SolneLia.Controllers
                 }
             }
             // Return type 2 leaves SUB_TOTAL, TOTAL_GST and TOTAL at the zeros set in Transfer.
-            if (!inventoryReturn.RETURN_TYPE.Value.Equals(2))
+            if (!inventoryReturn.RETURN_TYPE.Value.Equals((int)ReturnType.FloorPlanConsignment))
             {
                 // Freight and other-item tax are recovered as the difference between their inc and
                 // ex amounts, so only amounts flagged as taxable add anything.
@@ -494,8 +494,8 @@ namespace SolneLia.Controllers
                 // For example, at a 10% rate: items ex 100 with tax 10, other item ex 20 (inc 22)
                 // and freight ex 10 (inc 11). TOTAL_GST is 10+1+2 = 13, SUB_TOTAL is 120, and
                 // TOTAL is 120+10+13 = 143.
-                decimal Total = (inventoryReturn.SUB_TOTAL.Value + inventoryReturn.RETURN_FREIGHT_EXGST.Value + inventoryReturn.TOTAL_GST.Value);
-                inventoryReturn.TOTAL = Formats.FormatDecimal(Total);
+                decimal total = (inventoryReturn.SUB_TOTAL.Value + inventoryReturn.RETURN_FREIGHT_EXGST.Value + inventoryReturn.TOTAL_GST.Value);
+                inventoryReturn.TOTAL = Formats.FormatDecimal(total);
             }
         }
 

@@ -22,13 +22,13 @@ namespace SolneLia.Controllers
             return await ProcessRequest(0, null, model, HttpMethodType.POST).ConfigureAwait(false);
         }
 
-        public async Task<IHttpActionResult> Put([FromODataUriAttribute] long key, Delta<OtherItemModel> delta)
+        public async Task<IHttpActionResult> Put([FromODataUri] long key, Delta<OtherItemModel> delta)
         {
             return await ProcessRequest(key, delta, null, HttpMethodType.PUT).ConfigureAwait(false);
         }
 
         [AcceptVerbs("PATCH", "MERGE")]
-        public async Task<IHttpActionResult> Patch([FromODataUriAttribute] long key, Delta<OtherItemModel> delta)
+        public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<OtherItemModel> delta)
         {
             return await ProcessRequest(key, delta, null, HttpMethodType.PATCH).ConfigureAwait(false);
         }
@@ -151,7 +151,7 @@ namespace SolneLia.Controllers
                 item.DATE_EDITED = null;
                 item.BARCODE = model.BARCODE;
                 item.CATALOG = false;
-                item.STOCK_TYPE = 7;
+                item.STOCK_TYPE = (int)Common.ReferenceData.StockType.Other;
             }
             else
             {
@@ -267,7 +267,7 @@ namespace SolneLia.Controllers
                             DATE_ADDED = GetLanlazoAddEditDate(),
                             USER_ADDED = Username,
                             BRANCH_IDENTIFIER = branchItem.BRANCH_IDENTIFIER,
-                            TYPE = 16,
+                            TYPE = (long)Common.ReferenceData.QOHAuditStockTransactionTypes.Manual,
                             QTY = model.BRANCH_INFO.QOH.GetValueOrDefault() - previousQOH,
                             PRE_QOH = previousQOH,
                             POST_QOH = model.BRANCH_INFO.QOH.GetValueOrDefault(),
@@ -319,11 +319,11 @@ namespace SolneLia.Controllers
                     // StockId.
                     await db.SaveChangesAsync().ConfigureAwait(false);
 
-                    AddStockTransactionsAsync(new List<StockItemTransaction>() 
+                    AddStockTransactions(new List<StockItemTransaction>() 
                     {
                         new StockItemTransaction() {
                             UserAdded = Username,
-                            TransactionType = key.Equals(0) ? "Added" : "Modified",
+                            TransactionType = key.Equals(0) ? TransactionType.Added : TransactionType.Modified,
                             StockType = Common.ReferenceData.StockType.Other,
                             StockId = record.ID,
                             Barcode = record.BARCODE,

@@ -374,9 +374,9 @@ namespace SolneLia.Controllers
                     await db.SaveChangesAsync().ConfigureAwait(false);
 
                     //Add Transactions.
-                    AddStockTransactionsAsync(new List<StockItemTransaction>() { new StockItemTransaction() {
+                    AddStockTransactions(new List<StockItemTransaction>() { new StockItemTransaction() {
                         UserAdded = Username,
-                        TransactionType = key.Equals(0) ? "Added" : "Modified",
+                        TransactionType = key.Equals(0) ? TransactionType.Added : TransactionType.Modified,
                         StockType = StockType.Solution,
                         StockId = record.ID,
                         Barcode = record.BARCODE,

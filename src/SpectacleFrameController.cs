@@ -207,7 +207,7 @@ namespace SolneLia.Controllers
                 spectacleFrame.BARCODE = model.BARCODE;
                 spectacleFrame.BRIDGE = 0.00;
                 spectacleFrame.CATALOG = false;
-                spectacleFrame.STOCK_TYPE = 2;
+                spectacleFrame.STOCK_TYPE = (int)StockType.SpectacleFrame;
             }
             else
             {
@@ -331,7 +331,7 @@ namespace SolneLia.Controllers
                             DATE_ADDED = GetLanlazoAddEditDate(),
                             USER_ADDED = Username,
                             BRANCH_IDENTIFIER = branch.BRANCH_IDENTIFIER,
-                            TYPE = 16,
+                            TYPE = (long)QOHAuditStockTransactionTypes.Manual,
                             QTY = (model.BRANCH_INFO.QOH ?? 0) - preQuantity,
                             PRE_QOH = preQuantity,
                             POST_QOH = model.BRANCH_INFO.QOH ?? 0,
@@ -397,17 +397,17 @@ namespace SolneLia.Controllers
 
                     // The stock transaction is added inside the same database transaction. Its
                     // save and the item save are committed together or not at all.
-                    AddStockTransactionsAsync(new List<StockItemTransaction> { new StockItemTransaction
+                    AddStockTransactions(new List<StockItemTransaction> { new StockItemTransaction
                     {
                         UserAdded = Username,
-                        TransactionType = key.Equals(0) ? "Added" : "Modified",
+                        TransactionType = key.Equals(0) ? TransactionType.Added : TransactionType.Modified,
                         StockType = StockType.SpectacleFrame,
                         StockId = record.ID,
                         Barcode = record.BARCODE,
                         Changes = transactionDescriptions.Distinct().ToList()
                     } });
 
-                    // This second save persists what AddStockTransactionsAsync added before the
+                    // This second save persists what AddStockTransactions added before the
                     // commit.
                     await db.SaveChangesAsync().ConfigureAwait(false);
 

@@ -409,12 +409,12 @@ namespace SolneLia.Controllers
                     // needs that ID.
                     await db.SaveChangesAsync().ConfigureAwait(false);
 
-                    AddStockTransactionsAsync(new List<StockItemTransaction>
+                    AddStockTransactions(new List<StockItemTransaction>
                     {
                         new StockItemTransaction
                         {
                             UserAdded = Username,
-                            TransactionType = key.Equals(0) ? "Added":"Modified",
+                            TransactionType = key.Equals(0) ? TransactionType.Added : TransactionType.Modified,
                             StockType = StockType.SpectacleLensAddon,
                             StockId = record.ID,
                             Barcode = record.BARCODE,

@@ -461,7 +461,7 @@ namespace SolneLia.Controllers
                             DATE_ADDED = GetLanlazoAddEditDate(),
                             USER_ADDED = Username,
                             BRANCH_IDENTIFIER = slb.BRANCH_IDENTIFIER,
-                            TYPE = 16,
+                            TYPE = (long)QOHAuditStockTransactionTypes.Manual,
                             QTY = model.BRANCH_INFO.QOH.GetValueOrDefault() - orgQoh,
                             PRE_QOH = orgQoh,
                             POST_QOH = model.BRANCH_INFO.QOH.GetValueOrDefault(),
@@ -487,8 +487,7 @@ namespace SolneLia.Controllers
                 {
                     // The lookup is fetched for every operation, including U and D, but it is only
                     // read on the create path.
-                    var ap = await db.SPECLENS_ADDON_LOOKUP.FindAsync(addOn.SPECLENS_ADDON_DESCRIPTION_ID).ConfigureAwait(false);
-                    addOnLookup = ap;
+                    addOnLookup = await db.SPECLENS_ADDON_LOOKUP.FindAsync(addOn.SPECLENS_ADDON_DESCRIPTION_ID).ConfigureAwait(false);
 
                     if (addOn.OPERATION.Equals("C"))
                     {
@@ -593,11 +592,11 @@ namespace SolneLia.Controllers
                     // needs that ID.
                     await db.SaveChangesAsync().ConfigureAwait(false);
 
-                    AddStockTransactionsAsync(new List<StockItemTransaction> {
+                    AddStockTransactions(new List<StockItemTransaction> {
                         new StockItemTransaction()
                         {
                             UserAdded = Username,
-                            TransactionType = key.Equals(default(long)) ? "Added" : "Modified",
+                            TransactionType = key.Equals(default(long)) ? TransactionType.Added : TransactionType.Modified,
                             StockType = StockType.SpectacleLens,
                             StockId = record.ID,
                             Barcode = record.BARCODE,

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web.Http;
+using Common.ReferenceData;
 using Common.Utils;
 using Common.Utils.Http;
 
@@ -37,7 +38,7 @@ namespace SolneLia.Controllers
             Transfer(model, spectacleOrder, HttpMethodType.POST);
             db.SPECTACLE_ORDERS.Add(spectacleOrder);
 
-            var res = await SaveChangesAsync(0, spectacleOrder, HttpMethodType.POST).ConfigureAwait(false);
+            var saveResult = await SaveChangesAsync(0, spectacleOrder, HttpMethodType.POST).ConfigureAwait(false);
 
             // Add-ons are written only after the order row is saved, because each one needs the
             // order's generated ID. An ID of 0 means the order was not stored, and then no add-ons
@@ -78,7 +79,7 @@ namespace SolneLia.Controllers
                 }
             }
 
-            return error == null ? res : GetActionResult(spectacleOrder.ID, HttpMethodType.POST);
+            return error == null ? saveResult : GetActionResult(spectacleOrder.ID, HttpMethodType.POST);
         }
 
         public async Task<IHttpActionResult> Patch([FromODataUri] long key, Delta<SpectacleLensOrderModel> delta)
@@ -236,14 +237,14 @@ namespace SolneLia.Controllers
                     else
                         SpecFrame = db.SPECFRAMEs.Where(b => b.BARCODE.Equals(model.SPECFRAME_BARCODE)).FirstOrDefault();
 
-                    if (ValueIsNotFound("SPECFRAME_BARCODE", (object)null, SpecFrame != null || Sunglass != null, $"in {(model.IS_SUNGLASS_FRAME ? "Sunglasses" : "Spectacle Frames")}", changedPropertyNames))
+                    if (ValueIsNotFound("SPECFRAME_BARCODE", null, SpecFrame != null || Sunglass != null, $"in {(model.IS_SUNGLASS_FRAME ? "Sunglasses" : "Spectacle Frames")}", changedPropertyNames))
                         return false;
                 }
 
                 if (!string.IsNullOrEmpty(model.DISPENSER_IDENTIFIER))
                 {
                     // Only users of type 1 or 2 qualify, and a null INACTIVE counts as active.
-                    Dispenser = db.USERS.Where(u => u.IDENTIFIER.Equals(model.DISPENSER_IDENTIFIER) && (u.USER_TYPE == 2 || u.USER_TYPE == 1) && !(u.INACTIVE ?? false)).FirstOrDefault();
+                    Dispenser = db.USERS.Where(u => u.IDENTIFIER.Equals(model.DISPENSER_IDENTIFIER) && (u.USER_TYPE == (int)UserType.Dispenser || u.USER_TYPE == (int)UserType.Optometrist) && !(u.INACTIVE ?? false)).FirstOrDefault();
                     if (Dispenser == null)
                     {
                         error = new ErrorMessageLocal
@@ -321,7 +322,7 @@ namespace SolneLia.Controllers
                     if (ValueIsMissing("ADDONS_INPUT.SPECTACLELENS_ADDON_ID", addOn.SPECLENS_ADDON_ID))
                         return false;
 
-                    if (ValueIsNotFound("ADDONS_INPUT.SPECTACLELENS_ADDON_ID", (object)addOn.SPECLENS_ADDON_ID, sla != null))
+                    if (ValueIsNotFound("ADDONS_INPUT.SPECTACLELENS_ADDON_ID", addOn.SPECLENS_ADDON_ID, sla != null))
                         return false;
 
                     Addons.Add(sla);
@@ -524,7 +525,7 @@ namespace SolneLia.Controllers
                 // loaded per request, because the lookup depends on IS_SUNGLASS_FRAME.
                 if (SpecFrame != null)
                 {
-                    spectacleOrder.FRAME_STOCK_TYPE = 2;
+                    spectacleOrder.FRAME_STOCK_TYPE = (int)StockType.SpectacleFrame;
                     spectacleOrder.BRAND_IDENTIFIER = SpecFrame.BRAND_IDENTIFIER;
                     spectacleOrder.MODEL = SpecFrame.MODEL;
                     spectacleOrder.COLOUR_CODE = SpecFrame.COLOUR_CODE;
@@ -540,7 +541,7 @@ namespace SolneLia.Controllers
                 }
                 else if (Sunglass != null)
                 {
-                    spectacleOrder.FRAME_STOCK_TYPE = 3;
+                    spectacleOrder.FRAME_STOCK_TYPE = (int)StockType.Sunglass;
                     spectacleOrder.BRAND_IDENTIFIER = Sunglass.BRAND_IDENTIFIER;
                     spectacleOrder.MODEL = Sunglass.MODEL;
                     spectacleOrder.COLOUR_CODE = Sunglass.COLOUR_CODE;

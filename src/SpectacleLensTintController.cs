@@ -153,7 +153,7 @@ namespace SolneLia.Controllers
         /// </summary>
         private static SpectacleLensTintModel Transform(SPECTACLELENS_TINT tint)
         {
-            var model = new SpectacleLensTintModel
+            return new SpectacleLensTintModel
             {
                 DESCRIPTION = tint.DESCRIPTION,
                 ACCOUNT_DESCRIPTION = tint.ACCOUNT_DESCRIPTION,
@@ -172,7 +172,6 @@ namespace SolneLia.Controllers
                 VISUSTORE_COMMERCIAL_CODE = tint.VISUSTORE_COMMERCIAL_CODE,
                 WINLINX_CODE = tint.WINLINX_CODE
             };
-            return model;
         }
 
         /// <summary>
@@ -286,7 +285,7 @@ namespace SolneLia.Controllers
                     await db.SaveChangesAsync().ConfigureAwait(false);
                     // Distinct drops duplicate change lines, for example the same change repeated
                     // across branches.
-                    AddStockTransactionsAsync(new List<StockItemTransaction> { new StockItemTransaction { UserAdded = Username, TransactionType = key.Equals(0) ? "Added" : "Modified", StockType = StockType.SpectacleLensTint, StockId = record.ID, Barcode = record.BARCODE, Changes = transactionDescriptions.Distinct().ToList() } });
+                    AddStockTransactions(new List<StockItemTransaction> { new StockItemTransaction { UserAdded = Username, TransactionType = key.Equals(0) ? TransactionType.Added : TransactionType.Modified, StockType = StockType.SpectacleLensTint, StockId = record.ID, Barcode = record.BARCODE, Changes = transactionDescriptions.Distinct().ToList() } });
                     await db.SaveChangesAsync().ConfigureAwait(false);
                     dbTransaction.Commit();
                     return GetActionResult(record.ID, method);

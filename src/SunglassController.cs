@@ -239,11 +239,11 @@ namespace SolneLia.Controllers
 
             if (!string.IsNullOrWhiteSpace(model.INSTITUTION_IDENTIFIER) && ValueIsNotFound("INSTITUTION_IDENTIFIER", db.INSTITUTIONS.Any(b => b.IDENTIFIER.Equals(model.INSTITUTION_IDENTIFIER)), changedPropertyNames)) return false;
 
-            using (StaticReferenceIdController system = new StaticReferenceIdController())
+            using (StaticReferenceIdController referenceIds = new StaticReferenceIdController())
             {
                 // UVRATING is optional. Only a supplied value is checked against the allowed
                 // ratings.
-                if (model.UVRATING.HasValue && ValueIsNotAllowed("UVRATING", system.GetSunglassesUvRating(model.UVRATING.Value).Any(), changedPropertyNames)) return false;
+                if (model.UVRATING.HasValue && ValueIsNotAllowed("UVRATING", referenceIds.GetSunglassesUvRating(model.UVRATING.Value).Any(), changedPropertyNames)) return false;
             }
 
             return true;
@@ -312,7 +312,7 @@ namespace SolneLia.Controllers
         /// </summary>
         private static SunglassModel Transform(SUNGLASS sunglass)
         {
-            SunglassModel model = new SunglassModel
+            return new SunglassModel
             {
                 ACCOUNT_DESCRIPTION = sunglass.ACCOUNT_DESCRIPTION,
                 BARCODE = sunglass.BARCODE,
@@ -342,8 +342,6 @@ namespace SolneLia.Controllers
                 WEB_ADDRESS = sunglass.WEB_ADDRESS,
                 RX = sunglass.RX
             };
-
-            return model;
         }
 
         private void Transfer(SunglassModel model, SUNGLASS sunglass, HttpMethodType method)
@@ -488,7 +486,7 @@ namespace SolneLia.Controllers
                             DATE_ADDED = GetLanlazoAddEditDate(),
                             USER_ADDED = Username,
                             BRANCH_IDENTIFIER = record.BRANCH_IDENTIFIER,
-                            TYPE = 16,
+                            TYPE = (long)Common.ReferenceData.QOHAuditStockTransactionTypes.Manual,
                             QTY = model.BRANCH_INFO.QOH.GetValueOrDefault() - qoh,
                             PRE_QOH = qoh,
                             POST_QOH = model.BRANCH_INFO.QOH.GetValueOrDefault(),
@@ -540,10 +538,10 @@ namespace SolneLia.Controllers
                     // for new items.
                     await db.SaveChangesAsync().ConfigureAwait(false);
 
-                    AddStockTransactionsAsync(new List<StockItemTransaction> { new StockItemTransaction
+                    AddStockTransactions(new List<StockItemTransaction> { new StockItemTransaction
                     {
                         UserAdded = Username,
-                        TransactionType = key.Equals(0) ? "Added" : "Modified",
+                        TransactionType = key.Equals(0) ? TransactionType.Added : TransactionType.Modified,
                         StockType = Common.ReferenceData.StockType.Sunglass,
                         StockId =  record.ID,
                         Barcode =  record.BARCODE,
