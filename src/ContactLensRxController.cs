@@ -6,6 +6,7 @@ using System.Web.Http;
 using SolneLia.Models;
 using SolneLia.Utils;
 using Common.Utils.Http;
+using Common.Enums;
 
 namespace SolneLia.Controllers
 {

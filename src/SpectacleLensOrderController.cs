@@ -11,6 +11,7 @@ using System.Web.Http;
 using Common.ReferenceData;
 using Common.Utils;
 using Common.Utils.Http;
+using Common.Enums;
 
 namespace SolneLia.Controllers
 {
