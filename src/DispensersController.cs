@@ -18,7 +18,7 @@ namespace SolneLia.Controllers
             AuthenticateUser(ApiResource.Dispensers, HttpMethodType.GET);
             // Only users with USER_TYPE 2 are listed, and a null INACTIVE is returned as false.
             return from u in (from u in db.USERS
-                where u.USER_TYPE == 2
+                where u.USER_TYPE == (long)UserType.Dispenser
                 select u)
                 select new DispensersModel
                 {

@@ -232,7 +232,7 @@ namespace SolneLia.Controllers
             if (ValueIsMissing("OPTOMETRIST_ID", model.OPTOMETRIST_ID)) return false;
             // The optometrist must be a user whose USER_TYPE is 1. Any other user ID is reported
             // as not found.
-            this.Optometrist = await db.USERS.Where(u => u.ID.Equals(model.OPTOMETRIST_ID) && u.USER_TYPE.Equals(1))
+            this.Optometrist = await db.USERS.Where(u => u.ID.Equals(model.OPTOMETRIST_ID) && u.USER_TYPE.Equals((long)UserType.Optometrist))
                 .FirstOrDefaultAsync().ConfigureAwait(false);
             if (ValueIsNotFound("OPTOMETRIST_ID", Optometrist != null)) return false;
 

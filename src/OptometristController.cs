@@ -54,7 +54,7 @@ namespace SolneLia.Controllers
             var user = await db.USERS.FindAsync(key).ConfigureAwait(false);
             // Only users with USER_TYPE 1 are served here; any other user answers 404 as if the
             // key did not exist.
-            if (user == null || !user.USER_TYPE.Equals(1L))
+            if (user == null || !user.USER_TYPE.Equals((long)UserType.Optometrist))
                 return NotFound();
 
             // Check valid branch
@@ -319,7 +319,7 @@ namespace SolneLia.Controllers
             // Check valid user
             var user = await db.USERS.FindAsync(key).ConfigureAwait(false);
             // As in AppSetup, a missing user and a non-optometrist both answer 404.
-            if (user == null || !user.USER_TYPE.Equals(1L))
+            if (user == null || !user.USER_TYPE.Equals((long)UserType.Optometrist))
                 return NotFound();
 
             // User is inactive or not included in Appointment Book

@@ -130,7 +130,7 @@ namespace SolneLia.Controllers
 
 				// OPTOMETRIST_ID must refer to a user whose USER_TYPE is 1.
 				if (ValueIsNotFound(nameof(model.OPTOMETRIST_ID),
-					db.USERS.Any(u => u.ID.Equals(model.OPTOMETRIST_ID) && u.USER_TYPE.Equals(1L)), 
+					db.USERS.Any(u => u.ID.Equals(model.OPTOMETRIST_ID) && u.USER_TYPE.Equals((long)UserType.Optometrist)), 
 					changedPropertyNames))
 					return false;
 
