@@ -150,7 +150,7 @@ namespace SolneLia.Controllers
                 appointment.OPTIONS = 0;
                 // New appointments always start at progress 15; client STATUS is not used on
                 // create.
-                appointment.APP_PROGRESS = 15;
+                appointment.APP_PROGRESS = AppointmentStatus.WebAppointment;
                 appointment.SMS_SENT = false;
                 appointment.IS_REP_APP = false;
                 appointment.IS_BREAK = false;
@@ -163,7 +163,7 @@ namespace SolneLia.Controllers
                 // CANCEL_APPOINTMENT set to true forces progress 6; set to false keeps the stored
                 // progress and ignores STATUS. Only when it is absent does STATUS apply, and a
                 // null STATUS also keeps the stored value.
-                appointment.APP_PROGRESS = appointmentModel.CANCEL_APPOINTMENT.HasValue ? (appointmentModel.CANCEL_APPOINTMENT.Value ? 6 : appointment.APP_PROGRESS) : appointmentModel.STATUS.HasValue ? appointmentModel.STATUS : appointment.APP_PROGRESS;
+                appointment.APP_PROGRESS = appointmentModel.CANCEL_APPOINTMENT.HasValue ? (appointmentModel.CANCEL_APPOINTMENT.Value ? AppointmentStatus.Cancelled : appointment.APP_PROGRESS) : appointmentModel.STATUS.HasValue ? appointmentModel.STATUS : appointment.APP_PROGRESS;
             }
 
             appointment.APPOINTMENT_TYPE = appointmentModel.APPOINTMENT_TYPE;
@@ -286,7 +286,7 @@ namespace SolneLia.Controllers
                 // The patient field is set elsewhere in this partial class; this lookup assumes it
                 // is non-null by the time a POST reaches here.
                 var appointment = db.APPOINTMENTs
-                    .Where(a => a.PATIENTID == patient.ID && (a.STARTDATE > DateTime.Now && a.APP_PROGRESS != 6))
+                    .Where(a => a.PATIENTID == patient.ID && (a.STARTDATE > DateTime.Now && a.APP_PROGRESS != AppointmentStatus.Cancelled))
                     .OrderBy(a => a.STARTDATE)
                     .FirstOrDefault();
 
