@@ -257,7 +257,7 @@ namespace SolneLia.Controllers
                 // Save Appointment Transactions
                 await SaveAppointmentTransactions(
                     Username,
-                    key.Equals(0) ? "Added" : "Modified",
+                    key.Equals(0) ? TransactionType.Added : TransactionType.Modified,
                     record.ID,
                     record.PATIENTID,
                     record.APPOINTMENT_TYPE,
