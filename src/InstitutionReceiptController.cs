@@ -4,6 +4,7 @@ using System.Data.Entity;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web.Http;
+using Common.ReferenceData;
 using Common.Utils;
 using Common.Utils.Http;
 using SolneLia.Models;
@@ -83,26 +84,26 @@ namespace SolneLia.Controllers
                         USER_IDENTIFIER = Optometrist.IDENTIFIER,
                         GST_TOTAL = Formats.FormatDecimal(await CalculateTaxAmountFromValue(model.PAID_AMOUNT).ConfigureAwait(false), 2),
                         TOT_CON = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 1).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_FRM = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 2).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_SUN = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 3).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_SLE = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 4).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_SLA = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 8).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_SLT = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 9).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_CLE = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 5).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_CLT = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 10).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_SOL = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 6).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_OTH = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 7).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_FRM = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.SpectacleFrame).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_SUN = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.Sunglass).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_SLE = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.SpectacleLens).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_SLA = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.SpectacleLensAddon).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_SLT = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.SpectacleLensTint).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_CLE = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.ContactLens).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_CLT = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.ContactLensTint).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_SOL = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.Solution).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_OTH = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.Other).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
 
                         TOT_CON_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 1 && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_FRM_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 2 && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_SUN_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 3 && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_SLE_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 4 && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_SLA_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 8 && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_SLT_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 9 && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_CLE_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 5 && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_CLT_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 10 && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_SOL_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 6 && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
-                        TOT_OTH_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == 7 && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_FRM_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.SpectacleFrame && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_SUN_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.Sunglass && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_SLE_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.SpectacleLens && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_SLA_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.SpectacleLensAddon && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_SLT_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.SpectacleLensTint && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_CLE_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.ContactLens && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_CLT_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.ContactLensTint && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_SOL_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.Solution && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
+                        TOT_OTH_INCGST = Formats.FormatDecimal(InstitutionInvoiceItems.Where(ii => ii.STOCK_TYPE == (int)StockType.Other && (ii.IS_GST == true)).Sum(ii => (ii.REBATE ?? 0) - (ii.REBATE_PAID ?? 0)), 2),
 
                         TYPE = 1,
                         BRANCH_IDENTIFIER = model.BRANCH_IDENTIFIER,
