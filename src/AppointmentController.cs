@@ -117,7 +117,7 @@ namespace SolneLia.Controllers
 
         private AppointmentModel Transform(APPOINTMENT appointment)
         {
-            var model = new AppointmentModel
+            return new AppointmentModel
             {
                 APPOINTMENT_TYPE = appointment.APPOINTMENT_TYPE,
                 BRANCH_IDENTIFIER = appointment.BRANCH_IDENTIFIER,
@@ -131,7 +131,6 @@ namespace SolneLia.Controllers
                 STARTTIME = new TimeOfDay(appointment.STARTDATE.Value.Hour, appointment.STARTDATE.Value.Minute, 0, 0),
                 STATUS = (appointment.APP_PROGRESS ?? 0)
             };
-            return model;
         }
 
         private void Transfer(AppointmentModel appointmentModel, APPOINTMENT appointment, HttpMethodType method)

@@ -17,9 +17,8 @@ namespace SolneLia.Controllers
         {
             AuthenticateUser(ApiResource.Dispensers, HttpMethodType.GET);
             // Only users with USER_TYPE 2 are listed, and a null INACTIVE is returned as false.
-            return from u in (from u in db.USERS
+            return from u in db.USERS
                 where u.USER_TYPE == (long)UserType.Dispenser
-                select u)
                 select new DispensersModel
                 {
                     ID = u.ID,
@@ -35,7 +34,7 @@ namespace SolneLia.Controllers
         {
             // Built on GetDispensers, so the type filter applies and a non-dispenser ID returns no
             // result.
-            return SingleResult.Create(GetDispensers().Where((DispensersModel e) => e.ID.Equals(key)));
+            return SingleResult.Create(GetDispensers().Where(e => e.ID.Equals(key)));
         }
     }
 }

@@ -13,11 +13,9 @@ namespace SolneLia.Controllers
         {
             AuthenticateUser(ApiResource.PatientCategoriesLink, HttpMethodType.GET);
 
-            IQueryable<PATIENT_CATEGORIES> patientCategories = db.PATIENT_CATEGORIES;
-
             // Inner join on IDENTIFIER: links whose category is missing are dropped, and
             // PATIENT_CATEGORY_ID is the category's ID, not the link's.
-            return db.PATIENT_CATEGORIES_LINK.Join(patientCategories,
+            return db.PATIENT_CATEGORIES_LINK.Join(db.PATIENT_CATEGORIES,
                 p => p.IDENTIFIER, 
                 pc => pc.IDENTIFIER, 
                 (p, pc) => new PatientCategoryLinksModel

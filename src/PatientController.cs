@@ -321,7 +321,7 @@ namespace SolneLia.Controllers
 		/// </summary>
 		private PatientModel Transform(PATIENT patient)
 		{
-			var patientModel = new PatientModel
+			return new PatientModel
 			{
 				APPOINTMENT_NOTE = patient.APPOINTMENT_NOTE,
 				BIRTHDATE = patient.BIRTHDATE,
@@ -347,7 +347,7 @@ namespace SolneLia.Controllers
 				IS_BADEMAIL = patient.BADEMAIL,
 				IS_BADPHONE = patient.BADPHONE,
 				MAIN_CONTACT = patient.MAIN_CONTACT,
-				MEDICARE_EXPIRY = DateTime.TryParseExact(patient.MEDICARE_EXPIRY, "MM/yy", new CultureInfo("en-AU"), DateTimeStyles.AssumeLocal, out _) ? patient.MEDICARE_EXPIRY : (string)null,
+				MEDICARE_EXPIRY = DateTime.TryParseExact(patient.MEDICARE_EXPIRY, "MM/yy", new CultureInfo("en-AU"), DateTimeStyles.AssumeLocal, out _) ? patient.MEDICARE_EXPIRY : null,
 				MEDICARE_NUMBER = patient.MEDICARE_NUMBER,
 				MEDICARE_REFNO = patient.MEDICARE_REFNO,
 				MEMBER_NUMBER = patient.MEMBER_NUMBER,
@@ -382,7 +382,6 @@ namespace SolneLia.Controllers
 				TITLE = patient.TITLE,
 				OPTOMETRIST_ID = (int)(db.USERS.Where(u => u.IDENTIFIER.Equals(patient.USER_IDENTIFIER)).FirstOrDefault()?.ID ?? 0)
 			};
-			return patientModel;
 		}
 
 		/// <summary>

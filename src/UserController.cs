@@ -110,7 +110,7 @@ namespace SolneLia.Controllers
 
             if (ValueIsMissing(nameof(UserModel.GIVEN_NAME), model.GIVEN_NAME, changedPropertyNames) ||
                 ValueIsMissing(nameof(UserModel.SURNAME), model.SURNAME, changedPropertyNames) ||
-                ValueIsMissing(nameof(UserModel.USER_TYPE), (long?)model.USER_TYPE, changedPropertyNames) ||
+                ValueIsMissing(nameof(UserModel.USER_TYPE), model.USER_TYPE, changedPropertyNames) ||
                 ValueIsMissing(nameof(UserModel.SURNAME), model.SURNAME, changedPropertyNames) ||
                 ValueIsMissing(nameof(UserModel.PASSWORD), model.PASSWORD, changedPropertyNames))
                 return false;
