@@ -45,7 +45,7 @@ namespace SolneLia.Controllers
 
                     // When this returns false it has already set the shared error field, so that
                     // field is what gets recorded for this recall.
-                    if (ModelIsValidAsync(patientRecallModel, patientRecall))
+                    if (ModelIsValid(patientRecallModel, patientRecall))
                     {
                         patientRecall.DATE_EDITED = GetLanlazoAddEditDate();
                         patientRecall.USER_EDITED = Username;
@@ -75,7 +75,7 @@ namespace SolneLia.Controllers
                         .ConfigureAwait(false);
         }
 
-        private bool ModelIsValidAsync(PatientRecallInfo model, PATIENT_RECALLS recall)
+        private bool ModelIsValid(PatientRecallInfo model, PATIENT_RECALLS recall)
         {
             if (RequestIsInvalid(model))
                 return false;
@@ -116,12 +116,12 @@ namespace SolneLia.Controllers
             if (ValueIsMissing("DATE_SENT", model.DATE_SENT?.ToString())) return false;
             if (ValueIsMissing("SENT_VIA", model.SENT_VIA)) return false;
 
-            using (StaticReferenceCodeController staticReceiptController = new StaticReferenceCodeController())
+            using (StaticReferenceCodeController staticReferenceController = new StaticReferenceCodeController())
             {
-                var contactMethod = staticReceiptController.GetContactMethods(model.SENT_VIA);
+                var contactMethods = staticReferenceController.GetContactMethods(model.SENT_VIA);
                 // SENT_VIA is accepted only if at least one matching contact method has
                 // IS_RECALLINT set. No match at all fails too.
-                if (ValueIsNotAllowed("SENT_VIA", contactMethod.Any(s => s.IS_RECALLINT))) return false;
+                if (ValueIsNotAllowed("SENT_VIA", contactMethods.Any(s => s.IS_RECALLINT))) return false;
             }
 
             return true;
