@@ -327,7 +327,7 @@ namespace SolneLia.Controllers
             }
         }
 
-        private async Task SaveAppointmentTransactions(string userAdded, string transactionType, long id, long? patinetId, string appointmentType, string comments, DateTime? startTime, DateTime? finishTime, int? duration, string branchIdentifier, string optometristIdentifier, List<string> changes)
+        private async Task SaveAppointmentTransactions(string userAdded, string transactionType, long id, long? patientId, string appointmentType, string comments, DateTime? startTime, DateTime? finishTime, int? duration, string branchIdentifier, string optometristIdentifier, List<string> changes)
         {
             // With no descriptions, no history rows are written and no extra save is made.
             if (changes.Count > 0)
@@ -341,7 +341,7 @@ namespace SolneLia.Controllers
                         USER_ADDED = userAdded,
                         DESCRIPTION = change,
                         TRANSACTION = transactionType,
-                        PATIENTID = patinetId,
+                        PATIENTID = patientId,
                         APPOINTMENT_TYPE = appointmentType,
                         APPOINTMENT_COMMENTS = comments,
                         APPOINTMENT_ID = id,

@@ -17,10 +17,10 @@ namespace SolneLia.Controllers
             // nothing and the result is empty rather than an error.
             var optometristIdentifier = db.EXAMINATIONs.Where(e => e.ID.Equals(key)).Select(e => e.USER_IDENTIFIER).FirstOrDefault();
 
-            using (var c = new OptometristsController())
+            using (var optometristsController = new OptometristsController())
             {
                 // The query is built here but runs only when the result is enumerated.
-                var result = c.GetOptometristsData().Where(u => u.IDENTIFIER.Equals(optometristIdentifier));
+                var result = optometristsController.GetOptometristsData().Where(u => u.IDENTIFIER.Equals(optometristIdentifier));
                 return SingleResult.Create(result);
             }
         }

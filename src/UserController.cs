@@ -50,8 +50,8 @@ namespace SolneLia.Controllers
                             await db.SaveChangesAsync().ConfigureAwait(false);
 
                             var userAccessesTemplates = db.USER_ACCESS_TEMPLATES.Where(uat => uat.USER_TYPE == model.USER_TYPE).ToList();
-                            var USERACCESSes = db.USERACCESSes.Where(ua => ua.USERID == user.ID).ToList();
-                            foreach (var access in USERACCESSes)
+                            var userAccesses = db.USERACCESSes.Where(ua => ua.USERID == user.ID).ToList();
+                            foreach (var access in userAccesses)
                             {
                                 var template = userAccessesTemplates.FirstOrDefault(uat => uat.SCREENCODE == access.SCREENCODE);
 
