@@ -27,7 +27,7 @@ namespace SolneLia.Controllers
         private decimal InstitutionInvoiceBalance { get; set; }
         private INSTITUTION Institution { get; set; }
         private PATIENT Patient { get; set; }
-        private StaticReferencePaymentType paymentType { get; set; }
+        private StaticReferencePaymentType PaymentType { get; set; }
         private USER Optometrist { get; set; }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace SolneLia.Controllers
                         USER_ADDED = Username,
                         RECEIPT_ID = receipt.ID,
                         PAYMENT_TYPE = model.PAYMENT_TYPE_CODE,
-                        PAYMENT_DESCRIPTION = paymentType.NAME,
+                        PAYMENT_DESCRIPTION = PaymentType.NAME,
                         AMOUNT = model.PAID_AMOUNT,
                         CASHOUT = decimalZero,
                         CONS_AMOUNT = receipt.TOT_CON,
@@ -239,9 +239,9 @@ namespace SolneLia.Controllers
 
             if (ValueIsMissing("PAYMENT_TYPE_CODE", model.PAYMENT_TYPE_CODE)) return false;
             using (var referenceCodeController = new StaticReferenceCodeController())
-                paymentType = referenceCodeController.GetPaymentTypes(model.PAYMENT_TYPE_CODE).FirstOrDefault();
+                PaymentType = referenceCodeController.GetPaymentTypes(model.PAYMENT_TYPE_CODE).FirstOrDefault();
             // The payment type must exist and be flagged as an institution payment type.
-            if (ValueIsNotAllowed("PAYMENT_TYPE_CODE", (paymentType != null && paymentType.IS_INSTITUTION_PAYMENT)))
+            if (ValueIsNotAllowed("PAYMENT_TYPE_CODE", (PaymentType != null && PaymentType.IS_INSTITUTION_PAYMENT)))
                 return false;
 
             if (ValueIsMissing("PATIENT_ID", model.PATIENT_ID)) return false;
