@@ -36,7 +36,7 @@ namespace SolneLia.Controllers
         /// </summary>
         public IQueryable<PatientCategoryLinksModel> Get([FromODataUriAttribute] long key)
         {
-            return GetPatientCategoryLinks().Where(pi => pi.PATIENT_ID.Equals(key));
+            return GetPatientCategoryLinks().Where(pcl => pcl.PATIENT_ID.Equals(key));
         }
     }
 }

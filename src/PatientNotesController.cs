@@ -37,7 +37,7 @@ namespace SolneLia.Controllers
         /// </summary>
         public IQueryable<PatientNotesModel> Get([FromODataUri] long key)
         {
-            return GetPatientNotes().Where(pi => (pi.PATIENT_ID ?? 0).Equals(key));
+            return GetPatientNotes().Where(pn => (pn.PATIENT_ID ?? 0).Equals(key));
         }
     }
 }
