@@ -49,8 +49,3 @@ namespace SolneLia.Controllers
         }
     }
 }
-
-namespace SolneLia.Services
-{
-    // AppointmentController imports this namespace; nothing it calls lives here.
-}

@@ -2,7 +2,6 @@ using Common.Utils.Http;
 using Microsoft.AspNet.OData;
 using Microsoft.OData.Edm;
 using SolneLia.Models;
-using SolneLia.Services;
 using SolneLia.Utils;
 using System;
 using System.Collections.Generic;
