@@ -8,7 +8,7 @@ namespace SolneLia.Tests
 {
     public class PatientTests
     {
-        // Demo rows of issue 5: optometrist user 500, occupation, source, health fund HF500.
+        // Demo rows: optometrist user 500, occupation, source, health fund HF500.
         private static object NewPatient(string surname, object extra = null)
         {
             var body = JObject.FromObject(new { SURNAME = surname, GIVEN = "Pat", BRANCH_IDENTIFIER = "MAIN", OPTOMETRIST_ID = 500 });
