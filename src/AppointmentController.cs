@@ -350,7 +350,7 @@ namespace SolneLia.Controllers
                         OPTOM_IDENTIFIER = optometristIdentifier,
                         START_TIME = startTime
                     });
-                };
+                }
 
                 await db.SaveChangesAsync().ConfigureAwait(false);
             }
