@@ -50,8 +50,3 @@ namespace SolneLia.Controllers
         }
     }
 }
-
-namespace SolneLia.Services
-{
-    // AppointmentController imports this namespace; nothing it calls lives here.
-}

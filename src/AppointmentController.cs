@@ -2,7 +2,6 @@ using Common.Utils.Http;
 using Microsoft.AspNet.OData;
 using Microsoft.OData.Edm;
 using SolneLia.Models;
-using SolneLia.Services;
 using SolneLia.Utils;
 using System;
 using System.Collections.Generic;
@@ -117,7 +116,7 @@ namespace SolneLia.Controllers
 
         private AppointmentModel Transform(APPOINTMENT appointment)
         {
-            var model = new AppointmentModel
+            return new AppointmentModel
             {
                 APPOINTMENT_TYPE = appointment.APPOINTMENT_TYPE,
                 BRANCH_IDENTIFIER = appointment.BRANCH_IDENTIFIER,
@@ -131,7 +130,6 @@ namespace SolneLia.Controllers
                 STARTTIME = new TimeOfDay(appointment.STARTDATE.Value.Hour, appointment.STARTDATE.Value.Minute, 0, 0),
                 STATUS = (appointment.APP_PROGRESS ?? 0)
             };
-            return model;
         }
 
         private void Transfer(AppointmentModel appointmentModel, APPOINTMENT appointment, HttpMethodType method)
@@ -150,7 +148,7 @@ namespace SolneLia.Controllers
                 appointment.OPTIONS = 0;
                 // New appointments always start at progress 15; client STATUS is not used on
                 // create.
-                appointment.APP_PROGRESS = 15;
+                appointment.APP_PROGRESS = AppointmentStatus.WebAppointment;
                 appointment.SMS_SENT = false;
                 appointment.IS_REP_APP = false;
                 appointment.IS_BREAK = false;
@@ -163,7 +161,7 @@ namespace SolneLia.Controllers
                 // CANCEL_APPOINTMENT set to true forces progress 6; set to false keeps the stored
                 // progress and ignores STATUS. Only when it is absent does STATUS apply, and a
                 // null STATUS also keeps the stored value.
-                appointment.APP_PROGRESS = appointmentModel.CANCEL_APPOINTMENT.HasValue ? (appointmentModel.CANCEL_APPOINTMENT.Value ? 6 : appointment.APP_PROGRESS) : appointmentModel.STATUS.HasValue ? appointmentModel.STATUS : appointment.APP_PROGRESS;
+                appointment.APP_PROGRESS = appointmentModel.CANCEL_APPOINTMENT.HasValue ? (appointmentModel.CANCEL_APPOINTMENT.Value ? AppointmentStatus.Cancelled : appointment.APP_PROGRESS) : appointmentModel.STATUS.HasValue ? appointmentModel.STATUS : appointment.APP_PROGRESS;
             }
 
             appointment.APPOINTMENT_TYPE = appointmentModel.APPOINTMENT_TYPE;
@@ -257,7 +255,7 @@ namespace SolneLia.Controllers
                 // Save Appointment Transactions
                 await SaveAppointmentTransactions(
                     Username,
-                    key.Equals(0) ? "Added" : "Modified",
+                    key.Equals(0) ? TransactionType.Added : TransactionType.Modified,
                     record.ID,
                     record.PATIENTID,
                     record.APPOINTMENT_TYPE,
@@ -286,7 +284,7 @@ namespace SolneLia.Controllers
                 // The patient field is set elsewhere in this partial class; this lookup assumes it
                 // is non-null by the time a POST reaches here.
                 var appointment = db.APPOINTMENTs
-                    .Where(a => a.PATIENTID == patient.ID && (a.STARTDATE > DateTime.Now && a.APP_PROGRESS != 6))
+                    .Where(a => a.PATIENTID == patient.ID && (a.STARTDATE > DateTime.Now && a.APP_PROGRESS != AppointmentStatus.Cancelled))
                     .OrderBy(a => a.STARTDATE)
                     .FirstOrDefault();
 
@@ -328,7 +326,7 @@ namespace SolneLia.Controllers
             }
         }
 
-        private async Task SaveAppointmentTransactions(string userAdded, string transactionType, long id, long? patinetId, string appointmentType, string comments, DateTime? startTime, DateTime? finishTime, int? duration, string branchIdentifier, string optometristIdentifier, List<string> changes)
+        private async Task SaveAppointmentTransactions(string userAdded, string transactionType, long id, long? patientId, string appointmentType, string comments, DateTime? startTime, DateTime? finishTime, int? duration, string branchIdentifier, string optometristIdentifier, List<string> changes)
         {
             // With no descriptions, no history rows are written and no extra save is made.
             if (changes.Count > 0)
@@ -342,7 +340,7 @@ namespace SolneLia.Controllers
                         USER_ADDED = userAdded,
                         DESCRIPTION = change,
                         TRANSACTION = transactionType,
-                        PATIENTID = patinetId,
+                        PATIENTID = patientId,
                         APPOINTMENT_TYPE = appointmentType,
                         APPOINTMENT_COMMENTS = comments,
                         APPOINTMENT_ID = id,
@@ -352,7 +350,7 @@ namespace SolneLia.Controllers
                         OPTOM_IDENTIFIER = optometristIdentifier,
                         START_TIME = startTime
                     });
-                };
+                }
 
                 await db.SaveChangesAsync().ConfigureAwait(false);
             }

@@ -5,6 +5,7 @@ using System;
 using System.Linq;
 using System.Web.Http;
 using SolneLia.Utils;
+using Common.Enums;
 
 namespace SolneLia.Controllers
 {
@@ -17,9 +18,8 @@ namespace SolneLia.Controllers
         {
             AuthenticateUser(ApiResource.Dispensers, HttpMethodType.GET);
             // Only users with USER_TYPE 2 are listed, and a null INACTIVE is returned as false.
-            return from u in (from u in db.USERS
-                where u.USER_TYPE == 2
-                select u)
+            return from u in db.USERS
+                where u.USER_TYPE == (long)UserType.Dispenser
                 select new DispensersModel
                 {
                     ID = u.ID,
@@ -35,7 +35,7 @@ namespace SolneLia.Controllers
         {
             // Built on GetDispensers, so the type filter applies and a non-dispenser ID returns no
             // result.
-            return SingleResult.Create(GetDispensers().Where((DispensersModel e) => e.ID.Equals(key)));
+            return SingleResult.Create(GetDispensers().Where(e => e.ID.Equals(key)));
         }
     }
 }

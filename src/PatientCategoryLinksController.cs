@@ -13,11 +13,9 @@ namespace SolneLia.Controllers
         {
             AuthenticateUser(ApiResource.PatientCategoriesLink, HttpMethodType.GET);
 
-            IQueryable<PATIENT_CATEGORIES> patientCategories = db.PATIENT_CATEGORIES;
-
             // Inner join on IDENTIFIER: links whose category is missing are dropped, and
             // PATIENT_CATEGORY_ID is the category's ID, not the link's.
-            return db.PATIENT_CATEGORIES_LINK.Join(patientCategories,
+            return db.PATIENT_CATEGORIES_LINK.Join(db.PATIENT_CATEGORIES,
                 p => p.IDENTIFIER, 
                 pc => pc.IDENTIFIER, 
                 (p, pc) => new PatientCategoryLinksModel
@@ -38,7 +36,7 @@ namespace SolneLia.Controllers
         /// </summary>
         public IQueryable<PatientCategoryLinksModel> Get([FromODataUriAttribute] long key)
         {
-            return GetPatientCategoryLinks().Where(pi => pi.PATIENT_ID.Equals(key));
+            return GetPatientCategoryLinks().Where(pcl => pcl.PATIENT_ID.Equals(key));
         }
     }
 }

@@ -11,6 +11,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web.Http;
+using Common.Enums;
 using ErrorGeneratorLocal = SolneLia.Utils.ErrorGeneratorLocal;
 
 namespace SolneLia.Controllers
@@ -130,7 +131,7 @@ namespace SolneLia.Controllers
 
 				// OPTOMETRIST_ID must refer to a user whose USER_TYPE is 1.
 				if (ValueIsNotFound(nameof(model.OPTOMETRIST_ID),
-					db.USERS.Any(u => u.ID.Equals(model.OPTOMETRIST_ID) && u.USER_TYPE.Equals(1L)), 
+					db.USERS.Any(u => u.ID.Equals(model.OPTOMETRIST_ID) && u.USER_TYPE.Equals((long)UserType.Optometrist)), 
 					changedPropertyNames))
 					return false;
 
@@ -321,7 +322,7 @@ namespace SolneLia.Controllers
 		/// </summary>
 		private PatientModel Transform(PATIENT patient)
 		{
-			var patientModel = new PatientModel
+			return new PatientModel
 			{
 				APPOINTMENT_NOTE = patient.APPOINTMENT_NOTE,
 				BIRTHDATE = patient.BIRTHDATE,
@@ -347,7 +348,7 @@ namespace SolneLia.Controllers
 				IS_BADEMAIL = patient.BADEMAIL,
 				IS_BADPHONE = patient.BADPHONE,
 				MAIN_CONTACT = patient.MAIN_CONTACT,
-				MEDICARE_EXPIRY = DateTime.TryParseExact(patient.MEDICARE_EXPIRY, "MM/yy", new CultureInfo("en-AU"), DateTimeStyles.AssumeLocal, out _) ? patient.MEDICARE_EXPIRY : (string)null,
+				MEDICARE_EXPIRY = DateTime.TryParseExact(patient.MEDICARE_EXPIRY, "MM/yy", new CultureInfo("en-AU"), DateTimeStyles.AssumeLocal, out _) ? patient.MEDICARE_EXPIRY : null,
 				MEDICARE_NUMBER = patient.MEDICARE_NUMBER,
 				MEDICARE_REFNO = patient.MEDICARE_REFNO,
 				MEMBER_NUMBER = patient.MEMBER_NUMBER,
@@ -382,7 +383,6 @@ namespace SolneLia.Controllers
 				TITLE = patient.TITLE,
 				OPTOMETRIST_ID = (int)(db.USERS.Where(u => u.IDENTIFIER.Equals(patient.USER_IDENTIFIER)).FirstOrDefault()?.ID ?? 0)
 			};
-			return patientModel;
 		}
 
 		/// <summary>

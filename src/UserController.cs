@@ -50,8 +50,8 @@ namespace SolneLia.Controllers
                             await db.SaveChangesAsync().ConfigureAwait(false);
 
                             var userAccessesTemplates = db.USER_ACCESS_TEMPLATES.Where(uat => uat.USER_TYPE == model.USER_TYPE).ToList();
-                            var USERACCESSes = db.USERACCESSes.Where(ua => ua.USERID == user.ID).ToList();
-                            foreach (var access in USERACCESSes)
+                            var userAccesses = db.USERACCESSes.Where(ua => ua.USERID == user.ID).ToList();
+                            foreach (var access in userAccesses)
                             {
                                 var template = userAccessesTemplates.FirstOrDefault(uat => uat.SCREENCODE == access.SCREENCODE);
 
@@ -110,7 +110,7 @@ namespace SolneLia.Controllers
 
             if (ValueIsMissing(nameof(UserModel.GIVEN_NAME), model.GIVEN_NAME, changedPropertyNames) ||
                 ValueIsMissing(nameof(UserModel.SURNAME), model.SURNAME, changedPropertyNames) ||
-                ValueIsMissing(nameof(UserModel.USER_TYPE), (long?)model.USER_TYPE, changedPropertyNames) ||
+                ValueIsMissing(nameof(UserModel.USER_TYPE), model.USER_TYPE, changedPropertyNames) ||
                 ValueIsMissing(nameof(UserModel.SURNAME), model.SURNAME, changedPropertyNames) ||
                 ValueIsMissing(nameof(UserModel.PASSWORD), model.PASSWORD, changedPropertyNames))
                 return false;
