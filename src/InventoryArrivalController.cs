@@ -332,30 +332,30 @@ namespace SolneLia.Controllers
                     switch (stockItem.StockType)
                     {
                         case StockType.ContactLens:
-                            var CONTACTLENSES_BRANCH = (CONTACTLENSES_BRANCH)stockItem.ItemBranch;
+                            var contactLensBranch = (CONTACTLENSES_BRANCH)stockItem.ItemBranch;
                             // Arrival type 3 leaves branch costs and list price untouched. Each
                             // field is compared first so the history lists only values that
                             // actually change.
                             if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
-                                if (CONTACTLENSES_BRANCH.COSTEX != costWithDiscount)
+                                if (contactLensBranch.COSTEX != costWithDiscount)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", CONTACTLENSES_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    CONTACTLENSES_BRANCH.COSTEX = costWithDiscount;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", contactLensBranch.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    contactLensBranch.COSTEX = costWithDiscount;
                                     branchHasUpdate = true;
                                 }
 
-                                if (CONTACTLENSES_BRANCH.COSTINC != costincGst)
+                                if (contactLensBranch.COSTINC != costincGst)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", CONTACTLENSES_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    CONTACTLENSES_BRANCH.COSTINC = costincGst;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", contactLensBranch.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    contactLensBranch.COSTINC = costincGst;
                                     branchHasUpdate = true;
                                 }
 
-                                if (CONTACTLENSES_BRANCH.LISTPRICEEX != cost)
+                                if (contactLensBranch.LISTPRICEEX != cost)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", CONTACTLENSES_BRANCH.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    CONTACTLENSES_BRANCH.LISTPRICEEX = cost;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", contactLensBranch.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    contactLensBranch.LISTPRICEEX = cost;
                                     branchHasUpdate = true;
                                 }
                             }
@@ -363,15 +363,15 @@ namespace SolneLia.Controllers
                             // Stock on hand rises only when the branch record tracks inventory and
                             // the arrival type is neither 2 nor 5. A null QOH counts as 0, so 4 on
                             // hand plus Qty 3 gives 7.
-                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && CONTACTLENSES_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && contactLensBranch.INVENTORY.GetValueOrDefault() == true)
                             {
                                 // Captured before the increment so the audit row can show both the
                                 // before and after counts.
-                                var preQoh = CONTACTLENSES_BRANCH.QOH.GetValueOrDefault();
+                                var preQoh = contactLensBranch.QOH.GetValueOrDefault();
 
                                 #region Update Branch QOH
-                                CONTACTLENSES_BRANCH.QOH = CONTACTLENSES_BRANCH.QOH.GetValueOrDefault() + stockItem.Qty;
-                                postQoh = CONTACTLENSES_BRANCH.QOH;
+                                contactLensBranch.QOH = contactLensBranch.QOH.GetValueOrDefault() + stockItem.Qty;
+                                postQoh = contactLensBranch.QOH;
                                 branchHasUpdate = true;
                                 #endregion
 
@@ -383,11 +383,11 @@ namespace SolneLia.Controllers
                                 {
                                     DATE_ADDED = GetLanlazoAddEditDate(),
                                     USER_ADDED = Username,
-                                    BRANCH_IDENTIFIER = CONTACTLENSES_BRANCH.BRANCH_IDENTIFIER,
+                                    BRANCH_IDENTIFIER = contactLensBranch.BRANCH_IDENTIFIER,
                                     TYPE = 16,
                                     QTY = stockItem.Qty,
                                     PRE_QOH = preQoh,
-                                    POST_QOH = CONTACTLENSES_BRANCH.QOH,
+                                    POST_QOH = contactLensBranch.QOH,
                                     BARCODE = stockItem.Barcode,
                                     SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = stockItem.Description,
@@ -401,69 +401,69 @@ namespace SolneLia.Controllers
 
                             if (branchHasUpdate)
                             {
-                                CONTACTLENSES_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
-                                CONTACTLENSES_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                                contactLensBranch.USER_EDITED = inventoryArrival.USER_ADDED;
+                                contactLensBranch.DATE_EDITED = inventoryArrival.DATE_ADDED;
                             }
                             break;
                         // Lens tints, add-ons and spectacle tints only have their costs updated:
                         // no list price, no stock count and no audit row.
                         case StockType.ContactLensTint:
-                            var CONTACTLENS_TINT_BRANCH = (CONTACTLENS_TINT_BRANCH)stockItem.ItemBranch;
+                            var contactLensTintBranch = (CONTACTLENS_TINT_BRANCH)stockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
-                                if (CONTACTLENS_TINT_BRANCH.COSTEX != costWithDiscount)
+                                if (contactLensTintBranch.COSTEX != costWithDiscount)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", CONTACTLENS_TINT_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    CONTACTLENS_TINT_BRANCH.COSTEX = costWithDiscount;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", contactLensTintBranch.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    contactLensTintBranch.COSTEX = costWithDiscount;
                                     branchHasUpdate = true;
                                 }
 
-                                if (CONTACTLENS_TINT_BRANCH.COSTINC != costincGst)
+                                if (contactLensTintBranch.COSTINC != costincGst)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", CONTACTLENS_TINT_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    CONTACTLENS_TINT_BRANCH.COSTINC = costincGst;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", contactLensTintBranch.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    contactLensTintBranch.COSTINC = costincGst;
                                     branchHasUpdate = true;
                                 }
                             }
                             if (branchHasUpdate)
                             {
-                                CONTACTLENS_TINT_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
-                                CONTACTLENS_TINT_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                                contactLensTintBranch.USER_EDITED = inventoryArrival.USER_ADDED;
+                                contactLensTintBranch.DATE_EDITED = inventoryArrival.DATE_ADDED;
                             }
                             break;
                         case StockType.Other:
-                            var ITEMS_BRANCH = (ITEMS_BRANCH)stockItem.ItemBranch;
+                            var otherItemBranch = (ITEMS_BRANCH)stockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
-                                if (ITEMS_BRANCH.COSTEX != costWithDiscount)
+                                if (otherItemBranch.COSTEX != costWithDiscount)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", ITEMS_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    ITEMS_BRANCH.COSTEX = costWithDiscount;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", otherItemBranch.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    otherItemBranch.COSTEX = costWithDiscount;
                                     branchHasUpdate = true;
                                 }
 
-                                if (ITEMS_BRANCH.COSTINC != costincGst)
+                                if (otherItemBranch.COSTINC != costincGst)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", ITEMS_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    ITEMS_BRANCH.COSTINC = costincGst;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", otherItemBranch.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    otherItemBranch.COSTINC = costincGst;
                                     branchHasUpdate = true;
                                 }
 
-                                if (ITEMS_BRANCH.LISTPRICEEX != cost)
+                                if (otherItemBranch.LISTPRICEEX != cost)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", ITEMS_BRANCH.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    ITEMS_BRANCH.LISTPRICEEX = cost;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", otherItemBranch.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    otherItemBranch.LISTPRICEEX = cost;
                                     branchHasUpdate = true;
                                 }
                             }
 
-                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && ITEMS_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && otherItemBranch.INVENTORY.GetValueOrDefault() == true)
                             {
-                                var preQoh = ITEMS_BRANCH.QOH.GetValueOrDefault();
+                                var preQoh = otherItemBranch.QOH.GetValueOrDefault();
 
                                 #region Update Branch QOH
-                                ITEMS_BRANCH.QOH = ITEMS_BRANCH.QOH.GetValueOrDefault() + stockItem.Qty;
-                                postQoh = ITEMS_BRANCH.QOH;
+                                otherItemBranch.QOH = otherItemBranch.QOH.GetValueOrDefault() + stockItem.Qty;
+                                postQoh = otherItemBranch.QOH;
                                 branchHasUpdate = true;
                                 #endregion
 
@@ -476,17 +476,17 @@ namespace SolneLia.Controllers
                                 {
                                     DATE_ADDED = GetLanlazoAddEditDate(),
                                     USER_ADDED = Username,
-                                    BRANCH_IDENTIFIER = ITEMS_BRANCH.BRANCH_IDENTIFIER,
+                                    BRANCH_IDENTIFIER = otherItemBranch.BRANCH_IDENTIFIER,
                                     TYPE = 16,
                                     QTY = stockItem.Qty,
                                     PRE_QOH = preQoh,
-                                    POST_QOH = ITEMS_BRANCH.QOH,
+                                    POST_QOH = otherItemBranch.QOH,
                                     BARCODE = stockItem.Barcode,
                                     SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = stockItem.Description,
                                     INVENTORY_TYPE = 7,
                                     DISPLAY = false,
-                                    CONSIGNMENT = ITEMS_BRANCH.CONSIGNMENT.GetValueOrDefault(),
+                                    CONSIGNMENT = otherItemBranch.CONSIGNMENT.GetValueOrDefault(),
                                     SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER
                                 });
                                 #endregion
@@ -495,52 +495,52 @@ namespace SolneLia.Controllers
                             // For other items, any arrival type except 1 marks the branch record
                             // as consignment. Nothing here clears the flag, so a later type 1
                             // arrival leaves it set.
-                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.Invoice && !ITEMS_BRANCH.CONSIGNMENT.GetValueOrDefault())
+                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.Invoice && !otherItemBranch.CONSIGNMENT.GetValueOrDefault())
                             {
-                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("CONSIGNMENT", ITEMS_BRANCH.CONSIGNMENT?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                ITEMS_BRANCH.CONSIGNMENT = true;
+                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("CONSIGNMENT", otherItemBranch.CONSIGNMENT?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                otherItemBranch.CONSIGNMENT = true;
                                 branchHasUpdate = true;
                             }
 
                             if (branchHasUpdate)
                             {
-                                ITEMS_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
-                                ITEMS_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                                otherItemBranch.USER_EDITED = inventoryArrival.USER_ADDED;
+                                otherItemBranch.DATE_EDITED = inventoryArrival.DATE_ADDED;
                             }
                             break;
                         case StockType.Solution:
-                            var SOLUTIONS_BRANCH = (SOLUTIONS_BRANCH)stockItem.ItemBranch;
+                            var solutionBranch = (SOLUTIONS_BRANCH)stockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
-                                if (SOLUTIONS_BRANCH.COSTEX != costWithDiscount)
+                                if (solutionBranch.COSTEX != costWithDiscount)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", SOLUTIONS_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    SOLUTIONS_BRANCH.COSTEX = costWithDiscount;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", solutionBranch.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    solutionBranch.COSTEX = costWithDiscount;
                                     branchHasUpdate = true;
                                 }
 
-                                if (SOLUTIONS_BRANCH.COSTINC != costincGst)
+                                if (solutionBranch.COSTINC != costincGst)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", SOLUTIONS_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    SOLUTIONS_BRANCH.COSTINC = costincGst;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", solutionBranch.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    solutionBranch.COSTINC = costincGst;
                                     branchHasUpdate = true;
                                 }
 
-                                if (SOLUTIONS_BRANCH.LISTPRICEEX != cost)
+                                if (solutionBranch.LISTPRICEEX != cost)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", SOLUTIONS_BRANCH.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    SOLUTIONS_BRANCH.LISTPRICEEX = cost;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", solutionBranch.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    solutionBranch.LISTPRICEEX = cost;
                                     branchHasUpdate = true;
                                 }
                             }
 
-                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && SOLUTIONS_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && solutionBranch.INVENTORY.GetValueOrDefault() == true)
                             {
-                                var preQoh = SOLUTIONS_BRANCH.QOH.GetValueOrDefault();
+                                var preQoh = solutionBranch.QOH.GetValueOrDefault();
 
                                 #region Update Branch QOH
-                                SOLUTIONS_BRANCH.QOH = SOLUTIONS_BRANCH.QOH.GetValueOrDefault() + stockItem.Qty;
-                                postQoh = SOLUTIONS_BRANCH.QOH;
+                                solutionBranch.QOH = solutionBranch.QOH.GetValueOrDefault() + stockItem.Qty;
+                                postQoh = solutionBranch.QOH;
                                 branchHasUpdate = true;
                                 #endregion
 
@@ -549,17 +549,17 @@ namespace SolneLia.Controllers
                                 {
                                     DATE_ADDED = GetLanlazoAddEditDate(),
                                     USER_ADDED = Username,
-                                    BRANCH_IDENTIFIER = SOLUTIONS_BRANCH.BRANCH_IDENTIFIER,
+                                    BRANCH_IDENTIFIER = solutionBranch.BRANCH_IDENTIFIER,
                                     TYPE = 16,
                                     QTY = stockItem.Qty,
                                     PRE_QOH = preQoh,
-                                    POST_QOH = SOLUTIONS_BRANCH.QOH,
+                                    POST_QOH = solutionBranch.QOH,
                                     BARCODE = stockItem.Barcode,
                                     SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = stockItem.Description,
                                     INVENTORY_TYPE = 6,
                                     DISPLAY = false,
-                                    CONSIGNMENT = SOLUTIONS_BRANCH.CONSIGNMENT.GetValueOrDefault(),
+                                    CONSIGNMENT = solutionBranch.CONSIGNMENT.GetValueOrDefault(),
                                     SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER
                                 });
                                 #endregion
@@ -567,52 +567,52 @@ namespace SolneLia.Controllers
 
                             // Same consignment rule as for other items: any arrival type except 1
                             // sets the flag, and nothing here clears it.
-                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.Invoice && !SOLUTIONS_BRANCH.CONSIGNMENT.GetValueOrDefault())
+                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.Invoice && !solutionBranch.CONSIGNMENT.GetValueOrDefault())
                             {
-                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("CONSIGNMENT", SOLUTIONS_BRANCH.CONSIGNMENT?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                SOLUTIONS_BRANCH.CONSIGNMENT = true;
+                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("CONSIGNMENT", solutionBranch.CONSIGNMENT?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                solutionBranch.CONSIGNMENT = true;
                                 branchHasUpdate = true;
                             }
 
                             if (branchHasUpdate)
                             {
-                                SOLUTIONS_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
-                                SOLUTIONS_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                                solutionBranch.USER_EDITED = inventoryArrival.USER_ADDED;
+                                solutionBranch.DATE_EDITED = inventoryArrival.DATE_ADDED;
                             }
                             break;
                         case StockType.SpectacleFrame:
-                            var SPECFRAME_BRANCH = (SPECFRAME_BRANCH)stockItem.ItemBranch;
+                            var spectacleFrameBranch = (SPECFRAME_BRANCH)stockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
-                                if (SPECFRAME_BRANCH.COSTEX != costWithDiscount)
+                                if (spectacleFrameBranch.COSTEX != costWithDiscount)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", SPECFRAME_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    SPECFRAME_BRANCH.COSTEX = costWithDiscount;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", spectacleFrameBranch.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    spectacleFrameBranch.COSTEX = costWithDiscount;
                                     branchHasUpdate = true;
                                 }
 
-                                if (SPECFRAME_BRANCH.COSTINC != costincGst)
+                                if (spectacleFrameBranch.COSTINC != costincGst)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", SPECFRAME_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    SPECFRAME_BRANCH.COSTINC = costincGst;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", spectacleFrameBranch.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    spectacleFrameBranch.COSTINC = costincGst;
                                     branchHasUpdate = true;
                                 }
 
-                                if (SPECFRAME_BRANCH.LISTPRICEEX != cost)
+                                if (spectacleFrameBranch.LISTPRICEEX != cost)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", SPECFRAME_BRANCH.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    SPECFRAME_BRANCH.LISTPRICEEX = cost;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", spectacleFrameBranch.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    spectacleFrameBranch.LISTPRICEEX = cost;
                                     branchHasUpdate = true;
                                 }
                             }
                             
-                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && SPECFRAME_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && spectacleFrameBranch.INVENTORY.GetValueOrDefault() == true)
                             {
-                                var preQoh = SPECFRAME_BRANCH.QOH.GetValueOrDefault();
+                                var preQoh = spectacleFrameBranch.QOH.GetValueOrDefault();
 
                                 #region Update Branch QOH
-                                SPECFRAME_BRANCH.QOH = SPECFRAME_BRANCH.QOH.GetValueOrDefault() + stockItem.Qty;
-                                postQoh = SPECFRAME_BRANCH.QOH;
+                                spectacleFrameBranch.QOH = spectacleFrameBranch.QOH.GetValueOrDefault() + stockItem.Qty;
+                                postQoh = spectacleFrameBranch.QOH;
                                 branchHasUpdate = true;
                                 #endregion
 
@@ -623,17 +623,17 @@ namespace SolneLia.Controllers
                                 {
                                     DATE_ADDED = GetLanlazoAddEditDate(),
                                     USER_ADDED = Username,
-                                    BRANCH_IDENTIFIER = SPECFRAME_BRANCH.BRANCH_IDENTIFIER,
+                                    BRANCH_IDENTIFIER = spectacleFrameBranch.BRANCH_IDENTIFIER,
                                     TYPE = 16,
                                     QTY = stockItem.Qty,
                                     PRE_QOH = preQoh,
-                                    POST_QOH = SPECFRAME_BRANCH.QOH,
+                                    POST_QOH = spectacleFrameBranch.QOH,
                                     BARCODE = stockItem.Barcode,
                                     SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = stockItem.Description,
                                     INVENTORY_TYPE = 2,
-                                    DISPLAY = SPECFRAME_BRANCH.DISPLAY.GetValueOrDefault(),
-                                    CONSIGNMENT = SPECFRAME_BRANCH.CONSIGNMENT.GetValueOrDefault(),
+                                    DISPLAY = spectacleFrameBranch.DISPLAY.GetValueOrDefault(),
+                                    CONSIGNMENT = spectacleFrameBranch.CONSIGNMENT.GetValueOrDefault(),
                                     SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER
                                 });
                                 #endregion
@@ -644,63 +644,63 @@ namespace SolneLia.Controllers
                             // is left alone and gets no history line.
                             if ((inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.ConsignmentNote ||
                                 (inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.ConsignmentInvoice &&
-                                SPECFRAME_BRANCH.DISPLAY.GetValueOrDefault() == false)) &&
-                                SPECFRAME_BRANCH.CONSIGNMENT.GetValueOrDefault() == false)
+                                spectacleFrameBranch.DISPLAY.GetValueOrDefault() == false)) &&
+                                spectacleFrameBranch.CONSIGNMENT.GetValueOrDefault() == false)
                             {
-                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("CONSIGNMENT", SPECFRAME_BRANCH.CONSIGNMENT?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                SPECFRAME_BRANCH.CONSIGNMENT = true;
+                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("CONSIGNMENT", spectacleFrameBranch.CONSIGNMENT?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                spectacleFrameBranch.CONSIGNMENT = true;
                                 branchHasUpdate = true;
                             }
 
                             // Arrival type 5 marks the frame as display stock, matching the
                             // DISPLAY_STOCK flag set on the arrival line. Under the QOH rule
                             // above, such an arrival does not change stock on hand.
-                            if (inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.DisplayInvoice && SPECFRAME_BRANCH.DISPLAY.GetValueOrDefault() == false)
+                            if (inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.DisplayInvoice && spectacleFrameBranch.DISPLAY.GetValueOrDefault() == false)
                             {
-                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("DISPLAY", SPECFRAME_BRANCH.DISPLAY?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                SPECFRAME_BRANCH.DISPLAY = true;
+                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("DISPLAY", spectacleFrameBranch.DISPLAY?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                spectacleFrameBranch.DISPLAY = true;
                                 branchHasUpdate = true;
                             }
 
                             if (branchHasUpdate)
                             {
-                                SPECFRAME_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
-                                SPECFRAME_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                                spectacleFrameBranch.USER_EDITED = inventoryArrival.USER_ADDED;
+                                spectacleFrameBranch.DATE_EDITED = inventoryArrival.DATE_ADDED;
                             }
                             break;
                         case StockType.SpectacleLens:
-                            var SPECLENSES_BRANCH = (SPECLENSES_BRANCH)stockItem.ItemBranch;
+                            var spectacleLensBranch = (SPECLENSES_BRANCH)stockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
-                                if (SPECLENSES_BRANCH.COSTEX != costWithDiscount)
+                                if (spectacleLensBranch.COSTEX != costWithDiscount)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", SPECLENSES_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    SPECLENSES_BRANCH.COSTEX = costWithDiscount;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", spectacleLensBranch.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    spectacleLensBranch.COSTEX = costWithDiscount;
                                     branchHasUpdate = true;
                                 }
 
-                                if (SPECLENSES_BRANCH.COSTINC != costincGst)
+                                if (spectacleLensBranch.COSTINC != costincGst)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", SPECLENSES_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    SPECLENSES_BRANCH.COSTINC = costincGst;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", spectacleLensBranch.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    spectacleLensBranch.COSTINC = costincGst;
                                     branchHasUpdate = true;
                                 }
 
-                                if (SPECLENSES_BRANCH.LISTPRICEEX != cost)
+                                if (spectacleLensBranch.LISTPRICEEX != cost)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", SPECLENSES_BRANCH.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    SPECLENSES_BRANCH.LISTPRICEEX = cost;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", spectacleLensBranch.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    spectacleLensBranch.LISTPRICEEX = cost;
                                     branchHasUpdate = true;
                                 }
                             }
                             
-                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && SPECLENSES_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && spectacleLensBranch.INVENTORY.GetValueOrDefault() == true)
                             {
-                                var preQoh = SPECLENSES_BRANCH.QOH.GetValueOrDefault();
+                                var preQoh = spectacleLensBranch.QOH.GetValueOrDefault();
 
                                 #region Update Branch QOH
-                                SPECLENSES_BRANCH.QOH = SPECLENSES_BRANCH.QOH.GetValueOrDefault() + stockItem.Qty;
-                                postQoh = SPECLENSES_BRANCH.QOH;
+                                spectacleLensBranch.QOH = spectacleLensBranch.QOH.GetValueOrDefault() + stockItem.Qty;
+                                postQoh = spectacleLensBranch.QOH;
                                 branchHasUpdate = true;
                                 #endregion
 
@@ -711,11 +711,11 @@ namespace SolneLia.Controllers
                                 {
                                     DATE_ADDED = GetLanlazoAddEditDate(),
                                     USER_ADDED = Username,
-                                    BRANCH_IDENTIFIER = SPECLENSES_BRANCH.BRANCH_IDENTIFIER,
+                                    BRANCH_IDENTIFIER = spectacleLensBranch.BRANCH_IDENTIFIER,
                                     TYPE = 16,
                                     QTY = stockItem.Qty,
                                     PRE_QOH = preQoh,
-                                    POST_QOH = SPECLENSES_BRANCH.QOH,
+                                    POST_QOH = spectacleLensBranch.QOH,
                                     BARCODE = stockItem.Barcode,
                                     SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = stockItem.Description,
@@ -729,93 +729,93 @@ namespace SolneLia.Controllers
 
                             if (branchHasUpdate)
                             {
-                                SPECLENSES_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
-                                SPECLENSES_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                                spectacleLensBranch.USER_EDITED = inventoryArrival.USER_ADDED;
+                                spectacleLensBranch.DATE_EDITED = inventoryArrival.DATE_ADDED;
                             }
                             break;
                         case StockType.SpectacleLensAddon:
-                            var SPECTACLELENS_ADDON_BRANCH = (SPECTACLELENS_ADDON_BRANCH)stockItem.ItemBranch;
+                            var spectacleLensAddonBranch = (SPECTACLELENS_ADDON_BRANCH)stockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
-                                if (SPECTACLELENS_ADDON_BRANCH.COSTEX != costWithDiscount)
+                                if (spectacleLensAddonBranch.COSTEX != costWithDiscount)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", SPECTACLELENS_ADDON_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    SPECTACLELENS_ADDON_BRANCH.COSTEX = costWithDiscount;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", spectacleLensAddonBranch.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    spectacleLensAddonBranch.COSTEX = costWithDiscount;
                                     branchHasUpdate = true;
                                 }
 
-                                if (SPECTACLELENS_ADDON_BRANCH.COSTINC != costincGst)
+                                if (spectacleLensAddonBranch.COSTINC != costincGst)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", SPECTACLELENS_ADDON_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    SPECTACLELENS_ADDON_BRANCH.COSTINC = costincGst;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", spectacleLensAddonBranch.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    spectacleLensAddonBranch.COSTINC = costincGst;
                                     branchHasUpdate = true;
                                 }
                             }
 
                             if (branchHasUpdate)
                             {
-                                SPECTACLELENS_ADDON_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
-                                SPECTACLELENS_ADDON_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                                spectacleLensAddonBranch.USER_EDITED = inventoryArrival.USER_ADDED;
+                                spectacleLensAddonBranch.DATE_EDITED = inventoryArrival.DATE_ADDED;
                             }
                             break;
                         case StockType.SpectacleLensTint:
-                            var SPECTACLELENS_TINT_BRANCH = (SPECTACLELENS_TINT_BRANCH)stockItem.ItemBranch;
+                            var spectacleLensTintBranch = (SPECTACLELENS_TINT_BRANCH)stockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
-                                if (SPECTACLELENS_TINT_BRANCH.COSTEX != costWithDiscount)
+                                if (spectacleLensTintBranch.COSTEX != costWithDiscount)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", SPECTACLELENS_TINT_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    SPECTACLELENS_TINT_BRANCH.COSTEX = costWithDiscount;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", spectacleLensTintBranch.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    spectacleLensTintBranch.COSTEX = costWithDiscount;
                                     branchHasUpdate = true;
                                 }
 
-                                if (SPECTACLELENS_TINT_BRANCH.COSTINC != costincGst)
+                                if (spectacleLensTintBranch.COSTINC != costincGst)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", SPECTACLELENS_TINT_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    SPECTACLELENS_TINT_BRANCH.COSTINC = costincGst;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", spectacleLensTintBranch.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    spectacleLensTintBranch.COSTINC = costincGst;
                                     branchHasUpdate = true;
                                 }
                             }
 
                             if (branchHasUpdate)
                             {
-                                SPECTACLELENS_TINT_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
-                                SPECTACLELENS_TINT_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                                spectacleLensTintBranch.USER_EDITED = inventoryArrival.USER_ADDED;
+                                spectacleLensTintBranch.DATE_EDITED = inventoryArrival.DATE_ADDED;
                             }
                             break;
                         case StockType.Sunglass:
-                            var SUNGLASS_BRANCH = (SUNGLASS_BRANCH)stockItem.ItemBranch;
+                            var sunglassBranch = (SUNGLASS_BRANCH)stockItem.ItemBranch;
                             if(inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentNote) 
                             {
-                                if (SUNGLASS_BRANCH.COSTEX != costWithDiscount)
+                                if (sunglassBranch.COSTEX != costWithDiscount)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", SUNGLASS_BRANCH.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    SUNGLASS_BRANCH.COSTEX = costWithDiscount;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTEX", sunglassBranch.COSTEX?.ToString(), $"{costWithDiscount}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    sunglassBranch.COSTEX = costWithDiscount;
                                     branchHasUpdate = true;
                                 }
 
-                                if (SUNGLASS_BRANCH.COSTINC != costincGst)
+                                if (sunglassBranch.COSTINC != costincGst)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", SUNGLASS_BRANCH.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    SUNGLASS_BRANCH.COSTINC = costincGst;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("COSTINC", sunglassBranch.COSTINC?.ToString(), $"{costincGst}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    sunglassBranch.COSTINC = costincGst;
                                     branchHasUpdate = true;
                                 }
 
-                                if (SUNGLASS_BRANCH.LISTPRICEEX != cost)
+                                if (sunglassBranch.LISTPRICEEX != cost)
                                 {
-                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", SUNGLASS_BRANCH.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                    SUNGLASS_BRANCH.LISTPRICEEX = cost;
+                                    transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("LISTPRICEEX", sunglassBranch.LISTPRICEEX?.ToString(), $"{cost}")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                    sunglassBranch.LISTPRICEEX = cost;
                                     branchHasUpdate = true;
                                 }
                             }
                             
-                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && SUNGLASS_BRANCH.INVENTORY.GetValueOrDefault() == true)
+                            if (inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.ConsignmentInvoice && inventoryArrival.ARRIVAL_TYPE != (int)ArrivalType.DisplayInvoice && sunglassBranch.INVENTORY.GetValueOrDefault() == true)
                             {
-                                var preQoh = SUNGLASS_BRANCH.QOH.GetValueOrDefault();
+                                var preQoh = sunglassBranch.QOH.GetValueOrDefault();
 
                                 #region Update Branch QOH
-                                SUNGLASS_BRANCH.QOH = SUNGLASS_BRANCH.QOH.GetValueOrDefault() + stockItem.Qty;
-                                postQoh = SUNGLASS_BRANCH.QOH;
+                                sunglassBranch.QOH = sunglassBranch.QOH.GetValueOrDefault() + stockItem.Qty;
+                                postQoh = sunglassBranch.QOH;
                                 branchHasUpdate = true;
                                 #endregion
 
@@ -824,17 +824,17 @@ namespace SolneLia.Controllers
                                 {
                                     DATE_ADDED = GetLanlazoAddEditDate(),
                                     USER_ADDED = Username,
-                                    BRANCH_IDENTIFIER = SUNGLASS_BRANCH.BRANCH_IDENTIFIER,
+                                    BRANCH_IDENTIFIER = sunglassBranch.BRANCH_IDENTIFIER,
                                     TYPE = 16,
                                     QTY = stockItem.Qty,
                                     PRE_QOH = preQoh,
-                                    POST_QOH = SUNGLASS_BRANCH.QOH,
+                                    POST_QOH = sunglassBranch.QOH,
                                     BARCODE = stockItem.Barcode,
                                     SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = stockItem.Description,
                                     INVENTORY_TYPE = 3,
-                                    DISPLAY = SUNGLASS_BRANCH.DISPLAY.GetValueOrDefault(),
-                                    CONSIGNMENT = SUNGLASS_BRANCH.CONSIGNMENT.GetValueOrDefault(),
+                                    DISPLAY = sunglassBranch.DISPLAY.GetValueOrDefault(),
+                                    CONSIGNMENT = sunglassBranch.CONSIGNMENT.GetValueOrDefault(),
                                     SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER
                                 });
                                 #endregion
@@ -844,25 +844,25 @@ namespace SolneLia.Controllers
                             // type 5 display rule.
                             if ((inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.ConsignmentNote ||
                                 (inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.ConsignmentInvoice &&
-                                SUNGLASS_BRANCH.DISPLAY.GetValueOrDefault() == false)) &&
-                                SUNGLASS_BRANCH.CONSIGNMENT.GetValueOrDefault() == false)
+                                sunglassBranch.DISPLAY.GetValueOrDefault() == false)) &&
+                                sunglassBranch.CONSIGNMENT.GetValueOrDefault() == false)
                             {
-                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("CONSIGNMENT", SUNGLASS_BRANCH.CONSIGNMENT?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                SUNGLASS_BRANCH.CONSIGNMENT = true;
+                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("CONSIGNMENT", sunglassBranch.CONSIGNMENT?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                sunglassBranch.CONSIGNMENT = true;
                                 branchHasUpdate = true;
                             }
 
-                            if (inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.DisplayInvoice && SUNGLASS_BRANCH.DISPLAY.GetValueOrDefault() == false)
+                            if (inventoryArrival.ARRIVAL_TYPE == (int)ArrivalType.DisplayInvoice && sunglassBranch.DISPLAY.GetValueOrDefault() == false)
                             {
-                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("DISPLAY", SUNGLASS_BRANCH.DISPLAY?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
-                                SUNGLASS_BRANCH.DISPLAY = true;
+                                transaction.Changes.Add(new TransactionDescription { Description = TransactionAction.Updated(GetPropertyApplicationNames("DISPLAY", sunglassBranch.DISPLAY?.ToString(), "True")), BranchIdentifier = inventoryArrivalModel.BRANCH_IDENTIFIER });
+                                sunglassBranch.DISPLAY = true;
                                 branchHasUpdate = true;
                             }
 
                             if (branchHasUpdate)
                             {
-                                SUNGLASS_BRANCH.USER_EDITED = inventoryArrival.USER_ADDED;
-                                SUNGLASS_BRANCH.DATE_EDITED = inventoryArrival.DATE_ADDED;
+                                sunglassBranch.USER_EDITED = inventoryArrival.USER_ADDED;
+                                sunglassBranch.DATE_EDITED = inventoryArrival.DATE_ADDED;
                             }
                             break;
                     }
