@@ -391,7 +391,7 @@ namespace SolneLia.Controllers
                                     BARCODE = stockItem.Barcode,
                                     SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = stockItem.Description,
-                                    INVENTORY_TYPE = 5,
+                                    INVENTORY_TYPE = (int)StockType.ContactLens,
                                     DISPLAY = false,
                                     CONSIGNMENT = false,
                                     SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER
@@ -484,7 +484,7 @@ namespace SolneLia.Controllers
                                     BARCODE = stockItem.Barcode,
                                     SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = stockItem.Description,
-                                    INVENTORY_TYPE = 7,
+                                    INVENTORY_TYPE = (int)StockType.Other,
                                     DISPLAY = false,
                                     CONSIGNMENT = otherItemBranch.CONSIGNMENT.GetValueOrDefault(),
                                     SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER
@@ -557,7 +557,7 @@ namespace SolneLia.Controllers
                                     BARCODE = stockItem.Barcode,
                                     SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = stockItem.Description,
-                                    INVENTORY_TYPE = 6,
+                                    INVENTORY_TYPE = (int)StockType.Solution,
                                     DISPLAY = false,
                                     CONSIGNMENT = solutionBranch.CONSIGNMENT.GetValueOrDefault(),
                                     SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER
@@ -631,7 +631,7 @@ namespace SolneLia.Controllers
                                     BARCODE = stockItem.Barcode,
                                     SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = stockItem.Description,
-                                    INVENTORY_TYPE = 2,
+                                    INVENTORY_TYPE = (int)StockType.SpectacleFrame,
                                     DISPLAY = spectacleFrameBranch.DISPLAY.GetValueOrDefault(),
                                     CONSIGNMENT = spectacleFrameBranch.CONSIGNMENT.GetValueOrDefault(),
                                     SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER
@@ -719,7 +719,7 @@ namespace SolneLia.Controllers
                                     BARCODE = stockItem.Barcode,
                                     SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = stockItem.Description,
-                                    INVENTORY_TYPE = 4,
+                                    INVENTORY_TYPE = (int)StockType.SpectacleLens,
                                     DISPLAY = false,
                                     CONSIGNMENT = false,
                                     SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER
@@ -832,7 +832,7 @@ namespace SolneLia.Controllers
                                     BARCODE = stockItem.Barcode,
                                     SUPPLIER_STOCK_CODE = stockItem.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = stockItem.Description,
-                                    INVENTORY_TYPE = 3,
+                                    INVENTORY_TYPE = (int)StockType.Sunglass,
                                     DISPLAY = sunglassBranch.DISPLAY.GetValueOrDefault(),
                                     CONSIGNMENT = sunglassBranch.CONSIGNMENT.GetValueOrDefault(),
                                     SUPPLIER_IDENTIFIER = inventoryArrivalModel.SUPPLIER_IDENTIFIER

@@ -320,7 +320,7 @@ namespace SolneLia.Controllers
                                     BARCODE = item.Barcode,
                                     SUPPLIER_STOCK_CODE = item.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = item.Description,
-                                    INVENTORY_TYPE = 5,
+                                    INVENTORY_TYPE = (int)StockType.ContactLens,
                                     DISPLAY = false,
                                     CONSIGNMENT = false,
                                     SUPPLIER_IDENTIFIER = inventoryReturnModel.SUPPLIER_IDENTIFIER
@@ -347,7 +347,7 @@ namespace SolneLia.Controllers
                                     BARCODE = item.Barcode,
                                     SUPPLIER_STOCK_CODE = item.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = item.Description,
-                                    INVENTORY_TYPE = 7,
+                                    INVENTORY_TYPE = (int)StockType.Other,
                                     DISPLAY = false,
                                     CONSIGNMENT = I.CONSIGNMENT.GetValueOrDefault(),
                                     SUPPLIER_IDENTIFIER = inventoryReturnModel.SUPPLIER_IDENTIFIER
@@ -374,7 +374,7 @@ namespace SolneLia.Controllers
                                     BARCODE = item.Barcode,
                                     SUPPLIER_STOCK_CODE = item.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = item.Description,
-                                    INVENTORY_TYPE = 6,
+                                    INVENTORY_TYPE = (int)StockType.Solution,
                                     DISPLAY = false,
                                     CONSIGNMENT = S.CONSIGNMENT.GetValueOrDefault(),
                                     SUPPLIER_IDENTIFIER = inventoryReturnModel.SUPPLIER_IDENTIFIER
@@ -401,7 +401,7 @@ namespace SolneLia.Controllers
                                     BARCODE = item.Barcode,
                                     SUPPLIER_STOCK_CODE = item.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = item.Description,
-                                    INVENTORY_TYPE = 2,
+                                    INVENTORY_TYPE = (int)StockType.SpectacleFrame,
                                     DISPLAY = SF.DISPLAY.GetValueOrDefault(),
                                     CONSIGNMENT = SF.CONSIGNMENT.GetValueOrDefault(),
                                     SUPPLIER_IDENTIFIER = inventoryReturnModel.SUPPLIER_IDENTIFIER
@@ -428,7 +428,7 @@ namespace SolneLia.Controllers
                                     BARCODE = item.Barcode,
                                     SUPPLIER_STOCK_CODE = item.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = item.Description,
-                                    INVENTORY_TYPE = 4,
+                                    INVENTORY_TYPE = (int)StockType.SpectacleLens,
                                     DISPLAY = false,
                                     CONSIGNMENT = false,
                                     SUPPLIER_IDENTIFIER = inventoryReturnModel.SUPPLIER_IDENTIFIER
@@ -455,7 +455,7 @@ namespace SolneLia.Controllers
                                     BARCODE = item.Barcode,
                                     SUPPLIER_STOCK_CODE = item.SupplierStockCode,
                                     INVENTORY_DESCRIPTION = item.Description,
-                                    INVENTORY_TYPE = 3,
+                                    INVENTORY_TYPE = (int)StockType.Sunglass,
                                     DISPLAY = SG.DISPLAY.GetValueOrDefault(),
                                     CONSIGNMENT = SG.CONSIGNMENT.GetValueOrDefault(),
                                     SUPPLIER_IDENTIFIER = inventoryReturnModel.SUPPLIER_IDENTIFIER

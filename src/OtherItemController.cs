@@ -274,7 +274,7 @@ namespace SolneLia.Controllers
                             BARCODE = item.BARCODE,
                             SUPPLIER_STOCK_CODE = item.SUPPLIER_STOCK_CODE,
                             INVENTORY_DESCRIPTION = item.DESCRIPTION,
-                            INVENTORY_TYPE = 7,
+                            INVENTORY_TYPE = (int)Common.ReferenceData.StockType.Other,
                             DISPLAY = false,
                             CONSIGNMENT = model.BRANCH_INFO.CONSIGNMENT.GetValueOrDefault(),
                             SUPPLIER_IDENTIFIER = item.SUPPLIER_IDENTIFIER

@@ -340,7 +340,7 @@ namespace SolneLia.Controllers
                             BARCODE = spectacleFrame.BARCODE,
                             SUPPLIER_STOCK_CODE = spectacleFrame.SUPPLIER_STOCK_CODE,
                             INVENTORY_DESCRIPTION = spectacleFrame.DESCRIPTION,
-                            INVENTORY_TYPE = 2,
+                            INVENTORY_TYPE = (int)StockType.SpectacleFrame,
                             SUPPLIER_IDENTIFIER = spectacleFrame.SUPPLIER_IDENTIFIER
                         });
                     }
